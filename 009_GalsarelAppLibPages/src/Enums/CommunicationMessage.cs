@@ -1,0 +1,59 @@
+namespace Galsarel.App.LibPages.Enums
+{
+    /// <summary>
+    /// Communication message key
+    /// </summary>
+    public enum CommunicationMessage
+    {
+        /// <summary>
+        /// Message keys are sent as ToString() names, so renaming a member breaks senders and
+        /// subscribers that match on the string.
+        /// </summary>
+        None,
+        ChangeProgramMode,
+        TimelineRefresh,
+        AllHouseTimelineRefresh,
+        MenuBarVisible,
+        ProfileCountChanged,
+        SideMenuNavigate,
+        ThermostatDashboardSelected,
+        ThermostatReconnect,
+        NameIsUpdated,
+        ProfilesReceived,
+        HomeNameUpdate,
+        SetLocationServicesData,
+        SetAllHouseAwayData,
+        SetAllHouseOffData,
+        AppInBackground,
+        AppInForeground,
+        /// <summary>
+        /// Its subscriber answers through an Action&lt;bool&gt; callback telling whether an
+        /// all-house command is active.
+        /// </summary>
+        AllHouseCommandStatus,
+        AllHouseCommandSuccesfullySentToDevices,
+        FederationDisconnectFail,
+        FederationAccountAlreadyFederated,
+        Commisioning,
+        ThermostatPlantDistance,
+        FirmwareUpdated,
+        StopGatewayConnection,
+        GeolocationError,
+        ForcedLogout,
+        PlantDataChanged,
+        ForcedLocationServicesState,
+        HideSideMenu,
+        UpdateBruteForceProgress,
+        UpdateWorkInProgress,
+        HideProgressBar,
+        DeviceDisconnected,
+        PopDisconnectedView,
+        DeselectThermostat,
+        ProfilesUpdated,
+        ThermostatConnected,
+        DisableSleepMode,
+        EnableSleepMode,
+        EnableDropdown,
+        CloseSideMenu
+    }
+}

@@ -1,0 +1,48 @@
+using Galsarel.App.Common;
+using Galsarel.App.Common.Thermostat;
+using Galsarel.App.DeviceManager.Thermostat;
+using Galsarel.App.DeviceManager.Thermostat.FirmwareUpgrade;
+using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Commons.Controls.PopUps;
+using Galsarel.App.LibPages.Commons.Helpers;
+using Galsarel.App.LibPages.Localization;
+using Galsarel.App.LibPages.Enums;
+using Galsarel.App.LibPages.Service;
+using Galsarel.App.LibPages.UserManager.View;
+using Galsarel.App.LibPages.UserManager.ViewModel;
+using Newtonsoft.Json;
+using RESTsrv.Client;
+using RESTsrv.Client.TI.Packet.Data;
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace Galsarel.App.UserManager
+{
+    public partial class cUserManager
+    {
+        #region Private Methods
+        /// <summary>
+        /// Re-reads the licence agreement status from the server by calling GetContract with true.
+        /// The caller continues only after that call completes.
+        /// </summary>
+        private async Task ForceContractUpdateAsync()
+        {
+            await GetContract(true);
+        }
+        #endregion Private Methods
+
+        #region Private Members
+
+        private void AskForUpdateEula()
+        {
+            // The message name is the text of CommunicationMessage.SetEulaPage. A subscriber must
+            // listen on that exact name with sender type object and argument type enPagesType, or
+            // the licence agreement page is never opened.
+            MessagingCenter.Send<object, enPagesType>(this, CommunicationMessage.SetEulaPage.ToString(), enPagesType.EndUserLicenceAgreementPage);
+        }
+
+        #endregion Private Members
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+namespace RESTsrv.Client
+{
+	public class cLoginResult
+	{
+		/// <summary>
+		/// Values follow HTTP status numbers where possible; 209, 211, 432, 434 and 505 are
+		/// specific to this app's server.
+		/// </summary>
+		public enum enResultCode
+		{
+			// OK
+			Logged = 200,
+			// OK but expired password
+			LoggedPwdexpired = 209,	
+			// OK but contract expired
+			LoggedContractExpired = 211,
+
+			// USER_NOT_AUTHENTICATED 
+			Unauthourized = 401,
+
+			// USER_INVALID_PASSWORD
+			InvalidPassword = 432,
+
+			// USER_DISABLED
+			UserDisabled = 434,
+
+			// SERVICE_UNAVAILABLE (as Login)
+			ServiceUnavailable = 503,
+
+			// SYSTEM ERROR (as Login)
+			InternalServerError = 500,
+
+			// NO CONNECTION AVAILABLE		
+			ConnectionUnavailable = 504,
+
+			// Missing user-password
+			EmptyUserOrPassword = 505,
+		}
+
+		public enResultCode ResultCode { get; set; }
+		public string Token { get; set; }
+		public String Message { get; set; }
+	}
+}
