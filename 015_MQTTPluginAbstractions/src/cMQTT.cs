@@ -9,6 +9,7 @@ namespace MQTT.Plugin.Abstractions
     public enum QoS_ : byte
     {
         BestEfforts = 0,
+        AtMostOnce = BestEfforts,
         AtLeastOnce = 1,
         OnceAndOnceOnly = 2
     }

@@ -51,6 +51,7 @@ namespace OWN.Common
 		public enum enXopenMessageType
 		{
 			xUnknown = 0,
+			UNKNOWN = xUnknown,
 
 			// Architectural messages
 			xWelComeMessage = 1,
@@ -71,6 +72,12 @@ namespace OWN.Common
 			xClientEvtDel = 14,
 
 			xConfirmWelcomeMessage = 15,
+
+			// Names the local client gives the handshake messages
+			WelcomeMessage = xWelComeMessage,
+			NotifyNackMessage = xNack,
+			NotifyAckMessage = xACK,
+			ServerChallengeMessage = xConfirmWelcomeMessage,
 
 
 			xOpenCommandGeneric = 60,
@@ -189,6 +196,14 @@ namespace OWN.Common
 			ClientHandshakeHMAC,
 			ServerHandshakeHMAC,
 			ServerMAC,
+			DisconnectMsg,
+			Evnt,
+
+			UNKNOWN = Unknown,
+			ACK = AckMsg,
+			NACK = NackMsg,
+			HandshakeMsg = RandomStringHMAC,
+			ServerChallengeMsg = ServerHandshakeHMAC,
 		}
 
 		public enum enHop

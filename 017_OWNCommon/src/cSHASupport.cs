@@ -12,7 +12,8 @@ namespace OWN.Common
         {
             Undefined = -1,
             SHA1 = 1,
-            SHA2 = 2
+            SHA2 = 2,
+            SHA256 = SHA2
         }
 
         public const string lccA_Str = "736F70653E";

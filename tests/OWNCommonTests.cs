@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using OWN.Common;
+using Xunit;
+
+namespace Galsarel.Tests
+{
+    public class OWNCommonTests
+    {
+        // The handshake writes bytes as decimal text: each hex digit as two decimal digits.
+        static string DecimalText(byte[] bytes) => string.Concat(bytes.Select(b => $"{b >> 4:00}{b & 15:00}"));
+        static string HexOfDecimalText(string text) => string.Concat(Enumerable.Range(0, text.Length / 2).Select(i => int.Parse(text.Substring(i * 2, 2)).ToString("x")));
+        static string Hex(byte[] bytes) => Convert.ToHexString(bytes).ToLowerInvariant();
+
+        [Theory]
+        [InlineData(cSHASupport.SupportedShaAlg.SHA1)]
+        [InlineData(cSHASupport.SupportedShaAlg.SHA256)]
+        public void ClientDigestAndServerProofFollowTheHandshake(cSHASupport.SupportedShaAlg alg)
+        {
+            Func<string, byte[]> sha = s => alg == cSHASupport.SupportedShaAlg.SHA1 ? SHA1.HashData(Encoding.UTF8.GetBytes(s)) : SHA256.HashData(Encoding.UTF8.GetBytes(s));
+            var support = new cSHASupport();
+            string ra = DecimalText(RandomNumberGenerator.GetBytes(alg == cSHASupport.SupportedShaAlg.SHA1 ? 20 : 32));
+            string rb = "", digest = "";
+
+            Assert.True(support.MakeSHA(alg, "12345", cSHASupport.lccA_Str, cSHASupport.lccB_Str, ra, ref rb, ref digest));
+
+            string pwdHash = Hex(sha("12345"));
+            string rbHex = HexOfDecimalText(rb);
+            Assert.Equal(DecimalText(sha(HexOfDecimalText(ra) + rbHex + cSHASupport.lccA_Str + cSHASupport.lccB_Str + pwdHash)), digest);
+
+            string serverProof = DecimalText(sha(HexOfDecimalText(ra) + rbHex + pwdHash));
+            Assert.True(support.EvalueteSHA(alg, "12345", ra, rb, serverProof));
+            Assert.False(support.EvalueteSHA(alg, "54321", ra, rb, serverProof));
+        }
+
+        [Fact]
+        public void NoncePasswordAppliesEachStepOfTheOperation()
+        {
+            var crypt = new cCrypt();
+            Assert.Equal("4244438895", crypt.BuildCrypt("1234567890", "12345"));
+            Assert.Equal("4291821510", crypt.BuildCrypt("0987", "12345"));
+        }
+    }
+}
