@@ -5,7 +5,7 @@ using Galsarel.App.Common.Thermostat;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Newtonsoft.Json.Linq;
-using Galsarel.App.Common.CheckConnectivity;
+using CheckConnectivity;
 
 namespace Galsarel.App.Common
 {

@@ -1,5 +1,3 @@
-using Galsarel.App.Common.Login.Contracts;
-using Galsarel.App.Common.Login.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,16 +5,10 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
 using Galsarel.App.Common.Thermostat;
-using Galsarel.App.Common.Thermostat.Constants;
+using static Galsarel.App.Common.Thermostat.Constants;
 using Rg.Plugins.Popup;
 using Xamarin.Forms;
 using Plugin.Geolocator;
-using Galsarel.App.Common.CustomMessages;
-using Galsarel.App.Common.CustomControls.IndicatorCircle;
-using Galsarel.App.Common.RESTSrv.Client;
-using Galsarel.App.Common.RESTSrv.Client.Responses;
-using Galsarel.App.Common.RESTSrv.Client.Requests;
-using Galsarel.App.Common.Resources;
 using Galsarel.App.Common.CustomApp;
 
 namespace Galsarel.App.Common
