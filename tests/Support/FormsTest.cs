@@ -1,0 +1,38 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace Galsarel.Tests
+{
+    // Base of the tests that run Forms code: each test gets the headless platform afresh, a new app folder,
+    // no current Application, no MessagingCenter subscribers and no DependencyService registrations.
+    public abstract class FormsTest : IDisposable
+    {
+        const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static;
+        readonly string appDir = Directory.CreateTempSubdirectory("galsarel-app-").FullName;
+
+        protected FormsTest()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_APP_DIR", appDir);
+            Application.ClearCurrent();
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", Hidden).Invoke(null, null);
+            ((IList)typeof(DependencyService).GetField("DependencyTypes", Hidden).GetValue(null)).Clear();
+            ((IDictionary)typeof(DependencyService).GetField("DependencyImplementations", Hidden).GetValue(null)).Clear();
+            typeof(DependencyService).GetField("s_initialized", Hidden).SetValue(null, false);
+            Forms.Init(null, null);
+        }
+
+        // Loads the app as MainActivity does: started, its main page shown.
+        protected static void Load(Application app) => new Host().Load(app);
+
+        public void Dispose() => Directory.Delete(appDir, true);
+
+        class Host : FormsApplicationActivity
+        {
+            public void Load(Application app) => LoadApplication(app);
+        }
+    }
+}
