@@ -85,7 +85,7 @@ namespace Syncfusion.XForms.PopupLayout
             PopupView = new PopupView { Layout = this };
         }
 
-        public PopupView PopupView { get; set; }
+        public PopupView PopupView { get; }
 
         public bool IsOpen
         {
