@@ -26,7 +26,7 @@ namespace Galsarel.App.Common
 
                 // Disposing the client also disposes the handler passed in, so that handler cannot
                 // serve another request after this call.
-                using (var client = new HttpClient(httpClientHandler)
+                using (var client = new HttpClient((HttpMessageHandler)httpClientHandler)
                 {
                     Timeout = TimeSpan.FromSeconds(30)
                 })
