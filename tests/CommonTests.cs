@@ -1,0 +1,49 @@
+using System.IO;
+using System.Xml.Serialization;
+using Galsarel.App.Common;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Galsarel.Tests
+{
+    public class CommonTests : FormsTest
+    {
+        public CommonTests()
+        {
+            DependencyService.RegisterSingleton<ISaveAndLoad>(new FolderFiles());
+            DependencyService.RegisterSingleton(Fake<Galsarel.App.Common.CustomApp.ICustomApp>.With(name => name == "GetDeviceLanguage" ? "en" : name == "GetDeviceCountry" ? "GB" : null));
+        }
+
+        [Fact]
+        public void AppDataIsSavedAndTheSavedLoginIsLoadedBack()
+        {
+            Assert.True(cAppDataLogin.SaveAppData(new cAppDataLogin { LastValidUser = "anna@example.com", RememberLogin = 1 }));
+            cAppDataLogin.Instance.LastValidUser = null;
+
+            var data = cAppData.Instance;
+            data.Dev_IP = "127.0.0.1";
+            data.House_Name = "Home";
+            Assert.True(cAppData.SaveAppData(data));
+
+            Assert.Equal("anna@example.com", cAppDataLogin.Instance.LastValidUser);
+            Assert.Equal(1, cAppDataLogin.Instance.RememberLogin);
+            var files = new FolderFiles();
+            var saved = (cAppData)new XmlSerializer(typeof(cAppData)).Deserialize(new StringReader(files.LoadSettings(files.GetSettingsPath())));
+            Assert.Equal("127.0.0.1", saved.Dev_IP);
+            Assert.Equal("Home", saved.House_Name);
+        }
+
+        [Fact]
+        public void LoggerWritesOnlyLinesAtOrAboveItsLevel()
+        {
+            cLogger.LoggingLevel = cLogger.enLoggingType.Warning;
+            cLogger.TraceIt("Test", "quiet", cLogger.enLoggingType.Info);
+            cLogger.TraceIt("Test", "loud", cLogger.enLoggingType.Exception);
+            cLogger.LoggingLevel = cLogger.enLoggingType.Trace;
+
+            string log = new FolderFiles().LoadText(cLogger.LogFileName);
+            Assert.DoesNotContain("quiet", log);
+            Assert.Contains("loud", log);
+        }
+    }
+}
