@@ -1,0 +1,60 @@
+// Stands in for the cloud REST service's store: the users, plants, gateways, devices, push
+// registrations and invitations it holds, named by the fields the client (018 cClientREST) reads.
+// A seed file is this class in JSON.
+using System.Collections.Generic;
+
+namespace Galsarel.Stubs.Cloud
+{
+    public class CloudState
+    {
+        public List<CloudUser> Users = new List<CloudUser>();
+        public List<CloudPlant> Plants = new List<CloudPlant>();
+        public int ContractVersion = 1;
+        public bool CloudOutOfService, MqttOutOfService;
+    }
+
+    public class CloudUser
+    {
+        public int ID;
+        public string Email = "", Password = "", Name = "", Surname = "", Country = "", Address = "", CAP = "", City = "", Province = "", Note = "";
+        public int Agreement, PrivacyCalravia, PrivacyTerzi, PrivacySatisfaction, PrivacyProfiling, PrivacyMarketing, PrivacyGeolocalization, GoogleAnalytics, ContractRev;
+    }
+
+    public class CloudPlant
+    {
+        public int PlantId, Enabled = 1, GeolocEnable, Threshold;
+        public string PlantName = "", Address = "", City = "", Province = "", CAP = "", Country = "";
+        public double Lat, Lng;
+        /// <summary>E-mails of the plant's users.</summary>
+        public List<string> Users = new List<string>();
+        public List<CloudGateway> Gateways = new List<CloudGateway>();
+        public List<CloudDevice> Devices = new List<CloudDevice>();
+        public List<CloudInvitation> Invitations = new List<CloudInvitation>();
+        public List<CloudNotification> Notifications = new List<CloudNotification>();
+    }
+
+    public class CloudGateway
+    {
+        public int GatewayId;
+        public string MacAddress = "", Description = "", PswOpen = "";
+    }
+
+    public class CloudDevice
+    {
+        public int UserGeolocId;
+        public string UserName = "", DeviceName = "", DeviceDescription = "", RegistrationId = "", Enable = "", InOut = "", Provider = "";
+    }
+
+    public class CloudInvitation
+    {
+        public int InvitationId;
+        public string Email = "";
+    }
+
+    /// <summary>A push registration, or an e-mail one when Email is set.</summary>
+    public class CloudNotification
+    {
+        public int PushNotifId;
+        public string Provider, RegistrationId, DeviceName, Email, NotificationType;
+    }
+}
