@@ -12,23 +12,23 @@ namespace Galsarel.Tests
     /// <summary>
     /// The REST client's jobs through cClientREST against the cloud stand-in on a free loopback port.
     /// </summary>
-    public class CloudTests : IDisposable
+    public class CloudTests : FormsTest, IDisposable
     {
         readonly CloudServer _server = new CloudServer();
 
         public CloudTests()
         {
-            InterimForms.Init();
             DependencyService.Register<CheckConnectivity.cCheckConnectivity, cLoopbackConnectivity>();
             _server.Load("""{ "Users": [ { "Email": "anna@example.com", "Password": "pw1" }, { "Email": "bruno@example.com", "Password": "pw2" } ] }""");
             Environment.SetEnvironmentVariable("GALSAREL_API_URL", "http://127.0.0.1:" + _server.Start(0));
             Utils.SetApiUrlsAndConstants("Production");
         }
 
-        public void Dispose()
+        public new void Dispose()
         {
             _server.Stop();
             Environment.SetEnvironmentVariable("GALSAREL_API_URL", null);
+            base.Dispose();
         }
 
         static async Task<cClientREST> LogIn(string user, string password)
