@@ -1,0 +1,391 @@
+// Stand-in for the thermostat (a device): its local protocol on TCP, 127.0.0.1. It opens each
+// session with "*#*1##" and the V3 HMAC handshake over its password, then keeps its state and
+// answers the OWNMsg requests with the data frame(s) and an AckMsg. Frames are built here, not by
+// the app's cXMLXopen.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using OWN.Common;
+
+namespace Thermostat
+{
+    public class ThermostatSettings
+    {
+        public int Port { get; set; } = 40000;
+        public string Password { get; set; } = "12345";
+        public string Mac { get; set; } = "00:03:50:A0:00:01";
+        public string FirmwareVersion { get; set; } = "1.0.0";
+
+        public static ThermostatSettings FromEnvironment()
+        {
+            ThermostatSettings settings = new ThermostatSettings();
+            settings.Port = int.Parse(Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_PORT") ?? settings.Port.ToString());
+            settings.Password = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_PASSWORD") ?? settings.Password;
+            settings.Mac = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_MAC") ?? settings.Mac;
+            settings.FirmwareVersion = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_FIRMWARE") ?? settings.FirmwareVersion;
+            return settings;
+        }
+    }
+
+    public class ThermostatDevice : IDisposable
+    {
+        private const string TimeFormat = "yyyy-MM-ddTHH:mm:ss";
+
+        // The values of device_state that a SET may change; the others are measured.
+        private static readonly string[] SettableState = { "temperature_format", "function", "mode", "setpoint", "use_date_and_time_validity", "init_date_and_time_validity", "end_date_and_time_validity", "program_number" };
+
+        private readonly ThermostatSettings _settings;
+        private readonly TcpListener _listener;
+        private readonly List<Session> _sessions = new List<Session>();
+        private readonly object _lock = new object();
+
+        // One set of values per ActionID the device keeps; further actions add theirs.
+        private readonly Dictionary<string, Dictionary<string, string>> _state = new Dictionary<string, Dictionary<string, string>>
+        {
+            ["device_state"] = new Dictionary<string, string>
+            {
+                ["temperature_format"] = "CELSIUS",
+                ["function"] = "HEATING",
+                ["mode"] = "AUTOMATIC",
+                ["setpoint"] = "20.0",
+                ["use_date_and_time_validity"] = "FALSE",
+                ["init_date_and_time_validity"] = "",
+                ["end_date_and_time_validity"] = "",
+                ["program_number"] = "1",
+                ["is_ambient_temperature_valid"] = "TRUE",
+                ["ambient_temperature_value"] = "19.5",
+                ["is_ambient_relative_humidity_valid"] = "TRUE",
+                ["ambient_relative_humidity_value"] = "45",
+                ["is_device_date_and_time_valid"] = "TRUE",
+                ["is_ipv4_valid"] = "TRUE",
+                ["ip"] = "127.0.0.1",
+            },
+        };
+
+        public ThermostatDevice(ThermostatSettings settings)
+        {
+            _settings = settings;
+            _listener = new TcpListener(IPAddress.Loopback, settings.Port);
+        }
+
+        /// <summary>The port listened on (the setting's, or the one given for port 0).</summary>
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        public void Start()
+        {
+            _listener.Start();
+            Task.Run(AcceptLoop);
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+            lock (_lock)
+            {
+                foreach (Session session in _sessions.ToList())
+                {
+                    session.Close();
+                }
+            }
+        }
+
+        private async Task AcceptLoop()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = await _listener.AcceptTcpClientAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                Session session = new Session(this, client);
+                lock (_lock)
+                {
+                    _sessions.Add(session);
+                }
+                _ = Task.Run(session.Run);
+            }
+        }
+
+        /// <summary>
+        /// Answers one request of an authenticated session: the frames for the asker, and the
+        /// events for every session.
+        /// </summary>
+        public List<string> Answer(OWNMessage request, List<string> events)
+        {
+            string next = (request.PID + 1).ToString();
+            List<string> replies = new List<string>();
+            lock (_lock)
+            {
+                switch (request.ActionID + " " + request.Type)
+                {
+                    case "device_mac_address GET":
+                        replies.Add(OWNMessage.Build("EVT", request.SID, next, request.ActionID, new Dictionary<string, string> { ["device_mac_address"] = _settings.Mac }));
+                        break;
+                    case "device_state GET":
+                        replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID, DeviceState()));
+                        break;
+                    case "device_state SET":
+                        Dictionary<string, string> state = _state["device_state"];
+                        foreach (KeyValuePair<string, string> value in request.Params.Where(p => SettableState.Contains(p.Key)))
+                        {
+                            // The app writes the setpoint in its culture ("20,5").
+                            state[value.Key] = value.Key == "setpoint" ? value.Value.Replace(',', '.') : value.Value;
+                        }
+                        events.Add(OWNMessage.Build("EVT", request.SID, next, request.ActionID, DeviceState()));
+                        break;
+                    default:
+                        return new List<string> { OWNMessage.Build("RSP", request.SID, next, cCommon.constX_V3_NackMsg, new Dictionary<string, string> { ["Code"] = "404" }) };
+                }
+            }
+            replies.Add(OWNMessage.Build("RSP", request.SID, next, cCommon.constX_V3_AckMsg, null));
+            return replies;
+        }
+
+        private Dictionary<string, string> DeviceState()
+        {
+            Dictionary<string, string> state = new Dictionary<string, string>(_state["device_state"]);
+            decimal ambient = decimal.Parse(state["ambient_temperature_value"], CultureInfo.InvariantCulture);
+            decimal setpoint = decimal.Parse(state["setpoint"], CultureInfo.InvariantCulture);
+            bool on = state["mode"] != "OFF";
+            state["heating_thermoregulation_load_state"] = on && state["function"] == "HEATING" && setpoint > ambient ? "ACTIVE" : "INACTIVE";
+            state["cooling_thermoregulation_load_state"] = on && state["function"] == "COOLING" && setpoint < ambient ? "ACTIVE" : "INACTIVE";
+            state["timestamp"] = DateTime.Now.ToString(TimeFormat, CultureInfo.InvariantCulture);
+            return state;
+        }
+
+        private void Broadcast(List<string> frames)
+        {
+            List<Session> sessions;
+            lock (_lock)
+            {
+                sessions = _sessions.Where(s => s.Authenticated).ToList();
+            }
+            foreach (Session session in sessions)
+            {
+                frames.ForEach(session.Write);
+            }
+        }
+
+        private void Remove(Session session)
+        {
+            lock (_lock)
+            {
+                _sessions.Remove(session);
+            }
+        }
+
+        /// <summary>
+        /// One connection: "*#*1##", OWNSetProtocol, RandomStringHMAC (Ra), ClientHandshakeHMAC
+        /// (Rb, digest), ServerHandshakeHMAC (proof), AckMsg; then requests.
+        /// </summary>
+        private class Session
+        {
+            private enum enStep { Negotiate, Challenge, Confirm, Authenticated }
+
+            private readonly ThermostatDevice _device;
+            private readonly TcpClient _client;
+            private readonly NetworkStream _stream;
+            private enStep _step = enStep.Negotiate;
+            private string _sid = Guid.NewGuid().ToString();
+            private string _ra;
+            private string _rb;
+
+            public Session(ThermostatDevice device, TcpClient client)
+            {
+                _device = device;
+                _client = client;
+                _stream = client.GetStream();
+            }
+
+            public bool Authenticated => _step == enStep.Authenticated;
+
+            public void Run()
+            {
+                try
+                {
+                    Write("*#*1##");
+                    Decoder decoder = Encoding.UTF8.GetDecoder();
+                    byte[] bytes = new byte[10000];
+                    char[] chars = new char[10000];
+                    StringBuilder buffer = new StringBuilder();
+                    int read;
+                    while ((read = _stream.Read(bytes, 0, bytes.Length)) > 0)
+                    {
+                        buffer.Append(chars, 0, decoder.GetChars(bytes, 0, read, chars, 0));
+                        string text = buffer.ToString();
+                        int end;
+                        // A command may come wrapped in an OWNxml envelope: only its OWNMsg counts.
+                        while ((end = text.IndexOf("</OWNMsg>", StringComparison.Ordinal)) >= 0)
+                        {
+                            int start = text.LastIndexOf("<OWNMsg", end, StringComparison.Ordinal);
+                            end += "</OWNMsg>".Length;
+                            if (start >= 0 && !Handle(OWNMessage.Parse(text.Substring(start, end - start))))
+                            {
+                                return;
+                            }
+                            text = text.Substring(end);
+                        }
+                        buffer.Clear().Append(text);
+                    }
+                }
+                catch (Exception)
+                {
+                    // The connection dropped.
+                }
+                finally
+                {
+                    Close();
+                }
+            }
+
+            /// <summary>Returns false when the session must end.</summary>
+            private bool Handle(OWNMessage message)
+            {
+                string next = (message.PID + 1).ToString();
+                switch (_step)
+                {
+                    case enStep.Negotiate:
+                        if (message.ActionID != cCommon.constX_V3_OWNSetProtocol || message.Profile != "V3")
+                        {
+                            return false;
+                        }
+                        _ra = DecimalText(RandomNumberGenerator.GetBytes(32));
+                        Write(OWNMessage.Build("REQ", _sid, "0", cCommon.constX_V3_RandomStringHMAC, new Dictionary<string, string> { [cCommon.constRandom] = _ra }));
+                        _step = enStep.Challenge;
+                        return true;
+                    case enStep.Challenge:
+                        _rb = message.Params.GetValueOrDefault(cCommon.constRandom, "");
+                        if (message.ActionID != cCommon.constX_V3_ClientHandshakeHMAC || message.Params.GetValueOrDefault(cCommon.constDigest) != Digest(cSHASupport.lccA_Str + cSHASupport.lccB_Str))
+                        {
+                            Write(OWNMessage.Build("RSP", _sid, next, cCommon.constX_V3_NackMsg, new Dictionary<string, string> { ["Code"] = "401" }));
+                            Write(OWNMessage.Build("RSP", _sid, next, "DisconnectMsg", null));
+                            return false;
+                        }
+                        Write(OWNMessage.Build("REQ", _sid, next, cCommon.constX_V3_ServerHandshakeHMAC, new Dictionary<string, string> { [cCommon.constDigest] = Digest("") }));
+                        _step = enStep.Confirm;
+                        return true;
+                    case enStep.Confirm:
+                        // The app's AckMsg, or its NackMsg when it refused the device's proof.
+                        if (message.ActionID != cCommon.constX_V3_AckMsg)
+                        {
+                            return false;
+                        }
+                        _step = enStep.Authenticated;
+                        return true;
+                    default:
+                        List<string> events = new List<string>();
+                        _device.Answer(message, events).ForEach(Write);
+                        _device.Broadcast(events);
+                        return true;
+                }
+            }
+
+            /// <summary>
+            /// SHA256 over hex(Ra), hex(Rb), the extra text and hex(SHA256(password)), as decimal
+            /// text: with A+B it is the app's digest, without it the device's proof.
+            /// </summary>
+            private string Digest(string extra)
+            {
+                string password = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(_device._settings.Password))).ToLowerInvariant();
+                return DecimalText(SHA256.HashData(Encoding.UTF8.GetBytes(HexOfDecimalText(_ra) + HexOfDecimalText(_rb) + extra + password)));
+            }
+
+            // Each byte as its two hex digits, each written as a two-digit decimal number.
+            private static string DecimalText(byte[] bytes) => string.Concat(bytes.Select(b => $"{b >> 4:00}{b & 15:00}"));
+
+            private static string HexOfDecimalText(string text) => string.Concat(Enumerable.Range(0, text.Length / 2).Select(i => int.Parse(text.Substring(i * 2, 2)).ToString("x")));
+
+            public void Write(string frame)
+            {
+                byte[] data = Encoding.UTF8.GetBytes(frame);
+                lock (_stream)
+                {
+                    try
+                    {
+                        _stream.Write(data, 0, data.Length);
+                    }
+                    catch (Exception)
+                    {
+                        // Closed meanwhile.
+                    }
+                }
+            }
+
+            public void Close()
+            {
+                _device.Remove(this);
+                _client.Close();
+            }
+        }
+    }
+
+    /// <summary>
+    /// An OWNMsg frame: &lt;OWNMsg Profile Version&gt;&lt;Payload&gt;&lt;Service TYPE/&gt;&lt;SeqID ID Progress Marker IsLast/&gt;
+    /// &lt;Address WHO WHERE/&gt;&lt;ActionID/&gt;&lt;ParamList&gt;&lt;Params .../&gt;&lt;/ParamList&gt;&lt;/Payload&gt;&lt;/OWNMsg&gt;.
+    /// </summary>
+    public class OWNMessage
+    {
+        public string Profile;
+        public string Type;
+        public string SID;
+        public int PID;
+        public string ActionID;
+        // The attributes and child elements of every Params, together.
+        public Dictionary<string, string> Params = new Dictionary<string, string>();
+
+        public static OWNMessage Parse(string xml)
+        {
+            XElement root = XElement.Parse(xml);
+            XElement payload = root.Element("Payload");
+            OWNMessage message = new OWNMessage
+            {
+                Profile = (string)root.Attribute("Profile"),
+                Type = (string)payload.Element("Service")?.Attribute("TYPE"),
+                SID = (string)payload.Element("SeqID")?.Attribute("ID"),
+                PID = (int?)payload.Element("SeqID")?.Attribute("Progress") ?? 0,
+                ActionID = (string)payload.Element("ActionID"),
+            };
+            foreach (XElement param in payload.Element("ParamList")?.Elements("Params") ?? Enumerable.Empty<XElement>())
+            {
+                foreach (XAttribute attribute in param.Attributes())
+                {
+                    message.Params[attribute.Name.LocalName] = attribute.Value;
+                }
+                foreach (XElement element in param.Elements())
+                {
+                    message.Params[element.Name.LocalName] = element.Value;
+                }
+            }
+            return message;
+        }
+
+        public static string Build(string type, string sid, string pid, string actionID, Dictionary<string, string> values)
+        {
+            XElement paramList = new XElement("ParamList");
+            if (values != null)
+            {
+                paramList.Add(new XElement("Params", values.Select(v => new XAttribute(v.Key, v.Value))));
+            }
+            return new XElement("OWNMsg", new XAttribute("Profile", "V3"), new XAttribute("Version", "Official"),
+                new XElement("Payload",
+                    new XElement("Service", new XAttribute("TYPE", type)),
+                    new XElement("SeqID", new XAttribute("ID", sid ?? ""), new XAttribute("Progress", pid), new XAttribute("Marker", "0"), new XAttribute("IsLast", "TRUE")),
+                    new XElement("Address", new XAttribute("WHO", ""), new XAttribute("WHERE", "")),
+                    new XElement("ActionID", actionID),
+                    paramList)).ToString(SaveOptions.DisableFormatting);
+        }
+    }
+}
