@@ -68,12 +68,34 @@ namespace Thermostat
                 ["is_ipv4_valid"] = "TRUE",
                 ["ip"] = "127.0.0.1",
             },
+            ["device_diagnostic"] = new Dictionary<string, string>
+            {
+                ["device_brand"] = "Stand-in",
+                ["device_model_object"] = "thermostat",
+                ["device_type"] = "thermostat",
+                ["hardware_version"] = "1",
+                ["recovery_firmware_version"] = "1.0.0",
+                ["is_recovery_firmware_running_now"] = "FALSE",
+                ["is_firmware_update_available"] = "FALSE",
+                ["is_capacitive_sensor_working"] = "TRUE",
+                ["is_humidity_and_temperature_sensor_working"] = "TRUE",
+                ["is_external_temperature_from_sensor_valid"] = "FALSE",
+                ["is_device_date_and_time_valid"] = "TRUE",
+            },
         };
+
+        // The device's clock runs this far from the machine's; device_date_and_time sets it.
+        private TimeSpan _clock = TimeSpan.Zero;
+
+        // The weekly programs stored on the device: number and time (device clock) of their last write.
+        private readonly SortedDictionary<int, string> _programs = new SortedDictionary<int, string>();
 
         public ThermostatDevice(ThermostatSettings settings)
         {
             _settings = settings;
             _listener = new TcpListener(IPAddress.Loopback, settings.Port);
+            _state["device_diagnostic"]["application_firmware_version"] = settings.FirmwareVersion;
+            _programs[1] = Now();
         }
 
         /// <summary>The port listened on (the setting's, or the one given for port 0).</summary>
@@ -146,11 +168,28 @@ namespace Thermostat
                         }
                         events.Add(OWNMessage.Build("EVT", request.SID, next, request.ActionID, DeviceState()));
                         break;
+                    case "device_diagnostic GET":
+                        replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID, _state["device_diagnostic"]));
+                        break;
+                    case "device_date_and_time GET":
+                        replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID, new Dictionary<string, string> { ["date_and_time"] = Now() }));
+                        break;
+                    case "device_date_and_time SET":
+                        _clock = DateTime.ParseExact(request.Params["date_and_time"], TimeFormat, CultureInfo.InvariantCulture) - DateTime.Now;
+                        break;
+                    case "device_program_number_list GET":
+                        // One Params per program: its presence, then its timestamp.
+                        replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID, _programs.Select(p => new Dictionary<string, string>
+                        {
+                            ["program_" + p.Key + "_present"] = "TRUE",
+                            ["timestamp"] = p.Value,
+                        }).ToArray()));
+                        break;
                     default:
                         return new List<string> { OWNMessage.Build("RSP", request.SID, next, cCommon.constX_V3_NackMsg, new Dictionary<string, string> { ["Code"] = "404" }) };
                 }
             }
-            replies.Add(OWNMessage.Build("RSP", request.SID, next, cCommon.constX_V3_AckMsg, null));
+            replies.Add(OWNMessage.Build("RSP", request.SID, next, cCommon.constX_V3_AckMsg));
             return replies;
         }
 
@@ -162,8 +201,13 @@ namespace Thermostat
             bool on = state["mode"] != "OFF";
             state["heating_thermoregulation_load_state"] = on && state["function"] == "HEATING" && setpoint > ambient ? "ACTIVE" : "INACTIVE";
             state["cooling_thermoregulation_load_state"] = on && state["function"] == "COOLING" && setpoint < ambient ? "ACTIVE" : "INACTIVE";
-            state["timestamp"] = DateTime.Now.ToString(TimeFormat, CultureInfo.InvariantCulture);
+            state["timestamp"] = Now();
             return state;
+        }
+
+        private string Now()
+        {
+            return (DateTime.Now + _clock).ToString(TimeFormat, CultureInfo.InvariantCulture);
         }
 
         private void Broadcast(List<string> frames)
@@ -271,7 +315,7 @@ namespace Thermostat
                         if (message.ActionID != cCommon.constX_V3_ClientHandshakeHMAC || message.Params.GetValueOrDefault(cCommon.constDigest) != Digest(cSHASupport.lccA_Str + cSHASupport.lccB_Str))
                         {
                             Write(OWNMessage.Build("RSP", _sid, next, cCommon.constX_V3_NackMsg, new Dictionary<string, string> { ["Code"] = "401" }));
-                            Write(OWNMessage.Build("RSP", _sid, next, "DisconnectMsg", null));
+                            Write(OWNMessage.Build("RSP", _sid, next, "DisconnectMsg"));
                             return false;
                         }
                         Write(OWNMessage.Build("REQ", _sid, next, cCommon.constX_V3_ServerHandshakeHMAC, new Dictionary<string, string> { [cCommon.constDigest] = Digest("") }));
@@ -372,13 +416,9 @@ namespace Thermostat
             return message;
         }
 
-        public static string Build(string type, string sid, string pid, string actionID, Dictionary<string, string> values)
+        public static string Build(string type, string sid, string pid, string actionID, params Dictionary<string, string>[] groups)
         {
-            XElement paramList = new XElement("ParamList");
-            if (values != null)
-            {
-                paramList.Add(new XElement("Params", values.Select(v => new XAttribute(v.Key, v.Value))));
-            }
+            XElement paramList = new XElement("ParamList", groups?.Select(values => new XElement("Params", values.Select(v => new XAttribute(v.Key, v.Value)))));
             return new XElement("OWNMsg", new XAttribute("Profile", "V3"), new XAttribute("Version", "Official"),
                 new XElement("Payload",
                     new XElement("Service", new XAttribute("TYPE", type)),
