@@ -17,7 +17,8 @@ namespace MQTT.Plugin.Abstractions
     {
         NoLogging,
         InfoLogging,
-        ErrorLogging
+        ErrorLogging,
+        Information = InfoLogging
     }
 
     /// <summary>

@@ -1654,7 +1654,10 @@ namespace OWN.Dratarel
         public enum enProtocolType : int
         {
             ProtocolV2 = 0,
-            ProtocolV3=1
+            ProtocolV3=1,
+            // 007 opens thermostats with the V3 handshake; 014 sends V3 commands as bare OWNMsg frames.
+            XOPEN = ProtocolV3,
+            SnapTCP = ProtocolV3
         }
         public enProtocolType ProtocolType { get { return this._ProtocolType; } set { this._ProtocolType = value; } }
 

@@ -1,0 +1,24 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace BrutalForceDriver
+{
+    /// <summary>
+    /// The platform's side of the gateway discovery (the address range of the phone's network,
+    /// the TCP probe on port 40000, mDNS, MD5), implemented by each head and fetched through
+    /// DependencyService.
+    /// </summary>
+    public abstract class cBrutalForceDriver
+    {
+        public abstract ConcurrentQueue<string> CalculateRange();
+        public abstract bool CleanUpLib();
+        public abstract string MakeMD5(string input);
+        public abstract string GetPhAddress(string address);
+        public abstract bool TryConnect(string address, int timeout = 2000);
+        public abstract int GetNumberOfCores();
+        public abstract bool Ping(string address, int pingTimeout = 800);
+        public abstract Dictionary<string, string> GetMDNS();
+        public abstract Task<Dictionary<string, string>> FindMDNSAsync();
+    }
+}
