@@ -171,7 +171,38 @@ namespace Galsarel.App.Common
         GetKeepAlive = 23,
         GetBelsavoProgNumberList = 24,
         RetBelsavoProgramNumberList = 25,
-        SetLogReq = 26
+        SetLogReq = 26,
+
+        // The names 014 sends and raises (and 004 listens for), joined to the codes above. An
+        // acknowledgement alone leaves 014's session at UNRECOGNIZED.
+        UNRECOGNIZED = UnKnown,
+        NotOk = UnKnown,
+        GET_DEVICE_CONFIGURATION_FILE = GetConfiguration,
+        GET_DEVICE_FILE = GetFile,
+        GET_DEVICE_FILE_RESP = RetFileData,
+        RetGetConfiguration = RetFileData,
+        GET_DEVICE_DIAGNOSTIC = GetBelsavoDiagnostic,
+        GET_DEVICE_DIAGNOSTIC_RESP = RetBelsavoDiagnostic,
+        GET_DEVICE_GATEWAY_FW_UPDATE_STATE = GetBelsavoFwUpdateState,
+        GET_DEVICE_GATEWAY_FW_UPDATE_STATE_RESP = RetBelsavoFwUpdateState,
+        GET_DEVICE_MAC_ADDRESS = GetMAC,
+        GET_DEVICE_MAC_ADDRESS_RESP = RetMAC,
+        RetGetMAC = RetMAC,
+        GET_DEVICE_STATE = GetStatus,
+        GET_DEVICE_STATE_RESP = RetStatus,
+        GET_DEVICE_NETWORK_SCAN_LIST = GetWiFiList,
+        GET_DEVICE_NETWORK_SCAN_LIST_RESP = RetWiFiList,
+        RetGetWifiList = RetWiFiList,
+        SET_DEVICE_CURRENT_NETWORK = SetWiFiList,
+        SET_DEVICE_GATEWAY_ASSOCIATION = GatewayPortalAss,
+        SET_DEVICE_STATE = SetBelsavoModality,
+        SET_DEVICE_DATE_AND_TIME = SetDateHour,
+        SET_DEVICE_FILE = SetFile,
+        SET_DEVICE_GATEWAY_FW_UPDATE_STATE = SetBelsavoFwUpdateState,
+        GET_DEVICE_KEEP_ALIVE = GetKeepAlive,
+        GET_DEVICE_PROGRAM_NUMBER_LIST = GetBelsavoProgNumberList,
+        GET_DEVICE_PROGRAM_NUMBER_LIST_RESP = RetBelsavoProgramNumberList,
+        SEND_LOG_REQ = SetLogReq
     }
 
     /// <summary>

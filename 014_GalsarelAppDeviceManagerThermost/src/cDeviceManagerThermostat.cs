@@ -16,6 +16,7 @@ using Galsarel.App.DeviceManager;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
 using static Galsarel.App.Common.cLogger;
+using enLoggingType = Galsarel.App.Common.cLogger.enLoggingType;
 using static Galsarel.App.Common.Thermostat.Constants;
 
 namespace Galsarel.App.DeviceManager.Thermostat
@@ -1573,7 +1574,7 @@ namespace Galsarel.App.DeviceManager.Thermostat
                         xwSETNET.Dispose();
                         break;
                     default:
-                        return GetCommandContent(CommandContentType, Params, ref XMLOUT);
+                        return false;
                 }
 
                 return true;
