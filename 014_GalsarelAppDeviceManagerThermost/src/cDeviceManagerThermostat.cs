@@ -1357,7 +1357,6 @@ namespace Galsarel.App.DeviceManager.Thermostat
 
                         xwSetDevDate.WriteEndElement();
                         xwSetDevDate.WriteEndElement();
-                        xwSetDevDate.WriteEndElement();
 
                         xwSetDevDate.Flush();
                         XMLOUT = sbSetDevDate.ToString();

@@ -20,7 +20,8 @@ namespace Galsarel.App.Common.Thermostat
         }
 
         public enum enCheckConnection { InternetUnavailable, InternetOk }
-        public enum enFunction { Heating, Cooling, HEATING = Heating, HEAT = Heating, heating = Heating, COOLING = Cooling, COOL = Cooling }
+        // The first name of a value is its ToString, which 014 sends as the device's "function".
+        public enum enFunction { HEATING, COOLING, Heating = HEATING, HEAT = HEATING, heating = HEATING, Cooling = COOLING, COOL = COOLING }
         public enum enMode { None, OFF, ANTIFREEZE, BOOST, MANUAL, AUTOMATIC, Manual = MANUAL, PROGRAM = AUTOMATIC, WeekProgram = AUTOMATIC, Modality = OFF }
         public enum enLoadState { INACTIVE, ACTIVE, ON = ACTIVE }
         public enum enValidity { FALSE, TRUE, invalid = FALSE, Valid = TRUE, Unused = FALSE, Valid_until_further_notice = FALSE }

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using CheckConnectivity;
+using Galsarel.App.Common;
+using Galsarel.App.Common.Thermostat;
+using Galsarel.App.DeviceManager.Thermostat;
+using OWN.Common;
+using Thermostat;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Galsarel.Tests
+{
+    // The thermostat's device layer (014 on 007 and 016): its commands' frames, and a session with the stand-in.
+    public class DeviceLayerTests : FormsTest, IDisposable
+    {
+        readonly ThermostatDevice device = new ThermostatDevice(new ThermostatSettings { Port = 0, Password = "24680" });
+        readonly cDeviceManagerThermostat manager = new cDeviceManagerThermostat("7");
+
+        public DeviceLayerTests()
+        {
+            DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
+            Assert.True(manager.Init());
+        }
+
+        public new void Dispose()
+        {
+            manager.CleanUp();
+            device.Dispose();
+            base.Dispose();
+        }
+
+        static Dictionary<string, string> D(params string[] pairs) => pairs.ToDictionary(p => p.Split('=')[0], p => p.Substring(p.IndexOf('=') + 1));
+
+        [Fact]
+        public void EachCommandsFrameParsesBackAsTheReceiverReadsIt()
+        {
+            // The command and its parameters; the ActionID and Service TYPE sent, and the values ("*": any).
+            var commands = new (enCommandContent command, Dictionary<string, string> parameters, string action, Dictionary<string, string> values)[]
+            {
+                (enCommandContent.GET_DEVICE_MAC_ADDRESS, D(), "device_mac_address GET", D()),
+                (enCommandContent.GET_DEVICE_CONFIGURATION_FILE, D(), "device_file GET", D("file_name=device_configuration.xml")),
+                (enCommandContent.GET_DEVICE_FILE, D("FileName=firmware_descriptor.txt"), "device_file GET", D("file_name=firmware_descriptor.txt")),
+                (enCommandContent.GET_DEVICE_KEEP_ALIVE, D(), "device_keep_alive GET", D()),
+                (enCommandContent.GET_DEVICE_NETWORK_SCAN_LIST, D(), "device_network_scan_list GET", D()),
+                (enCommandContent.SET_DEVICE_GATEWAY_ASSOCIATION, D("MAC_ADDR=00:03:50:A0:12:34", "SEC_TOKEN=token", "GW_ID=7"), "device_gateway_association SET", D("MAC_ADDR=00:03:50:A0:12:34", "SEC_TOKEN=token", "GW_ID=7")),
+                (enCommandContent.GET_DEVICE_STATE, D(), "device_state GET", D()),
+                (enCommandContent.GET_DEVICE_DIAGNOSTIC, D(), "device_diagnostic GET", D()),
+                (enCommandContent.GET_DEVICE_PROGRAM_NUMBER_LIST, D(), "device_program_number_list GET", D()),
+                (enCommandContent.GET_DEVICE_GATEWAY_FW_UPDATE_STATE, D(), "device_gateway_firmware_update_state GET", D()),
+                (enCommandContent.SET_DEVICE_GATEWAY_FW_UPDATE_STATE, D("device_state=DOWNLOAD"), "device_gateway_firmware_update_state SET", D("device_state=DOWNLOAD")),
+                (enCommandContent.SET_DEVICE_STATE, D("mode=MANUAL", "setpoint=21.5", "use_date_and_time_validity=TRUE", "end_date_and_time_validity=2026-01-01T10:00:00"), "device_state SET", D("mode=MANUAL", "setpoint=21.5", "use_date_and_time_validity=TRUE", "end_date_and_time_validity=2026-01-01T10:00:00")),
+                (enCommandContent.SET_DEVICE_DATE_AND_TIME, D(), "device_date_and_time SET", D("date_and_time=*")),
+                (enCommandContent.SET_DEVICE_FILE, D("thermostat_file_name=device_program_profile_3.xml", "thermostat_file_content=<program/>"), "device_file SET", D("file_name=device_program_profile_3.xml", "sha256sum=*", "file_data=<program/>")),
+                (enCommandContent.SEND_LOG_REQ, D("DeviceLogGuid=log-1"), "send_log SET", D("type=ALL", "u_code=log-1")),
+                (enCommandContent.SET_DEVICE_CURRENT_NETWORK, D("SSID=Home", "PSK=secret"), "device_current_network SET", D("ssid=Home", "password=secret")),
+            };
+            foreach (var c in commands)
+            {
+                string frame = manager.BuildMessage(c.command, c.parameters);
+                var type = cCommon.enXopenMessageType_V3.UNKNOWN;
+                string actionID = "", service = "", sid = "", address = "";
+                int pid = -1;
+                Dictionary<string, object> paramList = null;
+                Assert.True(manager.lcDratarelClient.GetDataFromXopenMessage_V3(frame, ref type, ref actionID, ref service, ref sid, ref pid, ref address, ref paramList), c.command + ": " + frame);
+                var values = paramList.Values.Cast<Dictionary<string, object>>().SelectMany(g => g).ToDictionary(v => v.Key, v => (string)v.Value);
+                Assert.Equal(c.action, actionID + " " + service);
+                Assert.Equal(c.values.Keys.OrderBy(k => k), values.Keys.OrderBy(k => k));
+                Assert.All(c.values.Where(v => v.Value != "*"), v => Assert.Equal(v.Value, values[v.Key]));
+            }
+            // A command with no frame builds nothing (instead of calling itself for ever).
+            Assert.Equal("", manager.BuildMessage(enCommandContent.GeneralAnswer, null));
+        }
+
+        [Fact]
+        public void ManualSetpointIsSetAndReadBackFromTheThermostat()
+        {
+            device.Start();
+            var received = new BlockingCollection<(enCommandContent type, Dictionary<string, object> values)>();
+            manager.ReceivedData += (id, type, values) => received.Add((type, values));
+            var connected = new ManualResetEventSlim();
+            manager.ConnectToserver += (id, ip, fCode, uCode) => connected.Set();
+            Assert.True(manager.Connect("127.0.0.1", "24680", device.Port));
+            Assert.True(connected.Wait(10000));
+
+            cThermostatStatus ReadStatus()
+            {
+                Assert.True(manager.GetStatus());
+                Assert.True(received.TryTake(out var answer, 5000));
+                Assert.Equal((enCommandContent.GET_DEVICE_STATE_RESP, "7"), (answer.type, answer.values["GatewayId"]));
+                return (cThermostatStatus)answer.values["status"];
+            }
+
+            cThermostatStatus status = ReadStatus();
+            Assert.Equal((Constants.enMode.AUTOMATIC, 19.5m, 20.0m), (status.Mode, status.Ambient_temperature_value, status.TempSetpoint));
+
+            status.Mode = Constants.enMode.MANUAL;
+            status.TempSetpoint = 21.5m;
+            Assert.True(manager.SetModality(status));
+            Assert.True(received.TryTake(out var ack, 5000));
+            Assert.True(ack.values.ContainsKey("ACK"));
+            Assert.True(received.TryTake(out var evt, 5000));
+            var pushed = (cThermostatStatus)evt.values["status"];
+            Assert.Equal((enCommandContent.GET_DEVICE_STATE_RESP, Constants.enMode.MANUAL, 21.5m, Constants.enFunction.HEATING, Constants.enLoadState.ACTIVE),
+                (evt.type, pushed.Mode, pushed.TempSetpoint, pushed.Function, pushed.LoadState_Heating));
+
+            status = ReadStatus();
+            Assert.Equal((Constants.enMode.MANUAL, 21.5m), (status.Mode, status.TempSetpoint));
+        }
+    }
+}
