@@ -12,6 +12,11 @@ namespace Galsarel.App.Common
         ImageOnTop,
         ImageToRight,
         ImageOnBottom,
-        ImageCentered
+        ImageCentered,
+        Left = ImageToLeft, Horizontal = ImageToLeft, IconInLeftSide = ImageToLeft, IconOnLeft = ImageToLeft, ImageOnLeft = ImageToLeft,
+        ImageLeftTextRight = ImageToLeft, ImageLeft_textRight = ImageToLeft, LeftImageRightText = ImageToLeft, LeftWithText = ImageToLeft, LeftFixedYCentered = ImageToLeft,
+        Right = ImageToRight, ImageRight = ImageToRight, AfterText = ImageToRight, RightAlignedText = ImageToRight, RightTop = ImageToRight, RightToLeft = ImageToRight,
+        Top = ImageOnTop, Vertical = ImageOnTop, IconOnTop = ImageOnTop, TopCenter = ImageOnTop, TopLeft = ImageOnTop, TopToBottom = ImageOnTop,
+        Center = ImageCentered, CenterHorizontal = ImageCentered, TextOverImage = ImageCentered, Vector = ImageCentered
     }
 }

@@ -6,7 +6,6 @@ using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.Managers;
 using Galsarel.App.LibPages.ViewModel;
 using Galsarel.App.LibPages.XmlStoreData;
-using NtpDateTime;
 
 namespace Galsarel.App.LibPages
 {

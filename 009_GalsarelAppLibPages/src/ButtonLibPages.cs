@@ -1,5 +1,5 @@
 using Xamarin.Forms;
-using Galsarel.App.Common.Thermostat.Constants;
+using static Galsarel.App.Common.Thermostat.Constants;
 
 namespace Galsarel.App.LibPages
 {

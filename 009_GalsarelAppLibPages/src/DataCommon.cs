@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using static Galsarel.App.LibPages.XmlStoreData;
+using Galsarel.App.LibPages.XmlStoreData;
 
 namespace Galsarel.App.LibPages
 {

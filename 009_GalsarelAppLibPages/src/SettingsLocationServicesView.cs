@@ -1,7 +1,6 @@
 using System;
 using Galsarel.App.LibPages.Commons.Converters;
 using Galsarel.App.LibPages.Commons.Infrastructure;
-using Galsarel.App.LibPages.Services.Interfaces;
 using Syncfusion.SfRangeSlider.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -15,7 +15,6 @@ using Galsarel.App.LibPages.ViewModel;
 using RESTsrv.Client;
 using Xamarin.Forms;
 using Galsarel.App.Common.CustomApp;
-using Galsarel.App.Common.Enums;
 using Galsarel.App.Common.Helpers;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;

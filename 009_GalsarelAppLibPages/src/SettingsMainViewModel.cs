@@ -19,7 +19,6 @@ using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Navigation;
-using Galsarel.App.LibPages.Requests.Thermostat;
 using Galsarel.App.LibPages.Service;
 
 using RESTsrv.Client;

@@ -6,7 +6,6 @@ using Galsarel.App.Common;
 using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
-using Galsarel.App.LibPages.Commons.Helpers;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Service;

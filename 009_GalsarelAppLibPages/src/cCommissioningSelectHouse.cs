@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
-using Galsarel.App.DeviceManager.Thermostat.cBelsavo;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Localization;
 using Plugin.Geolocator.Abstractions;

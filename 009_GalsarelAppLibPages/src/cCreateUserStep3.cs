@@ -3,7 +3,6 @@ using Galsarel.App.Common;
 using Galsarel.App.LibPages.Commons.Controls;
 using RESTsrv.Client;
 using Xamarin.Forms;
-using NtpDateTime;
 using Xamarin.Essentials;
 
 namespace Galsarel.App.LibPages

@@ -6,7 +6,6 @@ using RESTsrv.Client;
 using Xamarin.Forms;
 using CheckConnectivity;
 using System.Threading.Tasks;
-using NtpDateTime;
 using Xamarin.Essentials;
 using Galsarel.App.LibPages.Localization;
 

@@ -1,7 +1,6 @@
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
-using Galsarel.App.LibPages.Context.Inferfaces;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Service;

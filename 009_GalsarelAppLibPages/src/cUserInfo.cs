@@ -8,21 +8,13 @@ using Galsarel;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Commons;
 using Galsarel.App.LibPages.Commons.Controls;
-using Galsarel.App.LibPages.Commons.Controls.Secured;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Commons.Controls.Buttons;
 using Syncfusion.SfPicker.XForms;
 using CarouselView.FormsPlugin.Abstractions;
-using Galsarel.App.LibPages.Commons.Controls.Charts;
-using Galsarel.App.LibPages.PageClassSuperUser;
 using System.Windows.Input;
-using Galsarel.App.LibPages.Commons.Controls.Rest;
-using Galsarel.Utility.Helpers;
 using Syncfusion.SfRangeSlider.XForms;
-using Galsarel.App.LibPages.Commons.Controls.Steppers;
-using Galsarel.App.LibPages.Commons.Controls.Wizard;
 using Galsarel.App.LibPages.Commons.Controls.Pickers;
-using Galsarel.App.Common.cOWNdb;
 using RESTsrv.Client;
 
 namespace Galsarel.App.LibPages

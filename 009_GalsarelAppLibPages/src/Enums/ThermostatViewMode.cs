@@ -11,6 +11,7 @@ namespace Galsarel.App.LibPages.Enums
         ThermostatOff,
         BoostMode,
         Disconnected,
-        AllButton
+        AllButton,
+        ManualMode = Manual, TemperatureAdjustement = ThermostatOff, TimerMode = BoostMode
     }
 }

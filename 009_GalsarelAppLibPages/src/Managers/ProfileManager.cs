@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Galsarel.App.LibPages.Commons.Enums;
-using Galsarel.App.LibPages.Data;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.XmlStoreData;
 using Galsarel.App.Common;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Galsarel.App.LibPages.Helpers;
 using Xamarin.Forms;
 
 namespace Galsarel.App.LibPages.XmlStoreData

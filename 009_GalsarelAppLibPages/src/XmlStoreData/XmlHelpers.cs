@@ -395,7 +395,7 @@ namespace Galsarel.App.LibPages.XmlStoreData
                         if (ReadProgramType(projectXml) != null)
                         {
                          // When the type is absent, ProgramType keeps its default value.
-                         schedule.ProgramType = ReadProgramType(projectXml).ToLower() == "daily" ? WizardSelectedProgramType.DAILY_PROGRAM : WizardSelectedProgramType.WEEKLY_PROGRAM;
+                         schedule.ProgramType = ReadProgramType(projectXml).ToLower() == "daily" ? WizardSelectedProgramType.Daily : WizardSelectedProgramType.Weekly;
                         }
                         
                         schedule.CreatedOn   = ReadCreationDate(projectXml);

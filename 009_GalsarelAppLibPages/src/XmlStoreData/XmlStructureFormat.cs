@@ -15,7 +15,7 @@ namespace Galsarel.App.LibPages.XmlStoreData
 			container.Add(el);
 			return el;
 		}
-		public static XContainer AddElementWithValue(this XContainer container, string elementName, string elementValue)
+		public static XContainer AddElementWithValue<T>(this XContainer container, string elementName, T elementValue)
 		{
 			var el = new XElement(elementName, elementValue);
 			container.Add(el);

@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Galsarel.App.Common;
-using Galsarel.App.LibPages.Data;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Navigation;

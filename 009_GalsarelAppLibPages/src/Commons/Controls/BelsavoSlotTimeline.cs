@@ -8,8 +8,6 @@ using System.Windows.Input;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages.Commons.Converters;
 using Galsarel.App.LibPages.Commons.Enums;
-using Galsarel.App.LibPages.Commons.Utils;
-using Galsarel.App.LibPages.Commons.ValueObjects;
 using Xamarin.Forms;
 
 namespace Galsarel.App.LibPages.Commons.Controls

@@ -5,9 +5,7 @@ using System.Windows.Input;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.Commons.Enums;
-using Galsarel.App.LibPages.Data;
 using Galsarel.App.LibPages.Enums;
-using Galsarel.App.LibPages.Helpers;
 using Galsarel.App.LibPages.Localization;
 using Xamarin.Forms;
 

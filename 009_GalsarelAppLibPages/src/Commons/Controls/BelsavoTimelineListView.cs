@@ -247,7 +247,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
                 // order.
                 DateTime firstDay = OrderedItems.Min(p => p.Date);
                 double minutes = scrollX / oneMinWidth;
-                WeekDays currentDay = firstDay.AddMinutes(minutes).DayOfWeek.ConvertToWeekDay();
+                WeekDays currentDay = WeekDaysUtils.ConvertToWeekDay(firstDay.AddMinutes(minutes).DayOfWeek);
                 DayChangedCommand?.Execute(currentDay);
             }
         }

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Galsarel.App.Common;
 using Galsarel.App.DeviceManager.Thermostat;
-using Galsarel.App.LibPages.Commons.Controls.Commands;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Localization;
 using Xamarin.Forms;

@@ -1,4 +1,5 @@
 using System;
+using Galsarel.App.Common;
 using System.Windows.Input;
 using Xamarin.Forms;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Commons.Infrastructure;
-using Galsarel.App.LibPages.Commons.Services;
 using Galsarel.App.LibPages.Federation.ViewModels;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.ViewModel;

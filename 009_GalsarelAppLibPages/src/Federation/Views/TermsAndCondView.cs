@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Constants = Galsarel.App.Common.Constants;
+using Constants = Galsarel.App.Common.Thermostat.Constants;
 
 namespace Galsarel.App.LibPages.Federation.Views
 {

@@ -5,7 +5,7 @@ using Galsarel.App.LibPages.Federation.ViewModels;
 using Galsarel.App.LibPages.ViewModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Constants = Galsarel.App.Common.Constants;
+using Constants = Galsarel.App.Common.Thermostat.Constants;
 
 namespace Galsarel.App.LibPages.Federation.Views
 {

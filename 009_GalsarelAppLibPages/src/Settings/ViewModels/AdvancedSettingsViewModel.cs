@@ -10,7 +10,6 @@ using System.Windows.Input;
 using Galsarel.App.Common;
 using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Thermostat;
-using Galsarel.App.LibPages.View;
 using Galsarel.App.LibPages.XmlStoreData;
 using Xamarin.Forms;
 using CheckConnectivity;

@@ -7,12 +7,8 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
-using Galsarel.App.Component.Common;
-using Galsarel.App.Component.Common.REST;
-using Galsarel.App.Component.Manager;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Navigation;
-using Galsarel.App.LibPages.REST;
 using Galsarel.App.LibPages.Service;
 using Xamarin.Forms;
 

@@ -3,7 +3,7 @@ using Galsarel.App.Common;
 using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Helpers;
 using Galsarel.App.Common.Thermostat;
-using Galsarel.App.Common.Thermostat.Constants;
+using static Galsarel.App.Common.Thermostat.Constants;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Commons.Infrastructure;
 using Galsarel.App.LibPages.Enums;

@@ -1,7 +1,6 @@
 using Autofac;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.Commons;
-using Galsarel.App.LibPages.Commons.Constants;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Commons.Controls.Buttons;
 using Galsarel.App.LibPages.Commons.Controls.Pickers;
@@ -9,7 +8,6 @@ using Galsarel.App.LibPages.Commons.Controls.Views;
 using Galsarel.App.LibPages.Commons.Infrastructure;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Thermostat.ViewModels;
-using Galsarel.App.LibPages.Commons.Extensions;
 using Syncfusion.SfPicker.XForms;
 using Xamarin.Forms;
 using System;

@@ -11,8 +11,6 @@ using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.UserManager.ViewModel;
 using Galsarel.App.LibPages.ViewModel;
 using Galsarel.App.LibPages.Localization;
-using Galsarel.App.LibPages.Territories.ViewModel;
-using Galsarel.App.LibPages.Gestionesessione.ViewModel;
 using System.Linq;
 using System.Collections.ObjectModel;
 using Galsarel.App.LibPages.Commons.Controls.Pickers;

@@ -6,14 +6,10 @@ using Galsarel.App.LibPages.UserManager.ViewModel;
 using Galsarel.App.LibPages.ViewModel;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
-using Galsarel.App.LibPages.Communications;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Localization;
-using Galsarel.App.LibPages.Common.Communications;
 using Galsarel.App.LibPages.Enums;
-using Galsarel.App.LibPages.Helpers;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
-using Galsarel.App.LibPages.Commons.Messages;
 
 namespace Galsarel.App.LibPages.UserManager.View
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Galsarel.App.Common;
-using Galsarel.App.LibPages.Commons.Helpers;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Navigation;
 using Galsarel.App.LibPages.ViewModel;

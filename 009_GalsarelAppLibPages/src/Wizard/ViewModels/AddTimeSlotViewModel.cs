@@ -4,13 +4,11 @@ namespace Galsarel.App.LibPages.Wizard.ViewModels
     using System.Globalization;
     using System.Windows.Input;
     using Autofac;
-    using Data;
     using Galsarel.App.Common;
     using Galsarel.App.Common.CustomApp;
     using Service.Helpers;
     using Managers;
     using Xamarin.Forms;
-    using Helpers;
     using Localization;
     using Navigation;
     using ViewModel;

@@ -11,7 +11,6 @@ namespace Galsarel.App.LibPages.Wizard.ViewModels
     using Xamarin.Forms;
     using ViewModel;
     using System.Windows.Input;
-    using Managers.Entities;
     using XmlStoreData;
 
     /// <summary>

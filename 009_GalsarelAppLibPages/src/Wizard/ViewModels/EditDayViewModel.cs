@@ -8,7 +8,6 @@ using Galsarel.App.DeviceManager.Thermostat;
 using Galsarel.App.LibPages.Commons;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Commons.Enums;
-using Galsarel.App.LibPages.Data;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Navigation;
 using Galsarel.App.LibPages.ViewModel;

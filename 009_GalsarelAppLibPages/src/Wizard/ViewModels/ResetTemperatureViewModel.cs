@@ -9,7 +9,6 @@ using Galsarel.App.Common;
 using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.Commons.Enums;
-using Galsarel.App.LibPages.Commons.Utils;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Managers;
 using Galsarel.App.LibPages.Navigation;

@@ -6,7 +6,6 @@ using Galsarel.App.Common.CustomApp;
 using Galsarel.App.LibPages.Commons.Enums;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Managers;
-using Galsarel.App.LibPages.Managers.MQTT;
 using Galsarel.App.LibPages.Navigation;
 using Galsarel.App.LibPages.Service;
 using Galsarel.App.LibPages.ViewModel;

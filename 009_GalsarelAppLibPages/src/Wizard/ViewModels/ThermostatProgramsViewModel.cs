@@ -11,7 +11,6 @@ using Galsarel.App.LibPages.Commons;
 using Galsarel.App.LibPages.Commons.Enums;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
-using Galsarel.App.LibPages.ManageData;
 using Galsarel.App.LibPages.Managers;
 using Galsarel.App.LibPages.Navigation;
 using Galsarel.App.LibPages.Service;

@@ -1,10 +1,8 @@
 using Autofac;
-using Galsarel.App.Common.Device;
 using Galsarel.App.LibPages.Commons;
 using Galsarel.App.LibPages.Commons.Enums;
 using Galsarel.App.LibPages.Managers;
 using Galsarel.App.LibPages.ViewModel;
-using Galsarel.App.LibPages.XmlPathProviders;
 using Galsarel.App.LibPages.XmlStoreData;
 using Galsarel.App.LibPages.Service;
 

@@ -2,7 +2,6 @@ using Autofac;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Commons.Controls;
-using Galsarel.App.LibPages.Commons.Behaviors;
 using Galsarel.App.LibPages.Commons.Infrastructure;
 using Galsarel.App.LibPages.Wizard.ViewModels;
 using Galsarel.App.LibPages.ViewModel;

@@ -2,10 +2,10 @@ using System;
 using System.Collections.ObjectModel;
 using Galsarel.App.Common;
 using Galsarel.App.Common.CustomApp;
-using Galsarel.App.LibPages.Helpers;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.ViewModel;
 using Syncfusion.SfPicker.XForms;
+using SelectionChangedEventArgs = Syncfusion.SfPicker.XForms.SelectionChangedEventArgs;
 using Xamarin.Forms;
 
 namespace Galsarel.App.LibPages.Commons.Controls.Pickers

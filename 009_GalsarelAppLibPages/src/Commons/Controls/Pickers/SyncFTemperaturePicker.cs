@@ -3,10 +3,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
-using Galsarel.App.DeviceManager.Thermostat.ThemostatHelpers;
 using Galsarel.App.LibPages.Localization;
-using Galsarel.App.LibPages.Views.Base;
 using Syncfusion.SfPicker.XForms;
+using SelectionChangedEventArgs = Syncfusion.SfPicker.XForms.SelectionChangedEventArgs;
 using Xamarin.Forms;
 using Color = Xamarin.Forms.Color;
 

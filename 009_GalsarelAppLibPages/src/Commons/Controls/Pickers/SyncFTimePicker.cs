@@ -1,9 +1,9 @@
 using System;
+using Galsarel.App.Common;
 using Galsarel.App.LibPages.Localization;
-using Galsarel.App.LibPages.Migrations;
-using Galsarel.App.LibPages.Views.Base;
 using System.Collections.ObjectModel;
 using Syncfusion.SfPicker.XForms;
+using SelectionChangedEventArgs = Syncfusion.SfPicker.XForms.SelectionChangedEventArgs;
 using Xamarin.Forms;
 using Color = Xamarin.Forms.Color;
 

@@ -1,4 +1,5 @@
 using Syncfusion.XForms.Buttons;
+using SelectionChangedEventArgs = Syncfusion.XForms.Buttons.SelectionChangedEventArgs;
 using System.Collections.Generic;
 using Xamarin.Forms;
 

@@ -1,6 +1,5 @@
 using System;
 using Galsarel.App.Common;
-using Galsarel.App.LibPages.Commons.Controls.ViewModels;
 using Galsarel.App.LibPages.Localization;
 using Xamarin.Forms;
 
