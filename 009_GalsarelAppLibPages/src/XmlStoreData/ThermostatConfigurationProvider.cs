@@ -1114,8 +1114,8 @@ namespace Galsarel.App.LibPages.XmlStoreData
 
             accessPoint.Add(new XElement("daylight_saving_offset", Daylight_saving_offset));
 
-            // The enum is written through its text form.
-            accessPoint.Add(new XElement("automatic_daylight", Automatic_daylight));
+            // Written as ON or OFF, the text LoadFromString reads back.
+            accessPoint.Add(new XElement("automatic_daylight", Automatic_daylight == Constants.enDaylightState.DAYLIGHT_ENABLE_ON ? "ON" : "OFF"));
 
             return accessPoint;
         }
@@ -1128,8 +1128,8 @@ namespace Galsarel.App.LibPages.XmlStoreData
 
             geolocation.Add(new XElement("longitude", Longitude));
 
-            // The enum is written through its text form, in the same way as automatic_daylight.
-            geolocation.Add(new XElement("geolocation_enable", Geolocation_enable));
+            // Written as ON or OFF, in the same way as automatic_daylight.
+            geolocation.Add(new XElement("geolocation_enable", Geolocation_enable == Constants.enGeolocationState.GEOLOCATION_FROM_GPS ? "ON" : "OFF"));
 
             return geolocation;
         }
