@@ -202,7 +202,10 @@ namespace Galsarel.App.Common
         GET_DEVICE_KEEP_ALIVE = GetKeepAlive,
         GET_DEVICE_PROGRAM_NUMBER_LIST = GetBelsavoProgNumberList,
         GET_DEVICE_PROGRAM_NUMBER_LIST_RESP = RetBelsavoProgramNumberList,
-        SEND_LOG_REQ = SetLogReq
+        SEND_LOG_REQ = SetLogReq,
+
+        // 009's connection service: no command (its default), and the commands its callers name.
+        NONE = Empty
     }
 
     /// <summary>

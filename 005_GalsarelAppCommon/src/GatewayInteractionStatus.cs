@@ -40,5 +40,8 @@ namespace Galsarel.App.Common
         SetConfigurationOK,
         SetDateHour,
         SetDateHourOK,
+
+        // The steps 009's connection service is called with.
+        REAL_INTERACTION,
     }
 }
