@@ -9,7 +9,11 @@ namespace Galsarel.App.Common
         NOTHING = 0,
         DOWNLOAD = 1,
         WRITE = 2,
-        REBOOT = 3
+        REBOOT = 3,
+
+        // The requests 008 sends as device_state (their names are sent): start the download, start the upgrade.
+        fw_start_dwn = 4,
+        fw_start_req_upg = 5
     }
 
     /// <summary>
@@ -205,7 +209,15 @@ namespace Galsarel.App.Common
         SEND_LOG_REQ = SetLogReq,
 
         // 009's connection service: no command (its default), and the commands its callers name.
-        NONE = Empty
+        NONE = Empty,
+        GW_UPDATE_FIRMWARE = 27,
+
+        // 008's names for the answers it reads: the firmware update state, the diagnostic, an
+        // acknowledgement alone, a file (the firmware descriptor).
+        CMD_VERSION_STATUS_UPDATE = RetBelsavoFwUpdateState,
+        GATEWAY_STATUS_UPDATE_PUSH = RetBelsavoDiagnostic,
+        GATEWAY_FW_UPDATE_ACK = UnKnown,
+        GATEWAY_STATUS_UPDATE_REQUEST = RetFileData
     }
 
     /// <summary>

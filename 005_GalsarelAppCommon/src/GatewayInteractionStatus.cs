@@ -43,5 +43,6 @@ namespace Galsarel.App.Common
 
         // The steps 009's connection service is called with.
         REAL_INTERACTION,
+        Valid,
     }
 }
