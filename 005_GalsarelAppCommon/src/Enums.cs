@@ -132,7 +132,32 @@ namespace Galsarel.App.Common
         PwdExpired,
         FederationAcceptTermsAndCond,
 
-        RateFeedback
+        RateFeedback,
+
+        // 009's view models' names: the pages they name, and the side menu's entries they open
+        ContactLocalTechnician,
+        P0020,
+        P0071,
+        Plant,
+        PlantChoose,
+        PlantNotSelected,
+        PreLogin,
+        SelectPlant,
+        SettingsPortalLogin,
+        ThermostatsList,
+        ePlant,
+        e_user_AllDevices,
+        AboutView = About,
+        FEDERATION_ACCEPT_TERMS_AND_COND = FederationAcceptTermsAndCond,
+        HOME = HomePage,
+        LoginPage = Login,
+        P0009_Login = Login,
+        e_login = Login,
+        P0033_LocationService = LocationServicesPage,
+        SettingsMain = Settings,
+        e_user_Settings = Settings,
+        TemperatureProgramSet = WizardSetTemperatureProgram,
+        MTermostatFirmware = DeviceUpgrade
     }
 
     /// <summary>
@@ -217,7 +242,14 @@ namespace Galsarel.App.Common
         CMD_VERSION_STATUS_UPDATE = RetBelsavoFwUpdateState,
         GATEWAY_STATUS_UPDATE_PUSH = RetBelsavoDiagnostic,
         GATEWAY_FW_UPDATE_ACK = UnKnown,
-        GATEWAY_STATUS_UPDATE_REQUEST = RetFileData
+        GATEWAY_STATUS_UPDATE_REQUEST = RetFileData,
+
+        // 009's view models' commands to the connection service
+        cSET_DEVICE_CONFIGURATION = SetFile,
+        CommandThermostatConfigurationFileSet = SetFile,
+        EraseProfile = SetFile,
+        ShowProfile = GetFile,
+        ServSetCommandLocal = SetBelsavoModality
     }
 
     /// <summary>
@@ -342,7 +374,54 @@ namespace Galsarel.App.Common
         FederationAcceptTermsAndCond,  
         LoginKODelPwd,
 
-        StartVersionPick
+        StartVersionPick,
+
+        // 009's view models' names, joined to the results above that mean the same (the wizard's steps)
+        ResumeRequested,
+        ChangePlant,
+        ConfirmPressed,
+        ProgramSaved,
+        BasePageResultAddProgramMirror,
+        eGotoDeviceCommand,
+        eGotoPlantFromSetting,
+        ConfirmTermsAndConditionsOK,
+        FEDERATION_CONFIRM_TERMS_AND_CON,
+        GetPrivacyPolicy,
+        GetTermsAndCondition,
+        e_user_DeleteAccountConfirmed,
+        AcceptInvitation = InvitationAccepted,
+        DeclineInvitation = InvitationDeclined,
+        AwayModeAllHouse = AwayAllHouse,
+        BoostModeAllHouse = BoostAllHouse,
+        OffModeAllHouse = OffAllHouse,
+        GotoThermostatManualScreen = ManualMode,
+        GotoThermostatOffScreen = OffMode,
+        GotoThermostatBoostScreen = BoostMode,
+        ProgramType = WizardSelectProgramType,
+        cProgramTypeSelected = WizardSetWakeUpTime,
+        NextPressed = WizardSetWakeUpTime,
+        cLeavingProfile = WizardSetWeekDays,
+        WeekDaysRequested = WizardSetTemperatureProgram,
+        cProfileName = WizardSetTemperatureProgram,
+        cSummaryProfile = WizardSummaryProgram,
+        EditPeriod = WizardEditProgram,
+        BasePageResultEditProgramMirror = WizardEditProgram,
+        CopyProgram_ConfirmCommand = WizardEditProgram,
+        Edit = WizardEditDayProgram,
+        LightAndThermoAddTimeSlot = WizardProgramAddTimeSlot,
+        TimePeriodsRequested = WizardNewPrograms,
+        ResetPeriodsRequested = WizardCopyPrograms,
+        BasePageResultTemperatureBit = WizardResetTemperature,
+        eGotoThermostat = ThermostatBacklightPage,
+        eGotoAdvancedSettings = AdvancedSettingsPage,
+        eGotoWifiSetting = DeviceWiFiSettingsPage,
+        SelectedGatewayChanged = SettingsThermostat,
+        lcCommisioning = StartCommissioning,
+        ReportProblem = HelpReportProblem,
+        BackPressed = ResumeRequested,
+        cBackClick = ResumeRequested,
+        Back = ResumeRequested,
+        ViewAddTimeSlot_ConfirmCommand = ResumeRequested
     }
 
     /// <summary>
@@ -423,7 +502,35 @@ namespace Galsarel.App.Common
         PwdExpired,
         ReloadDeviceUsersState,
         PromptGeolocationConsent,
-        FederationAcceptTermsAndCond
+        FederationAcceptTermsAndCond,
+
+        // 009's view models' requests; a mode change (thermostat or whole house) is ChangedMode
+        ChangedMode,
+        SendSetPointTemp,
+        Save,
+        ChangeCurrentPasswordFromMyAccount,
+        GoChangePassword,
+        NAVIGATE_TO_WEB_VIEW,
+        SendEmail,
+        Transfer,
+        WeatherCredits,
+        e_user_AccountInfoThirdPartyConnected,
+        e_user_AccountInfoThirdPartyDisconnected,
+        e_user_DeleteAccountPage,
+        ResetPwdFromMyAccount_ChangePassword,
+        termostatSetUsingSchedule = ChangedMode,
+        ecSetThermostatGroupStatus = ChangedMode,
+        SetThermostatProgram = ChangedMode,
+        AllhouseOffMode = ChangedMode,
+        gcPageRequestGwCheckToSend = ChangedMode,
+        AdvancedSettings = Save,
+        pgrtSaveBacklightMode = Save,
+        eChangeDeviceName = Save,
+        UpdatePrograms = SendProfile,
+        SendProgram = SendProfile,
+        BasePageRequestActSendMessageToGatewayBit = SetActiveProfile,
+        CalibrationDelete = DeleteCalibration,
+        ShowGeoConsentPopup = CheckGeolocalizationConsent
     }
 
     /// <summary>
@@ -484,7 +591,10 @@ namespace Galsarel.App.Common
         FineLocation,
         CoarseLocation,
         Data,
-        BackgroundLocation
+        BackgroundLocation,
+
+        // 009's name
+        FINE_LOCATION = FineLocation
     }
 
     /// <summary>
@@ -537,5 +647,28 @@ namespace Galsarel.App.Common
         MeteoError,
         app_clear_dataLogin,
         RatingFeedback,
+
+        // 009's view models' events
+        CoolingSystemTemperature,
+        CoolingTemperatureSet,
+        EV_DASHBOARD_EXTERNAL_ERROR_TITLE,
+        Geoloc,
+        HeatingSystemTemperature,
+        HeatingTemperatureSet,
+        OpenDashboard,
+        SetTemperatureProgramTemperatures,
+        TemperatureSetConfirmed,
+        ThermostatEmptyAddress,
+        ThermostatWifiSettings,
+        WiPums_Copy,
+        sendRating = RatingFeedback,
+        DeleteThermostat = RemoveThermostat,
+        SETTINGS_GEOLOCATION_1 = GelocationEnabled,
+        SETTINGS_GEOLOCATION_0 = GelocationDisabled,
+        WiAdSt_ReachedTimeslotsError = MaxSlot,
+        CalibrateTemperature = Configuration_TemperatureCalibration,
+        evConfigurationLockTouchInterface = Configuration_TouchInterface,
+        evConfigurationDisplay = Configuration_BacklightLevel,
+        Program_WQ_Edit = Program_SlotNumber
     }
 }

@@ -44,5 +44,12 @@ namespace Galsarel.App.Common
         // The steps 009's connection service is called with.
         REAL_INTERACTION,
         Valid,
+
+        // 009's view models' steps
+        EraseProfileSetRequestSent = DeleteProfile,
+        HandleNackThermostatConfigurationFileSet = SetConfiguration,
+        cServerSendRequest = SetConfiguration,
+        ShowProfileRequestSent = GetProfile,
+        WaitGetResponse = SetModality
     }
 }

@@ -396,7 +396,7 @@ namespace Galsarel.App.Common
         {
             OnFunctionResult(lcPagesType, FunctionResultValue, Params);
         }
-        public void OnFunctionResult(enPagesType PagesType, enPageFunctionResult FunctionResultValue, Dictionary<string, object> Params)
+        public void OnFunctionResult(enPagesType PagesType, enPageFunctionResult FunctionResultValue, Dictionary<string, object> Params = null)
         {
             if (this.FunctionResult != null)
                 this.FunctionResult(PagesType, FunctionResultValue, Params);
@@ -404,7 +404,7 @@ namespace Galsarel.App.Common
 
         public delegate void ActRequestEventHandler(enPagesType PagesType, enPageRequestType RequestType, Dictionary<string, object> Params);
         public event ActRequestEventHandler ActRequest;
-        public void OnActRequest(enPagesType PagesType, enPageRequestType RequestType, Dictionary<string, object> Params)
+        public void OnActRequest(enPagesType PagesType, enPageRequestType RequestType, Dictionary<string, object> Params = null)
         {
             if (this.ActRequest != null)
                 this.ActRequest(PagesType, RequestType, Params);
@@ -436,6 +436,8 @@ namespace Galsarel.App.Common
             if (this.PageDisappearing != null)
                 this.PageDisappearing(PagesType, CurrentPage);
         }
+
+        protected void SetToFalseIsOperationRunning() => SetToFalseIsOperationRunning(OperationDelay);
 
         protected void SetToFalseIsOperationRunning(int delayInMilliseconds)
         {

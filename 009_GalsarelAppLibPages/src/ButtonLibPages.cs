@@ -54,7 +54,7 @@ namespace Galsarel.App.LibPages
             set { _CommandType = value; }
         }
 
-        public ButtonNavigateLibPages(string Text, string CommandType,string ImageButton)            
+        public ButtonNavigateLibPages(string Text, string CommandType,string ImageButton = "")            
         {
             #region content            
          

@@ -142,10 +142,10 @@ namespace Galsarel.App.LibPages
                     { cGlobalConst.lccBrightnessLevel,  this.GetBrightness() },
                     { cGlobalConst.lccLockTouchInterface,LockTouchIsEnabled ? "ON" : "OFF" }
                 };
-                DependencyService.Get<CustomApp.ICustomApp>().FirebaseLogEvent(enFirebaseEvents.evConfigurationDisplay, this.GetBrightness().Replace("STAND_BY_BRIGHTNESS_", ""), "");
+                DependencyService.Get<Common.CustomApp.ICustomApp>().FirebaseLogEvent(enFirebaseEvents.evConfigurationDisplay, this.GetBrightness().Replace("STAND_BY_BRIGHTNESS_", ""), "");
                 // Lock state is logged as "True"/"False" here, while the device parameter uses
                 // "ON"/"OFF".
-                DependencyService.Get<CustomApp.ICustomApp>().FirebaseLogEvent(enFirebaseEvents.evConfigurationLockTouchInterface, LockTouchIsEnabled.ToString(), "");
+                DependencyService.Get<Common.CustomApp.ICustomApp>().FirebaseLogEvent(enFirebaseEvents.evConfigurationLockTouchInterface, LockTouchIsEnabled.ToString(), "");
                 page.OnActRequest(page.lcPagesType, enPageRequestType.pgrtSaveBacklightMode, param);
 
                 this.SetToFalseIsOperationRunning(OperationDelay);

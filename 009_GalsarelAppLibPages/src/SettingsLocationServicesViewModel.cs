@@ -1112,7 +1112,7 @@ namespace Galsarel.App.LibPages
                                 string.Empty,
                                 device.IsEnabled ? 1 : 0,
                                 (cClientREST.enProvider)provider,
-                                waitReply: true).ConfigureAwait(false);
+                                isPut: true).ConfigureAwait(false);
 
                 if (restOperationResult.ResultCode
                     .Equals(cSaveUserGeolocalizedResult.enResultCode.TokenUnauthorized))
@@ -1140,7 +1140,7 @@ namespace Galsarel.App.LibPages
                                                         string.Empty,
                                                         device.IsEnabled ? 1 : 0,
                                                         (cClientREST.enProvider)provider,
-                                                        waitReply: true)
+                                                        isPut: true)
                                                     .ConfigureAwait(false);
                 }
 
@@ -1371,7 +1371,7 @@ namespace Galsarel.App.LibPages
                 var restClient = new cClientREST
                 {
 
-                    Logging = _LoggingLevel
+                    Logging = (cClientREST.enLogging)_LoggingLevel
                 };
 
                 restClient.LoggingActivity += MyClientREST_LoggingActivity;

@@ -60,7 +60,7 @@ namespace Galsarel.App.LibPages
 
       // Two-way binding to EditHouseName rather than HouseName, so typing changes only the edit
       // copy and the displayed name stays as it was until the view model takes the edit over.
-      _plantNameEdit.SetBinding(Entry.TextProperty, new Binding(nameof(SettingsMainViewModel.EditHouseName), BindingMode.TwoWay));
+      _plantNameEdit.SetBinding(Xamarin.Forms.Entry.TextProperty, new Binding(nameof(SettingsMainViewModel.EditHouseName), BindingMode.TwoWay));
       _plantNameEdit.SetBinding(IsVisibleProperty, new Binding(IsInEditHouseNameMode, BindingMode.Default));
 
       var plantNameButton = new ImageButton

@@ -31,6 +31,18 @@ namespace Galsarel.App.LibPages
         public string Label { get; set; }
         internal bool IsDayEnd { get; set; }
 
+        /// <summary>
+        /// The width of a minute on a day's timeline (BelsavoTimelineListView's scale).
+        /// </summary>
+        public const double OneMinuteWidth = 0.6;
+
+        /// <summary>
+        /// The slot's length on the day's timeline; set by the day's list.
+        /// </summary>
+        public double ItemWidth { get; set; }
+
+        public bool LabelVisible => !IsNowBar;
+
         public WeekDays Day => WeekDaysUtils.ConvertToWeekDay((IsDayEnd ? Date.AddDays(-1) : Date).DayOfWeek);
         public TimeSpan TimeSpan => Date.TimeOfDay;
         public bool DoSave => !IsNowBar && !IsDayEnd;

@@ -78,6 +78,10 @@ namespace Galsarel.App.LibPages
                 end.IsDayEnd = true;
                 items.Add(end);
             }
+            for (int i = 0; i + 1 < items.Count; i++)
+            {
+                items[i].ItemWidth = (items[i + 1].Date - items[i].Date).TotalMinutes * TimelineItem.OneMinuteWidth;
+            }
             return items;
         }
 
@@ -122,6 +126,129 @@ namespace Galsarel.App.LibPages
             {
                 item.Temperature = TemperatureProvider.GetTemp(item.TemperaturePreset, IsHeating);
                 item.Background = TemperatureProvider.GetTemperatureColor(item.TemperaturePreset, IsHeating);
+            }
+        }
+
+        /// <summary>
+        /// Every day gets the wizard's day: night until waking up, day until leaving, away until
+        /// coming back, day until going to bed, then night; a day spent at home (AtHomeWeekdays)
+        /// has no away time. A daily program has the same day for every day.
+        /// </summary>
+        public void CreateDailyPrograms(Wizard.WizardSharedData data)
+        {
+            IsHeating = data.IsHeating;
+            IsDailyProgram = data.ProgramType == WizardSelectedProgramType.Daily;
+            Items = new ObservableCollection<TimelineItem>();
+            foreach (WeekDays day in Enum.GetValues(typeof(WeekDays)))
+            {
+                bool atHome = !IsDailyProgram && data.AtHomeWeekdays != null && data.AtHomeWeekdays.TryGetValue(day, out bool home) && home;
+                Items.Add(NewItem(DayDate(day), TemperaturePresetType.Night));
+                Items.Add(NewItem(DayDate(day) + data.Wakeup, TemperaturePresetType.Day));
+                if (!atHome)
+                {
+                    Items.Add(NewItem(DayDate(day) + data.Away, TemperaturePresetType.Away));
+                    Items.Add(NewItem(DayDate(day) + data.BackHome, TemperaturePresetType.Day));
+                }
+                Items.Add(NewItem(DayDate(day) + data.Gotobed, TemperaturePresetType.Night));
+            }
+            IsValid = true;
+        }
+
+        /// <summary>
+        /// Puts the preset from start to end of the day, the day's preset at end going on after
+        /// it. Refused when the preset is already there all along, or when the day would have more
+        /// than the maximum of slots.
+        /// </summary>
+        public AddIntervalResult TryAddInterval(WeekDays day, TimeSpan start, TimeSpan end, TemperaturePresetType preset, bool isHeating)
+        {
+            IsHeating = isHeating;
+            var slots = Items.Where(p => p.Day == day).OrderBy(p => p.Date).ToList();
+            if (start >= end || slots.Count == 0)
+                return AddIntervalResult.Failed;
+            TemperaturePresetType PresetAt(TimeSpan time) => slots.LastOrDefault(p => p.TimeSpan <= time)?.TemperaturePreset ?? slots[0].TemperaturePreset;
+            if (PresetAt(start) == preset && slots.All(p => p.TimeSpan <= start || p.TimeSpan >= end || p.TemperaturePreset == preset))
+                return AddIntervalResult.PresetExists;
+
+            var next = new List<TimelineItem>(slots.Where(p => p.TimeSpan < start || p.TimeSpan > end)) { NewItem(DayDate(day) + start, preset) };
+            if (end < TimeSpan.FromDays(1) && slots.All(p => p.TimeSpan != end))
+                next.Add(NewItem(DayDate(day) + end, PresetAt(end)));
+            next.AddRange(slots.Where(p => p.TimeSpan == end));
+            if (next.Count > DefaultValues.MaximumTimeSlotsNewVersions)
+                return AddIntervalResult.MaximumTimeslotsReached;
+            ReplaceItemsForDay(day, next.OrderBy(p => p.TimeSpan).ToList());
+            RemoveDuplicates();
+            return AddIntervalResult.Success;
+        }
+
+        /// <summary>
+        /// The interval on every day of a daily program (all days have the same slots).
+        /// </summary>
+        public AddIntervalResult TryAddDailyIntervals(TimeSpan start, TimeSpan end, TemperaturePresetType preset, bool isHeating)
+        {
+            AddIntervalResult result = TryAddInterval(WeekDays.Monday, start, end, preset, isHeating);
+            if (result == AddIntervalResult.Success)
+            {
+                var monday = Items.Where(p => p.Day == WeekDays.Monday).ToList();
+                foreach (WeekDays day in Enum.GetValues(typeof(WeekDays)))
+                {
+                    ReplaceItemsForDay(day, monday);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The slot starting the interval.
+        /// </summary>
+        public TimelineItem GetInterval(WeekDays day, TimeSpan start, TimeSpan end, TemperaturePresetType preset, bool isHeating)
+        {
+            return Items.FirstOrDefault(p => p.Day == day && p.TimeSpan == start && p.TemperaturePreset == preset);
+        }
+
+        /// <summary>
+        /// Moves the slot starting at date to start-end with the preset: the slot is taken out
+        /// (its time going to the slot before) and the interval put in.
+        /// </summary>
+        public void ChangeInterval(DateTime date, WeekDays day, TimeSpan start, TimeSpan end, TemperaturePresetType preset, bool isHeating)
+        {
+            TimelineItem slot = GetItemOnTime(date);
+            if (slot != null && Items.Count(p => p.Day == day) > 1 && slot.TimeSpan != TimeSpan.Zero)
+                Items.Remove(slot);
+            TryAddInterval(day, start, end, preset, isHeating);
+        }
+
+        /// <summary>
+        /// Takes a slot out, its time going to the slot before (the first slot's to the next);
+        /// false for a day's only slot.
+        /// </summary>
+        public bool DeleteTimeslot(TimelineItem slot)
+        {
+            var day = Items.Where(p => p.Day == slot.Day).OrderBy(p => p.Date).ToList();
+            if (day.Count < 2 || !Items.Remove(slot))
+                return false;
+            if (slot.TimeSpan == TimeSpan.Zero)
+                day[1].Date = slot.Date;
+            return true;
+        }
+
+        /// <summary>
+        /// Keeps one slot per time (the last set) and drops slots that repeat the preset before them.
+        /// </summary>
+        public void RemoveDuplicates()
+        {
+            foreach (var same in Items.GroupBy(p => p.Date).Where(g => g.Count() > 1).ToList())
+            {
+                foreach (TimelineItem item in same.Take(same.Count() - 1))
+                    Items.Remove(item);
+            }
+            foreach (WeekDays day in Enum.GetValues(typeof(WeekDays)))
+            {
+                var slots = Items.Where(p => p.Day == day).OrderBy(p => p.Date).ToList();
+                for (int i = 1; i < slots.Count; i++)
+                {
+                    if (slots[i].TemperaturePreset == slots[i - 1].TemperaturePreset)
+                        Items.Remove(slots[i]);
+                }
             }
         }
 

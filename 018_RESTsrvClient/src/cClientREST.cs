@@ -954,7 +954,13 @@ namespace RESTsrv.Client
         {
             NoLogging = 0,
             InfoLogging = 1,
-            ErrorLogging = 2
+            ErrorLogging = 2,
+
+            // 009's names
+            DebugMode = InfoLogging,
+            Enabled = InfoLogging,
+            No = NoLogging,
+            OFF = NoLogging
         }
 
 
@@ -1009,7 +1015,14 @@ namespace RESTsrv.Client
             LoggedPwdexpired = 209,
             BadRequest = 400,
             Unauthourized = 401,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+
+            // 009's names
+            GatewayDeleted = Success,
+            RESTOK_200 = Success,
+            GatewayNotFound = BadRequest,
+            GatewayUnauthorized = Unauthourized,
+            eInternalError_ws_503 = ServiceUnavailable
         }
         #endregion
         
@@ -1225,7 +1238,15 @@ namespace RESTsrv.Client
             BadRequest = 400,
             Unauthourized = 401,
             ServiceUnavailable = 503,
-            ConnectionUnavailable = 504
+            ConnectionUnavailable = 504,
+
+            // 009's names
+            OK = Success,
+            Result_OK = Success,
+            KO = BadRequest,
+            ConnectionNotAvailable = ConnectionUnavailable,
+            TokenUnauthorized = Unauthourized,
+            UnAuthorized = Unauthourized
         }
 
         /// <summary>

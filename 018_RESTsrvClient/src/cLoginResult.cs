@@ -36,6 +36,15 @@ namespace RESTsrv.Client
 
 			// Missing user-password
 			EmptyUserOrPassword = 505,
+
+			// 009's names
+			OK = Logged,
+			Login_Succeeded = Logged,
+			Connection_Unavailable = ConnectionUnavailable,
+			LOGINTokenUnauth = Unauthourized,
+			LOGINPwdModified = InvalidPassword,
+			Wrong_Credentials = InvalidPassword,
+			PasswordExpiredError = LoggedPwdexpired
 		}
 
 		public enResultCode ResultCode { get; set; }

@@ -14,7 +14,13 @@ namespace RESTsrv.Client
             ServiceUnavailable = 503,
             InternalServerError = 500,
             ConnectionUnavailable = 504,
-            EmptyUserOrPassword = 505
+            EmptyUserOrPassword = 505,
+
+            // 009's names
+            OK = Ok,
+            KO = Bad_Request,
+            KONetNotAvailable = ConnectionUnavailable,
+            TokenUnauthorized = Unauthourized
         };
 
         public cSaveUserGeolocalizedResult.enResultCode ResultCode { get; set; }

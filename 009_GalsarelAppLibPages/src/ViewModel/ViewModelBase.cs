@@ -165,6 +165,8 @@ namespace Galsarel.App.LibPages.ViewModel
             cLogger.TraceIt(className + "." + Method, Message, LoggingType, Utils.GetCurrentTime(), e, false);
         }
 
+        protected void SetToFalseIsOperationRunning() => SetToFalseIsOperationRunning(OperationDelay);
+
         protected void SetToFalseIsOperationRunning(int delayInMilliseconds)
         {
             // Returning false stops the timer after its first tick, so the flag is cleared once,

@@ -30,7 +30,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
 
         public event EventHandler Clicked;
 
-        public DefaultButton(ImageOrientation orientation)
+        public DefaultButton(ImageOrientation orientation = ImageOrientation.Left)
         {
             RowSpacing = 0;
             ColumnSpacing = 0;

@@ -9,6 +9,10 @@ namespace Galsarel.App.LibPages.Commons.Enums
         /// Numbering starts at 1, so 0 is not a valid program type.
         /// </summary>
         Heating = 1,
-        Cooling = 2
+        Cooling = 2,
+
+        // The temperatures' step's names: the thermostat heats, the sensor cools
+        Thermostat = Heating,
+        Sensor = Cooling
     }
 }

@@ -103,7 +103,7 @@ namespace Galsarel.App.LibPages.Federation.ViewModels
                                     .WithAuthority(UrlConstants.AuthorityReset, true)
                                     .WithUseEmbeddedWebView(true).ExecuteAsync();
 
-                                TraceIt(nameof(UserNotFederatedViewModel), nameof(OnNextCommand), "Id token received");
+                                TraceIt(nameof(UserNotFederatedViewModel), nameof(OnNextCommand), "Id token received", cLogger.enLoggingType.Info);
                                 await ManageFederationWithConsent(authenticationResult, view);
                             }
                             catch (Exception e)

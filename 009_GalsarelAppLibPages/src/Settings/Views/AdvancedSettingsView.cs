@@ -273,7 +273,7 @@ namespace Galsarel.App.LibPages.Settings.Views
             // The three calibration grids are all bound to CalibrationSteps through the same
             // converter, and each passes its own CalibrationGrids value. The converter decides
             // which of the three is visible at any moment.
-            calibrationOffGrid.SetBinding(IsVisibleProperty, new Binding(nameof(_vm.CalibrationSteps), bindingMode: BindingMode.OneWay,
+            calibrationOffGrid.SetBinding(IsVisibleProperty, new Binding(nameof(_vm.CalibrationSteps), mode: BindingMode.OneWay,
                 converter: new CalibrationStatusToVisibleConverter(), converterParameter: CalibrationGrids.CalibrationOffGrid));
 
             calibrationOffGrid.Children.Add(actualTemp, 1, 0);
@@ -335,7 +335,7 @@ namespace Galsarel.App.LibPages.Settings.Views
                     new RowDefinition { Height = 5 }
                 }
             };
-            _calibrationInProgressGrid.SetBinding(IsVisibleProperty, new Binding(nameof(_vm.CalibrationSteps), bindingMode: BindingMode.OneWay,
+            _calibrationInProgressGrid.SetBinding(IsVisibleProperty, new Binding(nameof(_vm.CalibrationSteps), mode: BindingMode.OneWay,
                 converter: new CalibrationStatusToVisibleConverter(), converterParameter: CalibrationGrids.CalibrationInProgressGrid));
             _calibrationInProgressGrid.Children.Add(presetCalibrationDegreesButton, 0, 0);
             // The cancel button shares cell 0,0 with the value button. With HorizontalOptions set
@@ -413,7 +413,7 @@ namespace Galsarel.App.LibPages.Settings.Views
                 }
             };
 
-            calibrationOnGrid.SetBinding(IsVisibleProperty, new Binding(nameof(_vm.CalibrationSteps), bindingMode: BindingMode.OneWay,
+            calibrationOnGrid.SetBinding(IsVisibleProperty, new Binding(nameof(_vm.CalibrationSteps), mode: BindingMode.OneWay,
                 converter: new CalibrationStatusToVisibleConverter(), converterParameter: CalibrationGrids.CalibrationOnGrid));
             calibrationOnGrid.Children.Add(measuredTempTitle, 0, 0);
             calibrationOnGrid.Children.Add(calibratedTempTitle, 1, 0);
@@ -817,7 +817,7 @@ namespace Galsarel.App.LibPages.Settings.Views
 
                 // The binding is one-way, so the items flow from the view model into the picker
                 // only. The selection is written back explicitly in SetPickerSelection.
-                picker.SetBinding(SyncFPicker.ItemsSourceProperty, new Binding(itemsSource, bindingMode: BindingMode.OneWay));
+                picker.SetBinding(SyncFPicker.ItemsSourceProperty, new Binding(itemsSource, mode: BindingMode.OneWay));
                 picker.CustomOkButtonClicked += OnPickerOkButtonClicked;
                 picker.CustomCancelButtonClicked += OnPickerCancelButtonClicked;
 

@@ -516,13 +516,13 @@ namespace Galsarel.App.LibPages.Thermostat.Views
                 Text = AppResources.GEOLOCATION_ERROR,
                 LineBreakMode = LineBreakMode.WordWrap,
                 IsVisible = false,
-                FontSize = Device.OnPlatform(iOSValue: 14, AndroidValue: 14, WinPhoneValue: 14)
+                FontSize = 14
             };
 
             _externalTemperature = new LabelTitleLibPages()
             {
                 HorizontalOptions = LayoutOptions.StartAndExpand,
-                FontSize = Device.OnPlatform(iOSValue: 20, AndroidValue: 20, WinPhoneValue: 20)
+                FontSize = 20
             };
             _externalTemperature.SetBinding(Label.TextProperty, "ExternalTemperatureDegrees");
 
@@ -538,7 +538,7 @@ namespace Galsarel.App.LibPages.Thermostat.Views
             };
             _externalWeather.SetBinding(Label.TextProperty, "ExternalWeather");
 
-            _externalWeather.FontSize = Device.OnPlatform(iOSValue: 15, AndroidValue: 15, WinPhoneValue: 15);
+            _externalWeather.FontSize = 15;
 
             _externalWeatherIcon = new Image
             {

@@ -99,7 +99,7 @@ namespace Galsarel.App.LibPages.UserManager.ViewModel
                 // instead of a generic error.
                 GetFederationResponse getFederation = await _federationService.GetFederation(cAppData.Instance.Token, null, cAppData.Instance.CurrentCulture, cAppDataLogin.Instance.User,
                     cAppDataLogin.Instance.Password,
-                    onUnsuccessResponse: async (isUnauthorized) =>
+                    callback: async (isUnauthorized) =>
                     {
                         // Clearing showError stops the later branches from hiding the spinner a
                         // second time or adding the generic connection error on top of this alert.
@@ -114,7 +114,7 @@ namespace Galsarel.App.LibPages.UserManager.ViewModel
                         // after the user dismisses the alert.
                         Xamarin.Forms.MessagingCenter.Send<object, enPagesType>(this, Enums.CommunicationMessage.ForcedLogout.ToString(), enPagesType.e_login);
                     },
-                    onPasswordExpiredResponse: async () =>
+                    secondCallback: async () =>
                     {
                         showError = false;
                         await View.StopSpinningOperationAsync();

@@ -48,7 +48,7 @@ namespace Galsarel.App.LibPages.Wizard.Views
             };
             // The entry edits ProgramName through the binding; Default mode for Entry.Text is
             // two-way, so typing updates the view model.
-            _myProgram.SetBinding(Entry.TextProperty, new Binding("ProgramName", BindingMode.Default));
+            _myProgram.SetBinding(Xamarin.Forms.Entry.TextProperty, new Binding("ProgramName", BindingMode.Default));
 
             var lbProgramInfo = new LabelLibPages
             {
@@ -75,7 +75,7 @@ namespace Galsarel.App.LibPages.Wizard.Views
 
             // The weekend timeline is hidden when WeekendTimelineVisible is false; its star row
             // still reserves half of the timeline grid.
-            lblWorkingEnd.SetBinding(VisualElement.IsVisibleProperty, new Binding("WeekendTimelineVisible", BindingMode.Default));
+            lblWorkingEnd.SetBinding(Xamarin.Forms.VisualElement.IsVisibleProperty, new Binding("WeekendTimelineVisible", BindingMode.Default));
 
             // The operation label starts empty and is filled or cleared only through SetlblOpe.
             _lblOpe = new LabelLibPages

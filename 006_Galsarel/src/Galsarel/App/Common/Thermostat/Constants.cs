@@ -29,6 +29,10 @@ namespace Galsarel.App.Common.Thermostat
         public enum enWeather { Sunny, Cloudy, Rainy, Snowy }
         public enum enDaylightState { DAYLIGHT_ENABLE_OFF, DAYLIGHT_ENABLE_ON, enable_automatic_daylight = DAYLIGHT_ENABLE_ON }
         public enum enGeolocationState { GEOLOCATION_FROM_NETWORK, GEOLOCATION_FROM_GPS, enable_location = GEOLOCATION_FROM_GPS }
+        // The dashboard's connection state (009 DashboardView).
+        public enum enConnectionStatus { Disconnected, Connected }
+        // The filled buttons' green (009 ButtonLibPages): the palette's green, opaque.
+        public static class Colors { public const string GreenButton = "#77AE4D"; }
         // A device's NACK code (its Code parameter) by the AppResources key of the error shown for it.
         public enum enNack { GENERIC_ERROR }
         public static enNack nackDescriFromCode(int code) => Enum.IsDefined(typeof(enNack), code) ? (enNack)code : enNack.GENERIC_ERROR;
