@@ -5,11 +5,14 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -23,6 +26,12 @@ namespace Thermostat
         public string Password { get; set; } = "12345";
         public string Mac { get; set; } = "00:03:50:A0:00:01";
         public string FirmwareVersion { get; set; } = "1.0.0";
+        // The firmware the cloud offers the device (none when empty or the running one).
+        public string NewFirmwareVersion { get; set; } = "";
+        // The token the cloud gave the device for its association; when empty it takes the one it is brought.
+        public string SecToken { get; set; } = "";
+        // The Wi-Fi networks in its reach: ssid:security_type:signal_strength, comma-separated.
+        public string Networks { get; set; } = "Home:WPA2:80,Guest:OPEN:40";
 
         public static ThermostatSettings FromEnvironment()
         {
@@ -31,6 +40,9 @@ namespace Thermostat
             settings.Password = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_PASSWORD") ?? settings.Password;
             settings.Mac = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_MAC") ?? settings.Mac;
             settings.FirmwareVersion = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_FIRMWARE") ?? settings.FirmwareVersion;
+            settings.NewFirmwareVersion = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_NEW_FIRMWARE") ?? settings.NewFirmwareVersion;
+            settings.SecToken = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_SEC_TOKEN") ?? settings.SecToken;
+            settings.Networks = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_NETWORKS") ?? settings.Networks;
             return settings;
         }
     }
@@ -38,6 +50,11 @@ namespace Thermostat
     public class ThermostatDevice : IDisposable
     {
         private const string TimeFormat = "yyyy-MM-ddTHH:mm:ss";
+        private const string FirmwareUpdate = "device_gateway_firmware_update_state";
+        private const string Descriptor = "firmware_descriptor.txt";
+        // A firmware download or write moves on by one step in this time (ms).
+        private const int UpdateStep = 100;
+        private static readonly Regex ProfileName = new Regex(@"^device_program_profile_(\d+)\.xml$");
 
         // The values of device_state that a SET may change; the others are measured.
         private static readonly string[] SettableState = { "temperature_format", "function", "mode", "setpoint", "use_date_and_time_validity", "init_date_and_time_validity", "end_date_and_time_validity", "program_number" };
@@ -59,7 +76,7 @@ namespace Thermostat
                 ["use_date_and_time_validity"] = "FALSE",
                 ["init_date_and_time_validity"] = "",
                 ["end_date_and_time_validity"] = "",
-                ["program_number"] = "1",
+                ["program_number"] = "0",
                 ["is_ambient_temperature_valid"] = "TRUE",
                 ["ambient_temperature_value"] = "19.5",
                 ["is_ambient_relative_humidity_valid"] = "TRUE",
@@ -76,13 +93,22 @@ namespace Thermostat
                 ["hardware_version"] = "1",
                 ["recovery_firmware_version"] = "1.0.0",
                 ["is_recovery_firmware_running_now"] = "FALSE",
-                ["is_firmware_update_available"] = "FALSE",
                 ["is_capacitive_sensor_working"] = "TRUE",
                 ["is_humidity_and_temperature_sensor_working"] = "TRUE",
                 ["is_external_temperature_from_sensor_valid"] = "FALSE",
                 ["is_device_date_and_time_valid"] = "TRUE",
             },
+            [FirmwareUpdate] = new Dictionary<string, string> { ["device_state"] = "NOTHING", ["progress"] = "0" },
+            ["device_current_network"] = new Dictionary<string, string>(),
+            ["device_gateway_association"] = new Dictionary<string, string>(),
+            ["send_log"] = new Dictionary<string, string>(),
         };
+
+        // The device's files by name: its configuration, its programs, the firmware package's descriptor.
+        private readonly Dictionary<string, string> _files = new Dictionary<string, string>();
+
+        // The password of the handshake: the setting's until an association gives the token.
+        private string _password;
 
         // The device's clock runs this far from the machine's; device_date_and_time sets it.
         private TimeSpan _clock = TimeSpan.Zero;
@@ -94,8 +120,17 @@ namespace Thermostat
         {
             _settings = settings;
             _listener = new TcpListener(IPAddress.Loopback, settings.Port);
+            _password = settings.Password;
             _state["device_diagnostic"]["application_firmware_version"] = settings.FirmwareVersion;
-            _programs[1] = Now();
+            _state["device_diagnostic"]["is_firmware_update_available"] = settings.NewFirmwareVersion != "" && settings.NewFirmwareVersion != settings.FirmwareVersion ? "TRUE" : "FALSE";
+            foreach (string name in new[] { "device_configuration.xml", "device_program_profile_0.xml" })
+            {
+                using (StreamReader reader = new StreamReader(typeof(ThermostatDevice).Assembly.GetManifestResourceStream(name)))
+                {
+                    _files[name] = reader.ReadToEnd();
+                }
+            }
+            _programs[0] = Now();
         }
 
         /// <summary>The port listened on (the setting's, or the one given for port 0).</summary>
@@ -154,7 +189,8 @@ namespace Thermostat
                 switch (request.ActionID + " " + request.Type)
                 {
                     case "device_mac_address GET":
-                        replies.Add(OWNMessage.Build("EVT", request.SID, next, request.ActionID, new Dictionary<string, string> { ["device_mac_address"] = _settings.Mac }));
+                        // The handshake's request names no WHO and waits for the event; 014's asks WHO 13 for the data.
+                        replies.Add(OWNMessage.Build(request.Who == "" ? "EVT" : "RSP", request.SID, next, request.ActionID, new Dictionary<string, string> { ["device_mac_address"] = _settings.Mac }));
                         break;
                     case "device_state GET":
                         replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID, DeviceState()));
@@ -185,12 +221,140 @@ namespace Thermostat
                             ["timestamp"] = p.Value,
                         }).ToArray()));
                         break;
+                    case "device_file GET":
+                        if (!_files.TryGetValue(request.Params.GetValueOrDefault("file_name", ""), out string content))
+                        {
+                            return Nack(request, "404");
+                        }
+                        // As the app writes a file: its name and checksum, then its data.
+                        replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID,
+                            new Dictionary<string, string> { ["file_name"] = request.Params["file_name"], ["sha256sum"] = Sha256(content) },
+                            new Dictionary<string, string> { [OWNMessage.FileData] = content }));
+                        break;
+                    case "device_file SET":
+                        string name = request.Params.GetValueOrDefault("file_name", "");
+                        string data = request.Params.GetValueOrDefault(OWNMessage.FileData, "");
+                        Match profile = ProfileName.Match(name);
+                        if (request.Params.GetValueOrDefault("sha256sum") != Sha256(data))
+                        {
+                            return Nack(request, "400");
+                        }
+                        if (data == "ERASE")
+                        {
+                            if (!_files.Remove(name))
+                            {
+                                return Nack(request, "404");
+                            }
+                            if (profile.Success)
+                            {
+                                _programs.Remove(int.Parse(profile.Groups[1].Value));
+                            }
+                            break;
+                        }
+                        _files[name] = data;
+                        if (profile.Success)
+                        {
+                            _programs[int.Parse(profile.Groups[1].Value)] = Now();
+                        }
+                        break;
+                    case "device_network_scan_list GET":
+                        replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID, _settings.Networks.Split(',').Select(network => network.Split(':')).Select((network, i) => new Dictionary<string, string>
+                        {
+                            ["network_number"] = i.ToString(),
+                            ["ssid"] = network[0],
+                            ["security_type"] = network[1],
+                            ["signal_strength"] = network[2],
+                        }).ToArray()));
+                        break;
+                    case "device_current_network SET":
+                        if (!_settings.Networks.Split(',').Any(network => network.Split(':')[0] == request.Params.GetValueOrDefault("ssid")))
+                        {
+                            return Nack(request, "404");
+                        }
+                        _state[request.ActionID] = new Dictionary<string, string>(request.Params);
+                        break;
+                    case "device_gateway_association SET":
+                        string token = request.Params.GetValueOrDefault("SEC_TOKEN", "");
+                        if (_settings.SecToken != "" && token != _settings.SecToken)
+                        {
+                            return Nack(request, "401");
+                        }
+                        _state[request.ActionID] = new Dictionary<string, string>(request.Params);
+                        _password = token;
+                        break;
+                    case FirmwareUpdate + " GET":
+                        replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID, _state[FirmwareUpdate]));
+                        break;
+                    case FirmwareUpdate + " SET":
+                        // 008 asks for the download of the offered firmware, then for its write.
+                        string step = request.Params.GetValueOrDefault("device_state");
+                        string expected = _files.ContainsKey(Descriptor) ? "fw_start_req_upg" : "fw_start_dwn";
+                        if (step != expected || _state[FirmwareUpdate]["device_state"] != "NOTHING" || _state["device_diagnostic"]["is_firmware_update_available"] != "TRUE")
+                        {
+                            return Nack(request, "400");
+                        }
+                        Update(step == "fw_start_dwn" ? "DOWNLOAD" : "WRITE");
+                        break;
+                    case "device_keep_alive GET":
+                        break;
+                    case "send_log SET":
+                        // The request (type, u_code) the device's log goes out with.
+                        _state[request.ActionID] = new Dictionary<string, string>(request.Params);
+                        break;
                     default:
-                        return new List<string> { OWNMessage.Build("RSP", request.SID, next, cCommon.constX_V3_NackMsg, new Dictionary<string, string> { ["Code"] = "404" }) };
+                        return Nack(request, "404");
                 }
             }
             replies.Add(OWNMessage.Build("RSP", request.SID, next, cCommon.constX_V3_AckMsg));
             return replies;
+        }
+
+        private static List<string> Nack(OWNMessage request, string code)
+        {
+            return new List<string> { OWNMessage.Build("RSP", request.SID, (request.PID + 1).ToString(), cCommon.constX_V3_NackMsg, new Dictionary<string, string> { ["Code"] = code }) };
+        }
+
+        private static string Sha256(string text)
+        {
+            return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
+        }
+
+        /// <summary>
+        /// Runs a download (it ends with the package's descriptor on the device) or a write (it
+        /// ends with a reboot into the new firmware) on a thread of its own, step by step.
+        /// </summary>
+        private void Update(string state)
+        {
+            Dictionary<string, string> update = _state[FirmwareUpdate];
+            update["device_state"] = state;
+            update["progress"] = "0";
+            new Thread(() =>
+            {
+                for (int progress = 0; progress < 100;)
+                {
+                    Thread.Sleep(UpdateStep);
+                    progress += state == "DOWNLOAD" ? 10 : 25;
+                    lock (_lock)
+                    {
+                        update["progress"] = progress.ToString();
+                    }
+                }
+                List<Session> rebooted = new List<Session>();
+                lock (_lock)
+                {
+                    update["device_state"] = "NOTHING";
+                    if (state == "DOWNLOAD")
+                    {
+                        _files[Descriptor] = JsonSerializer.Serialize(new { package = new { software_releases = new[] { new { version = _settings.NewFirmwareVersion, release_notes = new { technical_release_note = "Firmware " + _settings.NewFirmwareVersion } } } } });
+                        return;
+                    }
+                    _files.Remove(Descriptor);
+                    _state["device_diagnostic"]["application_firmware_version"] = _settings.NewFirmwareVersion;
+                    _state["device_diagnostic"]["is_firmware_update_available"] = "FALSE";
+                    rebooted.AddRange(_sessions);
+                }
+                rebooted.ForEach(session => session.Close());
+            }) { IsBackground = true }.Start();
         }
 
         private Dictionary<string, string> DeviceState()
@@ -343,7 +507,7 @@ namespace Thermostat
             /// </summary>
             private string Digest(string extra)
             {
-                string password = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(_device._settings.Password))).ToLowerInvariant();
+                string password = Sha256(_device._password);
                 return DecimalText(SHA256.HashData(Encoding.UTF8.GetBytes(HexOfDecimalText(_ra) + HexOfDecimalText(_rb) + extra + password)));
             }
 
@@ -387,6 +551,7 @@ namespace Thermostat
         public string SID;
         public int PID;
         public string ActionID;
+        public string Who;
         // The attributes and child elements of every Params, together.
         public Dictionary<string, string> Params = new Dictionary<string, string>();
 
@@ -401,6 +566,7 @@ namespace Thermostat
                 SID = (string)payload.Element("SeqID")?.Attribute("ID"),
                 PID = (int?)payload.Element("SeqID")?.Attribute("Progress") ?? 0,
                 ActionID = (string)payload.Element("ActionID"),
+                Who = (string)payload.Element("Address")?.Attribute("WHO") ?? "",
             };
             foreach (XElement param in payload.Element("ParamList")?.Elements("Params") ?? Enumerable.Empty<XElement>())
             {
@@ -416,9 +582,14 @@ namespace Thermostat
             return message;
         }
 
+        // A file's content: an element of its Params with the text as CDATA, as the app writes it.
+        public const string FileData = "file_data";
+
         public static string Build(string type, string sid, string pid, string actionID, params Dictionary<string, string>[] groups)
         {
-            XElement paramList = new XElement("ParamList", groups?.Select(values => new XElement("Params", values.Select(v => new XAttribute(v.Key, v.Value)))));
+            XElement paramList = new XElement("ParamList", groups?.Select(values => new XElement("Params", values.Select(v => v.Key == FileData
+                ? (object)new XElement(v.Key, new XAttribute("encoded", ""), new XCData(v.Value))
+                : new XAttribute(v.Key, v.Value)))));
             return new XElement("OWNMsg", new XAttribute("Profile", "V3"), new XAttribute("Version", "Official"),
                 new XElement("Payload",
                     new XElement("Service", new XAttribute("TYPE", type)),
