@@ -20,7 +20,8 @@ namespace Galsarel.App.Common.Thermostat
         }
 
         public enum enCheckConnection { InternetUnavailable, InternetOk }
-        public enum enFunction { Heating, Cooling, HEATING = Heating, HEAT = Heating, heating = Heating, COOLING = Cooling, COOL = Cooling }
+        // The first name of a value is its ToString, which 014 sends as the device's "function".
+        public enum enFunction { HEATING, COOLING, Heating = HEATING, HEAT = HEATING, heating = HEATING, Cooling = COOLING, COOL = COOLING }
         public enum enMode { None, OFF, ANTIFREEZE, BOOST, MANUAL, AUTOMATIC, Manual = MANUAL, PROGRAM = AUTOMATIC, WeekProgram = AUTOMATIC, Modality = OFF }
         public enum enLoadState { INACTIVE, ACTIVE, ON = ACTIVE }
         public enum enValidity { FALSE, TRUE, invalid = FALSE, Valid = TRUE, Unused = FALSE, Valid_until_further_notice = FALSE }
@@ -28,6 +29,9 @@ namespace Galsarel.App.Common.Thermostat
         public enum enWeather { Sunny, Cloudy, Rainy, Snowy }
         public enum enDaylightState { DAYLIGHT_ENABLE_OFF, DAYLIGHT_ENABLE_ON, enable_automatic_daylight = DAYLIGHT_ENABLE_ON }
         public enum enGeolocationState { GEOLOCATION_FROM_NETWORK, GEOLOCATION_FROM_GPS, enable_location = GEOLOCATION_FROM_GPS }
+        // A device's NACK code (its Code parameter) by the AppResources key of the error shown for it.
+        public enum enNack { GENERIC_ERROR }
+        public static enNack nackDescriFromCode(int code) => Enum.IsDefined(typeof(enNack), code) ? (enNack)code : enNack.GENERIC_ERROR;
 
         static string Setting(string name, string value)
         {
