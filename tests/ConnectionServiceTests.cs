@@ -2,37 +2,51 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
+using Autofac;
 using CheckConnectivity;
 using Galsarel.App.Common;
+using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Thermostat;
+using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Enums;
+using Galsarel.App.LibPages.Managers;
+using Galsarel.App.LibPages.Navigation;
 using Galsarel.App.LibPages.Service;
+using Galsarel.App.LibPages.Thermostat.ViewModels;
+using Galsarel.App.LibPages.ViewModel;
+using Galsarel.App.LibPages.Wizard.ViewModels;
+using Galsarel.App.LibPages.XmlStoreData;
 using Thermostat;
 using Xamarin.Forms;
 using Xunit;
 
 namespace Galsarel.Tests
 {
-    // 009's connection service against the thermostat's stand-in on the local network.
+    // 009's view models reaching the thermostat stand-in through the connection service (the local
+    // network: the gateway at 127.0.0.1, port 40000), and the navigator's views.
     public class ConnectionServiceTests : FormsTest, IDisposable
     {
         readonly ThermostatDevice device = new ThermostatDevice(new ThermostatSettings { Password = "24680" });
         readonly GWsInfo gateway = new GWsInfo(7, 3, "00:03:50:A0:00:01", "Living room", "24680", 0, "") { IPAddress = "127.0.0.1" };
-        IConnectionService service;
+        readonly IConnectionService service;
+        readonly INavigator navigator;
 
         public ConnectionServiceTests()
         {
             Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", "tcp://127.0.0.1:1");
             DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
             DependencyService.RegisterSingleton<ISaveAndLoad>(new FolderFiles());
+            DependencyService.RegisterSingleton(Fake<ICustomApp>.With(name => null));
             cAppDataLogin.Instance.User = "anna@example.com";
             var plant = new PlantGWsInfo { ID = 3 };
             plant.Gateways.Add(gateway);
             cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { plant };
             cAppData.Instance.PlantID = 3;
             cAppData.Instance.GatewayID = 7;
-            device.Start();
+            navigator = new Bootstrapper().Container.Resolve<INavigator>();
             service = DependencyService.Get<IConnectionService>();
+            device.Start();
         }
 
         public new void Dispose()
@@ -42,24 +56,83 @@ namespace Galsarel.Tests
             base.Dispose();
         }
 
-        [Fact]
-        public async Task ManualSetpointReachesTheThermostat()
+        static void WaitFor(Func<bool> done)
         {
-            var states = new BlockingCollection<cThermostatStatus>();
-            service.StatusChanged += (plant, gw) => states.Add(gw.Status);
-            service.StartConnection(new List<GWsInfo> { gateway });
-            Assert.True(states.TryTake(out var state, 10000));
-            Assert.Equal(Constants.enMode.AUTOMATIC, state.Mode);
+            for (int i = 0; i < 100 && !done(); i++)
+                Thread.Sleep(100);
+            Assert.True(done());
+        }
 
-            var status = state.Clone();
-            status.Mode = Constants.enMode.MANUAL;
-            status.TempSetpoint = 22.5m;
-            bool? ok = null;
-            await service.SendMessageToGateway(7, false, "device_state/set", enCommandContent.NONE, GatewayInteractionStatus.REAL_INTERACTION,
-                service.DeviceManager.getParamsForSetModality(status), -1, () => ok = true, code => ok = false);
-            Assert.True(ok);
-            Assert.True(states.TryTake(out state, 5000));
-            Assert.Equal((Constants.enMode.MANUAL, 22.5m), (state.Mode, state.TempSetpoint));
+        [Fact]
+        public void TheNavigatorResolvesEachRegisteredViewModelToItsView()
+        {
+            // The advanced settings open for a thermostat that has reported its state.
+            gateway.Status = new cThermostatStatus();
+            var viewFor = typeof(INavigator).GetMethod(nameof(INavigator.ViewFor));
+            var viewModels = Bootstrapper.Instance.Container.ComponentRegistry.Registrations.Select(r => r.Activator.LimitType)
+                .Where(t => typeof(IViewModel).IsAssignableFrom(t) && t.Name != "NewVersionInfoViewModel").ToList();
+            Assert.Equal(40, viewModels.Count);
+            foreach (var viewModel in viewModels)
+            {
+                var page = (Page)viewFor.MakeGenericMethod(viewModel).Invoke(navigator, null);
+                Assert.Same(Bootstrapper.Instance.Container.Resolve(viewModel), page.BindingContext);
+                Assert.Equal(Root(viewModel) + viewModel.Name.Replace("DeviceDisconnectedMode", "DeviceDisconnected").Replace("ViewModel", "View"), Root(page.GetType()) + page.GetType().Name);
+            }
+        }
+
+        // A view's namespace and its view model's differ by their last segment (Views, ViewModels) or not at all.
+        static string Root(Type type) => System.Text.RegularExpressions.Regex.Replace(type.Namespace, @"\.(Views?|ViewModels?)$", "") + ".";
+
+        [Fact]
+        public void TheProgramScreenShowsTheThermostatAndTheSettingsSwitchItToCooling()
+        {
+            service.StartConnection(new List<GWsInfo> { gateway });
+            var program = Bootstrapper.InstanceOf<ProgramModeViewModel>();
+            WaitFor(() => service.GetGatewayConnection(7).LocalConnection && gateway.Status != null);
+            program.CallOnShowEvent();
+            Assert.Equal((19.5m, 20.0m, ThermostatViewMode.Program, false), (program.InternalTemperature, program.SetPointTemperature, program.Mode, program.AreConnectionProblems));
+
+            var settings = Bootstrapper.InstanceOf<SettingsThermostatViewModel>();
+            settings.SetProperties(7);
+            settings.CallOnShowEvent();
+            settings.IsCooling = true;
+            settings.ChangeThermostatModeCommandAccept.Execute(null);
+
+            // The thermostat's state event reaches the program screen.
+            WaitFor(() => program.Mode == ThermostatViewMode.Manual);
+            Assert.Equal((Constants.enFunction.COOLING, Constants.enMode.MANUAL), (gateway.Status.Function, gateway.Status.Mode));
+        }
+
+        [Fact]
+        public void TheWizardsTemperaturesAreWrittenToTheThermostat()
+        {
+            var configurations = new BlockingCollection<ThermostatConfigurationProvider>();
+            service.ConfigurationChanged += (gw, configuration, plant) => configurations.Add(configuration);
+            service.StartConnection(new List<GWsInfo> { gateway });
+            Assert.True(configurations.TryTake(out var factory, 10000));
+
+            var start = Bootstrapper.InstanceOf<StartWizardViewModel>();
+            var results = new BlockingCollection<enPageFunctionResult>();
+            navigator.View(start).FunctionResult += (page, result, parameters) => results.Add(result);
+            start.CallOnShowEvent();
+            start.StartWizardCommand.Execute(null);
+            Assert.True(results.TryTake(out var next, 1000));
+            Assert.Equal(enPageFunctionResult.ProgramType, next);
+
+            var temperatures = Bootstrapper.InstanceOf<SetTemperatureProgramViewModel>();
+            navigator.View(temperatures).FunctionResult += (page, result, parameters) => results.Add(result);
+            temperatures.CallOnShowEvent();
+            temperatures.HeatHomeTemperature = 22.5m;
+            temperatures.NextCommand.Execute(null);
+            Assert.True(results.TryTake(out next, 10000));
+            Assert.Equal(enPageFunctionResult.ConfirmPressed, next);
+
+            // Read back from the thermostat.
+            service.SendMessageToGateway(7, true, null, enCommandContent.ShowProfile, GatewayInteractionStatus.ShowProfileRequestSent,
+                new Dictionary<string, string> { { "FileName", "device_configuration.xml" } }).Wait();
+            Assert.True(configurations.TryTake(out var stored, 1000));
+            Assert.NotEqual("22.5", factory.Heating_day_temperature);
+            Assert.Equal("22.5", stored.Heating_day_temperature);
         }
     }
 }
