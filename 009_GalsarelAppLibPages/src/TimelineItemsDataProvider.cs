@@ -176,7 +176,6 @@ namespace Galsarel.App.LibPages
             if (next.Count > DefaultValues.MaximumTimeSlotsNewVersions)
                 return AddIntervalResult.MaximumTimeslotsReached;
             ReplaceItemsForDay(day, next.OrderBy(p => p.TimeSpan).ToList());
-            RemoveDuplicates();
             return AddIntervalResult.Success;
         }
 
@@ -232,7 +231,7 @@ namespace Galsarel.App.LibPages
         }
 
         /// <summary>
-        /// Keeps one slot per time (the last set) and drops slots that repeat the preset before them.
+        /// Keeps one slot per time: the last set.
         /// </summary>
         public void RemoveDuplicates()
         {
@@ -240,15 +239,6 @@ namespace Galsarel.App.LibPages
             {
                 foreach (TimelineItem item in same.Take(same.Count() - 1))
                     Items.Remove(item);
-            }
-            foreach (WeekDays day in Enum.GetValues(typeof(WeekDays)))
-            {
-                var slots = Items.Where(p => p.Day == day).OrderBy(p => p.Date).ToList();
-                for (int i = 1; i < slots.Count; i++)
-                {
-                    if (slots[i].TemperaturePreset == slots[i - 1].TemperaturePreset)
-                        Items.Remove(slots[i]);
-                }
             }
         }
 
