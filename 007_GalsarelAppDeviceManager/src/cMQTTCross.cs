@@ -68,6 +68,10 @@ namespace MQTT.Plugin
                     options.WithTlsOptions(tls =>
                     {
                         tls.UseTls(true);
+                        // A run's own broker: the CA named by GALSAREL_MQTT_CA (a PEM file) is the root trusted instead of the system's.
+                        string ca = Environment.GetEnvironmentVariable("GALSAREL_MQTT_CA");
+                        if (!string.IsNullOrEmpty(ca))
+                            tls.WithTrustChain(new X509Certificate2Collection(X509CertificateLoader.LoadCertificateFromFile(ca)));
                         if (pfxCertificate != null)
                             tls.WithClientCertificates(new[] { X509CertificateLoader.LoadPkcs12(pfxCertificate, pfxPassword) });
                     });

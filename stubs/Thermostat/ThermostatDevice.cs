@@ -32,6 +32,12 @@ namespace Thermostat
         public string SecToken { get; set; } = "";
         // The Wi-Fi networks in its reach: ssid:security_type:signal_strength, comma-separated.
         public string Networks { get; set; } = "Home:WPA2:80,Guest:OPEN:40";
+        // The cloud's MQTT broker (tcp://host:port, TLS) and the CA file its certificate is signed by; no MQTT when empty.
+        public string MqttUrl { get; set; } = "";
+        public string MqttCa { get; set; } = "";
+        // Its plant's id and its gateway id in the cloud: its main topic (and its user at the broker).
+        public int PlantId { get; set; } = 1;
+        public int GatewayId { get; set; } = 1;
 
         public static ThermostatSettings FromEnvironment()
         {
@@ -43,11 +49,15 @@ namespace Thermostat
             settings.NewFirmwareVersion = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_NEW_FIRMWARE") ?? settings.NewFirmwareVersion;
             settings.SecToken = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_SEC_TOKEN") ?? settings.SecToken;
             settings.Networks = Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_NETWORKS") ?? settings.Networks;
+            settings.MqttUrl = Environment.GetEnvironmentVariable("GALSAREL_MQTT_URL") ?? settings.MqttUrl;
+            settings.MqttCa = Environment.GetEnvironmentVariable("GALSAREL_MQTT_CA") ?? settings.MqttCa;
+            settings.PlantId = int.Parse(Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_PLANT") ?? settings.PlantId.ToString());
+            settings.GatewayId = int.Parse(Environment.GetEnvironmentVariable("GALSAREL_THERMOSTAT_GATEWAY") ?? settings.GatewayId.ToString());
             return settings;
         }
     }
 
-    public class ThermostatDevice : IDisposable
+    public partial class ThermostatDevice : IDisposable
     {
         private const string TimeFormat = "yyyy-MM-ddTHH:mm:ss";
         private const string FirmwareUpdate = "device_gateway_firmware_update_state";
@@ -140,11 +150,19 @@ namespace Thermostat
         {
             _listener.Start();
             Task.Run(AcceptLoop);
+            if (_settings.MqttUrl != "")
+            {
+                StartMqtt();
+            }
         }
 
         public void Dispose()
         {
             _listener.Stop();
+            if (_mqtt != null)
+            {
+                StopMqtt();
+            }
             lock (_lock)
             {
                 foreach (Session session in _sessions.ToList())
@@ -385,6 +403,8 @@ namespace Thermostat
             {
                 frames.ForEach(session.Write);
             }
+            // On the broker each event goes under its ActionID, kept there as the latest.
+            frames.ForEach(frame => Publish(OWNMessage.Parse(frame).ActionID, frame, true));
         }
 
         private void Remove(Session session)
