@@ -43,6 +43,8 @@ namespace Galsarel.Tests
         {
             service.StopConnection();
             device.Dispose();
+            // A saved cAppData loads its gateway's address back (CommonTests): this gateway has none.
+            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo>();
             base.Dispose();
         }
 
