@@ -35,7 +35,8 @@ namespace Galsarel.App.Commissioning
             /// </summary>
             RetSetConfiguration = 13,
             SetConfiguration = 14,
-            SetFirstConfiguration = 15
+            SetFirstConfiguration = 15,
+            WaitingDHCP = 16
         }
         #endregion
 

@@ -13,11 +13,10 @@ using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using CheckConnectivity;
 using RESTsrv.Client;
-using galsarelCloudApi;
 using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms.Xaml;
-using Galsarel.App.Common.Thermostat.Modes.Weekly;
 using System.IO;
+using cScanWifi = Galsarel.App.Common.cWiFiData;
 
 namespace Galsarel.App.Commissioning
 {
@@ -136,14 +135,14 @@ namespace Galsarel.App.Commissioning
                                         // With no "ACCESSPOINTS" the shared list is replaced by an
                                         // empty collection rather than left at its old content,
                                         // and the page still re-checks its state.
-                                        if (Params.ContainsKey("ACCESSPOINTS"))
+                                        if (Params.ContainsKey("WifiRetList"))
                                         {
                                             TraceIt("NetScan_WiFiList", "WiFiList Params ACCESSPOINTS", cLogger.enLoggingType.Trace);
                                             cScanWifi_FefeniCommunication_Localization loc4WifiList = new cScanWifi_FefeniCommunication_Localization();
 
                                             // The raw access point text is parsed into the shared
                                             // WifiList before the page is given the list.
-                                            cApplicationParameters.Instance.WifiList = loc4WifiList.GetList(Params["ACCESSPOINTS"].ToString());
+                                            cApplicationParameters.Instance.WifiList = loc4WifiList.GetList(Params["WifiRetList"]);
 
                                             foreach (var item in cApplicationParameters.Instance.WifiList)
                                             {
@@ -178,19 +177,19 @@ namespace Galsarel.App.Commissioning
 
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
-                                        if (Params.ContainsKey("ACCESSPOINTS"))
+                                        if (Params.ContainsKey("WifiRetList"))
                                         {
                                             TraceIt("NetScan_WiFiList", "WiFiList Params ACCESSPOINTS", cLogger.enLoggingType.Trace);
                                             cScanWifi_FefeniCommunication_Localization loc4WifiList = new cScanWifi_FefeniCommunication_Localization();
 
-                                            cApplicationParameters.Instance.WifiList = loc4WifiList.GetList(Params["ACCESSPOINTS"].ToString());
+                                            cApplicationParameters.Instance.WifiList = loc4WifiList.GetList(Params["WifiRetList"]);
 
                                             foreach (var item in cApplicationParameters.Instance.WifiList)
                                             {
                                                 TraceIt("NetScan_WiFiList", item.ToString(), cLogger.enLoggingType.Trace);
                                             }
 
-                                            cManualWiFiListPage.SetLists(cApplicationParameters.Instance.WifiList);
+                                            cManualWiFiListPage.SetListWiFi(cApplicationParameters.Instance.WifiList);
                                             cManualWiFiListPage.CheckState();
 
                                         }
@@ -318,6 +317,7 @@ namespace Galsarel.App.Commissioning
                                 }
                                 break;
                             case enStatusCommissioning.ReqSetPortalAss:
+                            case enStatusCommissioning.AnsSetPortalAss:
                                 // The state is advanced and Set() is called before the reply is
                                 // examined. This ends the retry wait in
                                 // LcDeviceManagerThermostat_ConnectToserver even when the reply is
@@ -344,7 +344,7 @@ namespace Galsarel.App.Commissioning
                                         Task.Run(() =>
                                         {
                                             //Send to DRATAREL Data for request thermostat_file_content
-                                            lcDeviceManagerThermostat.GetRemoteConfiguration();
+                                            lcDeviceManagerThermostat.GetConfiguration();
 
                                         });
                                     }
@@ -522,11 +522,11 @@ namespace Galsarel.App.Commissioning
                             {
                                 if (lcDRATAREL_SSID.Length <= 22)
                                 {
-                                    lcDeviceManagerThermostat.SetWiFi(lcDRATAREL_SSID, lcDRATAREL_SSIDPSW);
+                                    lcDeviceManagerThermostat.SetWiFiList(lcDRATAREL_SSID, lcDRATAREL_SSIDPSW);
                                 }
                                 else
                                 {
-                                    lcDeviceManagerThermostat.SetWiFi(lcDRATAREL_SSID.Substring(0, 22), lcDRATAREL_SSIDPSW);
+                                    lcDeviceManagerThermostat.SetWiFiList(lcDRATAREL_SSID.Substring(0, 22), lcDRATAREL_SSIDPSW);
                                 }
                             }
                         });

@@ -20,8 +20,6 @@ using Galsarel.App.Common.Thermostat;
 using Galsarel.App.DeviceManager.Thermostat;
 
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
-using Galsarel.App.Common.Communications.Parser;
-using Galsarel.App.Common.Communications.ModBus;
 
 using Localization = Galsarel.App.LibPages.Localization;
 
@@ -547,7 +545,7 @@ namespace Galsarel.App.Commissioning
 
         private void MyClientREST_LoggingActivity(cClientREST.enLogging LoggingType, string Message)
         {
-            OnLogIt(LoggingType, Message);
+            OnLogIt(LoggingType == cClientREST.enLogging.ErrorLogging ? cLogger.enLoggingType.Error : cLogger.enLoggingType.Info, Message);
         }
 
         /// <summary>
@@ -706,7 +704,7 @@ namespace Galsarel.App.Commissioning
 
             myClientREST.LoggingActivity += MyClientREST_LoggingActivity;
 
-            myClientREST.Logging = this.LoggingLevel;
+            myClientREST.Logging = this.LoggingLevel >= cLogger.enLoggingType.Error ? cClientREST.enLogging.ErrorLogging : cClientREST.enLogging.InfoLogging;
             myClientREST.SetLogging();
 
             myClientREST.SetHeaderParam(myHeaderParam);
@@ -758,7 +756,7 @@ namespace Galsarel.App.Commissioning
             }
         }
 
-        public void TraceIt(string Sender, string Message, cLogger.enLoggingType LoggingType, Exception e = null)
+        public void TraceIt(string Sender, string Message, cLogger.enLoggingType LoggingType = cLogger.enLoggingType.Debug, Exception e = null)
         {
             cLogger.TraceIt(string.Format("cCommissioning.{0}", Sender), Message, LoggingType, Utils.GetCurrentTime(), e);
         }
@@ -767,7 +765,7 @@ namespace Galsarel.App.Commissioning
         /// Logs in, then loads the plant's coordinates into _position. Returns true even when
         /// plantId does not parse or no data comes back. In that case _position is left as it was.
         /// </summary>
-        private bool GetPlantInfo(string plantId)
+        internal bool GetPlantInfo(string plantId)
         {
             // PREEMPTIVE LOGIN
             cLoginResult loginRes;

@@ -8,9 +8,7 @@ using BrutalForceDriver;
 using Galsarel.App.Common;
 using Galsarel.App.Common.CustomApp;
 using Galsarel.App.LibPages;
-using Galsarel.App.LibPages.Staff;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
-using Galsarel.App.HttpProcessing;
 using Galsarel.App.DeviceManager;
 using Galsarel.App.DeviceManager.Thermostat;
 using Galsarel.App.Common.Thermostat;
@@ -367,7 +365,7 @@ namespace Galsarel.App.Commissioning
                             TimeSpan timeout = new TimeSpan(0, 0, 0, 2);
                             for (int i = 0; i < 20; i++)
                             {
-                                if (_customApp.isDeviceConnectedToWifi(lcWiFiDataSelcted.SSID))
+                                if (_customApp.GetCurrentWiFI() == lcWiFiDataSelcted.SSID)
                                 {
                                     Device.InvokeOnMainThreadAsync(() => FindDevice());
                                     break;

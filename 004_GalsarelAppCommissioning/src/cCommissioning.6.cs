@@ -13,7 +13,6 @@ using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Helpers;
 using Galsarel.App.DeviceManager;
 using Galsarel.App.DeviceManager.Thermostat;
-using Galsarel.App.DeviceManager.Thermostat.EventArgs;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Enums;
@@ -26,7 +25,7 @@ namespace Galsarel.App.Commissioning
     // </summary>
     public partial class cCommissioning
     {
-        private void MyPage_ActRequest(cCommissioningSelectHouse _page)
+        internal void MyPage_ActRequest(cCommissioningSelectHouse _page)
         {
             bool res = false;
 
@@ -275,7 +274,7 @@ namespace Galsarel.App.Commissioning
         /// </summary>
         /// <param name="carouselPage">Version pick page.</param>
         /// <param name="Params">Page function parameters.</param>
-        private void MyPage_AutoSoftAPRequested(cVersionPick carouselPage, object Params)
+        private void MyPage_AutoSoftAPRequested(cVersionPick carouselPage, Dictionary<string, object> Params)
         {
             // Check if wifi is off or mobile data on
             string wifiNetworkName = DependencyService.Get<IWifiMan>().WaitForNetwork("WiFi thermostat");
@@ -421,7 +420,7 @@ namespace Galsarel.App.Commissioning
                         this.lcTimeoutObject.Reset();
                         System.Threading.Tasks.Task.Run(() =>
                         {
-                            this.lcDeviceManagerThermostat.Authentication(true);
+                            this.lcDeviceManagerThermostat.GetMACAddress();
                         });
                     }
                 }

@@ -345,7 +345,7 @@ namespace Galsarel.App.Commissioning
                         {
                             commissioningConfPage.StopSpinningOperation();
                             TraceIt("MyPage_ActRequest", string.Format("Fail setting Wifi"), cLogger.enLoggingType.Error);
-                            commissioningConfPage.SetlblOpe(errorMessage, "", false);
+                            commissioningConfPage.SetlblOpe(errorMessage, "");
                             commissioningConfPage.SetActionInError();
                         }
                         catch (Exception ex)
@@ -471,7 +471,7 @@ namespace Galsarel.App.Commissioning
 
             if (eventParams["FRAME"] == null)
             {
-                this.lcCurrentPage.StopSpinningOperation();
+                (this.lcCurrentPage as cPageMasterTypeContent).StopSpinningOperation();
                 TraceIt("LCSendConf", string.Format("Data is null "), cLogger.enLoggingType.Info);
                 this.GotoPage(enPageList.frmCommissioningEnd, eventParams);
                 return;
@@ -504,7 +504,7 @@ namespace Galsarel.App.Commissioning
             }
             else
             {
-                this.lcCurrentPage.StopSpinningOperation();
+                (this.lcCurrentPage as cPageMasterTypeContent).StopSpinningOperation();
                 this.lcConnectionDratarelStatus = false;
                 this.lcDeviceManagerThermostat.Disconnect();
 

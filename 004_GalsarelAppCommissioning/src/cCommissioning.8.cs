@@ -10,30 +10,20 @@ using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages;
 using Galsarel.App.DeviceManager;
 using Galsarel.App.DeviceManager.Thermostat;
-using Galsarel.App.Common.Thermostat.BLE.Response;
-using Galsarel.App.Common.Config.Thermostat;
-using Galsarel.App.Common.Thermostat.Exceptions;
 using Plugin.Geolocator;
 using RESTsrv.Client;
 using System.Threading.Tasks;
-using Galsarel.App.Common.Channel;
-using Galsarel.App.Common.Config;
-using Galsarel.App.Common.ChannelParameter.Values;
-using Galsarel.App.Common.Channel.Protocol.StandardFormat.Values;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
-using Galsarel.App.Common.DeviceEvents;
-using Syncfusion.SfPopupLayout.XForms;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Localization;
 using BrutalForceDriver;
+using cUri = System.Uri;
 
 namespace Galsarel.App.Commissioning
 {
     public partial class cCommissioning
     {
-
-        bool skipProgressNotifications = false;
 
         /// <summary>
         /// This is async void, so callers cannot await it or see its exceptions. Every failure is
@@ -100,7 +90,7 @@ namespace Galsarel.App.Commissioning
                     else if (lcTickBFUdp == 15)
                     {
                         IWifiMan iwm = DependencyService.Get<IWifiMan>();
-                        if (iwm != null && iwm.TryReconnectPreviousNetwork())
+                        if (iwm != null && iwm.SetNetworkSsid(lcWiFiDataSelcted.SSID, lcPwdWiFiSelected))
                         {
                             WaitTimeInMs = 30000;
                             TraceIt("StartDiscovery", "Wifi has been set to original configuration. Set the WaitTimeInMs", cLogger.enLoggingType.Info, null);
@@ -240,7 +230,7 @@ namespace Galsarel.App.Commissioning
         {
             SetFunctionResult(enPageFunctionResult.CONNECT_TO_SERVER, null);
 
-            cCommissioningConfiguring commissioningConfiguringPage = _page as cCommissioningConfiguring;
+            cCommissioningConfiguring commissioningConfiguringPage = lcCurrentPage as cCommissioningConfiguring;
             if (commissioningConfiguringPage == null)
             {
                 return;

@@ -14,6 +14,8 @@ using RESTsrv.Client;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using Galsarel.App.DeviceManager;
+using Localization = Galsarel.App.LibPages.Localization;
+using cOperationResult = RESTsrv.Client.cLoginResult;
 
 namespace Galsarel.App.Commissioning
 {
@@ -237,7 +239,7 @@ namespace Galsarel.App.Commissioning
                                             await carouselPage.ShowSpinningOperationAsync(Localization.AppResources.SEARCHING_THERMOSTAT + "\n" + Localization.AppResources.OPERATION_WAIT);
 
 #pragma warning disable CS4014 // Since this call is not awaited, execution of the current method continues before the call is completed
-                                            Task.Factory.StartNew(() => executeSearching(isWiFiChange));
+                                            Task.Factory.StartNew(() => MyPage_AutoSoftAPRequested(carouselPage, Params));
 #pragma warning restore CS4014 // Since this call is not awaited, execution of the current method continues before the call is completed
                                         }
                                         else {
@@ -392,11 +394,11 @@ namespace Galsarel.App.Commissioning
                                             }
                                             else
                                             {
-                                                lcDeviceManagerThermostat.GetSiteNames();
-                                                lcServiceCodeAutoIP = lcDeviceManagerThermostat.GetServiceCode();
-                                                lcServiceCodeAutoSoftAP = lcDeviceManagerThermostat.GetServiceCodeAutoSoftAP();
+                                                lcDeviceManagerThermostat.GetConfiguration();
+                                                lcServiceCodeAutoIP = lcDeviceManagerThermostat.FCodeDst;
+                                                lcServiceCodeAutoSoftAP = lcDeviceManagerThermostat.FCodeDst;
 
-                                                string servcode = lcDeviceManagerThermostat.GetServiceCode();
+                                                string servcode = lcDeviceManagerThermostat.FCodeDst;
 
                                                 // A device reporting this service code is rejected.
                                                 // The connection is dropped and the user sees the
@@ -429,7 +431,7 @@ namespace Galsarel.App.Commissioning
                                                         // Device identity is read only when at least one
                                                         // network was found. Both the empty-list and the
                                                         // null-list cases disconnect instead.
-                                                        lcDeviceManagerThermostat.Get_DeviceUniqueInfo();
+                                                        lcDeviceManagerThermostat.GetMACAddress();
 
                                                         Device.BeginInvokeOnMainThread(() =>
                                                         {
@@ -703,7 +705,7 @@ namespace Galsarel.App.Commissioning
                                                         TraceIt("MyPage_SavePersistanceData", "ConnectionDratarel Attempt", cLogger.enLoggingType.Debug);
                                                         TraceIt("MyPage_ActRequest", "Connect()", cLogger.enLoggingType.Debug);
 
-                                                        Connect(lcAppData.Dev_IP, lcAppData.Dev_Password, lccSoftAP_RemotePort, false, null);
+                                                        lcDeviceManagerThermostat.Connect(lcAppData.Dev_IP, lcAppData.Dev_Password, lccSoftAP_RemotePort, false);
                                                         lcTimeoutObject.WaitOne(lccSoftAP_RemoteTimeout);
 
                                                         // The CA consumer project runs device setup without

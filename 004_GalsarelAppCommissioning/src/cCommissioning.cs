@@ -8,11 +8,8 @@ using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.DeviceManager.Thermostat;
 using Galsarel.App.LibPages;
-using Galsarel.App.LibPages.Helpers;
-using Galsarel.App.LibPages.Helpers.Constants;
 using Galsarel.App.LibPages.Service;
 
-using Rest.Client.Core;
 
 using Xamarin.Forms;
 
@@ -20,7 +17,6 @@ using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using Galsarel.App.Common.Helpers;
 using CheckConnectivity;
-using SyncRequest_cs;
 
 namespace Galsarel.App.Commissioning
 {
@@ -37,7 +33,7 @@ namespace Galsarel.App.Commissioning
         /// Fixed address and port of the thermostat while it runs its own access point. The phone
         /// must be joined to that network for them to be reachable.
         /// </summary>
-        private const string lccSoftAP_RemoteHost = "192.168.1.1";
+        private static readonly string lccSoftAP_RemoteHost = Environment.GetEnvironmentVariable("GALSAREL_SOFTAP_HOST") ?? "192.168.1.1";
         private const string lccSoftAP_RemotePwd = "<SOFTAP_PASSWORD>";
         private const string FrequencyErrorMessage = "WARNING_5GHZ";
         private const string WrongWifiErrorMessage = "COMMISSIONING_WRONG_WIFI";

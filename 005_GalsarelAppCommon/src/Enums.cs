@@ -132,7 +132,60 @@ namespace Galsarel.App.Common
         PwdExpired,
         FederationAcceptTermsAndCond,
 
-        RateFeedback
+        RateFeedback,
+
+        // 004's commissioning pages that are no page above.
+        LegalContentPopUp,
+        MainPageChoiceModify,
+        CreateHouse,
+        SelectChoice,
+        Main,
+        ChooseConnectionMethod,
+        CommissioningWPSConfiguration,
+        CommissioningWPSConfigurationAp,
+        cVersionPickB,
+        cVersionPickEnd,
+        ThermostatDiscovery,
+        Zones,
+        Network,
+
+        // The names 004 builds its pages with (GetPage), switches on for their requests
+        // (MyPage_ActRequest) and for their results (MyPage_FunctionResult), joined to the pages
+        // above. New values go above these lines: after an alias the next value would repeat one.
+        CommissioningStart = StartCommissioning,
+        cStartCommissioning = StartCommissioning,
+        BeforeStartedCommissioning = StartCommissioning,
+        cCommissioningSelectHouse = CommissioningSelectHouse,
+        SelectHouse = CommissioningSelectHouse,
+        cSelectMode = CommissioningSelectMode,
+        CommissioningWiFiCarousel = CommissioningManual,
+        cManualCarousel = CommissioningManual,
+        CommissioningWiFiBCarousel = CommissioningManualBis,
+        CommissioningVersionPick = VersionPick,
+        cVersionPick = VersionPick,
+        WPSCarousel = CommissioningWPS,
+        cWPSCarousel = CommissioningWPS,
+        WPSCarouselB = CommissioningWPSBis,
+        cWPSCarouselB = CommissioningWPSBis,
+        cManualWiFiList = CommissioningManualWiFiList,
+        ManualWiFiList = CommissioningManualWiFiList,
+        CommissioningConfigurePwd = CommissioningManualWiFiPwd,
+        cManualWiFiPwd = CommissioningManualWiFiPwd,
+        ManualWiFiPwd = CommissioningManualWiFiPwd,
+        cCommissioningConfiguring = CommissioningConfiguring,
+        cCommissioningConfiguringWPS = CommissioningConfiguringWPS,
+        CommissioningFinished = CommissioningFinish,
+        Commissioning_End = CommissioningFinish,
+        cCommissioningEnd = CommissioningFinish,
+        CommissioningAssistant = CommissioningManualRequestData,
+        MANUAL_REQUEST_DATA = CommissioningManualRequestData,
+        manualRequestData = CommissioningManualRequestData,
+        SelectNetwork = CommissioningManualRequestData,
+        CommissioningManualIPData = SetManualIP,
+        cManualIP = SetManualIP,
+        CommissioningLocationRequest = LocationServicesPage,
+        cLocationServices = LocationServicesPage,
+        LOGIN = Login
     }
 
     /// <summary>
@@ -342,7 +395,45 @@ namespace Galsarel.App.Common
         FederationAcceptTermsAndCond,  
         LoginKODelPwd,
 
-        StartVersionPick
+        StartVersionPick,
+
+        // The results 004's commissioning gives its pages and handles.
+        AbortApp,
+        AddPlant,
+        AddRoom,
+        AddWiFi,
+        BF_END,
+        Back,
+        BackToPage,
+        CONNECT_TO_SERVER,
+        Cancel,
+        OnAgree,
+        Commissioning_End,
+        ConnectionException,
+        EXIT_WITHOUT_SAVING_DATA,
+        ExecuteCommissioning,
+        GotoHome,
+        NewPage,
+        Next,
+        OnDisAgree,
+        PopulateGeolocalizationItems,
+        PushSetup,
+        Push_SelectionWifi,
+        ReLoadWiFiList,
+        ShowAlertDone,
+        StartFindingDevice,
+        To_Manual,
+        To_WPS,
+        WIFI_NOT_CONNECTED,
+        WPSSelectedAsKind,
+        WiFiCheckStatus,
+        WifiComissioning,
+
+        // The results 004 gives its pages, joined to the names it handles them under. New values
+        // go above these lines: after an alias the next value would repeat one.
+        PopulateWifiDevices = AddWiFi,
+        PopulateGlobalVar = WiFiCheckStatus,
+        CommissioningCompleted = OnAgree
     }
 
     /// <summary>
@@ -423,7 +514,55 @@ namespace Galsarel.App.Common
         PwdExpired,
         ReloadDeviceUsersState,
         PromptGeolocationConsent,
-        FederationAcceptTermsAndCond
+        FederationAcceptTermsAndCond,
+
+        // The requests 004's commissioning handles.
+        NewPage,
+        FromManual,
+        FromWPS,
+        AbortCommissioning,
+        drillDown,
+        ShowScreenPlant,
+        PopulateWifiList,
+        Connection,
+        FinaliseDeviceConfig,
+        RetrieveUPNPDevicesFound,
+        LogRequest,
+        ManualIPConnect,
+        CheckUserAddress,
+        ReloadCoordinates,
+        RetrieveCoordinates,
+        InitializeVariables,
+        EnableLocationByPosition,
+        AutoLog,
+        LocalWifiSetupStart,
+        AutoCarouselB,
+        Imsenable,
+
+        // The requests the commissioning pages raise, joined to the names 004 handles them under.
+        // New values go above these lines: after an alias the next value would repeat one.
+        Next = NewPage,
+        Context = NewPage,
+        NextPage = FromManual,
+        CommissioningWpsButton = FromWPS,
+        PairMode = drillDown,
+        GoToWifiSetting = drillDown,
+        SelectWifi = PopulateWifiList,
+        RefreshWifi = Connection,
+        Selection = CommissioningManualSetWiFi,
+        EndApp = CommissioningEnd,
+        EndCommissioning = CommissioningEnd,
+        CancelCommissioning = CommissioningEnd,
+        CommissionStop = CommissioningEnd,
+        RefreshUPNPCommissioning = FinaliseDeviceConfig,
+        RunCommissiong = FinaliseDeviceConfig,
+        SelectedWPSCommissioning = RetrieveUPNPDevicesFound,
+        LocalCommission = ManualIPConnect,
+        GetGpsPosition = CheckUserAddress,
+        GetPlantPosition = ReloadCoordinates,
+        NextForCommissioning = RetrieveCoordinates,
+        LocationServiceConfigured = InitializeVariables,
+        ActivateLocationService = EnableLocationByPosition
     }
 
     /// <summary>
@@ -470,7 +609,21 @@ namespace Galsarel.App.Common
         StartDeviceWiFiSettings,
         ReloadHome,
         SaveLogin,
-        BsCloudOutOfService
+        BsCloudOutOfService,
+
+        // What 004's commissioning tells the app.
+        ForceScan,
+        GET_WIFI_INFO,
+        GotoHome,
+        KO_go_next_page,
+        Pop_up_go_next_ok_activity,
+        PostprocessDeviceAdded,
+        RequestDeviceTransferProcess,
+        SHOW_KEEP_PATIENCE,
+        ThermostatCommissioned,
+
+        // New values go above: after an alias the next value would repeat one.
+        ManagedException = ExceptionRaised
     }
 
     /// <summary>
@@ -537,5 +690,20 @@ namespace Galsarel.App.Common
         MeteoError,
         app_clear_dataLogin,
         RatingFeedback,
+        AskForOSM_GPS,
+        ConfigurationManualNetworkAddDeviceStart,
+        ConfigurationManualNetworkStart,
+        GET_USER_PLANTS_NO_PLANT,
+        LocationServiceDisabled,
+        LocationServiceEnabled,
+        SHOW_MAPS,
+    }
+
+    /// <summary>
+    /// Where a plant stands in commissioning.
+    /// </summary>
+    public enum enPlantStatus
+    {
+        CommissioningReady
     }
 }

@@ -572,7 +572,7 @@ namespace Galsarel.App.DeviceManager
                     // The flag blocks a second discovery until OnBrutalForceEnd clears it. A call
                     // made while it is set throws SemaphoreFullException.
                     lockStartDiscovery = true;
-                    RangeAddresses = _brutalForceDriver.CalculateRange();
+                    RangeAddresses = _testAddress != null ? new ConcurrentQueue<string>(new[] { _testAddress }) : _brutalForceDriver.CalculateRange();
                     this.TraceIt($"{_className}.StartDiscovery", $"Start brute force on {RangeAddresses.Count.ToString()} addresses...", cLogger.enLoggingType.Info);
 
                     // The scan runs on a worker task, so this method returns right away. The
@@ -814,6 +814,16 @@ namespace Galsarel.App.DeviceManager
                         OnBrutalForceEnd(deviceFound, ipAddress, macAddress);
                 }
             }
+        }
+
+        private string _testAddress;
+
+        /// <summary>
+        /// A discovery probes the test address's host only, in place of the phone's network.
+        /// </summary>
+        public void SetBfTest(Uri testUri)
+        {
+            _testAddress = testUri.Host;
         }
 
         public void StopDiscovery()

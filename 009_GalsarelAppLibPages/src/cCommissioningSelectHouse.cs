@@ -9,6 +9,8 @@ using Plugin.Geolocator.Abstractions;
 using RESTsrv.Client;
 using Xamarin.Forms;
 
+using Galsarel.App.Commissioning;
+
 namespace Galsarel.App.LibPages
 {
     public class cCommissioningSelectHouse : cPageMasterTypeContent, IPageMaster
@@ -37,6 +39,11 @@ namespace Galsarel.App.LibPages
         private readonly LabelLibPages _txtInfo;
 
         public bool HasLocation { get; set; }
+
+        public bool PositionMapDone { get; set; }
+        public bool ProposedAddressRetrieved { get; set; }
+        private string _proposedAddress;
+        private cCommissioning _commissioning;
 
         public cCommissioningSelectHouse(enPagesType pagesType)
         {
@@ -342,6 +349,48 @@ namespace Galsarel.App.LibPages
             }
         }
 
+
+        /// <summary>
+        /// Locates the phone (PositionMapDone) and proposes its address for the home
+        /// (ProposedAddressRetrieved).
+        /// </summary>
+        public void fetchGeoLocationItems(int plantId)
+        {
+            Position location = new GpsUtils().GetGpsCoordinates(false);
+            PositionMapDone = true;
+            if (location != null)
+            {
+                _proposedAddress = cUtils.GetAddressForPositionHttp(location.Latitude, location.Longitude, cAppData.Instance.CurrentCulture).Result.Replace("\n", ", ");
+                ProposedAddressRetrieved = true;
+            }
+        }
+
+        /// <summary>
+        /// Fills the page from the commissioning that shows it: the user's homes and where the phone is.
+        /// </summary>
+        public void callInitThread(cCommissioning commissioning)
+        {
+            _commissioning = commissioning;
+            commissioning.MyPage_ActRequest(this);
+        }
+
+        public void FillFromProvidedAddress()
+        {
+            SetPlantAddress(_proposedAddress);
+        }
+
+        /// <summary>
+        /// Reads the chosen home's position from the cloud into the commissioning.
+        /// </summary>
+        public bool GetCoordinatesForPlant(string plantId)
+        {
+            return _commissioning.GetPlantInfo(plantId);
+        }
+
+        public Task<Page> NavigateBack(bool animated)
+        {
+            return Navigation.PopAsync(animated);
+        }
 
         /// <summary>
         /// Set Plant Position text (in SelectHouse edit address)

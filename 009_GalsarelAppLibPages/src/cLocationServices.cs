@@ -341,6 +341,21 @@ namespace Galsarel.App.LibPages
             SetToFalseIsOperationRunning(OperationDelay);
         }
 
+        /// <summary>
+        /// The keys of the parameters the location service is turned on with.
+        /// </summary>
+        public static class EnableLocationParameters
+        {
+            public const string ServiceEnabled = nameof(ServiceEnabled);
+            public const string MinimumTravelDistance = nameof(MinimumTravelDistance);
+            public const string Accuracy = nameof(Accuracy);
+        }
+
+        public void cmdGoBack(bool animated)
+        {
+            Navigation.PopAsync(animated);
+        }
+
         void OnBackButtonClicked(object sender, EventArgs e)
         {
             if (IsOperationRunning)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Localization;
@@ -16,6 +17,7 @@ namespace Galsarel.App.LibPages
 
         readonly DefaultButton _cmdCancel;
         internal cAppData AppData = cAppData.Instance;
+        ObservableCollection<cWiFiData> _wifiList;
 
         public cManaualRequestData(enPagesType PagesType)
         {
@@ -115,6 +117,31 @@ namespace Galsarel.App.LibPages
         {
             _cmdCancel.Text = AppResources.COMMISSIONING_FINISH;
             _cmdCancel.IsVisible = true;
+        }
+
+        /// <summary>
+        /// The networks the thermostat reported.
+        /// </summary>
+        public void SetLists(ObservableCollection<cWiFiData> wifiList)
+        {
+            _wifiList = wifiList;
+        }
+
+        /// <summary>
+        /// With the thermostat's networks in hand the controller goes on to choosing one (AddRoom,
+        /// WifiRetList); without any the page shows that none was found.
+        /// </summary>
+        public void CheckState()
+        {
+            if (_wifiList != null && _wifiList.Count > 0)
+            {
+                SetFunctionResult(enPageFunctionResult.AddRoom, new Dictionary<string, object> { { "WifiRetList", _wifiList } });
+            }
+            else
+            {
+                _lblOpe.Text = AppResources.WIFI_NOT_AVAILABLE;
+                SetActionInError();
+            }
         }
 
         /// <summary>

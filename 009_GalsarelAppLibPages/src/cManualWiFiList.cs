@@ -252,6 +252,17 @@ namespace Galsarel.App.LibPages
         /// Metodo per richiedere l'aggiornamento della lista WiFi
         /// </summary>
         /// <param name="WiFiList">La lista delle WiFi da visualizzare</param>
+        /// <summary>
+        /// Tells the user when the thermostat reported no network.
+        /// </summary>
+        public void CheckState()
+        {
+            if (!(_listWiFi.ItemsSource is ObservableCollection<cWiFiData> list) || list.Count == 0)
+            {
+                ShowError(AppResources.WIFI_NOT_AVAILABLE);
+            }
+        }
+
         public void SetListWiFi(ObservableCollection<cWiFiData> WiFiList)
         {
             // Takes the collection itself rather than a copy, so later changes to it show up in

@@ -102,6 +102,14 @@ namespace Galsarel.App.LibPages
             MessagingCenter.Send(ClassName, CommunicationMessage.EnableSleepMode.ToString());
         }
 
+        /// <summary>
+        /// The checks passed: the page's controller goes on to the next page.
+        /// </summary>
+        public void NavigateForward()
+        {
+            SetFunctionResult(enPageFunctionResult.Next);
+        }
+
         public void SetlblOpe(string keyString, string message)
         {
             // The resource text for keyString and the message are concatenated; a key with no

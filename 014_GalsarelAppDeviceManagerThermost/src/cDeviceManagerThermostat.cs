@@ -6,6 +6,7 @@ using System.Text;
 using System.Globalization;
 using Xamarin.Forms;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using System.Linq;
 using System.Collections.ObjectModel;
@@ -513,6 +514,20 @@ namespace Galsarel.App.DeviceManager.Thermostat
         #endregion
 
         #region CONF
+        /// <summary>
+        /// The networks the device reported in its last scan list.
+        /// </summary>
+        public ObservableCollection<cWiFiData> ListWiFiAvailable { get; private set; }
+
+        /// <summary>
+        /// The set-up a device gets once the app reaches it: its date and time. The set-up's GUID
+        /// names the project's set-up; this thermostat has one.
+        /// </summary>
+        public Task<bool> DeviceSetupAsync(string setupGuid = null)
+        {
+            return Task.Run(() => SetDateHour());
+        }
+
         public bool GetConfiguration()
         {
             try
@@ -2235,6 +2250,7 @@ namespace Galsarel.App.DeviceManager.Thermostat
                                     
                                     if (!Params.ContainsKey("WifiRetList"))
                                         Params.Add("WifiRetList", ret);
+                                    ListWiFiAvailable = ret;
                                     TraceIt("lcXopenClient_XOpenReceive", "WIFI list received correctly from device", enLoggingType.Debug, null, true);
                                     break;
 

@@ -954,7 +954,8 @@ namespace RESTsrv.Client
         {
             NoLogging = 0,
             InfoLogging = 1,
-            ErrorLogging = 2
+            ErrorLogging = 2,
+            DisableLogging = NoLogging
         }
 
 
@@ -974,7 +975,8 @@ namespace RESTsrv.Client
             PwdNotValid = 432,
             PwdAlreadyUsed = 433,
             ServiceUnavailable = 503,
-            ConnectionUnavailable = 504
+            ConnectionUnavailable = 504,
+            Ok = Updated
         }
 
         public enum enResetPwdResult
@@ -2230,7 +2232,9 @@ namespace RESTsrv.Client
         public enum enProvider
         {
             IOS = 1,
-            Android
+            Android,
+            GCM_Android = Android,
+            WAIOS_Android = IOS
         }
         #endregion
     }

@@ -14,6 +14,8 @@ namespace RESTsrv.Client
             Unauthourized = 401,
             GatewayNotExist = 460,
             ServiceUnavailable = 503,
+            Success = Created,
+            PortalUnavailable = ServiceUnavailable,
         }
 
         public enResultCode ResultCode

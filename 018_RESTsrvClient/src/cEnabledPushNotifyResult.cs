@@ -11,7 +11,9 @@ namespace RESTsrv.Client
             LoggedPwdexpired = 209,
             BadRequest = 400,
             Unauthourized = 401,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+            // The push registration is there already (HTTP 409 Conflict).
+            RegistrationIdAlreadyPresent = 409
         }
         public enResultCode ResultCode
         {

@@ -9,7 +9,9 @@ namespace RESTsrv.Client
         {
             Success = 200,
            Unauthourized = 401,
-           ServiceUnavailable = 503
+           ServiceUnavailable = 503,
+           Ok = Success,
+           PortalUnavailable = ServiceUnavailable
         };
 
         public cGetUserInfoResult.enResultCode ResultCode { get; set; }

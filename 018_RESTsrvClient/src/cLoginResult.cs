@@ -36,6 +36,16 @@ namespace RESTsrv.Client
 
 			// Missing user-password
 			EmptyUserOrPassword = 505,
+
+			// The names callers test, joined to the codes above
+			Success = Logged,
+			Ok = Logged,
+			PortalUnavailable = ServiceUnavailable,
+			Unauthorized = Unauthourized,
+			WrongEmailOrPassword = InvalidPassword,
+			AccountDisabled = UserDisabled,
+			HTTPAuthenticationFailed = Unauthourized,
+			ChangePasswordRequired = LoggedPwdexpired,
 		}
 
 		public enResultCode ResultCode { get; set; }

@@ -11,7 +11,9 @@ namespace RESTsrv.Client
             LoggedPwdexpired  = 209,
             BadRequest = 400,
             Unauthourized = 401,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+            Success = Created,
+            PortalUnavailable = ServiceUnavailable
         };
 
         public cPlantCreationResult.enResultCode ResultCode { get; set; }

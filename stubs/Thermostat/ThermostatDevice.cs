@@ -136,6 +136,15 @@ namespace Thermostat
         /// <summary>The port listened on (the setting's, or the one given for port 0).</summary>
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
+        /// <summary>The values the device keeps for an ActionID, e.g. the network it was given.</summary>
+        public Dictionary<string, string> Values(string actionId)
+        {
+            lock (_lock)
+            {
+                return new Dictionary<string, string>(_state[actionId]);
+            }
+        }
+
         public void Start()
         {
             _listener.Start();

@@ -54,6 +54,7 @@ namespace Galsarel.App.LibPages.Enums
         DisableSleepMode,
         EnableSleepMode,
         EnableDropdown,
-        CloseSideMenu
+        CloseSideMenu,
+        GotoLogin
     }
 }

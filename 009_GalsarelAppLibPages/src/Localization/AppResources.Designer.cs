@@ -11,6 +11,13 @@ namespace Galsarel.App.LibPages.Localization {
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
     public class AppResources {
         
+        /// <summary>
+        /// The screens the Firebase events name as their detail.
+        /// </summary>
+        public static class FirebaseConstants {
+            public const string COMMISSIONING = nameof(COMMISSIONING);
+        }
+        
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
