@@ -134,6 +134,20 @@ namespace Galsarel.App.Common
 
         RateFeedback,
 
+        // 009's view models' names: the pages they name, and the side menu's entries they open
+        ContactLocalTechnician,
+        P0020,
+        P0071,
+        Plant,
+        PlantChoose,
+        PlantNotSelected,
+        PreLogin,
+        SelectPlant,
+        SettingsPortalLogin,
+        ThermostatsList,
+        ePlant,
+        e_user_AllDevices,
+
         // 004's commissioning pages that are no page above.
         LegalContentPopUp,
         MainPageChoiceModify,
@@ -149,9 +163,21 @@ namespace Galsarel.App.Common
         Zones,
         Network,
 
+        AboutView = About,
+        FEDERATION_ACCEPT_TERMS_AND_COND = FederationAcceptTermsAndCond,
+        HOME = HomePage,
+        LoginPage = Login,
+        P0009_Login = Login,
+        e_login = Login,
+        P0033_LocationService = LocationServicesPage,
+        SettingsMain = Settings,
+        e_user_Settings = Settings,
+        TemperatureProgramSet = WizardSetTemperatureProgram,
+        MTermostatFirmware = DeviceUpgrade,
+
         // The names 004 builds its pages with (GetPage), switches on for their requests
         // (MyPage_ActRequest) and for their results (MyPage_FunctionResult), joined to the pages
-        // above. New values go above these lines: after an alias the next value would repeat one.
+        // above.
         CommissioningStart = StartCommissioning,
         cStartCommissioning = StartCommissioning,
         BeforeStartedCommissioning = StartCommissioning,
@@ -270,7 +296,14 @@ namespace Galsarel.App.Common
         CMD_VERSION_STATUS_UPDATE = RetBelsavoFwUpdateState,
         GATEWAY_STATUS_UPDATE_PUSH = RetBelsavoDiagnostic,
         GATEWAY_FW_UPDATE_ACK = UnKnown,
-        GATEWAY_STATUS_UPDATE_REQUEST = RetFileData
+        GATEWAY_STATUS_UPDATE_REQUEST = RetFileData,
+
+        // 009's view models' commands to the connection service
+        cSET_DEVICE_CONFIGURATION = SetFile,
+        CommandThermostatConfigurationFileSet = SetFile,
+        EraseProfile = SetFile,
+        ShowProfile = GetFile,
+        ServSetCommandLocal = SetBelsavoModality
     }
 
     /// <summary>
@@ -397,13 +430,26 @@ namespace Galsarel.App.Common
 
         StartVersionPick,
 
+        // 009's view models' names, joined to the results above that mean the same (the wizard's steps)
+        ResumeRequested,
+        ChangePlant,
+        ConfirmPressed,
+        ProgramSaved,
+        BasePageResultAddProgramMirror,
+        eGotoDeviceCommand,
+        eGotoPlantFromSetting,
+        ConfirmTermsAndConditionsOK,
+        FEDERATION_CONFIRM_TERMS_AND_CON,
+        GetPrivacyPolicy,
+        GetTermsAndCondition,
+        e_user_DeleteAccountConfirmed,
+
         // The results 004's commissioning gives its pages and handles.
         AbortApp,
         AddPlant,
         AddRoom,
         AddWiFi,
         BF_END,
-        Back,
         BackToPage,
         CONNECT_TO_SERVER,
         Cancel,
@@ -429,8 +475,41 @@ namespace Galsarel.App.Common
         WiFiCheckStatus,
         WifiComissioning,
 
-        // The results 004 gives its pages, joined to the names it handles them under. New values
-        // go above these lines: after an alias the next value would repeat one.
+        AcceptInvitation = InvitationAccepted,
+        DeclineInvitation = InvitationDeclined,
+        AwayModeAllHouse = AwayAllHouse,
+        BoostModeAllHouse = BoostAllHouse,
+        OffModeAllHouse = OffAllHouse,
+        GotoThermostatManualScreen = ManualMode,
+        GotoThermostatOffScreen = OffMode,
+        GotoThermostatBoostScreen = BoostMode,
+        ProgramType = WizardSelectProgramType,
+        cProgramTypeSelected = WizardSetWakeUpTime,
+        NextPressed = WizardSetWakeUpTime,
+        cLeavingProfile = WizardSetWeekDays,
+        WeekDaysRequested = WizardSetTemperatureProgram,
+        cProfileName = WizardSetTemperatureProgram,
+        cSummaryProfile = WizardSummaryProgram,
+        EditPeriod = WizardEditProgram,
+        BasePageResultEditProgramMirror = WizardEditProgram,
+        CopyProgram_ConfirmCommand = WizardEditProgram,
+        Edit = WizardEditDayProgram,
+        LightAndThermoAddTimeSlot = WizardProgramAddTimeSlot,
+        TimePeriodsRequested = WizardNewPrograms,
+        ResetPeriodsRequested = WizardCopyPrograms,
+        BasePageResultTemperatureBit = WizardResetTemperature,
+        eGotoThermostat = ThermostatBacklightPage,
+        eGotoAdvancedSettings = AdvancedSettingsPage,
+        eGotoWifiSetting = DeviceWiFiSettingsPage,
+        SelectedGatewayChanged = SettingsThermostat,
+        lcCommisioning = StartCommissioning,
+        ReportProblem = HelpReportProblem,
+        BackPressed = ResumeRequested,
+        cBackClick = ResumeRequested,
+        Back = ResumeRequested,
+        ViewAddTimeSlot_ConfirmCommand = ResumeRequested,
+
+        // The results 004 gives its pages, joined to the names it handles them under.
         PopulateWifiDevices = AddWiFi,
         PopulateGlobalVar = WiFiCheckStatus,
         CommissioningCompleted = OnAgree
@@ -516,6 +595,21 @@ namespace Galsarel.App.Common
         PromptGeolocationConsent,
         FederationAcceptTermsAndCond,
 
+        // 009's view models' requests; a mode change (thermostat or whole house) is ChangedMode
+        ChangedMode,
+        SendSetPointTemp,
+        Save,
+        ChangeCurrentPasswordFromMyAccount,
+        GoChangePassword,
+        NAVIGATE_TO_WEB_VIEW,
+        SendEmail,
+        Transfer,
+        WeatherCredits,
+        e_user_AccountInfoThirdPartyConnected,
+        e_user_AccountInfoThirdPartyDisconnected,
+        e_user_DeleteAccountPage,
+        ResetPwdFromMyAccount_ChangePassword,
+
         // The requests 004's commissioning handles.
         NewPage,
         FromManual,
@@ -539,8 +633,21 @@ namespace Galsarel.App.Common
         AutoCarouselB,
         Imsenable,
 
+        termostatSetUsingSchedule = ChangedMode,
+        ecSetThermostatGroupStatus = ChangedMode,
+        SetThermostatProgram = ChangedMode,
+        AllhouseOffMode = ChangedMode,
+        gcPageRequestGwCheckToSend = ChangedMode,
+        AdvancedSettings = Save,
+        pgrtSaveBacklightMode = Save,
+        eChangeDeviceName = Save,
+        UpdatePrograms = SendProfile,
+        SendProgram = SendProfile,
+        BasePageRequestActSendMessageToGatewayBit = SetActiveProfile,
+        CalibrationDelete = DeleteCalibration,
+        ShowGeoConsentPopup = CheckGeolocalizationConsent,
+
         // The requests the commissioning pages raise, joined to the names 004 handles them under.
-        // New values go above these lines: after an alias the next value would repeat one.
         Next = NewPage,
         Context = NewPage,
         NextPage = FromManual,
@@ -622,7 +729,7 @@ namespace Galsarel.App.Common
         SHOW_KEEP_PATIENCE,
         ThermostatCommissioned,
 
-        // New values go above: after an alias the next value would repeat one.
+        // New values go above the joined names: after one the next value would repeat a value.
         ManagedException = ExceptionRaised
     }
 
@@ -637,7 +744,10 @@ namespace Galsarel.App.Common
         FineLocation,
         CoarseLocation,
         Data,
-        BackgroundLocation
+        BackgroundLocation,
+
+        // 009's name
+        FINE_LOCATION = FineLocation
     }
 
     /// <summary>
@@ -690,6 +800,22 @@ namespace Galsarel.App.Common
         MeteoError,
         app_clear_dataLogin,
         RatingFeedback,
+
+        // 009's view models' events
+        CoolingSystemTemperature,
+        CoolingTemperatureSet,
+        EV_DASHBOARD_EXTERNAL_ERROR_TITLE,
+        Geoloc,
+        HeatingSystemTemperature,
+        HeatingTemperatureSet,
+        OpenDashboard,
+        SetTemperatureProgramTemperatures,
+        TemperatureSetConfirmed,
+        ThermostatEmptyAddress,
+        ThermostatWifiSettings,
+        WiPums_Copy,
+
+        // 004's events
         AskForOSM_GPS,
         ConfigurationManualNetworkAddDeviceStart,
         ConfigurationManualNetworkStart,
@@ -697,6 +823,16 @@ namespace Galsarel.App.Common
         LocationServiceDisabled,
         LocationServiceEnabled,
         SHOW_MAPS,
+
+        sendRating = RatingFeedback,
+        DeleteThermostat = RemoveThermostat,
+        SETTINGS_GEOLOCATION_1 = GelocationEnabled,
+        SETTINGS_GEOLOCATION_0 = GelocationDisabled,
+        WiAdSt_ReachedTimeslotsError = MaxSlot,
+        CalibrateTemperature = Configuration_TemperatureCalibration,
+        evConfigurationLockTouchInterface = Configuration_TouchInterface,
+        evConfigurationDisplay = Configuration_BacklightLevel,
+        Program_WQ_Edit = Program_SlotNumber
     }
 
     /// <summary>

@@ -1,10 +1,10 @@
 namespace Galsarel.App.LibPages
 {
+    /// <summary>
+    /// The Android version (API level) the app runs on: the Android head sets it; 0 elsewhere.
+    /// </summary>
     public static class OSVersionHelper
     {
-        /// <summary>
-        /// The Android API level the app runs on, as the Android head gives it; 0 elsewhere.
-        /// </summary>
         public static int AndroidOSVersion { get; set; }
     }
 }

@@ -46,6 +46,14 @@ namespace RESTsrv.Client
 			AccountDisabled = UserDisabled,
 			HTTPAuthenticationFailed = Unauthourized,
 			ChangePasswordRequired = LoggedPwdexpired,
+			// 009's names
+			OK = Logged,
+			Login_Succeeded = Logged,
+			Connection_Unavailable = ConnectionUnavailable,
+			LOGINTokenUnauth = Unauthourized,
+			LOGINPwdModified = InvalidPassword,
+			Wrong_Credentials = InvalidPassword,
+			PasswordExpiredError = LoggedPwdexpired
 		}
 
 		public enResultCode ResultCode { get; set; }
