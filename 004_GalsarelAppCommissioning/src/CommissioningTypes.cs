@@ -82,7 +82,7 @@ namespace Galsarel.App.Commissioning
     }
 
     /// <summary>
-    /// The phone's time zone as the thermostat's configuration takes it: offsets in minutes.
+    /// The phone's time zone: its offsets from UTC in minutes.
     /// </summary>
     public class TimeZoneManager
     {

@@ -189,7 +189,7 @@ namespace Galsarel.App.Commissioning
         /// <summary>
         /// Shows the page of a step of the frame-driven flow (cCommissioning.7).
         /// </summary>
-        public void GotoPage(enPageList page, Dictionary<string, object> eventParams)
+        private void GotoPage(enPageList page, Dictionary<string, object> eventParams)
         {
             Page pageOut = null;
             if (GetPage((enPagesType)page, ref pageOut))
