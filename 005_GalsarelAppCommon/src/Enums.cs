@@ -147,6 +147,22 @@ namespace Galsarel.App.Common
         ThermostatsList,
         ePlant,
         e_user_AllDevices,
+
+        // 004's commissioning pages that are no page above.
+        LegalContentPopUp,
+        MainPageChoiceModify,
+        CreateHouse,
+        SelectChoice,
+        Main,
+        ChooseConnectionMethod,
+        CommissioningWPSConfiguration,
+        CommissioningWPSConfigurationAp,
+        cVersionPickB,
+        cVersionPickEnd,
+        ThermostatDiscovery,
+        Zones,
+        Network,
+
         AboutView = About,
         FEDERATION_ACCEPT_TERMS_AND_COND = FederationAcceptTermsAndCond,
         HOME = HomePage,
@@ -157,7 +173,45 @@ namespace Galsarel.App.Common
         SettingsMain = Settings,
         e_user_Settings = Settings,
         TemperatureProgramSet = WizardSetTemperatureProgram,
-        MTermostatFirmware = DeviceUpgrade
+        MTermostatFirmware = DeviceUpgrade,
+
+        // The names 004 builds its pages with (GetPage), switches on for their requests
+        // (MyPage_ActRequest) and for their results (MyPage_FunctionResult), joined to the pages
+        // above.
+        CommissioningStart = StartCommissioning,
+        cStartCommissioning = StartCommissioning,
+        BeforeStartedCommissioning = StartCommissioning,
+        cCommissioningSelectHouse = CommissioningSelectHouse,
+        SelectHouse = CommissioningSelectHouse,
+        cSelectMode = CommissioningSelectMode,
+        CommissioningWiFiCarousel = CommissioningManual,
+        cManualCarousel = CommissioningManual,
+        CommissioningWiFiBCarousel = CommissioningManualBis,
+        CommissioningVersionPick = VersionPick,
+        cVersionPick = VersionPick,
+        WPSCarousel = CommissioningWPS,
+        cWPSCarousel = CommissioningWPS,
+        WPSCarouselB = CommissioningWPSBis,
+        cWPSCarouselB = CommissioningWPSBis,
+        cManualWiFiList = CommissioningManualWiFiList,
+        ManualWiFiList = CommissioningManualWiFiList,
+        CommissioningConfigurePwd = CommissioningManualWiFiPwd,
+        cManualWiFiPwd = CommissioningManualWiFiPwd,
+        ManualWiFiPwd = CommissioningManualWiFiPwd,
+        cCommissioningConfiguring = CommissioningConfiguring,
+        cCommissioningConfiguringWPS = CommissioningConfiguringWPS,
+        CommissioningFinished = CommissioningFinish,
+        Commissioning_End = CommissioningFinish,
+        cCommissioningEnd = CommissioningFinish,
+        CommissioningAssistant = CommissioningManualRequestData,
+        MANUAL_REQUEST_DATA = CommissioningManualRequestData,
+        manualRequestData = CommissioningManualRequestData,
+        SelectNetwork = CommissioningManualRequestData,
+        CommissioningManualIPData = SetManualIP,
+        cManualIP = SetManualIP,
+        CommissioningLocationRequest = LocationServicesPage,
+        cLocationServices = LocationServicesPage,
+        LOGIN = Login
     }
 
     /// <summary>
@@ -389,6 +443,38 @@ namespace Galsarel.App.Common
         GetPrivacyPolicy,
         GetTermsAndCondition,
         e_user_DeleteAccountConfirmed,
+
+        // The results 004's commissioning gives its pages and handles.
+        AbortApp,
+        AddPlant,
+        AddRoom,
+        AddWiFi,
+        BF_END,
+        BackToPage,
+        CONNECT_TO_SERVER,
+        Cancel,
+        OnAgree,
+        Commissioning_End,
+        ConnectionException,
+        EXIT_WITHOUT_SAVING_DATA,
+        ExecuteCommissioning,
+        GotoHome,
+        NewPage,
+        Next,
+        OnDisAgree,
+        PopulateGeolocalizationItems,
+        PushSetup,
+        Push_SelectionWifi,
+        ReLoadWiFiList,
+        ShowAlertDone,
+        StartFindingDevice,
+        To_Manual,
+        To_WPS,
+        WIFI_NOT_CONNECTED,
+        WPSSelectedAsKind,
+        WiFiCheckStatus,
+        WifiComissioning,
+
         AcceptInvitation = InvitationAccepted,
         DeclineInvitation = InvitationDeclined,
         AwayModeAllHouse = AwayAllHouse,
@@ -421,7 +507,12 @@ namespace Galsarel.App.Common
         BackPressed = ResumeRequested,
         cBackClick = ResumeRequested,
         Back = ResumeRequested,
-        ViewAddTimeSlot_ConfirmCommand = ResumeRequested
+        ViewAddTimeSlot_ConfirmCommand = ResumeRequested,
+
+        // The results 004 gives its pages, joined to the names it handles them under.
+        PopulateWifiDevices = AddWiFi,
+        PopulateGlobalVar = WiFiCheckStatus,
+        CommissioningCompleted = OnAgree
     }
 
     /// <summary>
@@ -518,6 +609,30 @@ namespace Galsarel.App.Common
         e_user_AccountInfoThirdPartyDisconnected,
         e_user_DeleteAccountPage,
         ResetPwdFromMyAccount_ChangePassword,
+
+        // The requests 004's commissioning handles.
+        NewPage,
+        FromManual,
+        FromWPS,
+        AbortCommissioning,
+        drillDown,
+        ShowScreenPlant,
+        PopulateWifiList,
+        Connection,
+        FinaliseDeviceConfig,
+        RetrieveUPNPDevicesFound,
+        LogRequest,
+        ManualIPConnect,
+        CheckUserAddress,
+        ReloadCoordinates,
+        RetrieveCoordinates,
+        InitializeVariables,
+        EnableLocationByPosition,
+        AutoLog,
+        LocalWifiSetupStart,
+        AutoCarouselB,
+        Imsenable,
+
         termostatSetUsingSchedule = ChangedMode,
         ecSetThermostatGroupStatus = ChangedMode,
         SetThermostatProgram = ChangedMode,
@@ -530,7 +645,31 @@ namespace Galsarel.App.Common
         SendProgram = SendProfile,
         BasePageRequestActSendMessageToGatewayBit = SetActiveProfile,
         CalibrationDelete = DeleteCalibration,
-        ShowGeoConsentPopup = CheckGeolocalizationConsent
+        ShowGeoConsentPopup = CheckGeolocalizationConsent,
+
+        // The requests the commissioning pages raise, joined to the names 004 handles them under.
+        Next = NewPage,
+        Context = NewPage,
+        NextPage = FromManual,
+        CommissioningWpsButton = FromWPS,
+        PairMode = drillDown,
+        GoToWifiSetting = drillDown,
+        SelectWifi = PopulateWifiList,
+        RefreshWifi = Connection,
+        Selection = CommissioningManualSetWiFi,
+        EndApp = CommissioningEnd,
+        EndCommissioning = CommissioningEnd,
+        CancelCommissioning = CommissioningEnd,
+        CommissionStop = CommissioningEnd,
+        RefreshUPNPCommissioning = FinaliseDeviceConfig,
+        RunCommissiong = FinaliseDeviceConfig,
+        SelectedWPSCommissioning = RetrieveUPNPDevicesFound,
+        LocalCommission = ManualIPConnect,
+        GetGpsPosition = CheckUserAddress,
+        GetPlantPosition = ReloadCoordinates,
+        NextForCommissioning = RetrieveCoordinates,
+        LocationServiceConfigured = InitializeVariables,
+        ActivateLocationService = EnableLocationByPosition
     }
 
     /// <summary>
@@ -577,7 +716,21 @@ namespace Galsarel.App.Common
         StartDeviceWiFiSettings,
         ReloadHome,
         SaveLogin,
-        BsCloudOutOfService
+        BsCloudOutOfService,
+
+        // What 004's commissioning tells the app.
+        ForceScan,
+        GET_WIFI_INFO,
+        GotoHome,
+        KO_go_next_page,
+        Pop_up_go_next_ok_activity,
+        PostprocessDeviceAdded,
+        RequestDeviceTransferProcess,
+        SHOW_KEEP_PATIENCE,
+        ThermostatCommissioned,
+
+        // New values go above the joined names: after one the next value would repeat a value.
+        ManagedException = ExceptionRaised
     }
 
     /// <summary>
@@ -661,6 +814,16 @@ namespace Galsarel.App.Common
         ThermostatEmptyAddress,
         ThermostatWifiSettings,
         WiPums_Copy,
+
+        // 004's events
+        AskForOSM_GPS,
+        ConfigurationManualNetworkAddDeviceStart,
+        ConfigurationManualNetworkStart,
+        GET_USER_PLANTS_NO_PLANT,
+        LocationServiceDisabled,
+        LocationServiceEnabled,
+        SHOW_MAPS,
+
         sendRating = RatingFeedback,
         DeleteThermostat = RemoveThermostat,
         SETTINGS_GEOLOCATION_1 = GelocationEnabled,
@@ -670,5 +833,13 @@ namespace Galsarel.App.Common
         evConfigurationLockTouchInterface = Configuration_TouchInterface,
         evConfigurationDisplay = Configuration_BacklightLevel,
         Program_WQ_Edit = Program_SlotNumber
+    }
+
+    /// <summary>
+    /// Where a plant stands in commissioning.
+    /// </summary>
+    public enum enPlantStatus
+    {
+        CommissioningReady
     }
 }

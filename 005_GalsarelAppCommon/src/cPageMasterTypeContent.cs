@@ -392,7 +392,7 @@ namespace Galsarel.App.Common
         /// <summary>
         /// Stamps the result with this page's lcPagesType before raising FunctionResult.
         /// </summary>
-        public void SetFunctionResult(enPageFunctionResult FunctionResultValue, Dictionary<string, object> Params)
+        public void SetFunctionResult(enPageFunctionResult FunctionResultValue, Dictionary<string, object> Params = null)
         {
             OnFunctionResult(lcPagesType, FunctionResultValue, Params);
         }

@@ -960,7 +960,8 @@ namespace RESTsrv.Client
             DebugMode = InfoLogging,
             Enabled = InfoLogging,
             No = NoLogging,
-            OFF = NoLogging
+            OFF = NoLogging,
+            DisableLogging = NoLogging
         }
 
 
@@ -980,7 +981,8 @@ namespace RESTsrv.Client
             PwdNotValid = 432,
             PwdAlreadyUsed = 433,
             ServiceUnavailable = 503,
-            ConnectionUnavailable = 504
+            ConnectionUnavailable = 504,
+            Ok = Updated
         }
 
         public enum enResetPwdResult
@@ -2251,7 +2253,9 @@ namespace RESTsrv.Client
         public enum enProvider
         {
             IOS = 1,
-            Android
+            Android,
+            GCM_Android = Android,
+            WAIOS_Android = IOS
         }
         #endregion
     }
