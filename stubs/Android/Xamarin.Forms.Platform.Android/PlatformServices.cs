@@ -1,6 +1,6 @@
 // Part of the stand-in for Xamarin.Forms.Platform.Android: the services its Forms.Init installs into
-// Xamarin.Forms, for a device without a screen. The main thread is whichever thread calls; files live
-// in the app's folder (HeadlessPlatform.AppDirectory).
+// Xamarin.Forms, for a device without a screen. The main thread is the main loop while the host runs it
+// (Android.OS.Looper), otherwise whichever thread calls; files live in the app's folder (HeadlessPlatform.AppDirectory).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,19 +10,20 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Android.OS;
 using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Platform.Android
 {
     class PlatformServices : IPlatformServices
     {
-        public bool IsInvokeRequired => false;
+        public bool IsInvokeRequired => Looper.Main?.IsCurrentThread == false;
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
         public string RuntimePlatform => Device.Android;
 
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action) => Looper.OnMainThread(action);
 
         public Ticker CreateTicker() => new HeadlessTicker();
 

@@ -1,0 +1,21 @@
+// Stand-in for Mono.Android's Android.OS.Build and BuildVersionCodes: this device runs Android 10 (API 29).
+namespace Android.OS
+{
+    public enum BuildVersionCodes
+    {
+        LollipopMr1 = 22,
+        M = 23,
+        O = 26,
+        Q = 29
+    }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            public static string Release => "10";
+
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+        }
+    }
+}
