@@ -33,25 +33,3 @@ namespace Plugin.DeviceInfo
     {
     }
 }
-
-// 019 imports these namespaces and uses nothing in them; a namespace exists only through a type in it.
-namespace Plugin.DeviceInfo.Abstractions
-{
-    static class Imported
-    {
-    }
-}
-
-namespace Plugin.Permissions.Abstractions
-{
-    static class Imported
-    {
-    }
-}
-
-namespace Javax.Net.Ssl
-{
-    static class Imported
-    {
-    }
-}
