@@ -14,6 +14,9 @@ namespace Android.App
     {
         readonly ActionBar actionBar = new ActionBar();
 
+        // Forms.SetTitleBarVisibility(Never) takes the title bar away.
+        internal bool TitleBarHidden;
+
         public Activity()
         {
         }
@@ -21,9 +24,6 @@ namespace Android.App
         protected Activity(System.IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
-
-        // Forms.SetTitleBarVisibility(Never) takes the title bar away.
-        internal bool TitleBarHidden;
 
         public ActionBar ActionBar => TitleBarHidden ? null : actionBar;
 
