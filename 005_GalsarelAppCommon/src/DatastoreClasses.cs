@@ -1,5 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Xml.Serialization;
+using RESTsrv.Client;
 using Galsarel.App.Common.Thermostat;
 
 namespace Galsarel.App.Common
@@ -163,6 +168,35 @@ namespace Galsarel.App.Common
             _geolocEnable = geolocEnable;
             _lastDistance = lastDistance;
         }
+
+        // The plant as the user manager's complete-info retrieval reads it.
+        public PlantGWsInfo(cGetPlantsGateways plant, Action<string, string, cLogger.enLoggingType, Exception> traceIt, cLogger.enLoggingType loggingLevel) : this()
+        {
+            _id = plant.PlantId;
+            _name = plant.PlantName;
+            _enabled = plant.Enabled;
+        }
+
+        public int PlantId => ID;
+
+        public string MAC => Gateways.FirstOrDefault()?.MACAddress;
+
+        public int GWID => Gateways.FirstOrDefault()?.ID ?? 0;
+
+        /// <summary>
+        /// The plant's devices whose full information is asked.
+        /// </summary>
+        [XmlIgnore]
+        public List<DEVsInfo> DevicesInfo { get; } = new List<DEVsInfo>();
+
+        /// <summary>
+        /// A device seen again (through the plant's other gateway) is kept once, as last seen.
+        /// </summary>
+        public void RemoveCurrentGWfromDevice(cDevicesGeolcalizedData device)
+        {
+            DEVsInfo last = DevicesInfo.LastOrDefault(d => d.DevId == device.DevId);
+            DevicesInfo.RemoveAll(d => d.DevId == device.DevId && d != last);
+        }
     }
 
     /// <summary>
@@ -323,6 +357,31 @@ namespace Galsarel.App.Common
             _userName = UserName;
             _lastDistance = LastDistance;
         }
+
+        // A device as the user manager's complete-info retrieval builds it, bound to the REST
+        // calls that refresh it.
+        public DEVsInfo(string design, string userName, string token, cClientREST.enProvider provider, string name,
+            string belongsToGw, string culture, string devId, bool flValid, bool flConnectStat, string devModelId,
+            string devModelDescription, double devLatitude, double devLongitude,
+            Func<string, Task<cClientREST.enResultCode>> readActivationStatus,
+            Func<string, Task<cClientREST.enResultCode>> registerActivation,
+            Func<string, Task<cClientREST.enResultCode>> retrieveCRVs,
+            Func<string, Task<cClientREST.enResultCode>> writeCRV,
+            Func<string, Task<cClientREST.enResultCode>> refreshData,
+            Action<string, string, cLogger.enLoggingType, Exception> traceIt, cLogger.enLoggingType loggingLevel)
+        {
+            _deviceName = name;
+            _userName = userName;
+            _provider = provider.ToString();
+            DevId = devId;
+            RefreshData = refreshData;
+        }
+
+        [XmlIgnore]
+        public string DevId { get; set; }
+
+        [XmlIgnore]
+        public Func<string, Task<cClientREST.enResultCode>> RefreshData { get; set; }
 
         public string DeviceName
         {

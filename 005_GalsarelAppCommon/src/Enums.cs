@@ -132,7 +132,60 @@ namespace Galsarel.App.Common
         PwdExpired,
         FederationAcceptTermsAndCond,
 
-        RateFeedback
+        RateFeedback,
+
+        // The pages 013's user manager builds and handles, and those its pages name.
+        AcceptTermsAndCond,
+        AccountFederated,
+        AccountNotFederated,
+        AccountPage_CRO,
+        ActivateAccount,
+        Body_CRO,
+        ChangePwdCurrPwd,
+        DelUserStep0,
+        DelUserStep1,
+        DeviceLogPage_CRO,
+        EndUserLicenceAgreementPage,
+        FederationTermsPage_CRO,
+        ForgotPwdStep1,
+        ForgotPwdStep2,
+        HelpPage_CRO,
+        HomePage_CRO,
+        LogOut,
+        MainMenu,
+        Plant,
+        Plants,
+        PortalPage_CRO,
+        PreLogin,
+        RegUserStep1,
+        RegUserStep2,
+        RegUserStep3,
+        ReportLanding,
+        SesMng,
+        TermsAndCond,
+        UserInfo,
+        UserNotFederatedPage_CRO,
+        Users,
+        cBrowserPage,
+        cChangePwd,
+        cCheckOutPage,
+        cContract,
+        cCreateUserStep1,
+        cCreateUserStep2,
+        cDelUserStep1,
+        cDelUserStep2,
+        cDevicesListInvitation,
+        cForgotPassword,
+        cInviteUser,
+        cInviteUserQrCodePage,
+        cInviteUserStep0Site,
+        cLogin,
+        cLogoutPage,
+        cPreconfirmationDeleteUserPage,
+        cSscValidationStep1,
+        cThermostatList,
+        cUserConfiguration,
+        cUserManager
     }
 
     /// <summary>
@@ -217,7 +270,10 @@ namespace Galsarel.App.Common
         CMD_VERSION_STATUS_UPDATE = RetBelsavoFwUpdateState,
         GATEWAY_STATUS_UPDATE_PUSH = RetBelsavoDiagnostic,
         GATEWAY_FW_UPDATE_ACK = UnKnown,
-        GATEWAY_STATUS_UPDATE_REQUEST = RetFileData
+        GATEWAY_STATUS_UPDATE_REQUEST = RetFileData,
+
+        // 013's name for the log request it sends a gateway.
+        SEND_DEV_LOG = SetLogReq
     }
 
     /// <summary>
@@ -342,7 +398,82 @@ namespace Galsarel.App.Common
         FederationAcceptTermsAndCond,  
         LoginKODelPwd,
 
-        StartVersionPick
+        StartVersionPick,
+
+        // The results 013's user manager and its pages raise and handle.
+        AcceptInvitation,
+        ActWizard_ProfileSyncedOK,
+        ActWizard_ProfileToBeLoad,
+        CreateUser,
+        CreateUserOk,
+        CreateUserStep3Ok,
+        DeclineInvitation,
+        DeleteUser,
+        DeletionOk,
+        GetUserDataKo,
+        GetUserDataOk,
+        GoToHome,
+        GoToStartAndLoginPage,
+        GoToTermsAndConditions,
+        LogoutKo,
+        LogoutOk,
+        ModifyUserDataKo,
+        ModifyUserDataOk,
+        PendingPage,
+        PwdResetKo,
+        PwdResetOk,
+        SetUserData,
+        ShowHelp,
+        TermsAccepted,
+        ToChangePwdFailed,
+        ToChangePwdPage,
+        ToChangePwdSuccessful,
+        ToContractExpired,
+        ToDeleteAccountPage,
+        ToFederation,
+        ToInvalidCredentials,
+        ToLoginFailed,
+        ToLoginUser,
+        ToPasswordExpired,
+        ToPendingRequestPage,
+        ToSkipFederation,
+        UserInvitationsRequest,
+        UserInvitationsResponse,
+        enBackToLastScreen,
+        enCancelAction,
+        enChangePwd,
+        enCongiguration,
+        enCreateUser,
+        enDeleteUser,
+        enDeleteUserCanceled,
+        enDeleteUserOk,
+        enDeleteUserWithoutValidation,
+        enForgotYourPasswordLinkPressed,
+        enGetLastInvitation,
+        enGoToForgetYourPassword,
+        enInvitationAccepted,
+        enInvitationReceived,
+        enInvitationRejected,
+        enLogOut,
+        enLogOutAndInvalidateToken,
+        enLoginOk,
+        enLoginOkAsAdmin,
+        enNewUser,
+        enOpionalClosePressed,
+        enOpiontalClose,
+        enPasswordChanged,
+        enPasswordUpdateRequired,
+        enShare,
+        enShowChangePassword,
+        enShowContract,
+        enShowInvitation,
+        enShowMainPage,
+        enShowOpenLinkBrowserStep1,
+        enShowOpenLinkBrowserStep2,
+        enTokenFound,
+        enTokenNotFound,
+        enValidateHR,
+        enWrongOldPassword
     }
 
     /// <summary>
@@ -423,7 +554,38 @@ namespace Galsarel.App.Common
         PwdExpired,
         ReloadDeviceUsersState,
         PromptGeolocationConsent,
-        FederationAcceptTermsAndCond
+        FederationAcceptTermsAndCond,
+
+        // The requests 013's user manager and its pages raise and handle.
+        AcceptTerms,
+        CheckLogin,
+        Close,
+        Confirm,
+        Create,
+        Federate,
+        GetUserProfile,
+        Login,
+        Logout,
+        ModifyUser,
+        None,
+        OpenCondOffline,
+        OpenCondOnline,
+        OpenHelp,
+        OpenTermsOffline,
+        OpenTermsOnline,
+        PendingRequests,
+        ResetPwd,
+        SaveValue,
+        SendLog,
+        ShowDocument_DetailsPP,
+        ShowDocument_DetailsPP_unofficial,
+        ShowDocument_DetailsTRND,
+        ShowDocument_DetailsTRND_unofficial,
+        SkipFederation,
+        UpdateProfile,
+        UserInvitationsRequest,
+        UserInvitationsResponse,
+        enGetContractAndVersion
     }
 
     /// <summary>
@@ -470,7 +632,27 @@ namespace Galsarel.App.Common
         StartDeviceWiFiSettings,
         ReloadHome,
         SaveLogin,
-        BsCloudOutOfService
+        BsCloudOutOfService,
+
+        // The notifications 013's user manager raises.
+        CheckLogout,
+        CheckServerStatus,
+        DeleteCache,
+        GoRoot,
+        HandleImageStorage,
+        HandleMethodException,
+        InitHomePage,
+        NotifyRetrieveGatewayLoginFINISH,
+        RefreshSubMenu,
+        SaveAppData,
+        SendLog,
+        ThermostatURI,
+        UnhandledException,
+        emConfigDevice,
+        emLogOut,
+        emManageDevices,
+        emSelThermostat,
+        emShowMainPage
     }
 
     /// <summary>
@@ -484,7 +666,12 @@ namespace Galsarel.App.Common
         FineLocation,
         CoarseLocation,
         Data,
-        BackgroundLocation
+        BackgroundLocation,
+
+        // The names the login page and the user manager give the phone and data permissions.
+        ReadPhoneState = Phone,
+        ReadData = Data,
+        AccessNetworkState = Data
     }
 
     /// <summary>

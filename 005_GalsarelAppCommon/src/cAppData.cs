@@ -611,6 +611,58 @@ namespace Galsarel.App.Common
 
         #endregion
 
+        #region The user manager's session data (not saved)
+
+        /// <summary>
+        /// Time allowed to each device of a plant for its full information, in milliseconds.
+        /// </summary>
+        public const int MAX_TIME_TO_WAIT_FOR_ONE_DEVICE_TO_UPDATE_IN_MS = 30000;
+
+        [XmlIgnore]
+        public cPageAppDataConnection Connection { get; set; }
+
+        [XmlIgnore]
+        public List<DEVsInfo> DeviceData { get; } = new List<DEVsInfo>();
+
+        [XmlIgnore]
+        public string CountryID { get; set; }
+
+        [XmlIgnore]
+        public int IdGeolocalizedData { get; set; }
+
+        [XmlIgnore]
+        public string CurrentCodigoCSS { get; set; }
+
+        /// <summary>
+        /// The signed-in user's e-mail (the login user).
+        /// </summary>
+        public string Email => User;
+
+        /// <summary>
+        /// The complete plant list.
+        /// </summary>
+        public List<PlantGWsInfo> PlantsInfo { set => PlantGatewaysInfo = value; }
+
+        /// <summary>
+        /// Selects the plant and gateway the info names (none for an empty one).
+        /// </summary>
+        public void SetCurrentPlantInfo(cCurrentPlantInfo plantInfo)
+        {
+            PlantID = plantInfo.PlantId;
+            GatewayID = plantInfo.GatewayId;
+        }
+
+        /// <summary>
+        /// Takes the signed-in e-mail as the user and returns the app data as the pages read it.
+        /// </summary>
+        public LibPages.cPageAppData UpdateAppData(string email)
+        {
+            User = email;
+            return new LibPages.cPageAppData { Data = this };
+        }
+
+        #endregion
+
         #region Serialization and deserialization
 
         /// <summary>

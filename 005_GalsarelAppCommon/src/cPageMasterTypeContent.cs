@@ -392,7 +392,7 @@ namespace Galsarel.App.Common
         /// <summary>
         /// Stamps the result with this page's lcPagesType before raising FunctionResult.
         /// </summary>
-        public void SetFunctionResult(enPageFunctionResult FunctionResultValue, Dictionary<string, object> Params)
+        public void SetFunctionResult(enPageFunctionResult FunctionResultValue, Dictionary<string, object> Params = null)
         {
             OnFunctionResult(lcPagesType, FunctionResultValue, Params);
         }
@@ -404,7 +404,7 @@ namespace Galsarel.App.Common
 
         public delegate void ActRequestEventHandler(enPagesType PagesType, enPageRequestType RequestType, Dictionary<string, object> Params);
         public event ActRequestEventHandler ActRequest;
-        public void OnActRequest(enPagesType PagesType, enPageRequestType RequestType, Dictionary<string, object> Params)
+        public void OnActRequest(enPagesType PagesType, enPageRequestType RequestType, Dictionary<string, object> Params = null)
         {
             if (this.ActRequest != null)
                 this.ActRequest(PagesType, RequestType, Params);

@@ -192,6 +192,18 @@ namespace Galsarel.App.LibPages
         }
 
         /// <summary>
+        /// Whether the change is asked by another page (the contract update) rather than by the user.
+        /// </summary>
+        public bool WillChangeExternal { get; private set; }
+
+        public void SetIfWillChangeExternal(bool willChangeExternal) => WillChangeExternal = willChangeExternal;
+
+        /// <summary>
+        /// The page the top bar goes back to.
+        /// </summary>
+        public enPagesType TopBarPreviousPageType { get; set; }
+
+        /// <summary>
         /// set content of the label lblOperationText
         /// </summary>
         /// <param name="keyString">key of the resource with the operation to show</param>

@@ -477,7 +477,7 @@ namespace Galsarel.App.LibPages
                     new RowDefinition { Height = GridLength.Auto }
                 }
             };
-            IList<View> menu2 = cvwFinalize.Children;
+            var menu2 = cvwFinalize.Children;
 
             // The first project builds a 16-row grid with approval, marketing and profiling. Every
             // other project replaces the row definitions with a 10-row layout. Row indices in each
@@ -622,7 +622,7 @@ namespace Galsarel.App.LibPages
                         new ColumnDefinition{ Width = GridLength.Star }
                     }
                 };
-                IList<View> menu3 = cvwCmd2.Children;
+                var menu3 = cvwCmd2.Children;
                 menu3.Add(cmdBack, 0, 0);
                 menu3.Add(cmdConfirmRegister, 1, 0);
 
@@ -732,7 +732,7 @@ namespace Galsarel.App.LibPages
                         new ColumnDefinition{ Width = GridLength.Star }
                     }
                 };
-                IList<View> menu3 = cvwCmd2.Children;
+                var menu3 = cvwCmd2.Children;
                 menu3.Add(cmdBack, 0, 0);
                 menu3.Add(cmdConfirmRegister, 1, 0);
 

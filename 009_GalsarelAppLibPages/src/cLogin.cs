@@ -55,13 +55,13 @@ namespace Galsarel.App.LibPages
 
             // Safe-area handling is turned off here, so the insets are applied through
             // SafeAreaInsets below.
-            SetUseSafeArea(this.On<iOS>(), false);
+            this.On<iOS>().SetUseSafeArea(false);
 
             // Track must run before OnAppearing reads IsFirstLaunchForCurrentVersion, because that
             // property depends on tracking having started.
             Xamarin.Essentials.VersionTracking.Track();
             base.OnAppearing();
-            SafeAreaInsets(this.On<iOS>());
+            this.On<iOS>().SafeAreaInsets();
 
             Title = AppResources.PAGENAME_LOGIN;
             lcPagesType = pagesType;
@@ -380,7 +380,7 @@ namespace Galsarel.App.LibPages
         /// May be called from a background thread, since the login request runs in Task.Run, so all
         /// work goes to the main thread. keyString is a resource key, not display text.
         /// </summary>
-        public void SetlblOpe(string keyString, string message)
+        public void SetlblOpe(string keyString, string message = null)
         {
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -535,6 +535,15 @@ namespace Galsarel.App.LibPages
         {
             _isLoginEnabled = true;
         }
+
+        public string Email => _txtUser.Text;
+
+        public string Password => _txtPwd.Text;
+
+        /// <summary>
+        /// Shows the resource keyString as the page's result; state is not shown.
+        /// </summary>
+        public void SetState(string keyString, int state) => ShowError(Localization.AppResources.ResourceManager.GetString(keyString) ?? keyString);
 
         private void OnDeleteUserClicked(object sender, EventArgs e)
         {

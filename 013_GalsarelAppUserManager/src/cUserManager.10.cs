@@ -155,7 +155,7 @@ public partial class cUserManager
             // Built from the untouched template so the fallback is always the en_GB page whatever
             // culture was chosen above.
             var url2 = string.Format(dealerUrl, "en_GB");
-            var cli = new HttpClient(DependencyService.Get<CheckConnectivity.cCheckConnectivity>().SetClientHandler());
+            var cli = new HttpClient((HttpMessageHandler)DependencyService.Get<CheckConnectivity.cCheckConnectivity>().SetClientHandler());
             cli.Timeout = TimeSpan.FromSeconds(30);
             // Only a HEAD request is sent, which checks that the page exists without downloading
             // it.
@@ -163,7 +163,7 @@ public partial class cUserManager
             // check, otherwise it will go for the default one
             if (response.IsSuccessStatusCode == false)
             {
-                var cli2 = new HttpClient(DependencyService.Get<CheckConnectivity.cCheckConnectivity>().SetClientHandler());
+                var cli2 = new HttpClient((HttpMessageHandler)DependencyService.Get<CheckConnectivity.cCheckConnectivity>().SetClientHandler());
                 cli2.Timeout = TimeSpan.FromSeconds(30);
                 response = await cli2.SendAsync(new HttpRequestMessage(HttpMethod.Head, url2));
                 if (response.IsSuccessStatusCode == false)
@@ -199,49 +199,6 @@ public partial class cUserManager
             // Runs on success, failure and swallowed exceptions alike, so the REST client is
             // always released.
             CleanUpClientRest(ref myclientRest);
-        }
-    }
-
-
-    /// <summary>
-    /// Retrieves and presents pending invitations (if any) that the user hasn't responded to yet.
-    /// </summary>
-    public async Task RetrieveAndPresentInvitations()
-    {
-        try
-        {
-            var invs = await RetrievePendingInvitation();
-
-            // Plant list updates are suppressed while invitations are being shown.
-            if (invs.Count > 0)
-            {
-                _plantsListNeedsUpdating = false;
-
-                foreach (var inv in invs)
-                {
-                    //First load the bottom tab page in the background
-                    var invPage = new Page();
-                    GetPage(enPagesType.InvitationReceived, ref invPage);
-
-                    var navigator = Application.Current.MainPage.Navigation;
-
-
-                    //these options are required otherwise after the first invitation the app get crazy
-                    (invPage as cInvitationReceived)?.SetInvitation(inv, true);
-                    _presentedRememberMeInvitationCount += 1;
-
-                    // Pushing is marshalled to the main thread because this method may resume on a
-                    // background thread after the await.
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        navigator.PushModalAsync(invPage);
-                    });
-                }
-            }
-        }
-        catch (Exception ex)
-        {
-            TraceIt("RetrieveAndPresentInvitations", "Can't retrieve pending invitations", cLogger.enLoggingType.Error, ex);
         }
     }
 

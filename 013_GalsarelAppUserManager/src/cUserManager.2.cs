@@ -6,7 +6,6 @@ using Galsarel.App.Common;
 using RESTsrv.Client;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using Galsarel.App.LibPages.PushNotifications;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.UserManager.Helpers;
 using Galsarel.App.Common.Thermostat;
@@ -44,7 +43,7 @@ namespace Galsarel.App.UserManager
             {
                 myClientRest = InitClientRest(cAppData.Instance.ProjectKey, cAppData.Instance.Token, cAppData.Instance.CurrentCulture);
 
-                cSendOutThresholdResult.enResultCode sendOutThresholdRest = await myClientRest.SendOutThresholdRest(plantId,deviceName, devRegistrationId, isOutStatus);
+                cSendOutThresholdResult.enResultCode sendOutThresholdRest = (await myClientRest.SendOutThresholdRest(plantId,deviceName, devRegistrationId, isOutStatus)).ResultCode;
                 return sendOutThresholdRest;
             }
             catch (Exception)
@@ -68,7 +67,7 @@ namespace Galsarel.App.UserManager
             {
                 cAppDataLogin.Instance.LastValidUser = user;
                 cAppDataLogin.Instance.LastValidPassword = password;
-                cAppDataLogin.SaveAppLogin(cAppDataLogin.Instance);
+                cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
             }
 
             return loginResult.ResultCode;

@@ -728,41 +728,13 @@ namespace Galsarel.App.UserManager
             }
         }
 
-        /// <summary>
-        /// Manage request from femote. Once reply must call ResponseToPage 
-        /// </summary>
-        /// <param name="pagesType">Calling page</param>
-        /// <param name="requestType">Request type</param>
-        /// <param name="Params">Parameters of callers</param>
-        public async void MyPage_ActRequest(enPagesType pagesType, enPageRequestType requestType, Dictionary<string, object> Params)
-        {
-            switch (pagesType)
-            {
-                case enPagesType.cContract:
-                    switch (requestType)
-                    {
-                        case enPageRequestType.enGetContractAndVersion:
-                            await GetContract(true);
-                            break;
-#if TERRITORIALMODE
-                        case enPageRequestType.enUpgradeContractAndVersion:
-                            await GetContract(true);
-                            break;
-#endif
-                    }
-                    break;
-                default:
-                    break;
-            }
-        }
-
         private async Task OpenBrowserForTermsAndConditions(bool isFirstUrl, bool official)
         {
             if (isFirstUrl)
             {
                 string _lcUrl =
                     await LibPages.ViewModel.Bootstrapper.InstanceOf<Common.Webservice.CreateUserWebService.IService>()
-                        .GetTermsAndConditionsUrlAsync(myAppData.Token, "iphone", CultureInfo.CurrentCulture.Name,
+                        .GetTermsAndConditionsUrlAsync(_lcAppData.Token, "iphone", CultureInfo.CurrentCulture.Name,
                             "iphone");
 
                 if (!string.IsNullOrWhiteSpace(_lcUrl))

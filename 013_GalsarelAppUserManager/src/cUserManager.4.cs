@@ -12,11 +12,8 @@ using Galsarel.App.Common;
 using Galsarel.App.Common.CustomApp;
 using System.Collections.Generic;
 using System.Linq;
-using Galsarel.App.LibPages.Interfaces;
 using Galsarel.App.LibPages.Invitation;
 using System.Diagnostics;
-using Galsarel.App.LibPages.LocalDB.Model;
-using Galsarel.App.LibPages.LocalDB;
 using System.Collections.ObjectModel;
 using Galsarel.App.LibPages.Service;
 using Galsarel.App.Common.Thermostat;
@@ -249,7 +246,7 @@ namespace Galsarel.App.UserManager
                 }
                 cClientREST client = new cClientREST();
                 client.LoggingActivity += MyClientREST_LoggingActivity;
-                client.Logging = _loggingLevel;
+                client.Logging = _loggingLevel <= cLogger.enLoggingType.Info ? cClientREST.enLogging.InfoLogging : cClientREST.enLogging.ErrorLogging;
                 client.SetLogging();
                 client.SetHeaderParam(myHeaderParam);
                 return client;
@@ -350,7 +347,7 @@ namespace Galsarel.App.UserManager
         {
             // Re-login runs without the login-screen transition. On success, listeners are told
             // that the gateway login has finished.
-            var result = await TryLogin(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password, doLoginScreenTransition: false);
+            var result = await TryLogin(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password, false);
             if (result == cLoginResult.enResultCode.CLI_RES_OK)
             {
                 Dictionary<string, object> tagList = new Dictionary<string, object>();
@@ -463,7 +460,8 @@ namespace Galsarel.App.UserManager
                             await Task.Delay(100);
 
                             cInvitationReceived inviteReceivedPage =
-                                new cInvitationReceived(invitation, isRememberMeInvitation: true);
+                                new cInvitationReceived(enPagesType.InvitationReceived);
+                            inviteReceivedPage.SetInvitation(invitation, isRememberMeInvitation: true);
                             ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).PushAsync(inviteReceivedPage);
                         }
                     }
@@ -503,7 +501,7 @@ namespace Galsarel.App.UserManager
                 case cViewUsersInvitationsResult.enResultCode.IDM_API_RES_INVALID_FORMAT:
                     TraceIt(methodName, "Trying to login", cLogger.enLoggingType.Info);
                     cLoginResult.enResultCode resultLogin = cLoginResult.enResultCode.IDM_API_RES_INVALID_FORMAT;
-                    resultLogin = await TryLogin(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password, doLoginScreenTransition: false);
+                    resultLogin = await TryLogin(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password, false);
 
                     // Rejected credentials clear both the password and the last valid password and
                     // save them, so later automatic re-logins stop. An empty list is returned.
@@ -528,67 +526,6 @@ namespace Galsarel.App.UserManager
             }
 
             return results;
-        }
-
-        /// <summary>
-        /// Call the AcceptInvitation REST API
-        /// </summary>
-        /// <param name="invitation"></param>
-        /// <returns></returns>
-        protected async Task<cClientREST.enAcceptInvitation> AcceptInvite(cViewUsersInvitation invitation)
-        {
-            try
-            {
-                // Failures are returned as IDM_RES_GENERIC_ERROR and never thrown, so the
-                // fire-and-forget task in ManageInvitation never faults.
-                if (this._connectionService == null) return await Task.Run(() => cClientREST.enAcceptInvitation.IDM_RES_GENERIC_ERROR);
-
-                
-                cClientREST client = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
-                var acceptResult = await client.AcceptInvitation(invitation);
-                if (acceptResult.Equals(cClientREST.enAcceptInvitation.CLI_RES_OK))
-                {
-                    // The accepted invitation is also removed from the master menu, but only when
-                    // the main page is a MasterDetailPage showing cMasterMenu.
-                    if (Application.Current.MainPage is MasterDetailPage mainMasterPage)
-                    {
-                        var navigationPage = (MasterDetailPage)Xamarin.Forms.Application.Current.MainPage;
-                        if (navigationPage.Master is LibPages.MasterMenu.cMasterMenu masterMenu)
-                        {
-                            masterMenu.RemoveAllInvitation(invitation.InvitationId);
-                        }
-                    }
-                }
-
-                return acceptResult;
-            }
-            catch (System.Exception ex)
-            {
-                TraceIt("AcceptInvitation", ex.Message + (ex.InnerException != null ? "\n" + ex.InnerException.ToString() : ""), cLogger.enLoggingType.Error, ex);
-                return await Task.Run(() => cClientREST.enAcceptInvitation.IDM_RES_GENERIC_ERROR);
-            }
-        }
-
-        /// <summary>
-        /// Call the DeclineInvitation REST API
-        /// </summary>
-        /// <param name="invitation"></param>
-        /// <returns></returns>
-        protected async Task<cClientREST.enDeclineInvitation> DeclineInvitation(cViewUsersInvitation invitation)
-        {
-            try
-            {
-                cClientREST client = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
-                // No token refresh is tried here: an expired session comes back as the server's
-                // decline result.
-                cClientREST.enDeclineInvitation decline = await client.DeclineInvitation(invitation.InvitationId);
-                return decline;
-            }
-            catch (System.Exception ex)
-            {
-                TraceIt("DeclineInvitation", ex.Message + (ex.InnerException != null ? "\n" + ex.InnerException.ToString() : ""), cLogger.enLoggingType.Error, ex);
-                return await Task.Run(() => cClientREST.enDeclineInvitation.IDM_RES_GENERIC_ERROR);
-            }
         }
 
         /// <summary>
@@ -622,7 +559,7 @@ namespace Galsarel.App.UserManager
         /// <param name="message"></param>
         private void MyClientREST_LoggingActivity(cClientREST.enLogging loggingType, string message)
         {
-            OnLogIt(loggingType, message);
+            OnLogIt(loggingType == cClientREST.enLogging.ErrorLogging ? cLogger.enLoggingType.Error : cLogger.enLoggingType.Info, message);
         }
 
         private async Task<bool> IsPhoneEnabledForGeoloc(bool setPhoneDisabled = false)
@@ -741,283 +678,14 @@ namespace Galsarel.App.UserManager
 
 
         public void TraceIt(string sender, string message,
-            cLogger.enLoggingType loggingType, Exception e = null)
+            cLogger.enLoggingType TracingType = cLogger.enLoggingType.Info, Exception e = null)
         {
             // Every trace sender is prefixed with "cUserManager.", so senders that already carry
             // that prefix appear with it twice.
             cLogger.TraceIt("cUserManager." + sender,
-                message, loggingType, Utils.GetCurrentTime(), e);
+                message, TracingType, Utils.GetCurrentTime(), e);
         }
 
-        public async Task GetAllPlantsInfos(bool retrieveInBackground, bool getInvitations = false)
-        {
-            cAppDataLogin appLoginData = cAppDataLogin.Instance;
-            // The connection service is fetched again on every call, which also refreshes the
-            // field that AcceptInvite and SendDeviceLogReq depend on.
-            _connectionService = DependencyService.Get<IConnectionService>();
-            if (_connectionService == null)
-            {
-                TraceIt("GetAllPlatsInfos", AppResources.NO_CONNECTION_TIMEOUT_OPERATION, cLogger.enLoggingType.Info);
-                BroadcastErrorMessage(AppResources.NO_CONNECTION_TIMEOUT_OPERATION, enErrorLevel.low);
-                StopSpinningApp();
-                return;
-            }
-
-            // The stopwatch is restarted before each timed stage, so every logged duration covers
-            // only the stage that just ended.
-            var spinningTimer = System.Diagnostics.Stopwatch.StartNew();
-            try
-            {
-                // The page spinner is started only for foreground calls, but StopSpinningApp runs
-                // on every exit path.
-                if (!retrieveInBackground)
-                {
-                    (_lcCurrentPage as cPageMasterTypeContent)?.StartSpinningOperation();
-                }
-
-                if ((appLoginData.User != null) && (appLoginData.User != String.Empty))
-                {
-                    if ((appLoginData.Password != null) && (appLoginData.Password != String.Empty))
-                    {
-                        TraceIt("GetAllPlatsInfos", "Retrieveing plats info...", cLogger.enLoggingType.Info);
-                        cClientREST client = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
-                        cGetUserGWPlantsInfoResult result = await client.GetUserGWPlantsInfo(retrieveInBackground);
-
-                        TraceIt("GetAllPlatsInfos", "Retrieveing plats info OK", cLogger.enLoggingType.Info);
-                        string errorString = AppResources.COMMISSIONING_ERROR_GET_INFOS;
-                        cLoginResult.enResultCode resultLogin = cLoginResult.enResultCode.IDM_API_RES_GENERIC_ERROR;
-
-                        if (result != null)
-                        {
-                            switch (result.ResultCode)
-                            {
-                                // "No plant found" clears the team-management data and returns
-                                // before the stored plant list is touched, so earlier plant data
-                                // stays in cAppData.
-                                case cGetUserGWPlantsInfoResult.enResultCode.IDM_API_RES_NOT_PLANT_FOUND:
-                                    TraceIt("GetAllPlatsInfos", "No plant found!", cLogger.enLoggingType.Info);
-                                    TraceIt("GetAllPlatsInfos", "List of gateway... ", cLogger.enLoggingType.Info);
-                                    TraceIt("GetAllPlatsInfos", "List of plats... ", cLogger.enLoggingType.Info);
-                                    StopSpinningApp();
-
-                                    //TeamManagement control
-                                    DependencyService.Get<IPresentTeamManagement>().ClearManagementData();
-
-                                    // Background refreshes never show the empty-list error and
-                                    // never present invitations; only foreground calls do.
-                                    if (!retrieveInBackground)
-                                    {
-                                        if (getInvitations)
-                                        {
-                                            await RetrieveAndPresentInvitations();
-                                        }
-                                        else
-                                        {
-                                            if (_lcCurrentPage is cPageMasterTypeContent)
-                                            {
-                                                TraceIt("GetAllPlatsInfos", "Push alert page if needed, start.", cLogger.enLoggingType.Info);
-                                                await ShowError(AppResources.COMMISSIONING_ERROR_GW_LIST_IS_EMPTY);
-
-                                                if (_lcCurrentPage is cInvitationCode || _lcCurrentPage is cInvitationReceived)
-                                                    (_lcCurrentPage as cPageMasterTypeContent)?.StopSpinningOperation();
-
-                                                TraceIt("GetAllPlatsInfos", "Push alert page if needed, end.", cLogger.enLoggingType.Info);
-                                            }
-                                        }
-                                    }
-                                    StopSpinningApp();
-                                    return;
-
-                                case cGetUserGWPlantsInfoResult.enResultCode.CLI_RES_OK:
-                                    TraceIt("GetAllPlatsInfos", "List of gateway... " + result.Plants.Select((arg1, arg2) => arg1.Gateways != null ? arg1.Gateways.Count : 0).Sum(), cLogger.enLoggingType.Info);
-                                    TraceIt("GetAllPlatsInfos", "List of plats... " + result.Plants.Count, cLogger.enLoggingType.Info);
-                                    break;
-                                // An expired session gets exactly one re-login without the
-                                // login-screen transition, followed by one new request on a fresh
-                                // client that carries the current token.
-                                case cGetUserGWPlantsInfoResult.enResultCode.IDM_API_RES_UNAUTHORIZED:
-                                    TraceIt("GetAllPlatsInfos", "Unauthorized info to retrieve plats, trying to relogin...", cLogger.enLoggingType.Info);
-                                    resultLogin = await TryLogin(appLoginData.User, appLoginData.Password, doLoginScreenTransition: false);
-
-                                    if (resultLogin.Equals(cLoginResult.enResultCode.CLI_RES_OK))
-                                    {
-                                        client = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
-                                        result = await client.GetUserGWPlantsInfo(retrieveInBackground);
-                                        // If the retry does not return OK, this is handled like
-                                        // "no plant found", but without clearing the
-                                        // team-management data.
-                                        if (result.ResultCode.Equals(cGetUserGWPlantsInfoResult.enResultCode.CLI_RES_OK))
-                                        {
-                                            TraceIt("GetAllPlatsInfos", "Send all info retrieived", cLogger.enLoggingType.Info);
-                                            TraceIt("GetAllPlatsInfos", "List of gateway... " + result.Plants.Sum(x=>x.Gateways?.Count ?? 0), cLogger.enLoggingType.Info);
-                                            TraceIt("GetAllPlatsInfos", "List of plats... " + result.Plants.Count, cLogger.enLoggingType.Info);
-                                        }
-                                        else
-                                        {
-                                            TraceIt("GetAllPlatsInfos", "No gateways found after another login!", cLogger.enLoggingType.Info);
-                                            StopSpinningApp();
-
-                                            if (!retrieveInBackground)
-                                            {
-                                                if (getInvitations)
-                                                {
-                                                    await RetrieveAndPresentInvitations();
-                                                }
-                                                else
-                                                {
-                                                    if (_lcCurrentPage is cPageMasterTypeContent)
-                                                    {
-                                                        TraceIt("GetAllPlatsInfos", "Push alert page if needed, start.", cLogger.enLoggingType.Info);
-                                                        await ShowError(AppResources.COMMISSIONING_ERROR_GW_LIST_IS_EMPTY);
-
-                                                        if (_lcCurrentPage is cInvitationCode || _lcCurrentPage is cInvitationReceived)
-                                                            (_lcCurrentPage as cPageMasterTypeContent)?.StopSpinningOperation();
-
-                                                        TraceIt("GetAllPlatsInfos", "Push alert page if needed, end.", cLogger.enLoggingType.Info);
-                                                    }
-                                                }
-                                            }
-                                            return;
-                                        }
-                                    }
-                                    break;
-                                default:
-                                    errorString = AppResources.COMMISSIONING_ERROR_GET_INFOS;
-                                    TraceIt("GetAllPlatsInfos", errorString, cLogger.enLoggingType.Info);
-                                    BroadcastErrorMessage(errorString, enErrorLevel.low);
-                                    StopSpinningApp();
-                                    return;
-                            }
-                        }
-                        else
-                        {
-                            errorString = AppResources.COMMISSIONING_ERROR_GET_INFOS;
-                            TraceIt("GetAllPlatsInfos", errorString, cLogger.enLoggingType.Info);
-                            BroadcastErrorMessage(errorString, enErrorLevel.low);
-                            StopSpinningApp();
-                            return;
-                        }
-
-                        try
-                        {
-                            //Avoid to reload all info if there are no changes! -> Do not notify anything for avoid master menu cleaning!
-                            if (!IsEqualPlantGws(cAppData.Instance.PlantGatewaysInfo.ToList(), result.Plants.ToList()))
-                            {
-                                cAppData.Instance.PlantGatewaysInfo = result.Plants;
-                                cAppData.SaveAppData(cAppData.Instance);
-
-                                Dictionary<string, object> tagList = new Dictionary<string, object>();
-                                // When the user is on the received-invitation page, the
-                                // notification is tagged with MenuInvitation so receivers know
-                                // where it came from.
-                                if (_lcCurrentPage is cInvitationReceived)
-                                {
-                                    tagList.Add(cAppGlobalDeclaration.gcTagItemContentPage, enPagesType.MenuInvitation);
-                                }
-                                OnNotifyApp(enNotifyApp.NotifyUpdateAllPlantInfoFinish, ref tagList);
-                            }
-
-                            TraceIt("GetAllPlatsInfos", "dBase filled with all the plant info!", cLogger.enLoggingType.Info);
-
-                            //Request a GetLocation immediately after modifying something (ex. a plant name change), to avoid a change selecting another plant page!
-                            MessagingCenter.Send<object, enPagesType>(this, CommunicationMessage.GetCurrentLocationCA.ToString(), enPagesType.NotSet);
-                        }
-                        catch (System.Exception ex)
-                        {
-                            TraceIt("GetAllPlatsInfos", ex.Message, cLogger.enLoggingType.Error, ex);
-
-                            errorString = AppResources.COMMISSIONING_ERROR_FILLED_LOCALDB;
-                            TraceIt("GetAllPlatsInfos", errorString, cLogger.enLoggingType.Info);
-                            BroadcastErrorMessage(errorString, enErrorLevel.low);
-                            StopSpinningApp();
-                        }
-                    }
-                    else
-                    {
-                        TraceIt("GetAllPlatsInfos", AppResources.COMMISSIONING_ERROR_PARAMS + AppResources.COMMISSIONING_PARAMS_PASS + appLoginData.Password + ") ", cLogger.enLoggingType.Info);
-                        StopSpinningApp();
-                        BroadcastErrorMessage(AppResources.COMMISSIONING_PARAMS_PASS, enErrorLevel.low);
-                        return;
-                    }
-                }
-                else
-                {
-                    TraceIt("GetAllPlatsInfos", AppResources.COMMISSIONING_ERROR_PARAMS + AppResources.COMMISSIONING_PARAMS_USER + appLoginData.User + ") ", cLogger.enLoggingType.Info);
-                    StopSpinningApp();
-                    BroadcastErrorMessage(AppResources.COMMISSIONING_PARAMS_USER, enErrorLevel.low);
-
-                    return;
-                }
-
-                TraceIt("GetAllPlatsInfos", "Start check geoloc state for phone! Passed in " + spinningTimer.ElapsedMilliseconds.ToString() + "ms", cLogger.enLoggingType.Info);
-                spinningTimer.Restart();
-                // The returned flag is discarded here; the call only walks the device list in
-                // check mode and sends nothing to the server.
-                await IsPhoneEnabledForGeoloc();
-                var passed = spinningTimer.ElapsedMilliseconds;
-                TraceIt("GetAllPlatsInfos", "Stop check geoloc state for phone! Passed in " + passed.ToString() + "ms", cLogger.enLoggingType.Info);
-
-                if (_lcCurrentPage is cPageMasterTypeContent)
-                {
-                    // Detail is cleared before the next page is chosen, so ManageInvitation falls
-                    // back to Application.Current.MainPage until Detail is set again.
-                    this.Detail = null;
-
-                    Dictionary<string, object> parameters = new Dictionary<string, object>();
-                    Dictionary<string, string> parametersInvitation = new Dictionary<string, string>();
-                    // The page type is compared as text against the accessibility tag. An
-                    // invitation-code page pushes a new accessibility page; any other page shows
-                    // its presentation and is told to pop from navigation.
-                    if (((cPageMasterTypeContent)_lcCurrentPage)._lcPageType.ToString().Equals(cAppGlobalDeclaration.gcTagPageType_cAccessibility))
-                    {
-                        TraceIt("GetAllPlatsInfos", "Push page if needed, start.", cLogger.enLoggingType.Info);
-                        TraceIt("GetAllPlatsInfos", "Start DisplayPlantDevices! Passed in " + spinningTimer.ElapsedMilliseconds.ToString() + "ms", cLogger.enLoggingType.Info);
-                        spinningTimer.Restart();
-                        parameters.Add(cAppGlobalDeclaration.gcTagPopFromNavigation, true);
-                        if (_lcCurrentPage is cInvitationCode)
-                            (_lcCurrentPage as cPageMasterTypeContent)?.NavigationPushPage(new cAccessibility(true));
-                        else
-                            ((cPageMasterTypeContent)_lcCurrentPage).ShowPresentation(parameters);
-                        passed = spinningTimer.ElapsedMilliseconds;
-                        TraceIt("GetAllPlatsInfos", "Stop DisplayPlantDevices! Passed in " + passed.ToString() + "ms", cLogger.enLoggingType.Info);
-                        TraceIt("GetAllPlatsInfos", "Push page if needed, end.", cLogger.enLoggingType.Info);
-                    }
-                    else
-                    {
-                        // Pages whose isInvitation is null get neither the update message nor the
-                        // invitation retrieval.
-                        if ((_lcCurrentPage as cPageMasterTypeContent)?.isInvitation != null)
-                        {
-                            if ((_lcCurrentPage as cPageMasterTypeContent)?.isInvitation == true)
-                            {
-                                parametersInvitation.Add(cAppGlobalDeclaration.gcTagInvitation, true.ToString());
-                                parametersInvitation.Add(cAppGlobalDeclaration.gcTagRefreshing, false.ToString());
-                                // Invitation pages are refreshed through MessagingCenter with
-                                // Invitation=True and Refreshing=False, instead of by navigation.
-                                MessagingCenter.Send<object, Dictionary<string, string>>(this, CommunicationMessage.UpdatePage.ToString(), parametersInvitation);
-                                
-                            }
-                            else
-                            {
-                                if (getInvitations)
-                                {
-                                    await RetrieveAndPresentInvitations();
-                                }
-                            }
-                        }
-                    }
-                    StopSpinningApp();
-                }            
-            }
-            catch (Exception eIntExc)
-            {
-                TraceIt("GetAllPlatsInfos", eIntExc.Message, cLogger.enLoggingType.Error, eIntExc);
-
-                BroadcastErrorMessage(AppResources.COMMISSIONING_ERROR_GET_INFOS, enErrorLevel.low);
-                StopSpinningApp();
-            }
-            spinningTimer.Stop();
-        }
         protected bool IsEqualPlantGws(List<PlantGWsInfo> oldPlnGws, List<PlantGWsInfo> newPlnGws)
         {
             try

@@ -1,10 +1,8 @@
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.DeviceManager.Thermostat;
-using Galsarel.App.DeviceManager.Thermostat.FirmwareUpgrade;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
-using Galsarel.App.LibPages.Commons.Helpers;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Service;
@@ -12,7 +10,6 @@ using Galsarel.App.LibPages.UserManager.View;
 using Galsarel.App.LibPages.UserManager.ViewModel;
 using Newtonsoft.Json;
 using RESTsrv.Client;
-using RESTsrv.Client.TI.Packet.Data;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
@@ -29,7 +26,7 @@ namespace Galsarel.App.UserManager
         /// </summary>
         private async Task ForceContractUpdateAsync()
         {
-            await GetContract(true);
+            await SendContractVersion(true);
         }
         #endregion Private Methods
 

@@ -8,7 +8,6 @@ using Galsarel.App.DeviceManager;
 using Galsarel.App.DeviceManager.Thermostat;
 using Newtonsoft.Json;
 using System.Linq;
-using Galsarel.App.Common.BaseClasses.Notification;
 
 namespace Galsarel.App.UserManager
 {
@@ -141,13 +140,13 @@ namespace Galsarel.App.UserManager
                 //
                 // Refresh the session token
                 //
-                cLoginResult.enResultCode resultCode = await cro.RefreshToken();
+                cLoginResult.enResultCode resultCode = await TryLogin(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password);
                 switch (resultCode)
                 {
                     // Only tokenRenewed replaces the stored token. Any other code keeps the
                     // current token and the load goes on.
                     case cLoginResult.enResultCode.tokenRenewed:
-                        _lcAppData.Token = cro.Token;
+                        cro = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
                         break;
 
                     default:
@@ -158,7 +157,7 @@ namespace Galsarel.App.UserManager
                 //
                 // Ok, now we can retieve all plant and gateways info
                 //
-                cGetPlantsGatewaysResult plantsInfo = await cro.GetPlantsGateways(_lcAppData.Id, getInvitations, false, false);
+                cGetPlantsGatewaysResult plantsInfo = await cro.GetUserPlantsGateways();
 
                 //
                 // Process result
@@ -173,7 +172,7 @@ namespace Galsarel.App.UserManager
                         // Only one retry is made. If it fails too, the load ends and reports
                         // false.
                         TraceIt("cUserManager.RetrieveCompleteInfo", "Invalid LastUpdate field! Retrying without the field", cLogger.enLoggingType.Warn);
-                        plantsInfo = await cro.GetPlantsGateways(_lcAppData.Id, getInvitations, false, false);
+                        plantsInfo = await cro.GetUserPlantsGateways();
                         if (plantsInfo.Result != cLoginResult.enResultCode.sucess)
                         {
                             TraceIt("cUserManager.RetrieveCompleteInfo", "Invalid LastUpdate field! retried WITHOUT the field but still failed", cLogger.enLoggingType.Warn);
@@ -205,7 +204,7 @@ namespace Galsarel.App.UserManager
                 //
                 // Add plants to list
                 //
-                foreach (cGetPlantsGateways plantInfo in plantsInfo.PlantsGateways)
+                foreach (cGetPlantsGateways plantInfo in plantsInfo.PlantsGatewaysData)
                 {
                     //
                     // Keep this PlantID for later use
@@ -228,7 +227,7 @@ namespace Galsarel.App.UserManager
                     result = cClientREST.enResultCode.errorWithException;
 
                     TraceIt("cUserManager.RetrieveCompleteInfo", "Retrieving info from " + item.PlantId + "...");
-                    cGetDevicesGeolcalizedDataResult data = await cro.GetPlantDevices(item.PlantId, _lcAppData.CurrentCulture);
+                    cGetDevicesGeolcalizedDataResult data = await cro.GetDevicesGeolocalizedData(item.PlantId);
                     switch (data.Result)
                     {
                         //
@@ -258,7 +257,7 @@ namespace Galsarel.App.UserManager
                     //
                     // Convert all devices to DEVsInfo objetcs
                     //
-                    cClientREST.enProvider provider = await _providerConversion.ConvertProviderString(data.Provider);
+                    cClientREST.enProvider provider = (cClientREST.enProvider)Enum.Parse(typeof(cClientREST.enProvider), data.Provider);
 
                     foreach (cDevicesGeolcalizedData device in data.Devices)
                     {

@@ -5,7 +5,6 @@ using Galsarel.App.DeviceManager;
 using Galsarel.App.DeviceManager.Thermostat;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Enums;
-using Galsarel.App.LibPages.Pages;
 using Newtonsoft.Json;
 using RESTsrv.Client;
 using System;
@@ -19,7 +18,7 @@ namespace Galsarel.App.UserManager
 {
     public partial class cUserManager
     {
-        private async Task GetAllPlantsInfos(bool getInvitations, bool retrieveInBackground)
+        public async Task GetAllPlantsInfos(bool retrieveInBackground, bool getInvitations = false)
         {
             _retryBlock ??= DependencyService.Get<IRetryBlock>();
 
@@ -62,7 +61,7 @@ namespace Galsarel.App.UserManager
                     // Up to three attempts before the result is treated as missing.
                     cGetPlantsGatewaysResult mJsonResult =
                         await _retryBlock.TryMultipleTimesAsync(3,
-                            () => myClientRest.GetPlantsAndGateways(), null, 200);
+                            () => myClientRest.GetUserPlantsGateways(), null, 200);
 
                     var plantGatewaysList = new List<PlantGWsInfo>();
 
@@ -83,7 +82,7 @@ namespace Galsarel.App.UserManager
                             return;
                         }
                         mJsonResult = await _retryBlock.TryMultipleTimesAsync(3,
-                            () => myClientRest.GetPlantsAndGateways(), null, 200);
+                            () => myClientRest.GetUserPlantsGateways(), null, 200);
                         plantGatewaysList = new List<PlantGWsInfo>();
                     }
                     if (mJsonResult?.PlantsGatewaysData != null)
@@ -164,7 +163,7 @@ namespace Galsarel.App.UserManager
                                     }
                                     catch (Exception ex)
                                     {
-                                        TraceIt("GetAllPlantsInfos", $"Can't find GW with ID: {gwInfo.ID} in the saved appData", ex: ex);
+                                        TraceIt("GetAllPlantsInfos", $"Can't find GW with ID: {gwInfo.ID} in the saved appData", e: ex);
                                     }
 
                                     plantInfoLocal.Gateways.Add(gwInfo);
@@ -175,7 +174,7 @@ namespace Galsarel.App.UserManager
 
                             //now the Geolocalized devices
                             var resultDevice = await _retryBlock.TryMultipleTimesAsync(3,
-                                 () => myClientRest.GetDevicesGeolcalizedData(plant.PlantId), null, 200);
+                                 () => myClientRest.GetDevicesGeolocalizedData(plant.PlantId), null, 200);
                             // Set when the server already lists this phone under the fixed device
                             // name for this plant. It decides between first registration and
                             // update below.
@@ -410,7 +409,7 @@ namespace Galsarel.App.UserManager
             //geolocalized devices are taken for every GW of the plant,we need one unique list composed by all devices
             cClientREST LclientREST = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
             var resultDevice = await _retryBlock.TryMultipleTimesAsync(3,
-                () => LclientREST.GetPlantsDevicesGeolcalizedData(), null, 200);
+                () => LclientREST.GetPlantsDevicesGeolocalizedData(), null, 200);
 
             if (resultDevice.ResultCode == cGetPlantsDevicesGeolcalizedDataResult.enResultCode._200_OK)
             {

@@ -77,7 +77,7 @@ namespace Galsarel.App.UserManager
 
             try
             {
-                localLogin = new cLogin(_lcAppData.CurrentCulture, requestType, Params);
+                localLogin = new cLogin(pagesType);
                 localClientRest = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
 
                 #region "_enSequenceStep = enSequenceStep.Step1"
@@ -103,11 +103,11 @@ namespace Galsarel.App.UserManager
                     cLoginResult localLoginResult = null;
                     var taskpool = System.Threading.Tasks.Task.Factory.StartNew(async () =>
                         {
-                            localLoginResult = await localClientRest.Login(localLogin.Email, localLogin.Password, Device.RuntimePlatform);
+                            localLoginResult = await localClientRest.LoginUser(localLogin.Email, localLogin.Password, _lcAppData.CurrentPushToken);
                         }
                     );
                     taskpool.Wait();
-                    localLoginResult = await localClientRest.Login(localLogin.Email, localLogin.Password, Device.RuntimePlatform);
+                    localLoginResult = await localClientRest.LoginUser(localLogin.Email, localLogin.Password, _lcAppData.CurrentPushToken);
 
                     // The connection, including the typed email and password, is stored only on
                     // ConnectionSuccess200.
@@ -154,7 +154,7 @@ namespace Galsarel.App.UserManager
                         // User exist - Switch to "Users" page
                         App.MasterFlyout.SetPageSelected(enPagesType.Users, enPageRequestType.Create, new Dictionary<string, object>() { { "UsersPageType", enUsersPageType.Users } });
                         // Tell user something happen
-                        Messages.Instance.Show(null, App.Current.MainPage, "Users_SentOrReceivedInvitationList", Params: new Dictionary<string, object>() { { "@NbInvitationsSent", _lcAppData.Connection.User.InvitationsSent.Count }, { "@NbInvitationsReceived", _lcAppData.Connection.User.InvitationsReceived.Count } });
+                        Messages.Instance.Show(null, Application.Current.MainPage, "Users_SentOrReceivedInvitationList", Params: new Dictionary<string, object>() { { "@NbInvitationsSent", _lcAppData.Connection.User.InvitationsSent.Count }, { "@NbInvitationsReceived", _lcAppData.Connection.User.InvitationsReceived.Count } });
                     }
                     else if ((string.Compare(App.MasterFlyout.GetCurrentPage(), "SelectPlants") != 0) ||
                         (App.MasterFlyout.CurrentPageFullInfo.ShortDescription.UsersPageType != enUsersPageType.SelectPlants))
@@ -225,7 +225,7 @@ namespace Galsarel.App.UserManager
             try
             {
                 localClientRest = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
-                ObservableCollection<cViewUsersInvitation> ListInvitationsSent = await localClientRest.GetInvitationsSent(_lcAppData.Connection.User.Id, 0);
+                ObservableCollection<cViewUsersInvitation> ListInvitationsSent = new ObservableCollection<cViewUsersInvitation>((await localClientRest.ViewPlantsInvitation(_lcAppData.PlantID)).ViewPlantsInvitation.Select(invitation => new cViewUsersInvitation { InvitationId = invitation.InvitationId, PlantId = _lcAppData.PlantID }));
                 return (ListInvitationsSent);
             }
             catch (Exception e)
@@ -249,7 +249,7 @@ namespace Galsarel.App.UserManager
             try
             {
                 localClientRest = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
-                ObservableCollection<cViewUsersInvitation> ListInvitationsReceived = await localClientRest.GetInvitationsReceived(_lcAppData.Connection.User.Id, 0);
+                ObservableCollection<cViewUsersInvitation> ListInvitationsReceived = new ObservableCollection<cViewUsersInvitation>((await localClientRest.ViewUserInvitation()).InvitaitonData);
                 return (ListInvitationsReceived);
             }
             catch (Exception e)
@@ -307,7 +307,7 @@ namespace Galsarel.App.UserManager
 
                     // Write to RESTsrv
                     localClientRest = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
-                    localUpdateDataUserResult = await localClientRest.UpdateDataUser(localUser);
+                    localUpdateDataUserResult = await localClientRest.ModifyUser(localUser);
 
                     // The local user is replaced only after the server accepts it. Both settings
                     // files are then written before navigating, so the stored data matches the
@@ -317,11 +317,11 @@ namespace Galsarel.App.UserManager
                         _lcAppData.Connection.User = localUser;
 
                         // Serialize data to device files
-                        _lcAppData.WriteToDevice_AppSettings();
-                        _lcAppData.WriteToDevice_ConnectionSettings();
+                        cAppData.SaveAppData(_lcAppData);
+                        cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
 
                         await NavigateTo(enPagesType.MainMenu, enPageRequestType.Create, new Dictionary<string, object>() { });
-                        Messages.Instance.Show(null, App.Current.MainPage, "Settings_RegisterSuccess");
+                        Messages.Instance.Show(null, Application.Current.MainPage, "Settings_RegisterSuccess");
                         _enUpdateUserSequenceStep = enUpdateUserSequenceStep.Step1;
                     }
                     else
@@ -381,13 +381,13 @@ namespace Galsarel.App.UserManager
             {
                 // Reset slot of logoff in contructor
                 await NavigateBack();
-                RunTimeData.Instance.UserManager.Logout(enPagesType.MainMenu, enPageRequestType.Create, null);
+                Logout(enPagesType.MainMenu, enPageRequestType.Create, null);
                 await NavigateTo(enPagesType.MainMenu, enPageRequestType.Create, new Dictionary<string, object>() { });
-                Page localPage = RunTimeData.Instance.PagePool.GetPageInstance(enPagesType.ResetPassword, enPageRequestType.Create);
-                App.MasterFlyout.SetPageSelected(enPagesType.ResetPassword, enPageRequestType.Create);
-                await Messages.Instance.ShowAsync(null, App.Current.MainPage, "Settings_ResetPasswordRequest", Params: new Dictionary<string, object>() { { "@Email", RunTimeData.Instance.AppData.Data.Connection.Email } });
-                localClientRest = InitClientRest("CRO", RunTimeData.Instance.AppData.Data.Token, RunTimeData.Instance.AppData.Data.CurrentCulture);
-                cClientREST.enResetPwdResult enResetPwdResult = await localClientRest.ResetPassword(RunTimeData.Instance.AppData.Data.Connection.Email, RunTimeData.Instance.AppData.Data.CurrentCulture);
+                Page localPage = null; GetPage(enPagesType.ResetPwd, ref localPage);
+                App.MasterFlyout.SetPageSelected(enPagesType.ResetPwd, enPageRequestType.Create);
+                await Messages.Instance.ShowAsync(null, Application.Current.MainPage, "Settings_ResetPasswordRequest", Params: new Dictionary<string, object>() { { "@Email", _lcAppData.Connection.Email } });
+                localClientRest = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
+                cClientREST.enResetPwdResult enResetPwdResult = await localClientRest.ResetPwd(_lcAppData.Connection.Email);
             }
             catch (Exception e)
             {
@@ -412,7 +412,7 @@ namespace Galsarel.App.UserManager
                 localClientRest = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
 
                 // Authenticate REST
-                cGetUserInfoResult localGetUserInfoResult = await localClientRest.GetUserInfo(pEmail, pPassword, Device.RuntimePlatform);
+                cGetUserInfoResult localGetUserInfoResult = await localClientRest.GetUserInfo();
 
                 // Connection OK ?
                 if (localGetUserInfoResult.ResultCode == cGetUserInfoResult.enResultCode.ConnectionSuccess200)
@@ -422,7 +422,7 @@ namespace Galsarel.App.UserManager
                     (
                     pEmail,
                     pPassword,
-                    localGetUserInfoResult.User,
+                    localGetUserInfoResult.UserData,
                     localGetUserInfoResult.Devices,
                     localGetUserInfoResult.PlantsStates,
                     localGetUserInfoResult.Containers
@@ -464,9 +464,9 @@ namespace Galsarel.App.UserManager
                 {
                     cCreateUserStep2 createUserStep2 = new cCreateUserStep2
                     (
-                        _lcAppData.CurrentCulture,
-                        requestType,
-                        Params
+                        pagesType,
+                        cCreateUserStep2.enActionToDo.CreateUser,
+                        null
                     );
                     await createUserStep2.Treat();
                     _enCreateUserSequenceStep = enCreateUserSequenceStep.Step3;
@@ -517,21 +517,21 @@ namespace Galsarel.App.UserManager
                         };
 
                         // Serialize to files
-                        _lcAppData.WriteToDevice_AppSettings();
+                        cAppData.SaveAppData(_lcAppData);
                         // Both files are written before any further server call, so a later
                         // failure still leaves the new account stored on the device.
-                        _lcAppData.WriteToDevice_ConnectionSettings();
+                        cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
 
                         cUser localUser = null;
-                        cGetUserInfoResult localGetUserInfoResult = await localClientRest.GetUserInfo(_lcAppData.Connection.Email, _lcAppData.Connection.Password, Device.RuntimePlatform);
+                        cGetUserInfoResult localGetUserInfoResult = await localClientRest.GetUserInfo();
                         if (localGetUserInfoResult.ResultCode == cGetUserInfoResult.enResultCode.ConnectionSuccess200)
                         {
-                            localUser = localGetUserInfoResult.User;
+                            localUser = localGetUserInfoResult.UserData;
                         }
 
                         // Navigate to main menu
                         await NavigateTo(enPagesType.MainMenu, enPageRequestType.Create, new Dictionary<string, object>() { });
-                        Messages.Instance.Show(null, App.Current.MainPage, "CreateUser_OK");
+                        Messages.Instance.Show(null, Application.Current.MainPage, "CreateUser_OK");
                         _enCreateUserSequenceStep = enCreateUserSequenceStep.Step1;
                     }
                     else

@@ -13,19 +13,12 @@ using Galsarel.App.Common;
 using Galsarel.App.LibPages;
 using Galsarel.App.Common.CustomApp;
 using Galsarel.App.LibPages.UserManager.View;
-using Galsarel.App.LibPages.StartAndLogin.View;
-using Galsarel.App.LibPages.CreatePlant.View;
 using Galsarel.App.DeviceManager;
 using Galsarel.App.Common.Thermostat;
-using Galsarel.App.DeviceManager.Thermostat.Views;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Service;
-using Galsarel.App.LibPages.DeletePlant.View;
-using Galsarel.App.LibPages.DeleteUser.View;
-using Galsarel.App.LibPages.Body.View;
 using Galsarel.App.LibPages.Federation.Views;
-using Galsarel.App.LibPages.CreateUser.View;
 using Galsarel.App.LibPages.Help.Views;
 
 namespace Galsarel.App.UserManager
@@ -52,7 +45,7 @@ namespace Galsarel.App.UserManager
                                 if ((cAppDataLogin.Instance.LastValidPassword != cAppDataLogin.Instance.Password) || string.IsNullOrEmpty(cAppDataLogin.Instance.LastValidPassword))
                                 {
                                     Page loginPage = null;
-                                    if (GetPage(enPagesType.LogAndStart_CRO, ref loginPage, null))
+                                    if (GetPage(enPagesType.Login, ref loginPage, null))
                                         Detail.Navigation.PushAsync(loginPage);
                                 }
                                 break;
@@ -170,8 +163,8 @@ namespace Galsarel.App.UserManager
                         mypage_?.StopSpinningOperation();
                         break;
 
-                    case enPagesType.LogAndStart_CRO:
-                        if (requestType == enPageRequestType.Confirm) //USER PROC LOGIN
+                    case enPagesType.Login:
+                        if (requestType == enPageRequestType.Login) //USER PROC LOGIN
                         {
                             cLogin UserPage = cUserManager._lcCurrentPage as cLogin;
                             UserPage?.ShowSpinningOperation(AppResources.ResourceManager.GetString("Login") + "...");
@@ -398,8 +391,8 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
-                    case enPagesType.ChangePwdPage_CRO:
-                        if (requestType == enPageRequestType.Confirm)
+                    case enPagesType.ChangePwd:
+                        if (requestType == enPageRequestType.UpdateProfile)
                         {
                             cClientREST ClientRestUpdatePwd = null;
                             string newpwd = string.Empty;
@@ -599,8 +592,8 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
-                    case enPagesType.DelUserStep2Page_CRO:
-                        if (requestType == enPageRequestType.Confirm)
+                    case enPagesType.DelUserStep1:
+                        if (requestType == enPageRequestType.Close)
                         {
                             string usrMail = string.Empty;
                             string pwd = string.Empty;
@@ -722,8 +715,8 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
-                    case enPagesType.LogOutPage_CRO:
-                        if (requestType == enPageRequestType.Confirm)
+                    case enPagesType.LogOut:
+                        if (requestType == enPageRequestType.Login)
                         {
                             cClientREST ClientRestLogout = null;
                             try
@@ -756,8 +749,8 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
-                    case enPagesType.ResetPwdPage_CRO:
-                        if (requestType == enPageRequestType.Confirm)
+                    case enPagesType.ResetPwd:
+                        if (requestType == enPageRequestType.ResetPwd)
                         {
                             cClientREST ClientRestRestPwd = null;
                             try
@@ -799,7 +792,7 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
-                    case enPagesType.UserInfoPage_CRO:
+                    case enPagesType.SesMng:
                         switch (requestType)
                         {
                             case enPageRequestType.GetUserData:
@@ -869,7 +862,7 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
-                    case enPagesType.CreationStep2Page_CRO:
+                    case enPagesType.RegUserStep2:
                         switch (requestType)
                         {
                             case enPageRequestType.OpenTermsOnline:
@@ -885,9 +878,9 @@ namespace Galsarel.App.UserManager
                                 await OpenBrowserForTermsAndConditions(false, false);
                                 break;
                             case enPageRequestType.GetUserProfile:
-                                await Task.Run(GetUserProfileForCreationAsync);
+                                (cUserManager._lcCurrentPage as cCreateUserStep2)?.SetUser(_lcUser);
                                 break;
-                            case enPageRequestType.Confirm:
+                            case enPageRequestType.SaveValue:
                                 if (Params.ContainsKey("UserClass"))
                                 {
                                     cClientREST ClientRestCreateUser = null;
@@ -930,11 +923,11 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
-                    case enPagesType.CreationStep3Page_CRO:
+                    case enPagesType.RegUserStep3:
                         (cUserManager._lcCurrentPage as cCreateUserStep3)?.SetFunctionResult(enPageFunctionResult.CreateUserStep3Ok);
                         break;
 
-                    case enPagesType.UpdateUserStep2Page_CRO:
+                    case enPagesType.ForgotPwdStep1:
                         switch (requestType)
                         {
                             case enPageRequestType.OpenTermsOnline:
@@ -950,9 +943,9 @@ namespace Galsarel.App.UserManager
                                 await OpenBrowserForTermsAndConditions(false, false);
                                 break;
                             case enPageRequestType.GetUserProfile:
-                                await Task.Run(GetUserProfileForUpdateAsync);
+                                await Task.Run(GetUserProfileAsync);
                                 break;
-                            case enPageRequestType.Confirm:
+                            case enPageRequestType.SaveValue:
                                 if (Params.ContainsKey("UserClass"))
                                 {
                                     cCreateUserStep2 myPage = cUserManager._lcCurrentPage as cCreateUserStep2;
@@ -1065,14 +1058,14 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
-                    case enPagesType.UpdateUserStep3Page_CRO:
+                    case enPagesType.ForgotPwdStep2:
                         (cUserManager._lcCurrentPage as cCreateUserStep3)?.SetFunctionResult(enPageFunctionResult.ModifyUserDataOk);
                         break;
 
-                    case enPagesType.UserManagerHomePage_CRO:
+                    case enPagesType.ActivateAccount:
                         switch (requestType)
                         {
-                            case enPageRequestType.Confirm:
+                            case enPageRequestType.SaveValue:
                                 if (Params.ContainsKey("UserClass"))
                                 {
                                     cCreateUserStep2 mypageCreateUserStep2 = cUserManager._lcCurrentPage as cCreateUserStep2;
@@ -1106,7 +1099,7 @@ namespace Galsarel.App.UserManager
                                         if (_lcAppData.Token != string.Empty)
                                         {
                                             (cUserManager._lcCurrentPage as cPageMasterTypeContent)?.ShowSpinningOperation(AppResources.SCAN_USER_INFO);
-                                            MyPage_ActRequest(enPagesType.UserManagerHomePage_CRO, enPageRequestType.GetUserProfile, null);
+                                            MyPage_ActRequest(enPagesType.ActivateAccount, enPageRequestType.GetUserProfile, null);
 
                                             ClientRestModifyUser = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
 
@@ -1210,14 +1203,14 @@ namespace Galsarel.App.UserManager
                                 break;
                             case enPageRequestType.OpenTermsOnline:
                                 (cUserManager._lcCurrentPage as cPageMasterTypeContent)?.ShowSpinningOperation(AppResources.OPERATION_IN_PROGRESS);
-                                Task.Factory.StartNew(LoadTermsOnline).ContinueWith((task) =>
+                                Task.Factory.StartNew(() => OpenBrowserForTermsAndConditions(true, true)).ContinueWith((task) =>
                                 {
                                     (cUserManager._lcCurrentPage as cPageMasterTypeContent)?.StopSpinningOperation();
                                 });
                                 break;
                             case enPageRequestType.OpenCondOnline:
                                 (cUserManager._lcCurrentPage as cPageMasterTypeContent)?.ShowSpinningOperation(AppResources.OPERATION_IN_PROGRESS);
-                                Task.Factory.StartNew(LoadConditionsOnline).ContinueWith((task) =>
+                                Task.Factory.StartNew(() => OpenBrowserForTermsAndConditions(false, true)).ContinueWith((task) =>
                                 {
                                     (cUserManager._lcCurrentPage as cPageMasterTypeContent)?.StopSpinningOperation();
                                 });

@@ -5,7 +5,6 @@ using System.Threading;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Helpers;
 using Xamarin.Forms;
-using Galsarel.App.Common.Resources;
 using System.Threading.Tasks;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Factory;
@@ -14,8 +13,6 @@ using Galsarel.App.LibPages.Invitation;
 using Galsarel.App.LibPages.Service;
 using Galsarel.App.LibPages.UserManager.ViewModel;
 using Galsarel.App.LibPages.ViewModel;
-using Galsarel.App.UserManager.Funcs;
-using Galsarel.App.UserManager.Funcs.GetDevicesRegistered;
 using Galsarel.App.UserManager.Helpers;
 using RESTsrv.Client;
 
@@ -279,7 +276,7 @@ namespace Galsarel.App.UserManager
                         myResetPwd.PageAppearing += MyPage_PageAppearing;
                         break;
                     case enPagesType.RegUserStep1:
-                        pageOut = new LibPages.cUserInfo(pagesType, LibPages.cUserInfo.enActionToDo.NewUser, null);
+                        pageOut = new LibPages.cUserInfo(pagesType, LibPages.cUserInfo.enActionToDo.CreateUser, null);
                         _lcCurrentPage = pageOut;
 
                         //register page event and methods...
@@ -289,7 +286,7 @@ namespace Galsarel.App.UserManager
                         myRegUser.PageAppearing += MyPage_PageAppearing;
                         break;
                     case enPagesType.RegUserStep2:
-                        pageOut = new LibPages.cCreateUserStep2(pagesType, LibPages.cCreateUserStep2.enActionToDo.NewUser, null);
+                        pageOut = new LibPages.cCreateUserStep2(pagesType, LibPages.cCreateUserStep2.enActionToDo.CreateUser, null);
                         _lcCurrentPage = pageOut;
 
                         //register page event and methods...
@@ -299,7 +296,7 @@ namespace Galsarel.App.UserManager
                         myRegUserStep2.PageAppearing += MyPage_PageAppearing;
                         break;
                     case enPagesType.RegUserStep3:
-                        pageOut = new LibPages.cCreateUserStep3(pagesType, LibPages.cCreateUserStep3.enActionToDo.NewUser);
+                        pageOut = new LibPages.cCreateUserStep3(pagesType, LibPages.cCreateUserStep3.enActionToDo.CreateUser);
                         _lcCurrentPage = pageOut;
 
                         //register page event and methods...
@@ -309,7 +306,7 @@ namespace Galsarel.App.UserManager
                         myRegUserStep3.PageAppearing += MyPage_PageAppearing;
                         break;
                     case enPagesType.ActivateAccount:
-                        pageOut = new LibPages.cCreateUserStep2(pagesType, LibPages.cCreateUserStep2.enActionToDo.ActivateAccount, null);
+                        pageOut = new LibPages.cCreateUserStep2(pagesType, LibPages.cCreateUserStep2.enActionToDo.UpdateContract, null);
                         _lcCurrentPage = pageOut;
 
                         //register page event and methods...
@@ -321,7 +318,7 @@ namespace Galsarel.App.UserManager
 
 
                     case enPagesType.UserInfo:
-                        pageOut = new LibPages.cUserInfo(pagesType, LibPages.cUserInfo.enActionToDo.ForgottenPwd, _lcUser);
+                        pageOut = new LibPages.cUserInfo(pagesType, LibPages.cUserInfo.enActionToDo.UpdateUserData, _lcUser);
                         _lcCurrentPage = pageOut;
 
                         //register page event and methods...
@@ -331,7 +328,7 @@ namespace Galsarel.App.UserManager
                         myUserInfo.PageAppearing += MyPage_PageAppearing;
                         break;
                     case enPagesType.ForgotPwdStep1:
-                        pageOut = new LibPages.cCreateUserStep2(pagesType, LibPages.cCreateUserStep2.enActionToDo.ForgottenPwd, _lcUser);
+                        pageOut = new LibPages.cCreateUserStep2(pagesType, LibPages.cCreateUserStep2.enActionToDo.UpdateUserData, _lcUser);
                         _lcCurrentPage = pageOut;
 
                         //register page event and methods...
@@ -341,7 +338,7 @@ namespace Galsarel.App.UserManager
                         myForgotPwdStep1.PageAppearing += MyPage_PageAppearing;
                         break;
                     case enPagesType.ForgotPwdStep2:
-                        pageOut = new LibPages.cCreateUserStep3(pagesType, LibPages.cCreateUserStep3.enActionToDo.ForgottenPwd);
+                        pageOut = new LibPages.cCreateUserStep3(pagesType, LibPages.cCreateUserStep3.enActionToDo.UpdateUserData);
                         _lcCurrentPage = pageOut;
 
                         //register page event and methods...
@@ -463,7 +460,7 @@ namespace Galsarel.App.UserManager
                 cClientREST.enProvider prov = Device.OnPlatform(cClientREST.enProvider.BsC2D, cClientREST.enProvider.BsREST, cClientREST.enProvider.BsREST);
                 // The in/out flag travels as the string "1" or "0"; isPut is passed on to the
                 // client unchanged.
-                cResult res = await myClientRest.SaveUserGeolocalizedRest(plantId, deviceName, deviceDescription, devRegistrationId, isOutStatus ? "1" : "0", devEnable, prov, isPut);
+                cSaveUserGeolocalizedResult res = await myClientRest.SaveUserGeolocalizedRest(plantId, deviceName, deviceDescription, devRegistrationId, isOutStatus ? "1" : "0", devEnable, prov, isPut);
 
                 // Only an HTTP-style 200 counts as success; any other code, or an exception,
                 // returns false with no retry.
@@ -499,14 +496,14 @@ namespace Galsarel.App.UserManager
                 // Same provider choice as SaveUserGeolocalizedRest: BsC2D for the first OnPlatform
                 // target, BsREST for the other two.
                 cClientREST.enProvider prov = Device.OnPlatform<cClientREST.enProvider>(cClientREST.enProvider.BsC2D, cClientREST.enProvider.BsREST, cClientREST.enProvider.BsREST);
-                resData = await myClientRest.GetPlantsDevicesGeolcalizedData(prov);
+                resData = await myClientRest.GetPlantsDevicesGeolocalizedData();
                 if (resData == null)
                 {
                     TraceIt("GetPlantsDevices", "Null result from GetDeviceDataRest!!", cLogger.enLoggingType.Error, null);
                     return cGetPlantsDevicesGeolcalizedDataResult.enResultCode.GenericError;
                 }
 
-                if (resData.ResultCode != (int)cClientREST.enRESTResult.Success)
+                if (resData.ResultCode != cGetPlantsDevicesGeolcalizedDataResult.enResultCode.Success)
                 {
                     TraceIt("GetPlantsDevices", string.Format("Some plant/device response error! - resultCode_{0}", resData.ResultCode), cLogger.enLoggingType.Error, null);
                     return cGetPlantsDevicesGeolcalizedDataResult.enResultCode.GenericError;

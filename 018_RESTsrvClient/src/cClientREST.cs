@@ -954,7 +954,9 @@ namespace RESTsrv.Client
         {
             NoLogging = 0,
             InfoLogging = 1,
-            ErrorLogging = 2
+            ErrorLogging = 2,
+            Off = NoLogging,
+            Enabled = InfoLogging
         }
 
 
@@ -963,7 +965,9 @@ namespace RESTsrv.Client
             UserCreated = 201,
             BadRequest = 400,
             EmailAlreadyUsed = 435,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+            Created = UserCreated,
+            Success200 = UserCreated
         }
 
         public enum enUpdateDataUserResult
@@ -974,7 +978,14 @@ namespace RESTsrv.Client
             PwdNotValid = 432,
             PwdAlreadyUsed = 433,
             ServiceUnavailable = 503,
-            ConnectionUnavailable = 504
+            ConnectionUnavailable = 504,
+            OK = Updated,
+            Success200 = Updated,
+            UnAuthorized = Unauthourized,
+            InvalidPassword = PwdNotValid,
+            ServiceUnAvailable = ServiceUnavailable,
+            Unknown = ServiceUnavailable,
+            CONNECTION_FAILURE = ConnectionUnavailable
         }
 
         public enum enResetPwdResult
@@ -982,7 +993,9 @@ namespace RESTsrv.Client
              ResetSuccess = 200,
 			BadRequest = 404,
             ServiceUnavailable = 503,
-            ConnectionUnavailable = 504
+            ConnectionUnavailable = 504,
+            OK = ResetSuccess,
+            CONNECTION_FAILURE = ConnectionUnavailable
         }
 
         public enum enDeleteUserResult
@@ -992,14 +1005,20 @@ namespace RESTsrv.Client
 			Unauthourized = 401,
             ServiceUnavailable = 503,
             ConnectionUnavailable = 504,
-            ResetSuccess = 505
+            ResetSuccess = 505,
+            OK = Success,
+            ServiceUnAvailable = ServiceUnavailable,
+            CONNECTION_FAILURE = ConnectionUnavailable
         }
         
         public enum enLogoutUserResult
         {
             UnLogged = 200,
             Unauthorized = 401,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+            OK = UnLogged,
+            success = UnLogged,
+            unauthorized = Unauthorized
         }
 
         #region Gateway
@@ -2079,7 +2098,9 @@ namespace RESTsrv.Client
             Success = 200,
             BadRequest = 400,
             Unauthourized = 401,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+            success = Success,
+            unauthorized = Unauthourized
         }
 
         /// <summary>
@@ -2230,8 +2251,37 @@ namespace RESTsrv.Client
         public enum enProvider
         {
             IOS = 1,
-            Android
+            Android,
+            APN = IOS,
+            BsC2D = IOS,
+            FCM = Android,
+            BsREST = Android
         }
+        #endregion
+
+        #region Device registers
+        /// <summary>
+        /// The results of the device-register calls that the user manager binds to each device.
+        /// </summary>
+        public enum enResultCode
+        {
+            sucess = 200,
+            errorWithException = 500
+        }
+
+        public enum enRefreshResult
+        {
+            SessionTimeout
+        }
+
+        // The device-register calls (activation state, registration, CRV values, refresh) that
+        // the user manager binds to each device. The portal has no device registers: each
+        // reports errorWithException.
+        public Task<enResultCode> ReadActivationStatus(string devId) => Task.FromResult(enResultCode.errorWithException);
+        public Task<enResultCode> RegisterActivation(string devId) => Task.FromResult(enResultCode.errorWithException);
+        public Task<enResultCode> GetMessageCRVs(string devId) => Task.FromResult(enResultCode.errorWithException);
+        public Task<enResultCode> WriteCRV(string devId) => Task.FromResult(enResultCode.errorWithException);
+        public Task<enResultCode> RefreshDeviceInfo(string devId) => Task.FromResult(enResultCode.errorWithException);
         #endregion
     }
 }

@@ -10,7 +10,8 @@ namespace RESTsrv.Client
         public enum enResultCode
         {
             Success = 200,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+            _200_OK = Success
         };
 
         public cGetContractVersionResult.enResultCode ResultCode { get; set; }

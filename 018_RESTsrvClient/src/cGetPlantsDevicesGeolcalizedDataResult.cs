@@ -11,12 +11,19 @@ namespace RESTsrv.Client
             LoggedPwdexpired = 209,
             BadRequest = 400,
             Unauthourized = 401,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+            OK = Success,
+            Success200 = Success,
+            _200_OK = Success,
+            GenericError = ServiceUnavailable,
+            UnknownError503 = ServiceUnavailable
         };
 
         public cGetPlantsDevicesGeolcalizedDataResult.enResultCode ResultCode { get; set; }
 
         public cGetPlantsDevices[] PlantsDevicesData { get; set; }
+
+        public cGetDevices[] DevicesData { get; set; }
 
     }
 }

@@ -17,5 +17,10 @@ namespace RESTsrv.Client
         public cGetPlantsGatewaysResult.enResultCode ResultCode { get; set; }
 
         public cGetPlantsGateways[] PlantsGatewaysData { get; set; } 
+
+        /// <summary>
+        /// The status as the login codes name it (both are the HTTP status).
+        /// </summary>
+        public cLoginResult.enResultCode Result => (cLoginResult.enResultCode)ResultCode;
     }
 }

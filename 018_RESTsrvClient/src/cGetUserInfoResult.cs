@@ -9,11 +9,19 @@ namespace RESTsrv.Client
         {
             Success = 200,
            Unauthourized = 401,
-           ServiceUnavailable = 503
+           ServiceUnavailable = 503,
+           OK = Success,
+           ConnectionSuccess200 = Success,
+           ServiceUnAvailable = ServiceUnavailable
         };
 
         public cGetUserInfoResult.enResultCode ResultCode { get; set; }
 
         public cUser UserData { get; set; } 
+
+        // The session data 013's other sign-in flow keeps with the user.
+        public System.Collections.Generic.List<cDeviceState> Devices { get; set; }
+        public System.Collections.Generic.List<cPlantState> PlantsStates { get; set; }
+        public System.Collections.Generic.List<cContainer> Containers { get; set; }
     }
 }

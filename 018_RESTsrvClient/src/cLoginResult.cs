@@ -36,10 +36,44 @@ namespace RESTsrv.Client
 
 			// Missing user-password
 			EmptyUserOrPassword = 505,
+
+			// The names the user manager (013) and the other callers compare with: codes of another
+			// portal, and the statuses above under their names.
+			OK_ACTION_WIZARD_PROFILE_NOT_READ,
+			OK_ACTION_WIZARD_PROFILE_SYNCED,
+			invalidLastUpdate,
+			loggedInWithNoPlants,
+			tokenRenewed = Logged,
+			OK = Logged,
+			CLI_RES_OK = Logged,
+			success = Logged,
+			sucess = Logged,
+			ConnectionSuccess200 = Logged,
+			PASSWORD_EXPIRED = LoggedPwdexpired,
+			CONTRACT_EXPIRED = LoggedContractExpired,
+			UnAuthorized = Unauthourized,
+			_401_Unauthorized = Unauthourized,
+			Forbidden = Unauthourized,
+			IDM_RES_LOGIN_NOT_AUTHORIZED = Unauthourized,
+			PORTAL_RES_TOKEN_NOT_RECOGNIZED = Unauthourized,
+			INVALID_PASSWORD = InvalidPassword,
+			_432_Expired = InvalidPassword,
+			uservalidationfailed = InvalidPassword,
+			DisabledUser = UserDisabled,
+			USER_DISABLED = UserDisabled,
+			ServiceUnAvailable = ServiceUnavailable,
+			INTERNAL_SERVER_ERROR = InternalServerError,
+			CONNECTION_FAILURE = ConnectionUnavailable,
+			ConnectivityError = ConnectionUnavailable,
+			IDM_API_RES_INVALID_FORMAT = EmptyUserOrPassword
 		}
 
 		public enResultCode ResultCode { get; set; }
 		public string Token { get; set; }
 		public String Message { get; set; }
+		public cUser User { get; set; }
+		public System.Collections.Generic.List<cDeviceState> Devices { get; set; }
+		public System.Collections.Generic.List<cPlantState> PlantsStates { get; set; }
+		public System.Collections.Generic.List<cContainer> Containers { get; set; }
 	}
 }

@@ -14,7 +14,9 @@ namespace RESTsrv.Client
             ServiceUnavailable = 503,
             InternalServerError = 500,
             ConnectionUnavailable = 504,
-            EmptyUserOrPassword = 505
+            EmptyUserOrPassword = 505,
+            CLI_RES_OK = Ok,
+            IDM_API_RES_UNAUTHORIZED = Unauthourized
         };
 
         public cSaveUserGeolocalizedResult.enResultCode ResultCode { get; set; }

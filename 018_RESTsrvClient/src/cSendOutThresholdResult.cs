@@ -14,7 +14,8 @@ namespace RESTsrv.Client
             ServiceUnavailable = 503,
             InternalServerError = 500,
             ConnectionUnavailable = 504,
-            EmptyUserOrPassword = 505
+            EmptyUserOrPassword = 505,
+            ConnectivityError = ConnectionUnavailable
         };
 
         public cSendOutThresholdResult.enResultCode ResultCode { get; set; }

@@ -292,6 +292,18 @@ namespace RESTsrv.Client
 
         #endregion Change Password
 
+        // The account as the user manager's other sign-in screens name it; not sent with the
+        // profile.
+        public int Id { get; set; }
+        public string UserName { get => Name; set => Name = value; }
+        public string CountryId { get => Country; set => Country = value; }
+        public string PhoneNumber { get; set; }
+        public string IdCulture { get; set; }
+        public int IdGeolocalizedData { get; set; }
+        public string HashedEmail { get; set; }
+        public List<cViewUsersInvitation> InvitationsSent { get; set; } = new List<cViewUsersInvitation>();
+        public List<cViewUsersInvitation> InvitationsReceived { get; set; } = new List<cViewUsersInvitation>();
+
 
 
         /// <summary>

@@ -41,6 +41,8 @@ namespace RESTsrv.Client
             get { return _PlantName; }
             set { _PlantName = value; }
         }
+        public cViewUsersInvitationsResult.enResultCode ResultCode { get; set; }
+        public bool IsTeamAgreement { get; set; }
 
         #endregion
 

@@ -13,6 +13,10 @@ namespace RESTsrv.Client
             BadRequest = 400,
             Unauthourized = 401,
             ServiceUnavailable = 503,
+            CLI_RES_TEAM_INVITATION_ACCEPTED,
+            CLI_RES_OK = Success,
+            IDM_API_RES_UNAUTHORIZED = Unauthourized,
+            IDM_API_RES_INVALID_FORMAT = BadRequest
         }
 
         public enResultCode ResultCode

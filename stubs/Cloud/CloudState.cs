@@ -1,6 +1,7 @@
 // Stands in for the cloud REST service's store: the users, plants, gateways, devices, push
 // registrations and invitations it holds, named by the fields the client (018 cClientREST) reads.
 // A seed file is this class in JSON.
+using System;
 using System.Collections.Generic;
 
 namespace Galsarel.Stubs.Cloud
@@ -18,6 +19,9 @@ namespace Galsarel.Stubs.Cloud
         public int ID;
         public string Email = "", Password = "", Name = "", Surname = "", Country = "", Address = "", CAP = "", City = "", Province = "", Note = "";
         public int Agreement, PrivacyCalravia, PrivacyTerzi, PrivacySatisfaction, PrivacyProfiling, PrivacyMarketing, PrivacyGeolocalization, GoogleAnalytics, ContractRev;
+        // Wrong passwords in a row, and the end of the lockout they lead to.
+        public int FailedLogins;
+        public DateTime DisabledUntil;
     }
 
     public class CloudPlant

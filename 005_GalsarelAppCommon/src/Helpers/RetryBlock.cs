@@ -1,5 +1,8 @@
 using System;
 using System.Threading.Tasks;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(Galsarel.App.Common.Helpers.RetryBlock))]
 
 namespace Galsarel.App.Common.Helpers
 {

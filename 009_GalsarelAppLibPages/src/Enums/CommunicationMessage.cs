@@ -54,6 +54,10 @@ namespace Galsarel.App.LibPages.Enums
         DisableSleepMode,
         EnableSleepMode,
         EnableDropdown,
-        CloseSideMenu
+        CloseSideMenu,
+        PushPage,
+        RefreshPlants,
+        SetEulaPage,
+        ShowContent
     }
 }

@@ -4,6 +4,9 @@ using System.Threading.Tasks;
 using RESTsrv.Client;
 using Galsarel.App.Common;
 using static RESTsrv.Client.cLoginResult;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(Galsarel.App.UserManager.Helpers.LoginUser))]
 
 namespace Galsarel.App.UserManager.Helpers
 {

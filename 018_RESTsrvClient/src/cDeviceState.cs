@@ -1,0 +1,9 @@
+namespace RESTsrv.Client
+{
+    /// <summary>
+    /// A device's state in the session data that the user manager keeps from a login.
+    /// </summary>
+    public class cDeviceState
+    {
+    }
+}
