@@ -153,10 +153,8 @@ namespace Galsarel.App.Common
         HomePage_CRO,
         LogOut,
         MainMenu,
-        Plant,
         Plants,
         PortalPage_CRO,
-        PreLogin,
         RegUserStep1,
         RegUserStep2,
         RegUserStep3,
@@ -185,7 +183,32 @@ namespace Galsarel.App.Common
         cSscValidationStep1,
         cThermostatList,
         cUserConfiguration,
-        cUserManager
+        cUserManager,
+
+        // 009's view models' names: the pages they name, and the side menu's entries they open
+        ContactLocalTechnician,
+        P0020,
+        P0071,
+        Plant,
+        PlantChoose,
+        PlantNotSelected,
+        PreLogin,
+        SelectPlant,
+        SettingsPortalLogin,
+        ThermostatsList,
+        ePlant,
+        e_user_AllDevices,
+        AboutView = About,
+        FEDERATION_ACCEPT_TERMS_AND_COND = FederationAcceptTermsAndCond,
+        HOME = HomePage,
+        LoginPage = Login,
+        P0009_Login = Login,
+        e_login = Login,
+        P0033_LocationService = LocationServicesPage,
+        SettingsMain = Settings,
+        e_user_Settings = Settings,
+        TemperatureProgramSet = WizardSetTemperatureProgram,
+        MTermostatFirmware = DeviceUpgrade
     }
 
     /// <summary>
@@ -271,6 +294,13 @@ namespace Galsarel.App.Common
         GATEWAY_STATUS_UPDATE_PUSH = RetBelsavoDiagnostic,
         GATEWAY_FW_UPDATE_ACK = UnKnown,
         GATEWAY_STATUS_UPDATE_REQUEST = RetFileData,
+
+        // 009's view models' commands to the connection service
+        cSET_DEVICE_CONFIGURATION = SetFile,
+        CommandThermostatConfigurationFileSet = SetFile,
+        EraseProfile = SetFile,
+        ShowProfile = GetFile,
+        ServSetCommandLocal = SetBelsavoModality,
 
         // 013's name for the log request it sends a gateway.
         SEND_DEV_LOG = SetLogReq
@@ -401,13 +431,11 @@ namespace Galsarel.App.Common
         StartVersionPick,
 
         // The results 013's user manager and its pages raise and handle.
-        AcceptInvitation,
         ActWizard_ProfileSyncedOK,
         ActWizard_ProfileToBeLoad,
         CreateUser,
         CreateUserOk,
         CreateUserStep3Ok,
-        DeclineInvitation,
         DeleteUser,
         DeletionOk,
         GetUserDataKo,
@@ -473,7 +501,54 @@ namespace Galsarel.App.Common
         enTokenFound,
         enTokenNotFound,
         enValidateHR,
-        enWrongOldPassword
+        enWrongOldPassword,
+
+        // 009's view models' names, joined to the results above that mean the same (the wizard's steps)
+        ResumeRequested,
+        ChangePlant,
+        ConfirmPressed,
+        ProgramSaved,
+        BasePageResultAddProgramMirror,
+        eGotoDeviceCommand,
+        eGotoPlantFromSetting,
+        ConfirmTermsAndConditionsOK,
+        FEDERATION_CONFIRM_TERMS_AND_CON,
+        GetPrivacyPolicy,
+        GetTermsAndCondition,
+        e_user_DeleteAccountConfirmed,
+        AcceptInvitation = InvitationAccepted,
+        DeclineInvitation = InvitationDeclined,
+        AwayModeAllHouse = AwayAllHouse,
+        BoostModeAllHouse = BoostAllHouse,
+        OffModeAllHouse = OffAllHouse,
+        GotoThermostatManualScreen = ManualMode,
+        GotoThermostatOffScreen = OffMode,
+        GotoThermostatBoostScreen = BoostMode,
+        ProgramType = WizardSelectProgramType,
+        cProgramTypeSelected = WizardSetWakeUpTime,
+        NextPressed = WizardSetWakeUpTime,
+        cLeavingProfile = WizardSetWeekDays,
+        WeekDaysRequested = WizardSetTemperatureProgram,
+        cProfileName = WizardSetTemperatureProgram,
+        cSummaryProfile = WizardSummaryProgram,
+        EditPeriod = WizardEditProgram,
+        BasePageResultEditProgramMirror = WizardEditProgram,
+        CopyProgram_ConfirmCommand = WizardEditProgram,
+        Edit = WizardEditDayProgram,
+        LightAndThermoAddTimeSlot = WizardProgramAddTimeSlot,
+        TimePeriodsRequested = WizardNewPrograms,
+        ResetPeriodsRequested = WizardCopyPrograms,
+        BasePageResultTemperatureBit = WizardResetTemperature,
+        eGotoThermostat = ThermostatBacklightPage,
+        eGotoAdvancedSettings = AdvancedSettingsPage,
+        eGotoWifiSetting = DeviceWiFiSettingsPage,
+        SelectedGatewayChanged = SettingsThermostat,
+        lcCommisioning = StartCommissioning,
+        ReportProblem = HelpReportProblem,
+        BackPressed = ResumeRequested,
+        cBackClick = ResumeRequested,
+        Back = ResumeRequested,
+        ViewAddTimeSlot_ConfirmCommand = ResumeRequested
     }
 
     /// <summary>
@@ -585,7 +660,35 @@ namespace Galsarel.App.Common
         UpdateProfile,
         UserInvitationsRequest,
         UserInvitationsResponse,
-        enGetContractAndVersion
+        enGetContractAndVersion,
+
+        // 009's view models' requests; a mode change (thermostat or whole house) is ChangedMode
+        ChangedMode,
+        SendSetPointTemp,
+        Save,
+        ChangeCurrentPasswordFromMyAccount,
+        GoChangePassword,
+        NAVIGATE_TO_WEB_VIEW,
+        SendEmail,
+        Transfer,
+        WeatherCredits,
+        e_user_AccountInfoThirdPartyConnected,
+        e_user_AccountInfoThirdPartyDisconnected,
+        e_user_DeleteAccountPage,
+        ResetPwdFromMyAccount_ChangePassword,
+        termostatSetUsingSchedule = ChangedMode,
+        ecSetThermostatGroupStatus = ChangedMode,
+        SetThermostatProgram = ChangedMode,
+        AllhouseOffMode = ChangedMode,
+        gcPageRequestGwCheckToSend = ChangedMode,
+        AdvancedSettings = Save,
+        pgrtSaveBacklightMode = Save,
+        eChangeDeviceName = Save,
+        UpdatePrograms = SendProfile,
+        SendProgram = SendProfile,
+        BasePageRequestActSendMessageToGatewayBit = SetActiveProfile,
+        CalibrationDelete = DeleteCalibration,
+        ShowGeoConsentPopup = CheckGeolocalizationConsent
     }
 
     /// <summary>
@@ -668,6 +771,9 @@ namespace Galsarel.App.Common
         Data,
         BackgroundLocation,
 
+        // 009's name
+        FINE_LOCATION = FineLocation,
+
         // The names the login page and the user manager give the phone and data permissions.
         ReadPhoneState = Phone,
         ReadData = Data,
@@ -724,5 +830,28 @@ namespace Galsarel.App.Common
         MeteoError,
         app_clear_dataLogin,
         RatingFeedback,
+
+        // 009's view models' events
+        CoolingSystemTemperature,
+        CoolingTemperatureSet,
+        EV_DASHBOARD_EXTERNAL_ERROR_TITLE,
+        Geoloc,
+        HeatingSystemTemperature,
+        HeatingTemperatureSet,
+        OpenDashboard,
+        SetTemperatureProgramTemperatures,
+        TemperatureSetConfirmed,
+        ThermostatEmptyAddress,
+        ThermostatWifiSettings,
+        WiPums_Copy,
+        sendRating = RatingFeedback,
+        DeleteThermostat = RemoveThermostat,
+        SETTINGS_GEOLOCATION_1 = GelocationEnabled,
+        SETTINGS_GEOLOCATION_0 = GelocationDisabled,
+        WiAdSt_ReachedTimeslotsError = MaxSlot,
+        CalibrateTemperature = Configuration_TemperatureCalibration,
+        evConfigurationLockTouchInterface = Configuration_TouchInterface,
+        evConfigurationDisplay = Configuration_BacklightLevel,
+        Program_WQ_Edit = Program_SlotNumber
     }
 }

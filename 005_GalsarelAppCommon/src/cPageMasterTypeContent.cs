@@ -396,7 +396,7 @@ namespace Galsarel.App.Common
         {
             OnFunctionResult(lcPagesType, FunctionResultValue, Params);
         }
-        public void OnFunctionResult(enPagesType PagesType, enPageFunctionResult FunctionResultValue, Dictionary<string, object> Params)
+        public void OnFunctionResult(enPagesType PagesType, enPageFunctionResult FunctionResultValue, Dictionary<string, object> Params = null)
         {
             if (this.FunctionResult != null)
                 this.FunctionResult(PagesType, FunctionResultValue, Params);
@@ -436,6 +436,8 @@ namespace Galsarel.App.Common
             if (this.PageDisappearing != null)
                 this.PageDisappearing(PagesType, CurrentPage);
         }
+
+        protected void SetToFalseIsOperationRunning() => SetToFalseIsOperationRunning(OperationDelay);
 
         protected void SetToFalseIsOperationRunning(int delayInMilliseconds)
         {

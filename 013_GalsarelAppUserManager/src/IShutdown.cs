@@ -1,7 +1,7 @@
 namespace Galsarel.App.UserManager
 {
     /// <summary>
-    /// Closes the app; each head implements it and registers it for DependencyService.
+    /// Closes the app (the platform implements it; fetched through DependencyService).
     /// </summary>
     public interface IShutdown
     {

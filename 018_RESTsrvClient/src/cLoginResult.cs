@@ -37,14 +37,23 @@ namespace RESTsrv.Client
 			// Missing user-password
 			EmptyUserOrPassword = 505,
 
-			// The names the user manager (013) and the other callers compare with: codes of another
-			// portal, and the statuses above under their names.
+			// Codes of another portal that the user manager (013) compares with.
 			OK_ACTION_WIZARD_PROFILE_NOT_READ,
 			OK_ACTION_WIZARD_PROFILE_SYNCED,
 			invalidLastUpdate,
 			loggedInWithNoPlants,
-			tokenRenewed = Logged,
+
+			// 009's names
 			OK = Logged,
+			Login_Succeeded = Logged,
+			Connection_Unavailable = ConnectionUnavailable,
+			LOGINTokenUnauth = Unauthourized,
+			LOGINPwdModified = InvalidPassword,
+			Wrong_Credentials = InvalidPassword,
+			PasswordExpiredError = LoggedPwdexpired,
+
+			// The names the user manager (013) compares with: the statuses above under their names.
+			tokenRenewed = Logged,
 			CLI_RES_OK = Logged,
 			success = Logged,
 			sucess = Logged,

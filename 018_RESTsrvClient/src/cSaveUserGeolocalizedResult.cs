@@ -15,6 +15,12 @@ namespace RESTsrv.Client
             InternalServerError = 500,
             ConnectionUnavailable = 504,
             EmptyUserOrPassword = 505,
+
+            // 009's names
+            OK = Ok,
+            KO = Bad_Request,
+            KONetNotAvailable = ConnectionUnavailable,
+            TokenUnauthorized = Unauthourized,
             CLI_RES_OK = Ok,
             IDM_API_RES_UNAUTHORIZED = Unauthourized
         };
