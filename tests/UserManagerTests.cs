@@ -51,7 +51,7 @@ namespace Galsarel.Tests
             => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
 
         // Types the credentials into the manager's login page and presses its button.
-        static cLogin LogIn(cUserManager manager, string user, string password)
+        static void LogIn(cUserManager manager, string user, string password)
         {
             Page page = null;
             Assert.True(manager.GetPage(enPagesType.Login, ref page));
@@ -59,7 +59,6 @@ namespace Galsarel.Tests
             controls.OfType<Entry>().Single(e => e.AutomationId == "txtUser").Text = user;
             controls.OfType<Entry>().Single(e => e.AutomationId == "txtPwd").Text = password;
             controls.OfType<DefaultButton>().Single().SendClicked();
-            return (cLogin)page;
         }
 
         static void WaitFor(Func<bool> condition)
