@@ -93,8 +93,8 @@ namespace Galsarel.App.LibPages
         {
             // Moves the disabled-user timestamp one minute into the past and clears the e-mail,
             // before sending the request.
-            Thermostat.NotManagedFields.disabledUserTstamp = System.DateTime.Now.AddMinutes(-1);
-            Thermostat.NotManagedFields.disabledUserMail = "";
+            Common.Thermostat.NotManagedFields.disabledUserTstamp = System.DateTime.Now.AddMinutes(-1);
+            Common.Thermostat.NotManagedFields.disabledUserMail = "";
             // Logout reuses the Login request type with null data.
             OnActRequest(lcPagesType, Common.enPageRequestType.Login, null);
         }

@@ -961,7 +961,8 @@ namespace RESTsrv.Client
             Enabled = InfoLogging,
             No = NoLogging,
             OFF = NoLogging,
-            DisableLogging = NoLogging
+            DisableLogging = NoLogging,
+            Off = NoLogging
         }
 
 
@@ -970,7 +971,9 @@ namespace RESTsrv.Client
             UserCreated = 201,
             BadRequest = 400,
             EmailAlreadyUsed = 435,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+            Created = UserCreated,
+            Success200 = UserCreated
         }
 
         public enum enUpdateDataUserResult
@@ -982,7 +985,14 @@ namespace RESTsrv.Client
             PwdAlreadyUsed = 433,
             ServiceUnavailable = 503,
             ConnectionUnavailable = 504,
-            Ok = Updated
+            Ok = Updated,
+            OK = Updated,
+            Success200 = Updated,
+            UnAuthorized = Unauthourized,
+            InvalidPassword = PwdNotValid,
+            ServiceUnAvailable = ServiceUnavailable,
+            Unknown = ServiceUnavailable,
+            CONNECTION_FAILURE = ConnectionUnavailable
         }
 
         public enum enResetPwdResult
@@ -990,7 +1000,9 @@ namespace RESTsrv.Client
              ResetSuccess = 200,
 			BadRequest = 404,
             ServiceUnavailable = 503,
-            ConnectionUnavailable = 504
+            ConnectionUnavailable = 504,
+            OK = ResetSuccess,
+            CONNECTION_FAILURE = ConnectionUnavailable
         }
 
         public enum enDeleteUserResult
@@ -1000,14 +1012,20 @@ namespace RESTsrv.Client
 			Unauthourized = 401,
             ServiceUnavailable = 503,
             ConnectionUnavailable = 504,
-            ResetSuccess = 505
+            ResetSuccess = 505,
+            OK = Success,
+            ServiceUnAvailable = ServiceUnavailable,
+            CONNECTION_FAILURE = ConnectionUnavailable
         }
         
         public enum enLogoutUserResult
         {
             UnLogged = 200,
             Unauthorized = 401,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+            OK = UnLogged,
+            success = UnLogged,
+            unauthorized = Unauthorized
         }
 
         #region Gateway
@@ -2102,7 +2120,9 @@ namespace RESTsrv.Client
             Success = 200,
             BadRequest = 400,
             Unauthourized = 401,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+            success = Success,
+            unauthorized = Unauthourized
         }
 
         /// <summary>
@@ -2255,8 +2275,37 @@ namespace RESTsrv.Client
             IOS = 1,
             Android,
             GCM_Android = Android,
-            WAIOS_Android = IOS
+            WAIOS_Android = IOS,
+            APN = IOS,
+            BsC2D = IOS,
+            FCM = Android,
+            BsREST = Android
         }
+        #endregion
+
+        #region Device registers
+        /// <summary>
+        /// The results of the device-register calls that the user manager binds to each device.
+        /// </summary>
+        public enum enResultCode
+        {
+            sucess = 200,
+            errorWithException = 500
+        }
+
+        public enum enRefreshResult
+        {
+            SessionTimeout
+        }
+
+        // The device-register calls (activation state, registration, CRV values, refresh) that
+        // the user manager binds to each device. The portal has no device registers: each
+        // reports errorWithException.
+        public Task<enResultCode> ReadActivationStatus(string devId) => Task.FromResult(enResultCode.errorWithException);
+        public Task<enResultCode> RegisterActivation(string devId) => Task.FromResult(enResultCode.errorWithException);
+        public Task<enResultCode> GetMessageCRVs(string devId) => Task.FromResult(enResultCode.errorWithException);
+        public Task<enResultCode> WriteCRV(string devId) => Task.FromResult(enResultCode.errorWithException);
+        public Task<enResultCode> RefreshDeviceInfo(string devId) => Task.FromResult(enResultCode.errorWithException);
         #endregion
     }
 }

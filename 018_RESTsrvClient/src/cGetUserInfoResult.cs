@@ -11,11 +11,19 @@ namespace RESTsrv.Client
            Unauthourized = 401,
            ServiceUnavailable = 503,
            Ok = Success,
-           PortalUnavailable = ServiceUnavailable
+           PortalUnavailable = ServiceUnavailable,
+           OK = Success,
+           ConnectionSuccess200 = Success,
+           ServiceUnAvailable = ServiceUnavailable
         };
 
         public cGetUserInfoResult.enResultCode ResultCode { get; set; }
 
         public cUser UserData { get; set; } 
+
+        // The session data 013's other sign-in flow keeps with the user.
+        public System.Collections.Generic.List<cDeviceState> Devices { get; set; }
+        public System.Collections.Generic.List<cPlantState> PlantsStates { get; set; }
+        public System.Collections.Generic.List<cContainer> Containers { get; set; }
     }
 }

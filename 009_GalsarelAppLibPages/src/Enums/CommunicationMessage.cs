@@ -55,6 +55,10 @@ namespace Galsarel.App.LibPages.Enums
         EnableSleepMode,
         EnableDropdown,
         CloseSideMenu,
-        GotoLogin
+        GotoLogin,
+        PushPage,
+        RefreshPlants,
+        SetEulaPage,
+        ShowContent
     }
 }
