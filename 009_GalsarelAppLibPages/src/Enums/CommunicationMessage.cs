@@ -59,6 +59,10 @@ namespace Galsarel.App.LibPages.Enums
         PushPage,
         RefreshPlants,
         SetEulaPage,
-        ShowContent
+        ShowContent,
+
+        // 019's messages
+        BatteryDrainerOn,
+        BatteryDrainerOff
     }
 }

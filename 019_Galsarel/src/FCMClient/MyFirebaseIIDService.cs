@@ -6,6 +6,7 @@ using AndroidX.Core.App;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.UserManager;
+using Firebase.Iid;
 using Firebase.Messaging;
 using it.calravia.thermostat;
 using Newtonsoft.Json;

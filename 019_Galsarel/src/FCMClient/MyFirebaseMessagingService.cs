@@ -7,6 +7,7 @@ using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.UserManager;
 using Firebase.Messaging;
+using Galsarel.App.Thermostat.Droid;
 using it.calravia.thermostat;
 using Newtonsoft.Json;
 using System;

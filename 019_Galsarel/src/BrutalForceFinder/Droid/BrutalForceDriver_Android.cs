@@ -18,6 +18,8 @@ using Galsarel.App.Common.Thermostat;
 
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(BrutalForceFinder.Droid.BrutalForceDriver_Android))]
+
 namespace BrutalForceFinder.Droid
 {
 	public class BrutalForceDriver_Android : cBrutalForceDriver

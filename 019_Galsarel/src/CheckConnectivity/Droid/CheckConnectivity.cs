@@ -27,6 +27,8 @@ using System.Net.NetworkInformation;
 
 #endregion
 
+[assembly: Dependency(typeof(CheckConnectivity.Droid.CheckConnectivity_Android))]
+
 namespace CheckConnectivity.Droid
 {
     class CheckConnectivityImplement
@@ -98,7 +100,7 @@ namespace CheckConnectivity.Droid
                         // the outer catch and return false.
                         await Task.Factory.StartNew(() =>
                         {
-                            var request = (HttpWebRequest)WebRequest.Create("https://www.google.com");
+                            var request = (HttpWebRequest)WebRequest.Create(System.Environment.GetEnvironmentVariable("GALSAREL_PROBE_URL") ?? "https://www.google.com");
                             request.Timeout = 10000; // 10 secs max
                             WebResponse response = request.GetResponse();
                             response.Close();

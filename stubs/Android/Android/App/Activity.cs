@@ -31,6 +31,9 @@ namespace Android.App
 
         public bool IsFinishing { get; private set; }
 
+        // Nothing has the focus on a screen nobody touches.
+        public View CurrentFocus => null;
+
         // The activity is current from its creation on, as the lifecycle callbacks tell Plugin.CurrentActivity.
         protected internal virtual void OnCreate(Bundle savedInstanceState)
         {

@@ -16,6 +16,7 @@ namespace Android.Content
     public abstract class Context : Java.Lang.Object
     {
         public const string ConnectivityService = "connectivity";
+        public const string InputMethodService = "input_method";
         public const string LocationService = "location";
         public const string NotificationService = "notification";
         public const string PowerService = "power";
@@ -24,6 +25,7 @@ namespace Android.Content
         static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>
         {
             [ConnectivityService] = new ConnectivityManager(),
+            [InputMethodService] = new Views.InputMethods.InputMethodManager(),
             [LocationService] = new LocationManager(),
             [NotificationService] = new NotificationManager(),
             [PowerService] = new PowerManager(),

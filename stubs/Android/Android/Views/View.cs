@@ -40,8 +40,23 @@ namespace Android.Views
         void RequestDisallowInterceptTouchEvent(bool disallowIntercept);
     }
 
+    public enum MeasureSpecMode
+    {
+        Unspecified = 0,
+        Exactly = 1073741824,
+        AtMost = -2147483648
+    }
+
     public class View : Java.Lang.Object
     {
+        // A measure spec: the mode in the two high bits, the size in pixels in the others.
+        public static class MeasureSpec
+        {
+            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3FFFFFFF) | (int)mode;
+
+            public static int GetSize(int measureSpec) => measureSpec & 0x3FFFFFFF;
+        }
+
         public View(Context context)
         {
             Context = context;
@@ -58,6 +73,14 @@ namespace Android.Views
         public bool LongClickable { get; set; }
 
         public TextAlignment TextAlignment { get; set; }
+
+        public int MeasuredHeight { get; protected set; }
+
+        public OS.IBinder WindowToken => null;
+
+        public void ClearFocus()
+        {
+        }
 
         public virtual T FindViewById<T>(int id) where T : View => Id == id ? this as T : null;
 
@@ -114,6 +137,8 @@ namespace Android.Views
         {
         }
 
-        public void GetMetrics(DisplayMetrics outMetrics) => outMetrics.Density = 3;
+        internal const float Density = 3;
+
+        public void GetMetrics(DisplayMetrics outMetrics) => outMetrics.Density = Density;
     }
 }

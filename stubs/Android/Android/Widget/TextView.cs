@@ -23,6 +23,35 @@ namespace Android.Widget
 
         public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
 
+        // Lays the text out in the device's one font, whose characters are half the text size wide and
+        // whose lines are 1.2 text sizes high, breaking lines between words (within a word that is
+        // longer than a line). The height is in pixels.
+        public void Measure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            float size = TextSize * Display.Density;
+            int perLine = System.Math.Max(1, (int)(MeasureSpec.GetSize(widthMeasureSpec) / (size / 2)));
+            int lines = 0;
+            foreach (string paragraph in (Text ?? "").Split('\n'))
+            {
+                int column = 0;
+                lines++;
+                foreach (string word in paragraph.Split(' '))
+                {
+                    column += (column > 0 ? 1 : 0) + word.Length;
+                    if (column > perLine && column > word.Length)
+                    {
+                        lines++;
+                        column = word.Length;
+                    }
+                    for (; column > perLine; column -= perLine)
+                    {
+                        lines++;
+                    }
+                }
+            }
+            MeasuredHeight = (int)System.Math.Ceiling(lines * size * 1.2f);
+        }
+
         public void SetSingleLine()
         {
         }

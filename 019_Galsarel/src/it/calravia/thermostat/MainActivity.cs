@@ -22,7 +22,6 @@ using Android.Widget;
 using Crashlytics;
 using Galsarel.App.Common;
 using Galsarel.App.Common.CustomApp;
-using Galsarel.App.Common.TertiaryCentralizedAuthenticationSystem;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.Thermostat.Droid;
@@ -341,7 +340,7 @@ namespace it.calravia.thermostat
 
         public bool RemoteCertificateValidationCallback(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
-            if (NotManagedFields.portal != Constants.enPortal.prod)
+            if (NotManagedFields.portal != Constants.enPortal.Production)
             {
                 return true;
             }
@@ -353,7 +352,7 @@ namespace it.calravia.thermostat
             {
                 return true;
             }
-            else if (((int)sslPolicyErrors & (int)System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) != 0 && NotManagedFields.portal != Constants.enPortal.prod)
+            else if (((int)sslPolicyErrors & (int)System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) != 0 && NotManagedFields.portal != Constants.enPortal.Production)
             {
                 if (chain?.ChainStatus != null)
                 {
@@ -370,7 +369,7 @@ namespace it.calravia.thermostat
                 }
                 return true;
             }
-            return (NotManagedFields.portal != Constants.enPortal.prod);
+            return (NotManagedFields.portal != Constants.enPortal.Production);
         }
 
         public override void OnBackPressed()
@@ -521,17 +520,17 @@ namespace it.calravia.thermostat
                 {
                     _startStatus.UOM = (Constants.enUnitOfMeasure)Enum.Parse(typeof(Constants.enUnitOfMeasure), prefs.GetString(Uom, "np"), true);
                 }
-                string stringPortal = Constants.enPortal.prod.ToString();
+                string stringPortal = Constants.enPortal.Production.ToString();
                 if (enCompileModeType == Constants.enCompileMode.developer)
                 {
-                    stringPortal = Constants.enPortal.dev2.ToString();
+                    stringPortal = Constants.enPortal.Dev_stable.ToString();
                     string backupPortal = prefs.GetString(Portal, "np");
                     if (!backupPortal.Equals("np", StringComparison.OrdinalIgnoreCase))
                     {
                         stringPortal = backupPortal;
                     }
                 }
-                Constants.enPortal portal = Constants.enPortal.integration;
+                Constants.enPortal portal = Constants.enPortal.Production;
                 portal = Utils.SetApiUrlsAndConstants(stringPortal);
 
                 string stringWeather = prefs.GetString(Weather, "np");

@@ -20,7 +20,6 @@ using Java.Util;
 using CheckConnectivity;
 
 using Galsarel.App.LibPages.Enums;
-using Galsarel.App.LibPages.Helpers;
 
 using Galsarel.App.Common;
 using Galsarel.App.Common.Helpers;
@@ -32,6 +31,8 @@ using Galsarel.App.UserManager;
 using RESTsrv.Client;
 
 using Xamarin.Forms;
+
+[assembly: Xamarin.Forms.Dependency(typeof(it.calravia.thermostat.locationService))]
 
 namespace it.calravia.thermostat
 {
@@ -315,7 +316,7 @@ namespace it.calravia.thermostat
 
                             if (cAppData.Instance.PlantID == pair.Key)
                             {
-                                MessagingCenter.Send("", CommunicationMessage.Measure.ToString(), distance.ToString(CultureInfo.InvariantCulture));
+                                MessagingCenter.Send("", CommunicationMessage.ThermostatPlantDistance.ToString(), distance.ToString(CultureInfo.InvariantCulture));
                             }
 
                             TraceIt("checkPositionAndAlert", String.Format($"Detected new position for device " + ((PlantListLoc)pair.Value).DeviceName + " With speed " + deviceSpeed + " with lat " + currentLocation.Latitude + " and lon " + currentLocation.Longitude + ", far " + distance + " from plant " + ((PlantListLoc)pair.Value).PlantName + " with threshold of " + (((PlantListLoc)pair.Value).Threshold * 1000)) + " and lat " + ((PlantListLoc)pair.Value).Latitude + " and lon " + ((PlantListLoc)pair.Value).Longitude, Galsarel.App.Common.cLogger.enLoggingType.Information);
@@ -500,7 +501,7 @@ namespace it.calravia.thermostat
                 {
                     cSendOutThresholdResult.enResultCode sendRest = await SendOutThresholdRest(plantId, deviceName, devRegistrationId, isOutStatus);
 
-                    if (sendRest == cSendOutThresholdResult.enResultCode.UNAUTHORIZED)
+                    if (sendRest == cSendOutThresholdResult.enResultCode.Unauthourized)
                     {
                         bool tryLogResult = await TryLogin(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password);
 
@@ -514,7 +515,7 @@ namespace it.calravia.thermostat
                         }
                     }
 
-                    if (sendRest == cSendOutThresholdResult.enResultCode.OK)
+                    if (sendRest == cSendOutThresholdResult.enResultCode.Ok)
                     {
                         cAppData.Instance.PlantListLocTBupdate = true;
 
@@ -560,7 +561,7 @@ namespace it.calravia.thermostat
 
         public async Task<cGetPlantsDevicesGeolcalizedDataResult.enResultCode> GetPlantsDevices()
         {
-            cGetPlantsDevicesGeolcalizedDataResult.enResultCode result = cGetPlantsDevicesGeolcalizedDataResult.enResultCode.SERVICE_UNAVAILABLE;
+            cGetPlantsDevicesGeolcalizedDataResult.enResultCode result = cGetPlantsDevicesGeolcalizedDataResult.enResultCode.ServiceUnavailable;
 
             bool checkResult = await DependencyService.Get<cCheckConnectivity>().CheckConnection();
 
@@ -592,7 +593,7 @@ namespace it.calravia.thermostat
                 {
                     case cLoginResult.enResultCode.OK:
                         return true;
-                    case cLoginResult.enResultCode.UNAUTHORIZED:
+                    case cLoginResult.enResultCode.Unauthourized:
                     case cLoginResult.enResultCode.UserDisabled:
                         cAppDataLogin.Instance.LastValidPassword = string.Empty;
                         cAppDataLogin.Instance.Password = string.Empty;
@@ -630,7 +631,7 @@ namespace it.calravia.thermostat
 
                     TraceIt("CreatePlantsListLocState", String.Format("GetPlantsDevices Result: {0}", resultRetrievePlantsDevicesData), Galsarel.App.Common.cLogger.enLoggingType.Information, null, true);
 
-                    if (resultRetrievePlantsDevicesData == cGetPlantsDevicesGeolcalizedDataResult.enResultCode.UNAUTHORIZED)
+                    if (resultRetrievePlantsDevicesData == cGetPlantsDevicesGeolcalizedDataResult.enResultCode.Unauthourized)
                     {
                         bool tryLogResult = await TryLogin(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password);
 
@@ -888,7 +889,7 @@ namespace it.calravia.thermostat
         System.Security.Cryptography.X509Certificates.X509Chain chain,
         System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
-            if (NotManagedFields.portal != Constants.enPortal.mh203 || sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
+            if (NotManagedFields.portal != Constants.enPortal.Production || sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
             {
                 return true;
             }
@@ -898,7 +899,7 @@ namespace it.calravia.thermostat
                 return true;
             }
 
-            if ((sslPolicyErrors & (System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors)) == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors && NotManagedFields.portal != Constants.enPortal.mh203)
+            if ((sslPolicyErrors & (System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors)) == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors && NotManagedFields.portal != Constants.enPortal.Production)
             {
                 if (chain != null)
                 {
@@ -921,7 +922,7 @@ namespace it.calravia.thermostat
                 return true;
             }
 
-            if(NotManagedFields.portal == Constants.enPortal.mh203)
+            if(NotManagedFields.portal == Constants.enPortal.Production)
             {
                 TraceIt(_className + "RemoteCertificateValidationCallback", "Certificate from server is KO!, " + NotManagedFields.portal.ToString(), Galsarel.App.Common.cLogger.enLoggingType.Information);
                 return false;
@@ -945,7 +946,7 @@ namespace it.calravia.thermostat
                 //to switch mh200-mh202-mh203
                 if (Constants.enCompileModeType == Constants.enCompileMode.Dev)
                 {
-                    mh202_203 = Constants.enPortal.mh202.ToString();
+                    mh202_203 = Constants.enPortal.Stage.ToString();
                     string mh202_203Dev = prefs.GetString(Constants.Portal, "np");
                     if (!mh202_203Dev.Equals("np"))
                     {
@@ -954,7 +955,7 @@ namespace it.calravia.thermostat
                 }
                 else
                 {
-                    mh202_203 = Constants.enPortal.mh203.ToString();
+                    mh202_203 = Constants.enPortal.Production.ToString();
                 }
 
                 Constants.enPortal portal = Utils.SetApiUrlsAndConstants(mh202_203);

@@ -360,7 +360,7 @@ namespace it.calravia.thermostat
 
                             if (cAppData.Instance.PlantID == pair.Key)
                             {
-                                MessagingCenter.Send<string, string>("", Galsarel.App.LibPages.Enums.CommunicationMessage.Receive_DistanceRecalc.ToString(), distance.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                                MessagingCenter.Send<string, string>("", Galsarel.App.LibPages.Enums.CommunicationMessage.ThermostatPlantDistance.ToString(), distance.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             }
                             TraceIt("checkPositionAndAlert", string.Format("Detected new position for device " + ((PlantListLoc)pair.Value).DeviceName + " With speed " + speed + " with lat " + currentLocation.Latitude.ToString() + " and lon " + currentLocation.Longitude.ToString() +
                                 ", far " + distance.ToString() + " from plant " + ((PlantListLoc)pair.Value).PlantName + " with threshold of " + (((PlantListLoc)pair.Value).Threshold * 1000).ToString()) + " and lat " + ((PlantListLoc)pair.Value).Latitude.ToString() + " and lon " + ((PlantListLoc)pair.Value).Longitude.ToString(), cLogger.enLoggingType.INFORMATION);
@@ -535,7 +535,7 @@ namespace it.calravia.thermostat
                 if (!string.IsNullOrEmpty(cAppDataLogin.Instance.User) && !string.IsNullOrEmpty(cAppDataLogin.Instance.Password))
                 {
                     cSendOutThresholdResult.enResultCode sendRest = await SendOutThresholdRest(plantId, deviceName, devRegistrationId, isOutStatus);
-                    if (sendRest == cSendOutThresholdResult.enResultCode.Unauthorized)
+                    if (sendRest == cSendOutThresholdResult.enResultCode.Unauthourized)
                     {
                         bool ok = await TryLogin(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password);
                         if (ok == true)
@@ -547,7 +547,7 @@ namespace it.calravia.thermostat
                             TraceIt("sendOutThresholdRest", "InOut rest for plant " + plantName + " has missed: can't login!", cLogger.enLoggingType.ERROR);
                         }
                     }
-                    if (sendRest == cSendOutThresholdResult.enResultCode.OK)
+                    if (sendRest == cSendOutThresholdResult.enResultCode.Ok)
                     {
                         cAppData.Instance.PlantListLocTBupdate = true;
                         await CreatePlantsListLocState();
@@ -613,7 +613,7 @@ namespace it.calravia.thermostat
                         return true;
 
                     case cLoginResult.enResultCode.Unauthorized:
-                    case cLoginResult.enResultCode.WrongActualPassword:
+                    case cLoginResult.enResultCode.InvalidPassword:
                         Galsarel.App.Common.cAppDataLogin.Instance.LastValidPassword = string.Empty;
                         Galsarel.App.Common.cAppDataLogin.Instance.Password = string.Empty;
                         cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
@@ -643,7 +643,7 @@ namespace it.calravia.thermostat
                 {
                     cGetPlantsDevicesGeolcalizedDataResult.enResultCode retrievePlantsDevicesRes = await GetPlantsDevices();
                     TraceIt("CreatePlantsListLocState", string.Format("GetPlantsDevices Result: {0}", retrievePlantsDevicesRes), cLogger.enLoggingType.INFORMATION);
-                    if (retrievePlantsDevicesRes == cGetPlantsDevicesGeolcalizedDataResult.enResultCode.Unauthorized)
+                    if (retrievePlantsDevicesRes == cGetPlantsDevicesGeolcalizedDataResult.enResultCode.Unauthourized)
                     {
                         bool ok = await TryLogin(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password);
                         if (ok == true)
@@ -856,7 +856,7 @@ namespace it.calravia.thermostat
         private bool RemoteCertificateValidationCallback(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate,
             System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
-            if (NotManagedFields.portal != Constants.enPortal.ELIOTUSERMANAGER_MYHOME_V3)
+            if (NotManagedFields.portal != Constants.enPortal.Production)
                 return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
 
            
@@ -864,7 +864,7 @@ namespace it.calravia.thermostat
 
             if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch && certificate.Subject == "CN=www.portal.example, OU=WEB, O=VENDOR LTD, L=Springfield, S=Springfield, C=XX") return true;
 
-            if ((sslPolicyErrors & System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) != 0 && NotManagedFields.portal != Constants.enPortal.ELIOTUSERMANAGER_MYHOME_V3)
+            if ((sslPolicyErrors & System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors) != 0 && NotManagedFields.portal != Constants.enPortal.Production)
             {
                 if (chain != null)
                 {
@@ -881,7 +881,7 @@ namespace it.calravia.thermostat
 
                 return true;
             }
-            if(NotManagedFields.portal != Constants.enPortal.ELIOTUSERMANAGER_MYHOME_V3)
+            if(NotManagedFields.portal != Constants.enPortal.Production)
                 return true;
 
 
@@ -896,10 +896,10 @@ namespace it.calravia.thermostat
 
                 ISharedPreferences settings = PreferenceManager.GetDefaultSharedPreferences(this);
 
-                string PortalName = Constants.enPortal.ELIOTUSERMANAGER_MYHOME_V3.ToString();
+                string PortalName = Constants.enPortal.Production.ToString();
                 if (Constants.enCompileModeType == Constants.enCompileMode.MH_CLIENT_MODE)
                 {
-                    PortalName = Constants.enPortal.MH_PORTAL_V1.ToString();
+                    PortalName = Constants.enPortal.Stage.ToString();
                     string varPortalName = settings.GetString(Constants.Portal, "np");
                     if (varPortalName != "np")
                     {

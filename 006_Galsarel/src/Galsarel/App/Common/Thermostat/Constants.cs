@@ -67,6 +67,22 @@ namespace Galsarel.App.Common.Thermostat
         public const string FirstAppInstall = "FirstAppInstall";
         public const string LastRatingDate = "LastRatingDate";
         public const string LastRatingValue = "LastRatingValue";
+        public const string LocalTitle = "LocalTitle";
+        public const string LocalMsgIsMultiline = "LocalMsgIsMultiline";
+
+        // The id_message of a push that a plant's geofence threshold was crossed (019's FCM service).
+        public const string PushThresholdId = "THRESHOLD";
+
+        // Keys of the thermostat status and device values 019 keeps in the shared preferences.
+        public const string Ambient_temperature_value = "Ambient_temperature_value", Mode = "Mode", LoadStateCooling = "LoadStateCooling",
+            LoadStateHeating = "LoadStateHeating", Function = "Function", HouseName = "HouseName", Relative_humidity_value = "Relative_humidity_value",
+            Program_number = "Program_number", TempExt = "TempExt", TempSetpoint = "TempSetpoint", ThermostatName = "ThermostatName", TsConf = "TsConf",
+            IsDeviceDateAndTimeValid = "IsDeviceDateAndTimeValid", IsAmbientTemperatureValid = "IsAmbientTemperatureValid",
+            IsRelativeHumidityValid = "IsRelativeHumidityValid", UseDateAndTimeValidity = "UseDateAndTimeValidity", TsStatus = "TsStatus",
+            TsTimedOff = "TsTimedOff", TsTimedOn = "TsTimedOn", Uom = "Uom", Weather = "Weather", IpAddress = "IpAddress",
+            WeatherIsValid = "WeatherIsValid", WeatherTstamp = "WeatherTstamp", WeatherDescri = "WeatherDescri", WeatherIcon = "WeatherIcon",
+            DeviceID = "DeviceID", DeviceName = "DeviceName", DeviceDescri = "DeviceDescri", DisabledUserTstamp = "DisabledUserTstamp",
+            DisabledUserMail = "DisabledUserMail";
 
         public const string BaseProjectID = "CRO";
         public const string EVVITO_CONSUMER_CA_ID = "EVVITO";

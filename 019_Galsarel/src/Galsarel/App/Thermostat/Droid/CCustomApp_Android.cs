@@ -29,6 +29,8 @@ using Plugin.DeviceInfo.Abstractions;
 using DeviceInfo = Plugin.DeviceInfo.CrossDeviceInfo;
 using it.calravia.thermostat;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Galsarel.App.Thermostat.Droid.cCustomApp_Android))]
+
 namespace Galsarel.App.Thermostat.Droid
 {
     /// <summary>
@@ -666,6 +668,20 @@ namespace Galsarel.App.Thermostat.Droid
 
         }
 
+        /// <summary>
+        /// Always with the background permission (implied before Android 10), WhenInUse with the
+        /// foreground ones only, Never without them.
+        /// </summary>
+        public override LocationAuthType GetLocationPermission()
+        {
+            Dictionary<string, bool> granted = AreLocationPermissionsGranted();
+            if (!granted.GetValueOrDefault("CoarseLocation") && !granted.GetValueOrDefault("FineLocation"))
+            {
+                return LocationAuthType.Never;
+            }
+            return granted.GetValueOrDefault("BackgroundLocation", true) ? LocationAuthType.Always : LocationAuthType.WhenInUse;
+        }
+
         public override bool RequestLocationBackgroundPermission()
         {
             try
@@ -756,13 +772,13 @@ namespace Galsarel.App.Thermostat.Droid
             switch (_PermissionType)
             {
 
-                case enPhonePermissionTypes.PhoneState:
+                case enPhonePermissionTypes.Phone:
                     return RequestPermissionRationale(Android.Manifest.Permission.ReadPhoneState);
                 case enPhonePermissionTypes.FineLocation:
                     return RequestPermissionRationale(Android.Manifest.Permission.AccessFineLocation);
                 case enPhonePermissionTypes.CoarseLocation:
                     return RequestPermissionRationale(Android.Manifest.Permission.AccessCoarseLocation);
-                case enPhonePermissionTypes.AllLocation:
+                case enPhonePermissionTypes.Location:
                     // API level 29 is Android 10, the first version where background location is a
                     // separate permission.
                     if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
@@ -781,7 +797,7 @@ namespace Galsarel.App.Thermostat.Droid
                 case enPhonePermissionTypes.BackgroundLocation:
                     return RequestPermissionRationale(Android.Manifest.Permission.AccessBackgroundLocation);
 
-                case enPhonePermissionTypes.Storage:
+                case enPhonePermissionTypes.Data:
                     return RequestPermissionRationale(Android.Manifest.Permission.WriteExternalStorage);
                 default:
                     return false;

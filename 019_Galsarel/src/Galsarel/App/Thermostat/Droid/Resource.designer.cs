@@ -24,6 +24,25 @@ namespace Galsarel.App.Thermostat.Droid
         {
         }
         
+        public partial class Drawable
+        {
+            
+            // aapt resource value: 0x7F020000
+            public const int gcm = 2130837504;
+            
+            // aapt resource value: 0x7F020001
+            public const int logo_calravia = 2130837505;
+            
+            static Drawable()
+            {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Drawable()
+            {
+            }
+        }
+        
         public partial class Style
         {
             

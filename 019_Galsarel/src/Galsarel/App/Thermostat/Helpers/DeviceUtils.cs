@@ -8,6 +8,8 @@ using Android.Widget;
 using Galsarel.App.Common;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(Galsarel.App.Thermostat.Helpers.DeviceUtils))]
+
 namespace Galsarel.App.Thermostat.Helpers
 {
     public class DeviceUtils : IDeviceUtils

@@ -11,6 +11,8 @@ using System.Security.Cryptography;
 using Galsarel.App.Common;
 using System.Linq;
 
+[assembly: Dependency(typeof(Galsarel.App.Thermostat.Helpers.FileUtils))]
+
 namespace Galsarel.App.Thermostat.Helpers
 {
     public class FileUtils : ISaveAndLoad, ISaveAndLoadB
@@ -290,7 +292,7 @@ namespace Galsarel.App.Thermostat.Helpers
             byte[] encryptedData = File.ReadAllBytes(filename);
             byte[] salt = Encoding.Unicode.GetBytes("SALT_PLACEHOLDER");
 
-            var r = Crypto.DecryptAes(encryptedData, "", salt);
+            var r = Crypto.DecryptAes(encryptedData, "AES_PASSWORD_PLACEHOLDER", salt);
 
             return r;
         }

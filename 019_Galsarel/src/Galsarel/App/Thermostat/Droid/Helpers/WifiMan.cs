@@ -18,6 +18,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Galsarel.App.Thermostat.Droid.Helpers.WifiMan))]
+
 namespace Galsarel.App.Thermostat.Droid.Helpers
 {
     public class WifiMan : IWifiMan
