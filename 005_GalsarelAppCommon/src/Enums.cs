@@ -214,6 +214,27 @@ namespace Galsarel.App.Common
         Zones,
         Network,
 
+        // The pages 012's side menu and MainView name that no other part has.
+        MainView,
+        LoginNewUser,
+        HomeView,
+        ConnectionView,
+        LocationListView,
+        FindAppointmentView,
+        LoadingDataView,
+        ValidateAddressView,
+        ResidencySelectionView,
+        ProgrammationEntryView,
+        History,
+        HistoryFrom,
+        WifiConnected,
+        Notifications,
+        DeviceInfo,
+        Holiday,
+        WifiConfig,
+        WifiConfigSelect,
+        NoGatewayConfigured,
+
         AboutView = About,
         FEDERATION_ACCEPT_TERMS_AND_COND = FederationAcceptTermsAndCond,
         HOME = HomePage,
@@ -262,7 +283,22 @@ namespace Galsarel.App.Common
         cManualIP = SetManualIP,
         CommissioningLocationRequest = LocationServicesPage,
         cLocationServices = LocationServicesPage,
-        LOGIN = Login
+        LOGIN = Login,
+
+        // 012's names of pages above: the side menu's entries, the login MainView asks for, the
+        // settings entry that shows the update badge.
+        LoginView = Login,
+        cHomeGlobalPage = Status,
+        Thermostat = Dashboard,
+        UsersInformation = DeviceUsers,
+        SignOut = LogOut,
+        LOGOUT = LogOut,
+        SignUp = RegUserStep1,
+        UserProfilInfo = UserInfo,
+        SupportHelp = Help,
+        Rate = RateFeedback,
+        Start = StartCommissioning,
+        fDiagnosticPage = Settings
     }
 
     /// <summary>

@@ -1,5 +1,5 @@
 using System;
-using System.Security.Cryptography;
+using HashAlgorithmName = System.Security.Cryptography.HashAlgorithmName;
 using System.Text;
 using PCLCrypto;
 using PCLCrypto.NetFxCrypto;

@@ -59,6 +59,9 @@ namespace Galsarel.App.LibPages.Enums
         PushPage,
         RefreshPlants,
         SetEulaPage,
-        ShowContent
+        ShowContent,
+
+        // 012's messages
+        RAZNETWORK_ERROR_MSG_INET_DOWN
     }
 }
