@@ -9,7 +9,6 @@ using Galsarel.App.Common;
 using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Thermostat;
 
-using Galsarel.App.LibPages.Component;
 using System.Globalization;
 using UsingResxLocalization;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
@@ -21,13 +20,11 @@ using Plugin.Geolocator;
 using PCLCrypto;
 using Plugin.Settings;
 using Galsarel.App.LibPages.Enums;
-using Galsarel.App.Common.Thermostat.SecureStorage;
 using Plugin.Geolocator.Abstractions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Syncfusion.Licensing;
 using Galsarel.App.LibPages.ViewModel;
-using Galsarel.App.Common.MQTT;
 using CheckConnectivity;
 using Microsoft.Identity.Client;
 

@@ -7,7 +7,7 @@ using Galsarel.App.AppManager.Thermostat;
 using Galsarel.App.AppManager;
 using Galsarel.App.LibPages;
 using Galsarel.App.Common.Thermostat;
-using static Galsarel.App.LibPages.Enums;
+using Galsarel.App.LibPages.Enums;
 using System.Threading;
 
 namespace Galsarel.App.Thermostat.Pages
