@@ -61,6 +61,9 @@ namespace Galsarel.App.LibPages.Enums
         SetEulaPage,
         ShowContent,
 
+        // 012's messages
+        RAZNETWORK_ERROR_MSG_INET_DOWN,
+
         // 019's messages
         BatteryDrainerOn,
         BatteryDrainerOff
