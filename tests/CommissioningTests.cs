@@ -28,7 +28,6 @@ namespace Galsarel.Tests
         public CommissioningTests()
         {
             DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
-            DependencyService.RegisterSingleton<ISaveAndLoad>(new FolderFiles());
             DependencyService.RegisterSingleton(Fake<Galsarel.App.Common.CustomApp.ICustomApp>.With(name => name == "GetDeviceLanguage" ? "en" : name == "GetDeviceCountry" ? "GB" : null));
             // The phone joins the thermostat's access point when asked.
             DependencyService.RegisterSingleton(Fake<IWifiMan>.With(name => name == "WaitForNetwork" ? "WiFi thermostat 00-00-01" : name == "SetNetworkSsid" ? true : null));

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Xml.Serialization;
 using Galsarel.App.Common;
+using Galsarel.App.Thermostat.Helpers;
 using Xamarin.Forms;
 using Xunit;
 
@@ -10,7 +11,6 @@ namespace Galsarel.Tests
     {
         public CommonTests()
         {
-            DependencyService.RegisterSingleton<ISaveAndLoad>(new FolderFiles());
             DependencyService.RegisterSingleton(Fake<Galsarel.App.Common.CustomApp.ICustomApp>.With(name => name == "GetDeviceLanguage" ? "en" : name == "GetDeviceCountry" ? "GB" : null));
         }
 
@@ -27,7 +27,7 @@ namespace Galsarel.Tests
 
             Assert.Equal("anna@example.com", cAppDataLogin.Instance.LastValidUser);
             Assert.Equal(1, cAppDataLogin.Instance.RememberLogin);
-            var files = new FolderFiles();
+            var files = new FileUtils();
             var saved = (cAppData)new XmlSerializer(typeof(cAppData)).Deserialize(new StringReader(files.LoadSettings(files.GetSettingsPath())));
             Assert.Equal("127.0.0.1", saved.Dev_IP);
             Assert.Equal("Home", saved.House_Name);
@@ -41,7 +41,7 @@ namespace Galsarel.Tests
             cLogger.TraceIt("Test", "loud", cLogger.enLoggingType.Exception);
             cLogger.LoggingLevel = cLogger.enLoggingType.Trace;
 
-            string log = new FolderFiles().LoadText(cLogger.LogFileName);
+            string log = new FileUtils().LoadText(cLogger.LogFileName);
             Assert.DoesNotContain("quiet", log);
             Assert.Contains("loud", log);
         }

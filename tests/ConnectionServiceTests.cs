@@ -36,7 +36,6 @@ namespace Galsarel.Tests
         {
             Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", "tcp://127.0.0.1:1");
             DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
-            DependencyService.RegisterSingleton<ISaveAndLoad>(new FolderFiles());
             DependencyService.RegisterSingleton(Fake<ICustomApp>.With(name => null));
             cAppDataLogin.Instance.User = "anna@example.com";
             var plant = new PlantGWsInfo { ID = 3 };

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Galsarel.App.Common;
+using Galsarel.App.Thermostat.Helpers;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Managers;
@@ -17,7 +18,6 @@ namespace Galsarel.Tests
 
         public LibPagesTests()
         {
-            DependencyService.RegisterSingleton<ISaveAndLoad>(new FolderFiles());
         }
 
         [Fact]
@@ -64,7 +64,7 @@ namespace Galsarel.Tests
             var reloaded = new ThermostatConfigurationProvider(folder);
 
             Assert.True(reloaded.LoadedFromFile);
-            Assert.Equal(new FolderFiles().LoadText(configuration.ConfigurationPath), reloaded.GetXml());
+            Assert.Equal(new FileUtils().LoadText(configuration.ConfigurationPath), reloaded.GetXml());
             Assert.Equal("Living room", reloaded.Friendly_name);
             var program = new TimelineItemsDataProvider(folder, 1);
             program.CreateDefaultDailyPrograms(TemperaturePresetType.Day, true);

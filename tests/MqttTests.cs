@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using BrutalForceDriver;
 using CheckConnectivity;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
@@ -26,8 +25,6 @@ namespace Galsarel.Tests
             Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", broker.Url);
             Environment.SetEnvironmentVariable("GALSAREL_MQTT_CA", broker.Ca);
             DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
-            DependencyService.RegisterSingleton<cBrutalForceDriver>(new Md5Driver());
-            DependencyService.RegisterSingleton<ISaveAndLoad>(new FolderFiles());
             cAppDataLogin.Instance.User = Broker.User;
             var plant = new PlantGWsInfo { ID = 3 };
             plant.Gateways.Add(gateway);

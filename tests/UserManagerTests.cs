@@ -27,9 +27,7 @@ namespace Galsarel.Tests
         public UserManagerTests()
         {
             DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
-            DependencyService.RegisterSingleton<ISaveAndLoad>(new FolderFiles());
             DependencyService.RegisterSingleton(Fake<ICustomApp>.With(name => name.StartsWith("Is") && name.EndsWith("Granted") ? true : null));
-            DependencyService.RegisterSingleton(Fake<ILabelAutoHeight>.With(name => 20.0));
             _server.Load("{ \"Users\": [ { \"Email\": \"anna@example.com\", \"Password\": \"pw1\" }, { \"Email\": \"dario@example.com\", \"Password\": \"pw4\", \"DisabledUntil\": \""
                 + DateTime.Now.AddMinutes(14.5).ToString("s") + "\" } ], \"Plants\": [ { \"PlantName\": \"Home\", \"Lat\": 45.5, \"Lng\": 9.25, \"Users\": [ \"anna@example.com\" ], "
                 + "\"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:01\", \"Description\": \"Living room\", \"PswOpen\": \"12345\" } ] } ] }");

@@ -8,7 +8,8 @@ using Xamarin.Forms.Platform.Android;
 namespace Galsarel.Tests
 {
     // Base of the tests that run Forms code: each test gets the headless platform afresh, a new app folder,
-    // no current Application, no MessagingCenter subscribers and no DependencyService registrations.
+    // no current Application, no MessagingCenter subscribers and no DependencyService registrations but
+    // the app's own.
     public abstract class FormsTest : IDisposable
     {
         const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static;
@@ -17,11 +18,15 @@ namespace Galsarel.Tests
         protected FormsTest()
         {
             Environment.SetEnvironmentVariable("GALSAREL_APP_DIR", appDir);
+            // The app's private folder, as the host sets it (Environment.SpecialFolder.Personal).
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", appDir);
             Application.ClearCurrent();
             typeof(MessagingCenter).GetMethod("ClearSubscribers", Hidden).Invoke(null, null);
             ((IList)typeof(DependencyService).GetField("DependencyTypes", Hidden).GetValue(null)).Clear();
             ((IDictionary)typeof(DependencyService).GetField("DependencyImplementations", Hidden).GetValue(null)).Clear();
             typeof(DependencyService).GetField("s_initialized", Hidden).SetValue(null, false);
+            // The Android head (019) is loaded: DependencyService finds its implementations as in the app.
+            Assembly.Load("Galsarel.Droid");
             Forms.Init(null, null);
         }
 

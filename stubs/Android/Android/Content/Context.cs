@@ -50,6 +50,8 @@ namespace Android.Content
 
         public ContentResolver ContentResolver { get; } = new ContentResolver();
 
+        public Resources Resources { get; } = new Resources();
+
         public PackageManager PackageManager { get; } = new PackageManager();
 
         public string PackageName => Application.Package;
@@ -108,6 +110,12 @@ namespace Android.Content
 
 namespace Android.Content.Res
 {
+    // The app's resources: the display's metrics (Android.Views.Display, the headless screen).
+    public sealed class Resources : Java.Lang.Object
+    {
+        public Util.DisplayMetrics DisplayMetrics { get; } = new Util.DisplayMetrics { Density = Views.Display.Density };
+    }
+
     public sealed class AssetManager : Java.Lang.Object
     {
     }

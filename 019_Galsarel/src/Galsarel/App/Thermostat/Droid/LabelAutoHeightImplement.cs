@@ -2,7 +2,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Galsarel.App.Common.Helpers;
-using Plugin.CurrentActivity;
 using Xamarin.Forms;
 
 [assembly: Dependency(typeof(Galsarel.App.Thermostat.Droid.LabelAutoHeightImplement))]
@@ -17,9 +16,7 @@ namespace Galsarel.App.Thermostat.Droid
     {
         public double GetHeight(string text, double width, int fontSize, bool hasExtraTopMargin = false, bool usedInConfirmationView = false)
         {
-            DisplayMetrics metrics = new DisplayMetrics();
-            CrossCurrentActivity.Current.Activity.WindowManager.DefaultDisplay.GetMetrics(metrics);
-
+            DisplayMetrics metrics = Android.App.Application.Context.Resources.DisplayMetrics;
             TextView textView = new TextView(Android.App.Application.Context) { Text = text };
             textView.SetTextSize(ComplexUnitType.Sp, fontSize);
             textView.Measure(Android.Views.View.MeasureSpec.MakeMeasureSpec((int)(width * metrics.Density), MeasureSpecMode.AtMost),
