@@ -215,7 +215,6 @@ namespace Galsarel.App.Common
         Network,
 
         // The pages 012's side menu and MainView name that no other part has.
-        MainView,
         LoginNewUser,
         HomeView,
         ConnectionView,
@@ -298,6 +297,8 @@ namespace Galsarel.App.Common
         SupportHelp = Help,
         Rate = RateFeedback,
         Start = StartCommissioning,
+        Program = WizardThermostatPrograms,
+        EndCommissioning = CommissioningFinish,
         fDiagnosticPage = Settings
     }
 
@@ -942,8 +943,47 @@ namespace Galsarel.App.Common
         emSelThermostat,
         emShowMainPage,
 
+        // The notifications 012's App and side menu handle that no other part names.
+        GPSRefreshInteractive,
+        GPSRefreshStart,
+        AskForCurrentPosition,
+        CommissioningNewDeviceAddEnd,
+        SaveData,
+        SavePortal,
+        CrashApp,
+        NavigateLogin,
+        NavigateToSignup,
+        UserLoggedFromAG,
+        CodeGWCHKNotCorrect,
+        DefaultGWIsNotInAccount,
+        PlantChanged,
+        UpdateFirmware,
+        OpenHistory,
+        OpenHistoryFromSupport,
+        WifiConnectionEstablished,
+        OpenNotifications,
+        OpenDeviceInfo,
+        OpenHoliday,
+        OpenProgram,
+        NavigateToWifiConfig,
+        NavigateLoginWhenReconnectionFromAway,
+        NavigateLoginWhenSessionExpired,
+        NavigateToWifiConfigSelect,
+        NavigateToNoGateway,
+
         // New values go above the joined names: after one the next value would repeat a value.
-        ManagedException = ExceptionRaised
+        ManagedException = ExceptionRaised,
+
+        // 012's names of the notifications above
+        BrowserStartRequest = StartBrowser,
+        WiFISettingsRequest = StartWiFiSetting,
+        GetCurrentWiFI = GetWiFiData,
+        RequestPing = PingDevice,
+        NotifyLocalMessage = LocalMessage,
+        SaveLogWriteReadBytes = SaveLogs,
+        CheckServersServiceStatus = CheckServerStatus,
+        LoggedIn = UserLoggedin,
+        RequestLoggedOut = UserLogout
     }
 
     /// <summary>

@@ -108,18 +108,17 @@ namespace Galsarel.App.Thermostat
 
                 lcAppManagerThermostat.Init(startStatus);
 
-		        // The first page comes from the manager through NavigateTo; it is null if GetPage
-		        // fails, and MainPage is then set to null.
-		        cMenuItem itemToShow = new cMenuItem() { PageType = enPagesType.MainView };
-
-                Page answer = NavigateTo(itemToShow);
-				MainPage = answer;
-                
-
                 // Records the id of the thread running the constructor as the main thread, so
                 // ThreadHelper.IsOnMainThread can later decide whether MainPage may be set
                 // directly.
                 Galsarel.App.Common.ThreadHelper.Initialize(Environment.CurrentManagedThreadId);
+
+		        // The first page is MainView; its Detail is the page the manager gives for Status
+		        // (the home page, or the login page).
+		        lcMenu = new MainView(lcAppManagerThermostat);
+		        lcMenu.RequestPage += LcMenu_RequestPage;
+		        MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), enPagesType.Status);
+				MainPage = lcMenu;
 
                 // The redirect URI is built from the client id with the "msal{id}://auth" pattern
                 // that MSAL expects, so that id must match the one registered with the platform.
@@ -303,7 +302,8 @@ namespace Galsarel.App.Thermostat
         }
 
         /// <summary>
-        /// Returns null for a null item or when the manager cannot supply the page.
+        /// Returns null for a null item or when the manager cannot supply the page (the login page
+        /// the manager gives for Status comes with false).
         /// </summary>
         private Page NavigateTo(cMenuItem menu)
 		{
@@ -312,8 +312,7 @@ namespace Galsarel.App.Thermostat
 
 			Page targetPage = null;
 
-		    if (!lcAppManagerThermostat.GetPage(menu.PageType, ref targetPage))
-		        return null;
+		    lcAppManagerThermostat.GetPage(menu.PageType, ref targetPage);
 
             return targetPage;
 		}

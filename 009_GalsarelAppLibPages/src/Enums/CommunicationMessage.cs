@@ -62,6 +62,25 @@ namespace Galsarel.App.LibPages.Enums
         ShowContent,
 
         // 012's messages
-        RAZNETWORK_ERROR_MSG_INET_DOWN
+        RAZNETWORK_ERROR_MSG_INET_DOWN,
+        GoBack,
+        HandleLostConnection,
+        Cross_NavigateRequested,
+        MenuItem_SetMenuVisibility,
+        WifiConnectionStateEstablished,
+        TryOpenThermostat,
+        DeviceNameUpdate,
+        OnFinishedLocationPermission,
+        FirstCommissioning,
+
+        // 012's names of the messages above: the side menu's navigation (the view models send
+        // SideMenuNavigate, the side menu hands the menu entry on to MainView), its logout, closing,
+        // gestures and the home's new name.
+        SendNavigateTo = SideMenuNavigate,
+        ActionSideMenu_Navigate = SideMenuNavigate,
+        ForceLogout = ForcedLogout,
+        Manage_CloseMenu = CloseSideMenu,
+        ActionSideMenu_ChangeGestureStatus = HideSideMenu,
+        ChangeNameInSideMenu = HomeNameUpdate
     }
 }
