@@ -153,11 +153,29 @@ namespace Galsarel.App.Common
         LoginPage = Login,
         P0009_Login = Login,
         e_login = Login,
-        P0033_LocationService = LocationServicesPage,
+        P0033_LocationService = Settings,
         SettingsMain = Settings,
         e_user_Settings = Settings,
         TemperatureProgramSet = WizardSetTemperatureProgram,
-        MTermostatFirmware = DeviceUpgrade
+        MTermostatFirmware = DeviceUpgrade,
+
+        // 010's names of the wizard's and the settings' pages it builds
+        SelectProgramType = WizardSelectProgramType,
+        SetWakeUpTime = WizardSetWakeUpTime,
+        SetAwayTime = WizardSetAwayTime,
+        SetWeekDays = WizardSetWeekDays,
+        SetTemperatureProgram = WizardSetTemperatureProgram,
+        SummaryProgram = WizardSummaryProgram,
+        EditProgram = WizardEditProgram,
+        EditDay = WizardEditDayProgram,
+        AddTimeSlot = WizardAddTimeSlot,
+        ThermostatPrograms = WizardThermostatPrograms,
+        NewPrograms = WizardNewPrograms,
+        CopyPrograms = WizardCopyPrograms,
+        ResetTemperatureView = WizardResetTemperature,
+        SettingsBacklight = ThermostatBacklightPage,
+        AdvancedSettings = AdvancedSettingsPage,
+        SettingsLocationServices = LocationServicesPage
     }
 
     /// <summary>
@@ -249,7 +267,11 @@ namespace Galsarel.App.Common
         CommandThermostatConfigurationFileSet = SetFile,
         EraseProfile = SetFile,
         ShowProfile = GetFile,
-        ServSetCommandLocal = SetBelsavoModality
+        ServSetCommandLocal = SetBelsavoModality,
+
+        // 010's commands: a file (configuration, program) and a state
+        SetCommMsg = SetFile,
+        SetStatusCommMsg = SetBelsavoModality
     }
 
     /// <summary>
@@ -403,7 +425,7 @@ namespace Galsarel.App.Common
         cLeavingProfile = WizardSetWeekDays,
         WeekDaysRequested = WizardSetTemperatureProgram,
         cProfileName = WizardSetTemperatureProgram,
-        cSummaryProfile = WizardSummaryProgram,
+        cSummaryProfile = ConfirmPressed,
         EditPeriod = WizardEditProgram,
         BasePageResultEditProgramMirror = WizardEditProgram,
         CopyProgram_ConfirmCommand = WizardEditProgram,
@@ -421,7 +443,25 @@ namespace Galsarel.App.Common
         BackPressed = ResumeRequested,
         cBackClick = ResumeRequested,
         Back = ResumeRequested,
-        ViewAddTimeSlot_ConfirmCommand = ResumeRequested
+        ViewAddTimeSlot_ConfirmCommand = ResumeRequested,
+
+        // 010's results: joined to those the view models raise, and those only 010 raises
+        LocationServiceToggle,
+        LocationServices,
+        SaveRequested,
+        CalibrationRequested,
+        ProgramRequested,
+        ActiveProfileSelected,
+        ThermostatServices = SelectedGatewayChanged,
+        BacklightRequested = eGotoThermostat,
+        AdvancedRequested = eGotoAdvancedSettings,
+        ProgramTypeSelected = cProgramTypeSelected,
+        WakeUpTimeSelected = NextPressed,
+        AwayTimeRequested = cLeavingProfile,
+        ExitRequested = ConfirmPressed,
+        EditDayRequested = Edit,
+        AddTimeSlotRequested = LightAndThermoAddTimeSlot,
+        ResetTemperatureRequested = BasePageResultTemperatureBit
     }
 
     /// <summary>
@@ -530,7 +570,14 @@ namespace Galsarel.App.Common
         SendProgram = SendProfile,
         BasePageRequestActSendMessageToGatewayBit = SetActiveProfile,
         CalibrationDelete = DeleteCalibration,
-        ShowGeoConsentPopup = CheckGeolocalizationConsent
+        ShowGeoConsentPopup = CheckGeolocalizationConsent,
+
+        // 010's names of the view models' requests
+        Refresh = Transfer,
+        SetActiveProgram = BasePageRequestActSendMessageToGatewayBit,
+        DeleteProgram = DeleteProfile,
+        ResetCalibration = CalibrationDelete,
+        CheckGeolocationConsent = ShowGeoConsentPopup
     }
 
     /// <summary>
@@ -577,7 +624,17 @@ namespace Galsarel.App.Common
         StartDeviceWiFiSettings,
         ReloadHome,
         SaveLogin,
-        BsCloudOutOfService
+        BsCloudOutOfService,
+
+        // 010's notifications
+        RequestLocationServices,
+        SaveThermostat,
+        CalibrationRequested,
+        ProgramRequested,
+        ProgramSaved,
+        ActiveProfileSelected,
+        ErrorMessage = ExceptionRaised,
+        ShowChangePassword = PwdExpired
     }
 
     /// <summary>

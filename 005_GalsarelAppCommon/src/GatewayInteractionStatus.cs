@@ -50,6 +50,11 @@ namespace Galsarel.App.Common
         HandleNackThermostatConfigurationFileSet = SetConfiguration,
         cServerSendRequest = SetConfiguration,
         ShowProfileRequestSent = GetProfile,
-        WaitGetResponse = SetModality
+        WaitGetResponse = SetModality,
+
+        // 010's steps
+        DeleteProgram = DeleteProfile,
+        SetConfig = SetConfiguration,
+        UpdateProgram = SendProfile
     }
 }

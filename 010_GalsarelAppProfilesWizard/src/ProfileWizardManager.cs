@@ -4,7 +4,6 @@ using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Commons.Infrastructure;
-using Galsarel.App.LibPages.Data;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Factory;
 using Galsarel.App.LibPages.Localization;
@@ -1697,7 +1696,7 @@ namespace Galsarel.App.ProfilesWizard
                 cClientREST lcClientREST = new cClientREST();
 
                 lcClientREST.LoggingActivity += MyClientREST_LoggingActivity;
-                lcClientREST.Logging = _LoggingLevel;
+                lcClientREST.Logging = _LoggingLevel >= cLogger.enLoggingType.Error ? cClientREST.enLogging.ErrorLogging : cClientREST.enLogging.InfoLogging;
                 lcClientREST.SetLogging();
                 lcClientREST.SetHeaderParam(lcParam);
 
@@ -1713,7 +1712,7 @@ namespace Galsarel.App.ProfilesWizard
 
         void MyClientREST_LoggingActivity(cClientREST.enLogging LoggingType, string Message)
         {
-            OnLogIt(LoggingType, Message);
+            OnLogIt(LoggingType == cClientREST.enLogging.ErrorLogging ? cLogger.enLoggingType.Error : cLogger.enLoggingType.Info, Message);
         }
 
         private async Task<cLoginResult> TryLogin()

@@ -980,7 +980,14 @@ namespace RESTsrv.Client
             PwdNotValid = 432,
             PwdAlreadyUsed = 433,
             ServiceUnavailable = 503,
-            ConnectionUnavailable = 504
+            ConnectionUnavailable = 504,
+            OK = Updated,
+            Success200 = Updated,
+            UnAuthorized = Unauthourized,
+            InvalidPassword = PwdNotValid,
+            ServiceUnAvailable = ServiceUnavailable,
+            Unknown = ServiceUnavailable,
+            CONNECTION_FAILURE = ConnectionUnavailable
         }
 
         public enum enResetPwdResult

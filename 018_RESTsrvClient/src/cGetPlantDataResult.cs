@@ -11,7 +11,10 @@ namespace RESTsrv.Client
             LoggedPwdexpired = 209,
             BadRequest = 400,
             Unauthourized = 401,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+
+            // 010's name
+            OK = Success
         };
 
         public cGetPlantDataResult.enResultCode ResultCode { get; set; }

@@ -9,7 +9,10 @@ namespace RESTsrv.Client
         {
             Success = 200,
            Unauthourized = 401,
-           ServiceUnavailable = 503
+           ServiceUnavailable = 503,
+           OK = Success,
+           ConnectionSuccess200 = Success,
+           ServiceUnAvailable = ServiceUnavailable
         };
 
         public cGetUserInfoResult.enResultCode ResultCode { get; set; }

@@ -44,7 +44,14 @@ namespace RESTsrv.Client
 			LOGINTokenUnauth = Unauthourized,
 			LOGINPwdModified = InvalidPassword,
 			Wrong_Credentials = InvalidPassword,
-			PasswordExpiredError = LoggedPwdexpired
+			PasswordExpiredError = LoggedPwdexpired,
+
+			// 010's names
+			ErrorServiceNotAvailable = ServiceUnavailable,
+			ErrorConnectionNotAvailable = ConnectionUnavailable,
+			ErrorWrongUserPwd = Unauthourized,
+			ErrorWrongCompanyPwd = InvalidPassword,
+			AccountPerishableErrorDetail = LoggedPwdexpired
 		}
 
 		public enResultCode ResultCode { get; set; }

@@ -54,6 +54,12 @@ namespace Galsarel.App.LibPages.Enums
         DisableSleepMode,
         EnableSleepMode,
         EnableDropdown,
-        CloseSideMenu
+        CloseSideMenu,
+
+        // 010's messages
+        MapMode,
+        ProgramDeleted,
+        ClearInitialSelectedProgram,
+        ErrorLogin
     }
 }

@@ -18,6 +18,11 @@ namespace Galsarel.App.LibPages.Settings.ViewModels
         /// <summary>
         /// Calibration is done
         /// </summary>
-        CalibrationDone
+        CalibrationDone,
+
+        /// <summary>
+        /// 010's name: the calibration was reset (no calibration)
+        /// </summary>
+        NoCalibration = CalibrationNotDone
     }
 }
