@@ -175,7 +175,19 @@ namespace Galsarel.App.Common
         ResetTemperatureView = WizardResetTemperature,
         SettingsBacklight = ThermostatBacklightPage,
         AdvancedSettings = AdvancedSettingsPage,
-        SettingsLocationServices = LocationServicesPage
+        SettingsLocationServices = LocationServicesPage,
+
+        // 011's names of the status pages it builds
+        Page_DashBoard = Dashboard,
+        Page_ManualMode = SetManual,
+        Page_OffMode = SetOff,
+        Page_BoostMode = SetBoost,
+        Page_DeviceDisconnected = DeviceDisconnected,
+        Page_OffModeAllHouse = SetAllHouseOff,
+        Page_BoostModeAllHouse = SetAllHouseBoost,
+        Page_AwayModeAllHouse = SetAllHouseAway,
+        Page_Settings = SettingsThermostat,
+        UnKnown = Unknown
     }
 
     /// <summary>
@@ -271,7 +283,10 @@ namespace Galsarel.App.Common
 
         // 010's commands: a file (configuration, program) and a state
         SetCommMsg = SetFile,
-        SetStatusCommMsg = SetBelsavoModality
+        SetStatusCommMsg = SetBelsavoModality,
+
+        // 011's command: a state
+        DevStateSet = SetBelsavoModality
     }
 
     /// <summary>
@@ -461,7 +476,14 @@ namespace Galsarel.App.Common
         ExitRequested = ConfirmPressed,
         EditDayRequested = Edit,
         AddTimeSlotRequested = LightAndThermoAddTimeSlot,
-        ResetTemperatureRequested = BasePageResultTemperatureBit
+        ResetTemperatureRequested = BasePageResultTemperatureBit,
+
+        // 011's results
+        PopPageNav,
+        ShowListGateways,
+        ExitSettings,
+        SelectProject,
+        ShowInstallationCoordinates
     }
 
     /// <summary>
@@ -577,7 +599,15 @@ namespace Galsarel.App.Common
         SetActiveProgram = BasePageRequestActSendMessageToGatewayBit,
         DeleteProgram = DeleteProfile,
         ResetCalibration = CalibrationDelete,
-        CheckGeolocationConsent = ShowGeoConsentPopup
+        CheckGeolocationConsent = ShowGeoConsentPopup,
+
+        // 011's requests
+        ManageFavouriteProfiles,
+        FillFavProfileList,
+        ManageProfileSelection,
+        SendSetPointTempAllHouse,
+        SendChangeMode,
+        SendBackAllHouseConfirm
     }
 
     /// <summary>
@@ -634,7 +664,18 @@ namespace Galsarel.App.Common
         ProgramSaved,
         ActiveProfileSelected,
         ErrorMessage = ExceptionRaised,
-        ShowChangePassword = PwdExpired
+        ShowChangePassword = PwdExpired,
+
+        // 011's notifications
+        GoToDashBoard,
+        GoToDashBoard_AndShowList,
+        SelectProject,
+        ShowInstallationCoordinates,
+        ManageFavouriteProfiles,
+        FillFavProfileList,
+        ManageProfileSelection,
+        BackToDashBoardSettingAllHouse,
+        Error = ExceptionRaised
     }
 
     /// <summary>
@@ -726,6 +767,10 @@ namespace Galsarel.App.Common
         CalibrateTemperature = Configuration_TemperatureCalibration,
         evConfigurationLockTouchInterface = Configuration_TouchInterface,
         evConfigurationDisplay = Configuration_BacklightLevel,
-        Program_WQ_Edit = Program_SlotNumber
+        Program_WQ_Edit = Program_SlotNumber,
+
+        // 011's events
+        FetchGeoPoints = GoogleLocApiFstatus,
+        SelectedChangedMode = SetThermostatMode
     }
 }

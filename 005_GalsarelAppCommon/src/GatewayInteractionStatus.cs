@@ -55,6 +55,9 @@ namespace Galsarel.App.Common
         // 010's steps
         DeleteProgram = DeleteProfile,
         SetConfig = SetConfiguration,
-        UpdateProgram = SendProfile
+        UpdateProgram = SendProfile,
+
+        // 011's step: none
+        NoStatus = Unknown
     }
 }

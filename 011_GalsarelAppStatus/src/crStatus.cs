@@ -479,7 +479,7 @@ namespace Galsarel.App.Status
 							                Address = currentPlant.Address
 							            };
 							            var result = client.PushPlantData(cAppData.Instance.PlantID, plant).Result;
-							            if (result != System.Net.HttpStatusCode.OK)
+							            if (result != cClientREST.enPushPlantResult.OK)
 							            {
 							                MessagingCenter.Send("cStatus",CommunicationMessage.InvalidCohordinates.ToString(),true);
 							                return;

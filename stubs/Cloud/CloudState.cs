@@ -31,6 +31,16 @@ namespace Galsarel.Stubs.Cloud
         public List<CloudDevice> Devices = new List<CloudDevice>();
         public List<CloudInvitation> Invitations = new List<CloudInvitation>();
         public List<CloudNotification> Notifications = new List<CloudNotification>();
+        /// <summary>The weather at the plant, when the weather service knows it.</summary>
+        public CloudWeather Weather;
+    }
+
+    /// <summary>The current weather: its condition code and icon, temperature (Celsius) and humidity (%).</summary>
+    public class CloudWeather
+    {
+        public int Id, Humidity;
+        public string Icon = "";
+        public double Temp;
     }
 
     public class CloudGateway

@@ -60,6 +60,11 @@ namespace Galsarel.App.LibPages.Enums
         MapMode,
         ProgramDeleted,
         ClearInitialSelectedProgram,
-        ErrorLogin
+        ErrorLogin,
+
+        // 011's messages
+        PauseApp,
+        StartApp,
+        InvalidCohordinates
     }
 }

@@ -48,6 +48,8 @@ namespace Galsarel.App.Common.Thermostat
         public static string ApiUrlMQTT { get => Setting("GALSAREL_MQTT_URL", _ApiUrlMQTT); set => _ApiUrlMQTT = value; }
         public static string UrlOutOfService { get => Setting("GALSAREL_OUTOFSERVICE_URL", _UrlOutOfService); set => _UrlOutOfService = value; }
         public static string ConsentBaseURL { get => Setting("GALSAREL_CONSENT_URL", _ConsentBaseURL); set => _ConsentBaseURL = value; }
+        // The current-weather service the dashboard's weather comes from (OpenWeatherMap's, credited on the About page).
+        public static string WeatherUrl => Setting("GALSAREL_WEATHER_URL", "https://api.openweathermap.org/data/2.5/weather");
 
         public static string AppVersion = "1.0";
         public static string ProjectNumber = "YOUR_GCM_PROJECT_NUMBER";
