@@ -147,6 +147,22 @@ namespace Galsarel.App.Common
         ThermostatsList,
         ePlant,
         e_user_AllDevices,
+
+        // 004's commissioning pages that are no page above.
+        LegalContentPopUp,
+        MainPageChoiceModify,
+        CreateHouse,
+        SelectChoice,
+        Main,
+        ChooseConnectionMethod,
+        CommissioningWPSConfiguration,
+        CommissioningWPSConfigurationAp,
+        cVersionPickB,
+        cVersionPickEnd,
+        ThermostatDiscovery,
+        Zones,
+        Network,
+
         AboutView = About,
         FEDERATION_ACCEPT_TERMS_AND_COND = FederationAcceptTermsAndCond,
         HOME = HomePage,
@@ -158,6 +174,44 @@ namespace Galsarel.App.Common
         e_user_Settings = Settings,
         TemperatureProgramSet = WizardSetTemperatureProgram,
         MTermostatFirmware = DeviceUpgrade,
+
+        // The names 004 builds its pages with (GetPage), switches on for their requests
+        // (MyPage_ActRequest) and for their results (MyPage_FunctionResult), joined to the pages
+        // above.
+        CommissioningStart = StartCommissioning,
+        cStartCommissioning = StartCommissioning,
+        BeforeStartedCommissioning = StartCommissioning,
+        cCommissioningSelectHouse = CommissioningSelectHouse,
+        SelectHouse = CommissioningSelectHouse,
+        cSelectMode = CommissioningSelectMode,
+        CommissioningWiFiCarousel = CommissioningManual,
+        cManualCarousel = CommissioningManual,
+        CommissioningWiFiBCarousel = CommissioningManualBis,
+        CommissioningVersionPick = VersionPick,
+        cVersionPick = VersionPick,
+        WPSCarousel = CommissioningWPS,
+        cWPSCarousel = CommissioningWPS,
+        WPSCarouselB = CommissioningWPSBis,
+        cWPSCarouselB = CommissioningWPSBis,
+        cManualWiFiList = CommissioningManualWiFiList,
+        ManualWiFiList = CommissioningManualWiFiList,
+        CommissioningConfigurePwd = CommissioningManualWiFiPwd,
+        cManualWiFiPwd = CommissioningManualWiFiPwd,
+        ManualWiFiPwd = CommissioningManualWiFiPwd,
+        cCommissioningConfiguring = CommissioningConfiguring,
+        cCommissioningConfiguringWPS = CommissioningConfiguringWPS,
+        CommissioningFinished = CommissioningFinish,
+        Commissioning_End = CommissioningFinish,
+        cCommissioningEnd = CommissioningFinish,
+        CommissioningAssistant = CommissioningManualRequestData,
+        MANUAL_REQUEST_DATA = CommissioningManualRequestData,
+        manualRequestData = CommissioningManualRequestData,
+        SelectNetwork = CommissioningManualRequestData,
+        CommissioningManualIPData = SetManualIP,
+        cManualIP = SetManualIP,
+        CommissioningLocationRequest = LocationServicesPage,
+        cLocationServices = LocationServicesPage,
+        LOGIN = Login,
 
         // 010's names of the wizard's and the settings' pages it builds
         SelectProgramType = WizardSelectProgramType,
@@ -426,6 +480,51 @@ namespace Galsarel.App.Common
         GetPrivacyPolicy,
         GetTermsAndCondition,
         e_user_DeleteAccountConfirmed,
+
+        // The results 004's commissioning gives its pages and handles.
+        AbortApp,
+        AddPlant,
+        AddRoom,
+        AddWiFi,
+        BF_END,
+        BackToPage,
+        CONNECT_TO_SERVER,
+        Cancel,
+        OnAgree,
+        Commissioning_End,
+        ConnectionException,
+        EXIT_WITHOUT_SAVING_DATA,
+        ExecuteCommissioning,
+        GotoHome,
+        NewPage,
+        Next,
+        OnDisAgree,
+        PopulateGeolocalizationItems,
+        PushSetup,
+        Push_SelectionWifi,
+        ReLoadWiFiList,
+        ShowAlertDone,
+        StartFindingDevice,
+        To_Manual,
+        To_WPS,
+        WIFI_NOT_CONNECTED,
+        WPSSelectedAsKind,
+        WiFiCheckStatus,
+        WifiComissioning,
+
+        // The results only 010 and 011 raise (above the joined names, which would repeat a value after them)
+        LocationServiceToggle,
+        LocationServices,
+        SaveRequested,
+        CalibrationRequested,
+        ProgramRequested,
+        ActiveProfileSelected,
+        PopPageNav,
+        ShowListGateways,
+        ExitSettings,
+        SelectProject,
+        ShowInstallationCoordinates,
+
         AcceptInvitation = InvitationAccepted,
         DeclineInvitation = InvitationDeclined,
         AwayModeAllHouse = AwayAllHouse,
@@ -460,13 +559,12 @@ namespace Galsarel.App.Common
         Back = ResumeRequested,
         ViewAddTimeSlot_ConfirmCommand = ResumeRequested,
 
-        // 010's results: joined to those the view models raise, and those only 010 raises
-        LocationServiceToggle,
-        LocationServices,
-        SaveRequested,
-        CalibrationRequested,
-        ProgramRequested,
-        ActiveProfileSelected,
+        // The results 004 gives its pages, joined to the names it handles them under.
+        PopulateWifiDevices = AddWiFi,
+        PopulateGlobalVar = WiFiCheckStatus,
+        CommissioningCompleted = OnAgree,
+
+        // 010's results joined to those the view models raise
         ThermostatServices = SelectedGatewayChanged,
         BacklightRequested = eGotoThermostat,
         AdvancedRequested = eGotoAdvancedSettings,
@@ -476,14 +574,7 @@ namespace Galsarel.App.Common
         ExitRequested = ConfirmPressed,
         EditDayRequested = Edit,
         AddTimeSlotRequested = LightAndThermoAddTimeSlot,
-        ResetTemperatureRequested = BasePageResultTemperatureBit,
-
-        // 011's results
-        PopPageNav,
-        ShowListGateways,
-        ExitSettings,
-        SelectProject,
-        ShowInstallationCoordinates
+        ResetTemperatureRequested = BasePageResultTemperatureBit
     }
 
     /// <summary>
@@ -580,6 +671,38 @@ namespace Galsarel.App.Common
         e_user_AccountInfoThirdPartyDisconnected,
         e_user_DeleteAccountPage,
         ResetPwdFromMyAccount_ChangePassword,
+
+        // The requests 004's commissioning handles.
+        NewPage,
+        FromManual,
+        FromWPS,
+        AbortCommissioning,
+        drillDown,
+        ShowScreenPlant,
+        PopulateWifiList,
+        Connection,
+        FinaliseDeviceConfig,
+        RetrieveUPNPDevicesFound,
+        LogRequest,
+        ManualIPConnect,
+        CheckUserAddress,
+        ReloadCoordinates,
+        RetrieveCoordinates,
+        InitializeVariables,
+        EnableLocationByPosition,
+        AutoLog,
+        LocalWifiSetupStart,
+        AutoCarouselB,
+        Imsenable,
+
+        // 011's requests (above the joined names)
+        ManageFavouriteProfiles,
+        FillFavProfileList,
+        ManageProfileSelection,
+        SendSetPointTempAllHouse,
+        SendChangeMode,
+        SendBackAllHouseConfirm,
+
         termostatSetUsingSchedule = ChangedMode,
         ecSetThermostatGroupStatus = ChangedMode,
         SetThermostatProgram = ChangedMode,
@@ -594,20 +717,36 @@ namespace Galsarel.App.Common
         CalibrationDelete = DeleteCalibration,
         ShowGeoConsentPopup = CheckGeolocalizationConsent,
 
+        // The requests the commissioning pages raise, joined to the names 004 handles them under.
+        Next = NewPage,
+        Context = NewPage,
+        NextPage = FromManual,
+        CommissioningWpsButton = FromWPS,
+        PairMode = drillDown,
+        GoToWifiSetting = drillDown,
+        SelectWifi = PopulateWifiList,
+        RefreshWifi = Connection,
+        Selection = CommissioningManualSetWiFi,
+        EndApp = CommissioningEnd,
+        EndCommissioning = CommissioningEnd,
+        CancelCommissioning = CommissioningEnd,
+        CommissionStop = CommissioningEnd,
+        RefreshUPNPCommissioning = FinaliseDeviceConfig,
+        RunCommissiong = FinaliseDeviceConfig,
+        SelectedWPSCommissioning = RetrieveUPNPDevicesFound,
+        LocalCommission = ManualIPConnect,
+        GetGpsPosition = CheckUserAddress,
+        GetPlantPosition = ReloadCoordinates,
+        NextForCommissioning = RetrieveCoordinates,
+        LocationServiceConfigured = InitializeVariables,
+        ActivateLocationService = EnableLocationByPosition,
+
         // 010's names of the view models' requests
         Refresh = Transfer,
         SetActiveProgram = BasePageRequestActSendMessageToGatewayBit,
         DeleteProgram = DeleteProfile,
         ResetCalibration = CalibrationDelete,
-        CheckGeolocationConsent = ShowGeoConsentPopup,
-
-        // 011's requests
-        ManageFavouriteProfiles,
-        FillFavProfileList,
-        ManageProfileSelection,
-        SendSetPointTempAllHouse,
-        SendChangeMode,
-        SendBackAllHouseConfirm
+        CheckGeolocationConsent = ShowGeoConsentPopup
     }
 
     /// <summary>
@@ -656,17 +795,24 @@ namespace Galsarel.App.Common
         SaveLogin,
         BsCloudOutOfService,
 
-        // 010's notifications
+        // What 004's commissioning tells the app.
+        ForceScan,
+        GET_WIFI_INFO,
+        GotoHome,
+        KO_go_next_page,
+        Pop_up_go_next_ok_activity,
+        PostprocessDeviceAdded,
+        RequestDeviceTransferProcess,
+        SHOW_KEEP_PATIENCE,
+        ThermostatCommissioned,
+
+        // 010's and 011's notifications
         RequestLocationServices,
         SaveThermostat,
         CalibrationRequested,
         ProgramRequested,
         ProgramSaved,
         ActiveProfileSelected,
-        ErrorMessage = ExceptionRaised,
-        ShowChangePassword = PwdExpired,
-
-        // 011's notifications
         GoToDashBoard,
         GoToDashBoard_AndShowList,
         SelectProject,
@@ -675,6 +821,11 @@ namespace Galsarel.App.Common
         FillFavProfileList,
         ManageProfileSelection,
         BackToDashBoardSettingAllHouse,
+
+        // New values go above the joined names: after one the next value would repeat a value.
+        ManagedException = ExceptionRaised,
+        ErrorMessage = ExceptionRaised,
+        ShowChangePassword = PwdExpired,
         Error = ExceptionRaised
     }
 
@@ -759,6 +910,16 @@ namespace Galsarel.App.Common
         ThermostatEmptyAddress,
         ThermostatWifiSettings,
         WiPums_Copy,
+
+        // 004's events
+        AskForOSM_GPS,
+        ConfigurationManualNetworkAddDeviceStart,
+        ConfigurationManualNetworkStart,
+        GET_USER_PLANTS_NO_PLANT,
+        LocationServiceDisabled,
+        LocationServiceEnabled,
+        SHOW_MAPS,
+
         sendRating = RatingFeedback,
         DeleteThermostat = RemoveThermostat,
         SETTINGS_GEOLOCATION_1 = GelocationEnabled,
@@ -772,5 +933,13 @@ namespace Galsarel.App.Common
         // 011's events
         FetchGeoPoints = GoogleLocApiFstatus,
         SelectedChangedMode = SetThermostatMode
+    }
+
+    /// <summary>
+    /// Where a plant stands in commissioning.
+    /// </summary>
+    public enum enPlantStatus
+    {
+        CommissioningReady
     }
 }

@@ -960,7 +960,8 @@ namespace RESTsrv.Client
             DebugMode = InfoLogging,
             Enabled = InfoLogging,
             No = NoLogging,
-            OFF = NoLogging
+            OFF = NoLogging,
+            DisableLogging = NoLogging
         }
 
 
@@ -981,13 +982,8 @@ namespace RESTsrv.Client
             PwdAlreadyUsed = 433,
             ServiceUnavailable = 503,
             ConnectionUnavailable = 504,
-            OK = Updated,
-            Success200 = Updated,
-            UnAuthorized = Unauthourized,
-            InvalidPassword = PwdNotValid,
-            ServiceUnAvailable = ServiceUnavailable,
-            Unknown = ServiceUnavailable,
-            CONNECTION_FAILURE = ConnectionUnavailable
+            Ok = Updated,
+            OK = Updated
         }
 
         public enum enResetPwdResult
@@ -2258,7 +2254,9 @@ namespace RESTsrv.Client
         public enum enProvider
         {
             IOS = 1,
-            Android
+            Android,
+            GCM_Android = Android,
+            WAIOS_Android = IOS
         }
         #endregion
     }

@@ -10,9 +10,9 @@ namespace RESTsrv.Client
             Success = 200,
            Unauthourized = 401,
            ServiceUnavailable = 503,
-           OK = Success,
-           ConnectionSuccess200 = Success,
-           ServiceUnAvailable = ServiceUnavailable
+           Ok = Success,
+           PortalUnavailable = ServiceUnavailable,
+           OK = Success
         };
 
         public cGetUserInfoResult.enResultCode ResultCode { get; set; }

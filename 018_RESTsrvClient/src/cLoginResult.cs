@@ -37,6 +37,15 @@ namespace RESTsrv.Client
 			// Missing user-password
 			EmptyUserOrPassword = 505,
 
+			// The names callers test, joined to the codes above
+			Success = Logged,
+			Ok = Logged,
+			PortalUnavailable = ServiceUnavailable,
+			Unauthorized = Unauthourized,
+			WrongEmailOrPassword = InvalidPassword,
+			AccountDisabled = UserDisabled,
+			HTTPAuthenticationFailed = Unauthourized,
+			ChangePasswordRequired = LoggedPwdexpired,
 			// 009's names
 			OK = Logged,
 			Login_Succeeded = Logged,

@@ -55,6 +55,7 @@ namespace Galsarel.App.LibPages.Enums
         EnableSleepMode,
         EnableDropdown,
         CloseSideMenu,
+        GotoLogin,
 
         // 010's messages
         MapMode,
