@@ -37,6 +37,12 @@ namespace RESTsrv.Client
 			// Missing user-password
 			EmptyUserOrPassword = 505,
 
+			// Codes of another portal that the user manager (013) compares with.
+			OK_ACTION_WIZARD_PROFILE_NOT_READ,
+			OK_ACTION_WIZARD_PROFILE_SYNCED,
+			invalidLastUpdate,
+			loggedInWithNoPlants,
+
 			// The names callers test, joined to the codes above
 			Success = Logged,
 			Ok = Logged,
@@ -55,6 +61,30 @@ namespace RESTsrv.Client
 			Wrong_Credentials = InvalidPassword,
 			PasswordExpiredError = LoggedPwdexpired,
 
+			// The names the user manager (013) compares with: the statuses above under their names.
+			tokenRenewed = Logged,
+			CLI_RES_OK = Logged,
+			success = Logged,
+			sucess = Logged,
+			ConnectionSuccess200 = Logged,
+			PASSWORD_EXPIRED = LoggedPwdexpired,
+			CONTRACT_EXPIRED = LoggedContractExpired,
+			UnAuthorized = Unauthourized,
+			_401_Unauthorized = Unauthourized,
+			Forbidden = Unauthourized,
+			IDM_RES_LOGIN_NOT_AUTHORIZED = Unauthourized,
+			PORTAL_RES_TOKEN_NOT_RECOGNIZED = Unauthourized,
+			INVALID_PASSWORD = InvalidPassword,
+			_432_Expired = InvalidPassword,
+			uservalidationfailed = InvalidPassword,
+			DisabledUser = UserDisabled,
+			USER_DISABLED = UserDisabled,
+			ServiceUnAvailable = ServiceUnavailable,
+			INTERNAL_SERVER_ERROR = InternalServerError,
+			CONNECTION_FAILURE = ConnectionUnavailable,
+			ConnectivityError = ConnectionUnavailable,
+			IDM_API_RES_INVALID_FORMAT = EmptyUserOrPassword,
+
 			// 010's names
 			ErrorServiceNotAvailable = ServiceUnavailable,
 			ErrorConnectionNotAvailable = ConnectionUnavailable,
@@ -66,5 +96,9 @@ namespace RESTsrv.Client
 		public enResultCode ResultCode { get; set; }
 		public string Token { get; set; }
 		public String Message { get; set; }
+		public cUser User { get; set; }
+		public System.Collections.Generic.List<cDeviceState> Devices { get; set; }
+		public System.Collections.Generic.List<cPlantState> PlantsStates { get; set; }
+		public System.Collections.Generic.List<cContainer> Containers { get; set; }
 	}
 }

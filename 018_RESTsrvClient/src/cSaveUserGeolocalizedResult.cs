@@ -20,7 +20,9 @@ namespace RESTsrv.Client
             OK = Ok,
             KO = Bad_Request,
             KONetNotAvailable = ConnectionUnavailable,
-            TokenUnauthorized = Unauthourized
+            TokenUnauthorized = Unauthourized,
+            CLI_RES_OK = Ok,
+            IDM_API_RES_UNAUTHORIZED = Unauthourized
         };
 
         public cSaveUserGeolocalizedResult.enResultCode ResultCode { get; set; }

@@ -56,6 +56,10 @@ namespace Galsarel.App.LibPages.Enums
         EnableDropdown,
         CloseSideMenu,
         GotoLogin,
+        PushPage,
+        RefreshPlants,
+        SetEulaPage,
+        ShowContent,
 
         // 010's messages
         MapMode,
