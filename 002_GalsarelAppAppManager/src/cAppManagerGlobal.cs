@@ -365,6 +365,10 @@ namespace Galsarel.App.AppManager
                 {
                     case enPagesType.Dashboard:
                         {
+                            if (lcStatus == null)
+                            {
+                                StatusInit(new cThermostatStatus());
+                            }
                             Page lPage = null;
                             bool success = lcStatus.GetPage(PagesType, ref lPage);
                             PageOut = lPage;
@@ -374,6 +378,10 @@ namespace Galsarel.App.AppManager
                     // Reuses the dashboard page, with ShowDashboard set to false as its parameter.
                     case enPagesType.OnlyStatus:
                         {
+                            if (lcStatus == null)
+                            {
+                                StatusInit(new cThermostatStatus());
+                            }
                             Page lPage = null;
                             var parameter = new System.Collections.Generic.Dictionary<string, Object>()
                             {
@@ -390,6 +398,10 @@ namespace Galsarel.App.AppManager
                     case enPagesType.SetupPin:
                     case enPagesType.ConnectionPassword:
                         {
+                            if (lcStatus == null)
+                            {
+                                StatusInit(new cThermostatStatus());
+                            }
                             Page lPage = null;
                             bool success = lcStatus.GetPage(PagesType, ref lPage);
                             PageOut = lPage;
@@ -399,6 +411,9 @@ namespace Galsarel.App.AppManager
                     case enPagesType.RenewCertificateCheck:
                     case enPagesType.RenewCertificateWifi:
                     case enPagesType.RenewCertificateBluetoothExternalPower:
+                    case enPagesType.Settings:
+                    case enPagesType.StartWizard:
+                    case enPagesType.ThermostatPrograms:
                         {
                             Page lPage = null;
                             if (lcProfileWizard == null)
@@ -420,6 +435,9 @@ namespace Galsarel.App.AppManager
                     case enPagesType.ForgotUserNamePwd:
                     case enPagesType.UserRegistrationOptionsEx:
                     case enPagesType.UserRegistrationTopics:
+                    case enPagesType.About:
+                    case enPagesType.Account:
+                    case enPagesType.Help:
                         {
                             Page lPage = null;
                             bool success = lcUserManager.GetPage(PagesType, ref lPage);

@@ -817,7 +817,7 @@ namespace Galsarel.App.AppManager.Thermostat
                 if (String.IsNullOrEmpty(AppData.Token) && !String.IsNullOrEmpty(AppDataLogin.User) && !String.IsNullOrEmpty(AppDataLogin.Password))
                 {
                     //Login
-                    HttpStatusCode result = await TryLogin(AppDataLogin.User, AppDataLogin.Password, false);
+                    HttpStatusCode result = (HttpStatusCode)await TryLogin(AppDataLogin.User, AppDataLogin.Password, false);
                     if (result == HttpStatusCode.Unauthorized)
                     {
                         //invalid User/password! Immediate Exit
@@ -975,7 +975,7 @@ namespace Galsarel.App.AppManager.Thermostat
                 if (string.IsNullOrEmpty(AppData.Token))
                 {
                     //Login
-                    HttpStatusCode resultLogin = await TryLogin(AppDataLogin.LastValidUser, AppDataLogin.LastValidPassword, true);
+                    HttpStatusCode resultLogin = (HttpStatusCode)await TryLogin(AppDataLogin.LastValidUser, AppDataLogin.LastValidPassword, true);
                 }
 
                 cClientREST clientRest = InitClientRest(AppData.ProjectKey, AppData.Token, AppData.CurrentCulture);
@@ -1006,7 +1006,7 @@ namespace Galsarel.App.AppManager.Thermostat
                             // On an expired token: log in again and retry the delete once. If the
                             // re-login fails, nothing is retried and result is left as it was.
                             case cClientREST.enDeletePushNotifyResult.TokenExpired:
-                                if (await TryLogin(AppDataLogin.LastValidUser, AppDataLogin.LastValidPassword, true) == HttpStatusCode.OK)
+                                if ((HttpStatusCode)await TryLogin(AppDataLogin.LastValidUser, AppDataLogin.LastValidPassword, true) == HttpStatusCode.OK)
                                 {
                                     if (await clientRest.DeletePushNotify(plant.ID, plant.PushNotifyId) == cClientREST.enDeletePushNotifyResult.SuccessOk)
                                     {
@@ -2558,7 +2558,7 @@ namespace Galsarel.App.AppManager.Thermostat
                 //Init Client REST
                 cClientREST myClientREST = new cClientREST();
                 myClientREST.LoggingActivity += this.MyClientREST_LoggingActivity;
-                myClientREST.Logging = base.LoggingLevel;
+                myClientREST.Logging = base.LoggingLevel >= cLogger.enLoggingType.Error ? cClientREST.enLogging.ErrorLogging : cClientREST.enLogging.InfoLogging;
                 myClientREST.SetLogging();
                 myClientREST.SetHeaderParam(myHeaderParam);
 
@@ -2613,7 +2613,7 @@ namespace Galsarel.App.AppManager.Thermostat
 
         private void MyClientREST_LoggingActivity(cClientREST.enLogging LoggingType, string Message)
         {
-            TraceIt("RestClient", Message, LoggingType, null);
+            TraceIt("RestClient", Message, LoggingType == cClientREST.enLogging.ErrorLogging ? cLogger.enLoggingType.Error : cLogger.enLoggingType.Info, null);
         }
         #endregion
     }

@@ -214,6 +214,33 @@ namespace Galsarel.App.Common
         Zones,
         Network,
 
+        // The pages 002 and 003 name that are no page above (002's are another app's; nothing builds them)
+        OnlyStatus,
+        ChangeName,
+        SetupPin,
+        ConnectionPassword,
+        RenewCertificateCheck,
+        RenewCertificateWifi,
+        RenewCertificateBluetoothExternalPower,
+        Profiler,
+        Repeater,
+        ScheduleSignUp,
+        ScheduleSignIn,
+        SelectThermostat,
+        ForgotUserNamePwd,
+        UserRegistrationOptionsEx,
+        UserRegistrationTopics,
+        AccCredential,
+        WifiCredentials,
+        Dashboard60,
+        LegacyMigration,
+        HomeProfileInvitation,
+        UserRegistrationCompletion,
+        StatusFromFwrUpgrade,
+        DeviceUpgradeEnd,
+        DeviceConfigInstaller,
+        InstantHotWater,
+
         AboutView = About,
         FEDERATION_ACCEPT_TERMS_AND_COND = FederationAcceptTermsAndCond,
         HOME = HomePage,
@@ -292,7 +319,31 @@ namespace Galsarel.App.Common
         Page_BoostModeAllHouse = SetAllHouseBoost,
         Page_AwayModeAllHouse = SetAllHouseAway,
         Page_Settings = SettingsThermostat,
-        UnKnown = Unknown
+        UnKnown = Unknown,
+
+        // 002's and 003's names of the pages above; cHome's, cNewInviteResult's and cDeviceUpgrade's
+        Commissioning = StartCommissioning,
+        ForgotPwd = ResetPwd,
+        UserRegistration = RegUserStep1,
+        EmptyHomePage = HomePageAfterCommisioning,
+        Devices = StartDeviceData,
+        Wizard = StartWizard,
+        DeviceUser = DeviceUsers,
+        SELECT_THERMOSTAT = Status,
+        HomeThermostat = NewInviteResult,
+        MainPage = DeviceUpgrade,
+
+        // The pages the side menu and the app (012) request, by the page each is
+        Thermostat = Dashboard,
+        Program = WizardThermostatPrograms,
+        UsersInformation = DeviceUsers,
+        Start = StartCommissioning,
+        UserProfilInfo = Account,
+        SupportHelp = Help,
+        SignOut = Login,
+        LoginView = Login,
+        cHomeGlobalPage = Status,
+        EndCommissioning = HomePageAfterCommisioning
     }
 
     /// <summary>
@@ -652,6 +703,13 @@ namespace Galsarel.App.Common
         SelectProject,
         ShowInstallationCoordinates,
 
+        // 003's results
+        WizardEnd,
+        LoadStatusFromFwrUpgrade,
+        LogoutPasswordExpired,
+        LogoutSilence,
+        Logout,
+
         AcceptInvitation = InvitationAccepted,
         DeclineInvitation = InvitationDeclined,
         AwayModeAllHouse = AwayAllHouse,
@@ -701,7 +759,21 @@ namespace Galsarel.App.Common
         ExitRequested = ConfirmPressed,
         EditDayRequested = Edit,
         AddTimeSlotRequested = LightAndThermoAddTimeSlot,
-        ResetTemperatureRequested = BasePageResultTemperatureBit
+        ResetTemperatureRequested = BasePageResultTemperatureBit,
+
+        // 003's results, and those its pages raise, joined to the results above
+        CommisioningInit = StartCommissioning,
+        InitStatusWizard = StartStatus,
+        InitWizard = StartWizard,
+        LoadWifiInfo = DeviceDevice,
+        ReadyForUpgrade = DeviceDeviceUpgrade,
+        DataDeviceReadyView = DeviceUsersResult,
+        InviteOk = NewInviteResult,
+        NEED_TO_SCAN = CommisioningInit,
+        SHOW_STATUS_FROM_HOME = InitStatusWizard,
+        TEST_THERMOSTAT = WizardEnd,
+        COMMISSIONING_WIZARD = InitWizard,
+        SINGLE_THERMOSTAT_CHOOSED = SingleThermostat
     }
 
     /// <summary>
@@ -861,6 +933,12 @@ namespace Galsarel.App.Common
         SendChangeMode,
         SendBackAllHouseConfirm,
 
+        // 003's requests
+        PreDisplay,
+        UpdateStart,
+        UpdateEnd,
+        ConfirmAndContinue,
+
         termostatSetUsingSchedule = ChangedMode,
         ecSetThermostatGroupStatus = ChangedMode,
         SetThermostatProgram = ChangedMode,
@@ -904,7 +982,25 @@ namespace Galsarel.App.Common
         SetActiveProgram = BasePageRequestActSendMessageToGatewayBit,
         DeleteProgram = DeleteProfile,
         ResetCalibration = CalibrationDelete,
-        CheckGeolocationConsent = ShowGeoConsentPopup
+        CheckGeolocationConsent = ShowGeoConsentPopup,
+
+        // 003's requests, and those its pages raise, joined to the requests above
+        LoadWifiInfo = DeviceDevice,
+        SHOW_DEVICE_LIST = LoadWifiInfo,
+        SHOW_USERS_LIST = PreDisplay,
+        SHOW_UPDATE = DeviceUpgrade,
+        DisassociateUser = DelUserDisassociate,
+        DISCONNECT_USERINVITE = DisassociateUser,
+        NEW_USERINVITE = NewInvite,
+        INITIALIZE_PAGE = Refresh,
+        SET_USERINVITE = ConfirmAndContinue,
+        PopPage = PreDisplay,
+        StartUpgradeFrw = StartInstall,
+        UpdateAbort = ExitUpgradeFrw,
+        ExeActionReq = StartDwnFrw,
+        ExeUpgradeReq = StartUpgradeFrw,
+        ActionDone = UpdateEnd,
+        GotoTstatActualFromObj = UpdateAbort
     }
 
     /// <summary>
@@ -999,11 +1095,24 @@ namespace Galsarel.App.Common
         ManageProfileSelection,
         BackToDashBoardSettingAllHouse,
 
+        // 003's notifications
+        WizardEnd,
+        PlantDataChanged,
+        FirstAccess,
+        PlantRemoved,
+        ClearPasswordWhenLoginFailure,
+
         // New values go above the joined names: after one the next value would repeat a value.
         ManagedException = ExceptionRaised,
         ErrorMessage = ExceptionRaised,
         ShowChangePassword = PwdExpired,
-        Error = ExceptionRaised
+        Error = ExceptionRaised,
+
+        // 003's notifications joined to the ones above
+        CommissioningInit = StartCommissioning,
+        StatusInit = StartStatus,
+        WizardInit = StartWizard,
+        LoginRequest = MustLogin
     }
 
     /// <summary>
@@ -1114,7 +1223,11 @@ namespace Galsarel.App.Common
 
         // 011's events
         FetchGeoPoints = GoogleLocApiFstatus,
-        SelectedChangedMode = SetThermostatMode
+        SelectedChangedMode = SetThermostatMode,
+
+        // 003's events
+        DataMissAlign = AppDataErrorMismatch,
+        InviteResult = InvitationSent
     }
 
     /// <summary>

@@ -385,7 +385,25 @@ namespace Galsarel.App.DeviceManager.FwrManager.ChrthrWifi
             FrwUpgradeEndOk,
             FrwUpgradeEndKo,
             StartUpnpDiscovery,
-            StopUpnpDiscovery
+            StopUpnpDiscovery,
+
+            // 003's names of the states above
+            Initialized = DeviceConnect,
+            Error_FrwDwnAvail = NoDeviceFound,
+            ErrorCommunication = DeviceDisconnect,
+            FrwUpdated = NoFrwAvailable4Dwn,
+            FrwAvailableToBeDwn = NewFrwAvailable4Dwn,
+            FrwUpdateInvalid = FrwDwnNotStartable,
+            FrwDwnProgress = FrwDwnInAction,
+            ErrorFrwDwn = FrwDwnError,
+            FrwDwn = FrwDownloaded,
+            FrwUpdating = FrwUpgradeStart,
+            FrwUpgradeProgress = FrwUpgradeInAction,
+            FrwUpdateError = FrwUpgradeError,
+            FrwUpgraded = FrwUpgradeEndOk,
+            FrwUpdateFwError = FrwUpgradeEndKo,
+            FrwRebooting = StartUpnpDiscovery,
+            FrwRebooted = StopUpnpDiscovery
         }
         public delegate void NewStateEventHandler(Guid ID_Marker, enNewStateProcess NewStateProcess, Dictionary<string, object> Params);
 

@@ -12,6 +12,9 @@ namespace RESTsrv.Client
             BadRequest = 400,
             Unauthourized = 401,
             ServiceUnavailable = 503,
+
+            // 003's name
+            SuccessOk = Success
         }
 
         public enResultCode ResultCode

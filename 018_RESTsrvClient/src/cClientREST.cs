@@ -1368,7 +1368,11 @@ namespace RESTsrv.Client
             Success = 200,
             BadRequest = 400,
             Unauthourized = 401,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+
+            // 003's names
+            SuccessOk = Success,
+            Error_Service = ServiceUnavailable
         }
 
         /// <summary>
@@ -2122,7 +2126,11 @@ namespace RESTsrv.Client
             Unauthourized = 401,
             ServiceUnavailable = 503,
             success = Success,
-            unauthorized = Unauthourized
+            unauthorized = Unauthourized,
+
+            // 003's names
+            SuccessOk = Success,
+            TokenExpired = Unauthourized
         }
 
         /// <summary>
@@ -2279,7 +2287,9 @@ namespace RESTsrv.Client
             APN = IOS,
             BsC2D = IOS,
             FCM = Android,
-            BsREST = Android
+            BsREST = Android,
+            Apns = IOS,
+            Gcm = Android
         }
         #endregion
 

@@ -18,7 +18,12 @@ namespace RESTsrv.Client
             BadRequest = 400,
             Unauthourized = 401,
             AlreadyConnected = 436,
-            ServiceUnavailable = 503            
+            ServiceUnavailable = 503,
+
+            // 003's names
+            SuccessCreated = Created,
+            Conflit = AlreadyConnected,
+            Error_Service = ServiceUnavailable
         }
 
         public enResultCode ResultCode

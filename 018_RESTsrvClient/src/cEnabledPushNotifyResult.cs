@@ -13,7 +13,12 @@ namespace RESTsrv.Client
             Unauthourized = 401,
             ServiceUnavailable = 503,
             // The push registration is there already (HTTP 409 Conflict).
-            RegistrationIdAlreadyPresent = 409
+            RegistrationIdAlreadyPresent = 409,
+
+            // 003's names
+            Created = Success,
+            Conflit = RegistrationIdAlreadyPresent,
+            Error_Service = ServiceUnavailable
         }
         public enResultCode ResultCode
         {

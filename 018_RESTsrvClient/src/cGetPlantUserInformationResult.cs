@@ -11,7 +11,12 @@ namespace RESTsrv.Client
             LoggedPwdexpired = 209,
             BadRequest = 400,
             Unauthourized = 401,
-            ServiceUnavailable = 503
+            ServiceUnavailable = 503,
+
+            // 003's names: a success (a 209 answers too)
+            SuccessOk = Success,
+            SuccessReponseIsError = LoggedPwdexpired,
+            Error_Service = ServiceUnavailable
         };
 
         public cGetPlantUserInformationResult.enResultCode ResultCode { get; set; }

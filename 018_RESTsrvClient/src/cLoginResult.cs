@@ -90,7 +90,16 @@ namespace RESTsrv.Client
 			ErrorConnectionNotAvailable = ConnectionUnavailable,
 			ErrorWrongUserPwd = Unauthourized,
 			ErrorWrongCompanyPwd = InvalidPassword,
-			AccountPerishableErrorDetail = LoggedPwdexpired
+			AccountPerishableErrorDetail = LoggedPwdexpired,
+
+			// 003's names
+			SuccessOk = Logged,
+			Error_Service = ServiceUnavailable,
+			Gone = LoggedPwdexpired,
+			PreconditionFailed = LoggedContractExpired,
+			PasswordExpired = InvalidPassword,
+			Unavailable = UserDisabled,
+			Network = ConnectionUnavailable
 		}
 
 		public enResultCode ResultCode { get; set; }

@@ -70,6 +70,15 @@ namespace Galsarel.App.LibPages.Enums
         // 011's messages
         PauseApp,
         StartApp,
-        InvalidCohordinates
+        InvalidCohordinates,
+
+        // 002's and 003's messages
+        TurnOnOffBLE,
+        MessageRequestPage,
+        MessageSettingsLoaded,
+        MessageRequestPreviousPage,
+        InitializePage,
+        TerminatePage,
+        REFRESH_SCAN
     }
 }

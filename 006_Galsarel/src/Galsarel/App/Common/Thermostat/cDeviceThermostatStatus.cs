@@ -61,7 +61,9 @@ namespace Galsarel.App.Common.Thermostat
     {
         public enum enModeUpdate
         {
-            Unknown, Remote, RemoteLocal, Local, Disconnected
+            Unknown, Remote, RemoteLocal, Local, Disconnected,
+            // 003's names
+            UpdatingRemote, UpdatedRemote
         }
         public enum enStatusConnectionDevice
         {
