@@ -214,6 +214,33 @@ namespace Galsarel.App.Common
         Zones,
         Network,
 
+        // The pages 002 and 003 name that are no page above (002's are another app's; nothing builds them)
+        OnlyStatus,
+        ChangeName,
+        SetupPin,
+        ConnectionPassword,
+        RenewCertificateCheck,
+        RenewCertificateWifi,
+        RenewCertificateBluetoothExternalPower,
+        Profiler,
+        Repeater,
+        ScheduleSignUp,
+        ScheduleSignIn,
+        SelectThermostat,
+        ForgotUserNamePwd,
+        UserRegistrationOptionsEx,
+        UserRegistrationTopics,
+        AccCredential,
+        WifiCredentials,
+        Dashboard60,
+        LegacyMigration,
+        HomeProfileInvitation,
+        UserRegistrationCompletion,
+        StatusFromFwrUpgrade,
+        DeviceUpgradeEnd,
+        DeviceConfigInstaller,
+        InstantHotWater,
+
         // The pages 012's side menu and MainView name that no other part has.
         LoginNewUser,
         HomeView,
@@ -240,7 +267,7 @@ namespace Galsarel.App.Common
         LoginPage = Login,
         P0009_Login = Login,
         e_login = Login,
-        P0033_LocationService = LocationServicesPage,
+        P0033_LocationService = Settings,
         SettingsMain = Settings,
         e_user_Settings = Settings,
         TemperatureProgramSet = WizardSetTemperatureProgram,
@@ -284,21 +311,65 @@ namespace Galsarel.App.Common
         cLocationServices = LocationServicesPage,
         LOGIN = Login,
 
-        // 012's names of pages above: the side menu's entries, the login MainView asks for, the
-        // settings entry that shows the update badge.
+        // 010's names of the wizard's and the settings' pages it builds
+        SelectProgramType = WizardSelectProgramType,
+        SetWakeUpTime = WizardSetWakeUpTime,
+        SetAwayTime = WizardSetAwayTime,
+        SetWeekDays = WizardSetWeekDays,
+        SetTemperatureProgram = WizardSetTemperatureProgram,
+        SummaryProgram = WizardSummaryProgram,
+        EditProgram = WizardEditProgram,
+        EditDay = WizardEditDayProgram,
+        AddTimeSlot = WizardAddTimeSlot,
+        ThermostatPrograms = WizardThermostatPrograms,
+        NewPrograms = WizardNewPrograms,
+        CopyPrograms = WizardCopyPrograms,
+        ResetTemperatureView = WizardResetTemperature,
+        SettingsBacklight = ThermostatBacklightPage,
+        AdvancedSettings = AdvancedSettingsPage,
+        SettingsLocationServices = LocationServicesPage,
+
+        // 011's names of the status pages it builds
+        Page_DashBoard = Dashboard,
+        Page_ManualMode = SetManual,
+        Page_OffMode = SetOff,
+        Page_BoostMode = SetBoost,
+        Page_DeviceDisconnected = DeviceDisconnected,
+        Page_OffModeAllHouse = SetAllHouseOff,
+        Page_BoostModeAllHouse = SetAllHouseBoost,
+        Page_AwayModeAllHouse = SetAllHouseAway,
+        Page_Settings = SettingsThermostat,
+        UnKnown = Unknown,
+
+        // 002's and 003's names of the pages above; cHome's, cNewInviteResult's and cDeviceUpgrade's
+        Commissioning = StartCommissioning,
+        ForgotPwd = ResetPwd,
+        UserRegistration = RegUserStep1,
+        EmptyHomePage = HomePageAfterCommisioning,
+        Devices = StartDeviceData,
+        Wizard = StartWizard,
+        DeviceUser = DeviceUsers,
+        SELECT_THERMOSTAT = Status,
+        HomeThermostat = NewInviteResult,
+        MainPage = DeviceUpgrade,
+
+        // The pages the side menu and the app (012) request, by the page each is
+        Thermostat = Dashboard,
+        Program = WizardThermostatPrograms,
+        UsersInformation = DeviceUsers,
+        Start = StartCommissioning,
+        UserProfilInfo = Account,
+        SupportHelp = Help,
+        SignOut = Login,
         LoginView = Login,
         cHomeGlobalPage = Status,
-        Thermostat = Dashboard,
-        UsersInformation = DeviceUsers,
-        SignOut = LogOut,
+        EndCommissioning = HomePageAfterCommisioning,
+
+        // 012's names of pages above that 002/003 do not name: the logout the side menu confirms,
+        // the sign-up, the rating, the settings entry that shows the update badge.
         LOGOUT = LogOut,
         SignUp = RegUserStep1,
-        UserProfilInfo = UserInfo,
-        SupportHelp = Help,
         Rate = RateFeedback,
-        Start = StartCommissioning,
-        Program = WizardThermostatPrograms,
-        EndCommissioning = CommissioningFinish,
         fDiagnosticPage = Settings
     }
 
@@ -394,7 +465,14 @@ namespace Galsarel.App.Common
         ServSetCommandLocal = SetBelsavoModality,
 
         // 013's name for the log request it sends a gateway.
-        SEND_DEV_LOG = SetLogReq
+        SEND_DEV_LOG = SetLogReq,
+
+        // 010's commands: a file (configuration, program) and a state
+        SetCommMsg = SetFile,
+        SetStatusCommMsg = SetBelsavoModality,
+
+        // 011's command: a state
+        DevStateSet = SetBelsavoModality
     }
 
     /// <summary>
@@ -639,6 +717,26 @@ namespace Galsarel.App.Common
         WiFiCheckStatus,
         WifiComissioning,
 
+        // The results only 010 and 011 raise (above the joined names, which would repeat a value after them)
+        LocationServiceToggle,
+        LocationServices,
+        SaveRequested,
+        CalibrationRequested,
+        ProgramRequested,
+        ActiveProfileSelected,
+        PopPageNav,
+        ShowListGateways,
+        ExitSettings,
+        SelectProject,
+        ShowInstallationCoordinates,
+
+        // 003's results
+        WizardEnd,
+        LoadStatusFromFwrUpgrade,
+        LogoutPasswordExpired,
+        LogoutSilence,
+        Logout,
+
         AcceptInvitation = InvitationAccepted,
         DeclineInvitation = InvitationDeclined,
         AwayModeAllHouse = AwayAllHouse,
@@ -653,7 +751,7 @@ namespace Galsarel.App.Common
         cLeavingProfile = WizardSetWeekDays,
         WeekDaysRequested = WizardSetTemperatureProgram,
         cProfileName = WizardSetTemperatureProgram,
-        cSummaryProfile = WizardSummaryProgram,
+        cSummaryProfile = ConfirmPressed,
         EditPeriod = WizardEditProgram,
         BasePageResultEditProgramMirror = WizardEditProgram,
         CopyProgram_ConfirmCommand = WizardEditProgram,
@@ -676,7 +774,33 @@ namespace Galsarel.App.Common
         // The results 004 gives its pages, joined to the names it handles them under.
         PopulateWifiDevices = AddWiFi,
         PopulateGlobalVar = WiFiCheckStatus,
-        CommissioningCompleted = OnAgree
+        CommissioningCompleted = OnAgree,
+
+        // 010's results joined to those the view models raise
+        ThermostatServices = SelectedGatewayChanged,
+        BacklightRequested = eGotoThermostat,
+        AdvancedRequested = eGotoAdvancedSettings,
+        ProgramTypeSelected = cProgramTypeSelected,
+        WakeUpTimeSelected = NextPressed,
+        AwayTimeRequested = cLeavingProfile,
+        ExitRequested = ConfirmPressed,
+        EditDayRequested = Edit,
+        AddTimeSlotRequested = LightAndThermoAddTimeSlot,
+        ResetTemperatureRequested = BasePageResultTemperatureBit,
+
+        // 003's results, and those its pages raise, joined to the results above
+        CommisioningInit = StartCommissioning,
+        InitStatusWizard = StartStatus,
+        InitWizard = StartWizard,
+        LoadWifiInfo = DeviceDevice,
+        ReadyForUpgrade = DeviceDeviceUpgrade,
+        DataDeviceReadyView = DeviceUsersResult,
+        InviteOk = NewInviteResult,
+        NEED_TO_SCAN = CommisioningInit,
+        SHOW_STATUS_FROM_HOME = InitStatusWizard,
+        TEST_THERMOSTAT = WizardEnd,
+        COMMISSIONING_WIZARD = InitWizard,
+        SINGLE_THERMOSTAT_CHOOSED = SingleThermostat
     }
 
     /// <summary>
@@ -828,6 +952,20 @@ namespace Galsarel.App.Common
         AutoCarouselB,
         Imsenable,
 
+        // 011's requests (above the joined names)
+        ManageFavouriteProfiles,
+        FillFavProfileList,
+        ManageProfileSelection,
+        SendSetPointTempAllHouse,
+        SendChangeMode,
+        SendBackAllHouseConfirm,
+
+        // 003's requests
+        PreDisplay,
+        UpdateStart,
+        UpdateEnd,
+        ConfirmAndContinue,
+
         termostatSetUsingSchedule = ChangedMode,
         ecSetThermostatGroupStatus = ChangedMode,
         SetThermostatProgram = ChangedMode,
@@ -864,7 +1002,32 @@ namespace Galsarel.App.Common
         GetPlantPosition = ReloadCoordinates,
         NextForCommissioning = RetrieveCoordinates,
         LocationServiceConfigured = InitializeVariables,
-        ActivateLocationService = EnableLocationByPosition
+        ActivateLocationService = EnableLocationByPosition,
+
+        // 010's names of the view models' requests
+        Refresh = Transfer,
+        SetActiveProgram = BasePageRequestActSendMessageToGatewayBit,
+        DeleteProgram = DeleteProfile,
+        ResetCalibration = CalibrationDelete,
+        CheckGeolocationConsent = ShowGeoConsentPopup,
+
+        // 003's requests, and those its pages raise, joined to the requests above
+        LoadWifiInfo = DeviceDevice,
+        SHOW_DEVICE_LIST = LoadWifiInfo,
+        SHOW_USERS_LIST = PreDisplay,
+        SHOW_UPDATE = DeviceUpgrade,
+        DisassociateUser = DelUserDisassociate,
+        DISCONNECT_USERINVITE = DisassociateUser,
+        NEW_USERINVITE = NewInvite,
+        INITIALIZE_PAGE = Refresh,
+        SET_USERINVITE = ConfirmAndContinue,
+        PopPage = PreDisplay,
+        StartUpgradeFrw = StartInstall,
+        UpdateAbort = ExitUpgradeFrw,
+        ExeActionReq = StartDwnFrw,
+        ExeUpgradeReq = StartUpgradeFrw,
+        ActionDone = UpdateEnd,
+        GotoTstatActualFromObj = UpdateAbort
     }
 
     /// <summary>
@@ -943,6 +1106,29 @@ namespace Galsarel.App.Common
         emSelThermostat,
         emShowMainPage,
 
+        // 010's and 011's notifications
+        RequestLocationServices,
+        SaveThermostat,
+        CalibrationRequested,
+        ProgramRequested,
+        ProgramSaved,
+        ActiveProfileSelected,
+        GoToDashBoard,
+        GoToDashBoard_AndShowList,
+        SelectProject,
+        ShowInstallationCoordinates,
+        ManageFavouriteProfiles,
+        FillFavProfileList,
+        ManageProfileSelection,
+        BackToDashBoardSettingAllHouse,
+
+        // 003's notifications
+        WizardEnd,
+        PlantDataChanged,
+        FirstAccess,
+        PlantRemoved,
+        ClearPasswordWhenLoginFailure,
+
         // The notifications 012's App and side menu handle that no other part names.
         GPSRefreshInteractive,
         GPSRefreshStart,
@@ -973,6 +1159,15 @@ namespace Galsarel.App.Common
 
         // New values go above the joined names: after one the next value would repeat a value.
         ManagedException = ExceptionRaised,
+        ErrorMessage = ExceptionRaised,
+        ShowChangePassword = PwdExpired,
+        Error = ExceptionRaised,
+
+        // 003's notifications joined to the ones above
+        CommissioningInit = StartCommissioning,
+        StatusInit = StartStatus,
+        WizardInit = StartWizard,
+        LoginRequest = MustLogin,
 
         // 012's names of the notifications above
         BrowserStartRequest = StartBrowser,
@@ -1090,7 +1285,15 @@ namespace Galsarel.App.Common
         CalibrateTemperature = Configuration_TemperatureCalibration,
         evConfigurationLockTouchInterface = Configuration_TouchInterface,
         evConfigurationDisplay = Configuration_BacklightLevel,
-        Program_WQ_Edit = Program_SlotNumber
+        Program_WQ_Edit = Program_SlotNumber,
+
+        // 011's events
+        FetchGeoPoints = GoogleLocApiFstatus,
+        SelectedChangedMode = SetThermostatMode,
+
+        // 003's events
+        DataMissAlign = AppDataErrorMismatch,
+        InviteResult = InvitationSent
     }
 
     /// <summary>

@@ -83,7 +83,23 @@ namespace RESTsrv.Client
 			INTERNAL_SERVER_ERROR = InternalServerError,
 			CONNECTION_FAILURE = ConnectionUnavailable,
 			ConnectivityError = ConnectionUnavailable,
-			IDM_API_RES_INVALID_FORMAT = EmptyUserOrPassword
+			IDM_API_RES_INVALID_FORMAT = EmptyUserOrPassword,
+
+			// 010's names
+			ErrorServiceNotAvailable = ServiceUnavailable,
+			ErrorConnectionNotAvailable = ConnectionUnavailable,
+			ErrorWrongUserPwd = Unauthourized,
+			ErrorWrongCompanyPwd = InvalidPassword,
+			AccountPerishableErrorDetail = LoggedPwdexpired,
+
+			// 003's names
+			SuccessOk = Logged,
+			Error_Service = ServiceUnavailable,
+			Gone = LoggedPwdexpired,
+			PreconditionFailed = LoggedContractExpired,
+			PasswordExpired = InvalidPassword,
+			Unavailable = UserDisabled,
+			Network = ConnectionUnavailable
 		}
 
 		public enResultCode ResultCode { get; set; }
