@@ -50,6 +50,14 @@ namespace Galsarel.App.Common
         HandleNackThermostatConfigurationFileSet = SetConfiguration,
         cServerSendRequest = SetConfiguration,
         ShowProfileRequestSent = GetProfile,
-        WaitGetResponse = SetModality
+        WaitGetResponse = SetModality,
+
+        // 010's steps
+        DeleteProgram = DeleteProfile,
+        SetConfig = SetConfiguration,
+        UpdateProgram = SendProfile,
+
+        // 011's step: none
+        NoStatus = Unknown
     }
 }

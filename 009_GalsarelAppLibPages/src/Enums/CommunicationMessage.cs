@@ -61,6 +61,26 @@ namespace Galsarel.App.LibPages.Enums
         SetEulaPage,
         ShowContent,
 
+        // 010's messages
+        MapMode,
+        ProgramDeleted,
+        ClearInitialSelectedProgram,
+        ErrorLogin,
+
+        // 011's messages
+        PauseApp,
+        StartApp,
+        InvalidCohordinates,
+
+        // 002's and 003's messages
+        TurnOnOffBLE,
+        MessageRequestPage,
+        MessageSettingsLoaded,
+        MessageRequestPreviousPage,
+        InitializePage,
+        TerminatePage,
+        REFRESH_SCAN,
+
         // 012's messages
         RAZNETWORK_ERROR_MSG_INET_DOWN,
         GoBack,
