@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using CheckConnectivity;
 using Galsarel.App.Common;
 using Galsarel.App.Common.CustomApp;
+using Galsarel.App.Common.Helpers;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages;
 using Galsarel.App.Thermostat.Pages;
@@ -23,9 +24,11 @@ namespace Galsarel.Tests
             string url = "http://127.0.0.1:" + cloud.Start(0);
             Environment.SetEnvironmentVariable("GALSAREL_API_URL", url);
             Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", url + "/outofservice.json");
+            Utils.SetApiUrlsAndConstants("Production");
             DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
             DependencyService.RegisterSingleton<ISaveAndLoad>(new FolderFiles());
             DependencyService.RegisterSingleton(Fake<ICustomApp>.With(name => null));
+            DependencyService.RegisterSingleton(Fake<ILabelAutoHeight>.With(name => 20.0));
         }
 
         public new void Dispose()

@@ -44,6 +44,7 @@ namespace Galsarel.App.UserManager
                         cAppDataLogin.Instance.Password = string.Empty;
                         cAppDataLogin.Instance.LastValidPassword = string.Empty;
                         cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
+                        _lcAppData.LoginRequired = true;
                         return;
                     }
                 }
