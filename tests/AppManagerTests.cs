@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using CheckConnectivity;
 using Galsarel.App.AppManager.Thermostat;
 using Galsarel.App.Common;
-using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.Service;
 using Galsarel.App.LibPages.ViewModel;
@@ -19,9 +17,6 @@ namespace Galsarel.Tests
         [Fact]
         public void EachPageTheMenuAndTheAppRequestIsBuiltByItsModule()
         {
-            DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
-            DependencyService.RegisterSingleton<ISaveAndLoad>(new FolderFiles());
-            DependencyService.RegisterSingleton(Fake<ICustomApp>.With(name => null));
             var plant = new PlantGWsInfo { ID = 3 };
             plant.Gateways.Add(new GWsInfo(7, 3, "00:03:50:A0:00:01", "Living room", "24680", 0, "") { IPAddress = "127.0.0.1" });
             cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { plant };

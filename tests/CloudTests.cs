@@ -18,9 +18,10 @@ namespace Galsarel.Tests
 
         public CloudTests()
         {
-            DependencyService.Register<CheckConnectivity.cCheckConnectivity, LoopbackConnectivity>();
             _server.Load("""{ "Users": [ { "Email": "anna@example.com", "Password": "pw1" }, { "Email": "bruno@example.com", "Password": "pw2" } ] }""");
-            Environment.SetEnvironmentVariable("GALSAREL_API_URL", "http://127.0.0.1:" + _server.Start(0));
+            string url = "http://127.0.0.1:" + _server.Start(0);
+            Environment.SetEnvironmentVariable("GALSAREL_API_URL", url);
+            Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", url + "/outofservice.json");
             Utils.SetApiUrlsAndConstants("Production");
         }
 

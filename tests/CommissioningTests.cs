@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using CheckConnectivity;
 using Galsarel.App.Commissioning;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Helpers;
@@ -27,13 +26,13 @@ namespace Galsarel.Tests
 
         public CommissioningTests()
         {
-            DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
-            DependencyService.RegisterSingleton(Fake<Galsarel.App.Common.CustomApp.ICustomApp>.With(name => name == "GetDeviceLanguage" ? "en" : name == "GetDeviceCountry" ? "GB" : null));
             // The phone joins the thermostat's access point when asked.
             DependencyService.RegisterSingleton(Fake<IWifiMan>.With(name => name == "WaitForNetwork" ? "WiFi thermostat 00-00-01" : name == "SetNetworkSsid" ? true : null));
             Environment.SetEnvironmentVariable("GALSAREL_SOFTAP_HOST", "127.0.0.1");
             cloud.Load("""{ "Users": [ { "Email": "anna@example.com", "Password": "pw1" } ] }""");
-            Environment.SetEnvironmentVariable("GALSAREL_API_URL", "http://127.0.0.1:" + cloud.Start(0));
+            string url = "http://127.0.0.1:" + cloud.Start(0);
+            Environment.SetEnvironmentVariable("GALSAREL_API_URL", url);
+            Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", url + "/outofservice.json");
             Utils.SetApiUrlsAndConstants("Production");
             cAppDataLogin.Instance.User = "anna@example.com";
             cAppDataLogin.Instance.Password = "pw1";

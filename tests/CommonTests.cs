@@ -11,7 +11,6 @@ namespace Galsarel.Tests
     {
         public CommonTests()
         {
-            DependencyService.RegisterSingleton(Fake<Galsarel.App.Common.CustomApp.ICustomApp>.With(name => name == "GetDeviceLanguage" ? "en" : name == "GetDeviceCountry" ? "GB" : null));
         }
 
         [Fact]

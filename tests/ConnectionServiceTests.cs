@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Autofac;
-using CheckConnectivity;
 using Galsarel.App.Common;
-using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Enums;
@@ -35,8 +33,6 @@ namespace Galsarel.Tests
         public ConnectionServiceTests()
         {
             Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", "tcp://127.0.0.1:1");
-            DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
-            DependencyService.RegisterSingleton(Fake<ICustomApp>.With(name => null));
             cAppDataLogin.Instance.User = "anna@example.com";
             var plant = new PlantGWsInfo { ID = 3 };
             plant.Gateways.Add(gateway);

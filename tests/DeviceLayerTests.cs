@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using CheckConnectivity;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.DeviceManager.Thermostat;
@@ -22,7 +21,6 @@ namespace Galsarel.Tests
 
         public DeviceLayerTests()
         {
-            DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
             Assert.True(manager.Init());
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using CheckConnectivity;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.Service;
@@ -24,7 +23,6 @@ namespace Galsarel.Tests
         {
             Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", broker.Url);
             Environment.SetEnvironmentVariable("GALSAREL_MQTT_CA", broker.Ca);
-            DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
             cAppDataLogin.Instance.User = Broker.User;
             var plant = new PlantGWsInfo { ID = 3 };
             plant.Gateways.Add(gateway);

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using CheckConnectivity;
 using Galsarel.App.Common;
-using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Service;
@@ -29,10 +27,9 @@ namespace Galsarel.Tests
         {
             Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", "tcp://127.0.0.1:1");
             cloud.Load("""{ "Plants": [ { "Lat": 45.5, "Lng": 9.25, "Weather": { "Id": 802, "Icon": "03d", "Temp": 12.5, "Humidity": 70 } } ] }""");
-            Environment.SetEnvironmentVariable("GALSAREL_WEATHER_URL", "http://127.0.0.1:" + cloud.Start(0) + "/data/2.5/weather");
-            DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
-            DependencyService.RegisterSingleton<ISaveAndLoad>(new FolderFiles());
-            DependencyService.RegisterSingleton(Fake<ICustomApp>.With(name => null));
+            string url = "http://127.0.0.1:" + cloud.Start(0);
+            Environment.SetEnvironmentVariable("GALSAREL_WEATHER_URL", url + "/data/2.5/weather");
+            Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", url + "/outofservice.json");
             cAppDataLogin.Instance.User = "anna@example.com";
             var plant = new PlantGWsInfo { ID = 3, Lat = 45.5, Lng = 9.25 };
             plant.Gateways.Add(gateway);

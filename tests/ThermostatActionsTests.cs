@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using CheckConnectivity;
 using Galsarel.App.Common;
 using Galsarel.App.DeviceManager.Thermostat;
 using Newtonsoft.Json.Linq;
@@ -23,7 +22,6 @@ namespace Galsarel.Tests
 
         public ThermostatActionsTests()
         {
-            DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
             device.Start();
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CheckConnectivity;
 using OWN.Common;
 using OWN.Dratarel;
 using Thermostat;
@@ -18,7 +17,6 @@ namespace Galsarel.Tests
 
         public ThermostatProtocolTests()
         {
-            DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
             device.Start();
         }
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using CheckConnectivity;
 using Galsarel.App.Common;
-using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Helpers;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages;
@@ -26,12 +24,12 @@ namespace Galsarel.Tests
 
         public UserManagerTests()
         {
-            DependencyService.Register<cCheckConnectivity, LoopbackConnectivity>();
-            DependencyService.RegisterSingleton(Fake<ICustomApp>.With(name => name.StartsWith("Is") && name.EndsWith("Granted") ? true : null));
             _server.Load("{ \"Users\": [ { \"Email\": \"anna@example.com\", \"Password\": \"pw1\" }, { \"Email\": \"dario@example.com\", \"Password\": \"pw4\", \"DisabledUntil\": \""
                 + DateTime.Now.AddMinutes(14.5).ToString("s") + "\" } ], \"Plants\": [ { \"PlantName\": \"Home\", \"Lat\": 45.5, \"Lng\": 9.25, \"Users\": [ \"anna@example.com\" ], "
                 + "\"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:01\", \"Description\": \"Living room\", \"PswOpen\": \"12345\" } ] } ] }");
-            Environment.SetEnvironmentVariable("GALSAREL_API_URL", "http://127.0.0.1:" + _server.Start(0));
+            string url = "http://127.0.0.1:" + _server.Start(0);
+            Environment.SetEnvironmentVariable("GALSAREL_API_URL", url);
+            Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", url + "/outofservice.json");
             Utils.SetApiUrlsAndConstants("Production");
             cAppData.Instance.Token = string.Empty;
             cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo>();

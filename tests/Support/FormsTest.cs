@@ -20,6 +20,8 @@ namespace Galsarel.Tests
             Environment.SetEnvironmentVariable("GALSAREL_APP_DIR", appDir);
             // The app's private folder, as the host sets it (Environment.SpecialFolder.Personal).
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", appDir);
+            // The phone's internet probe asks this machine (tests with the cloud stand-in point it there).
+            Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", "http://127.0.0.1:9/");
             Application.ClearCurrent();
             typeof(MessagingCenter).GetMethod("ClearSubscribers", Hidden).Invoke(null, null);
             ((IList)typeof(DependencyService).GetField("DependencyTypes", Hidden).GetValue(null)).Clear();

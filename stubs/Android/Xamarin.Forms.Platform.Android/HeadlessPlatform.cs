@@ -1,6 +1,6 @@
 // Part of the stand-in for Xamarin.Forms.Platform.Android: what its renderers do for pages (answer alerts,
-// mark shown pages platform-enabled, raise Appearing/Disappearing on navigation), done without a screen.
-// A run or a test reads here what was shown and sets how alerts are answered.
+// mark shown pages platform-enabled, raise Appearing/Disappearing on navigation and for a flyout page's
+// pages), done without a screen. A run or a test reads here what was shown and sets how alerts are answered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -98,6 +98,12 @@ namespace Xamarin.Forms.Platform.Android
             }
             Enable(page);
             page.SendAppearing();
+            // A flyout page's pages are shown with it (on Android each page's renderer raises its Appearing).
+            if (page is FlyoutPage flyout)
+            {
+                Show(flyout.Flyout);
+                Show(flyout.Detail);
+            }
         }
 
         static void Enable(Element element)
@@ -115,9 +121,32 @@ namespace Xamarin.Forms.Platform.Android
                 navigation.PoppedToRoot -= OnPopped;
                 navigation.PoppedToRoot += OnPopped;
             }
+            if (element is FlyoutPage flyout)
+            {
+                flyout.PropertyChanging -= OnDetailChanging;
+                flyout.PropertyChanging += OnDetailChanging;
+                flyout.PropertyChanged -= OnDetailChanged;
+                flyout.PropertyChanged += OnDetailChanged;
+            }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
             {
                 Enable(child);
+            }
+        }
+
+        static void OnDetailChanging(object sender, PropertyChangingEventArgs e)
+        {
+            if (e.PropertyName == nameof(FlyoutPage.Detail))
+            {
+                ((FlyoutPage)sender).Detail?.SendDisappearing();
+            }
+        }
+
+        static void OnDetailChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(FlyoutPage.Detail))
+            {
+                Show(((FlyoutPage)sender).Detail);
             }
         }
 
