@@ -1,6 +1,7 @@
 // Part of the stand-in for Xamarin.Forms.Platform.Android: what its renderers do for pages (answer alerts,
 // mark shown pages platform-enabled, raise Appearing/Disappearing on navigation and for a flyout page's
-// pages), done without a screen. A run or a test reads here what was shown and sets how alerts are answered.
+// pages), done without a screen; a page shown is logged (D/HeadlessPlatform). A run or a test reads here what
+// was shown and sets how alerts are answered.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -98,6 +99,7 @@ namespace Xamarin.Forms.Platform.Android
             }
             Enable(page);
             page.SendAppearing();
+            global::Android.Util.Log.Debug(nameof(HeadlessPlatform), "shown " + ((page as IPageContainer<Page>)?.CurrentPage ?? page).GetType().FullName);
             // A flyout page's pages are shown with it (on Android each page's renderer raises its Appearing).
             if (page is FlyoutPage flyout)
             {
