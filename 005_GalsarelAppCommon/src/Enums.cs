@@ -260,6 +260,7 @@ namespace Galsarel.App.Common
         WifiConfig,
         WifiConfigSelect,
         NoGatewayConfigured,
+        SignOut,
 
         AboutView = About,
         FEDERATION_ACCEPT_TERMS_AND_COND = FederationAcceptTermsAndCond,
@@ -360,7 +361,6 @@ namespace Galsarel.App.Common
         Start = StartCommissioning,
         UserProfilInfo = Account,
         SupportHelp = Help,
-        SignOut = Login,
         LoginView = Login,
         cHomeGlobalPage = Status,
         EndCommissioning = HomePageAfterCommisioning,
@@ -1093,12 +1093,9 @@ namespace Galsarel.App.Common
         GoRoot,
         HandleImageStorage,
         HandleMethodException,
-        InitHomePage,
         NotifyRetrieveGatewayLoginFINISH,
         RefreshSubMenu,
-        SaveAppData,
         SendLog,
-        ThermostatURI,
         UnhandledException,
         emConfigDevice,
         emLogOut,
@@ -1131,9 +1128,7 @@ namespace Galsarel.App.Common
 
         // The notifications 012's App and side menu handle that no other part names.
         GPSRefreshInteractive,
-        GPSRefreshStart,
         AskForCurrentPosition,
-        CommissioningNewDeviceAddEnd,
         SaveData,
         SavePortal,
         CrashApp,
@@ -1178,7 +1173,16 @@ namespace Galsarel.App.Common
         SaveLogWriteReadBytes = SaveLogs,
         CheckServersServiceStatus = CheckServerStatus,
         LoggedIn = UserLoggedin,
-        RequestLoggedOut = UserLogout
+        RequestLoggedOut = UserLogout,
+
+        // The notifications raised under another name than App's that does their work: 013's
+        // settings save, its browser start and its login's way home, 004's end of commissioning,
+        // 010's location services toggle.
+        SaveAppData = SaveSettings,
+        ThermostatURI = StartBrowser,
+        InitHomePage = UserLoggedin,
+        CommissioningNewDeviceAddEnd = PostprocessDeviceAdded,
+        GPSRefreshStart = RequestLocationServices
     }
 
     /// <summary>

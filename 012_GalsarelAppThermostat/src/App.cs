@@ -699,6 +699,7 @@ namespace Galsarel.App.Thermostat
             cMenuItem itemToShow = new cMenuItem() { PageType = PagesType };
 
             if ((PagesType == enPagesType.LoginNewUser) ||                       // return to main view for invalid data or new user
+                (PagesType == enPagesType.SignOut) ||                            // the side menu's logout, done: the login page
                 (PagesType == enPagesType.LoginView))                            // return to login first page for lost connection on refresh
             {
                 if (PagesType == enPagesType.LoginNewUser)

@@ -51,8 +51,6 @@ namespace Galsarel.App.LibPages.Enums
         DeselectThermostat,
         ProfilesUpdated,
         ThermostatConnected,
-        DisableSleepMode,
-        EnableSleepMode,
         EnableDropdown,
         CloseSideMenu,
         GotoLogin,
@@ -83,10 +81,7 @@ namespace Galsarel.App.LibPages.Enums
 
         // 012's messages
         RAZNETWORK_ERROR_MSG_INET_DOWN,
-        GoBack,
-        HandleLostConnection,
         Cross_NavigateRequested,
-        MenuItem_SetMenuVisibility,
         WifiConnectionStateEstablished,
         TryOpenThermostat,
         DeviceNameUpdate,
@@ -105,6 +100,15 @@ namespace Galsarel.App.LibPages.Enums
         ForceLogout = ForcedLogout,
         Manage_CloseMenu = CloseSideMenu,
         ActionSideMenu_ChangeGestureStatus = HideSideMenu,
-        ChangeNameInSideMenu = HomeNameUpdate
+        ChangeNameInSideMenu = HomeNameUpdate,
+
+        // The app's going to sleep and resuming (012 App) stop and restart the gateway connections
+        // (011 crStatus); MainView's menu bar is MainActivity's; the pages that keep the screen on
+        // (the commissioning carousel) hold 019's wake lock.
+        GoBack = PauseApp,
+        HandleLostConnection = StartApp,
+        MenuItem_SetMenuVisibility = MenuBarVisible,
+        DisableSleepMode = BatteryDrainerOn,
+        EnableSleepMode = BatteryDrainerOff
     }
 }

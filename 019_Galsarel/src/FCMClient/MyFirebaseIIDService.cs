@@ -32,6 +32,7 @@ namespace FCMClient
                 // The token is kept on the shared app data instance. This method does not call
                 // SaveAppData.
                 cAppData.Instance.CurrentPushToken = token;
+                cPushData.OnPushRegistered(token, 0);
                     
                 cLogger.TraceIt(TAG, "FCM Registration Token: " + token, cLogger.enLoggingType.Debug, Utils.GetCurrentTime());              
         }

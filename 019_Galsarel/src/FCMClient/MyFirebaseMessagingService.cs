@@ -73,6 +73,9 @@ namespace FCMClient
                     }
                 }
                              
+                // The app's push handlers (App, cAppManagerThermostat.OnPushMessage) get the message's data.
+                cPushData.OnPushMessage(Newtonsoft.Json.Linq.JObject.FromObject(message.Data), 0);
+
                 if (IsGatewayManaged(gateway))
                 {
                     // A threshold push reloads the stored settings, flags the plant list for

@@ -105,7 +105,7 @@ namespace Galsarel.App.LibPages.UserManager.View
             // Whoever sends FederationDisconnectFail supplies the Action to run; this page only
             // invokes it. There is no unsubscribe here, so the subscription remains for as long as
             // MessagingCenter keeps this page registered.
-            MessagingCenter.Subscribe<object, Action>(this, CommunicationMessage.FederationDisconnectFail.ToString(), (sender, callback) =>
+            MessagingCenter.Subscribe<string, Action>(this, CommunicationMessage.FederationDisconnectFail.ToString(), (sender, callback) =>
             {
                 callback();
             });

@@ -114,7 +114,7 @@ namespace it.calravia.thermostat
             _belsavo.RequestPing += Belsavo_RequestPing;
             _belsavo.LocalMessage += AskLocalMessage;
 
-            Xamarin.Forms.MessagingCenter.Subscribe<Galsarel.App.Thermostat.cMenuItem, Boolean>(this, "MenuBarVisible", (source, show) =>
+            Xamarin.Forms.MessagingCenter.Subscribe<Galsarel.App.Thermostat.cMenuItem, Boolean>(this, CommunicationMessage.MenuBarVisible.ToString(), (source, show) =>
             {
                 ShowMenu(show);
             });

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Galsarel.App.Common;
+using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Service;
+using Galsarel.App.LibPages.Thermostat.Views;
+using Galsarel.App.Thermostat;
+using Galsarel.App.Thermostat.Pages;
+using Galsarel.App.Thermostat.Pages.ViewModels;
+using Galsarel.App.AppManager.Thermostat;
+using Galsarel.Stubs.Cloud;
+using it.calravia.thermostat;
+using Xamarin.Forms;
+using Xunit;
+using Program = Android.Runtime.Program;
+
+namespace Galsarel.Tests
+{
+    // The app's navigation from the start, logged in against the cloud stand-in with its seed user.
+    public class NavigationTests : FormsTest, IDisposable
+    {
+        readonly CloudServer cloud = new CloudServer();
+
+        public NavigationTests()
+        {
+            cloud.Load("{ \"Users\": [ { \"Email\": \"user@example.com\", \"Password\": \"Password1\" } ], \"Plants\": [ { \"PlantName\": \"Home\", \"Users\": [ \"user@example.com\" ], "
+                + "\"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:01\", \"PswOpen\": \"12345\" } ] }, { \"PlantName\": \"Lake\", \"Users\": [ \"user@example.com\" ], "
+                + "\"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:02\", \"PswOpen\": \"6789\" } ] } ] }");
+            string url = "http://127.0.0.1:" + cloud.Start(0);
+            Environment.SetEnvironmentVariable("GALSAREL_API_URL", url);
+            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", url + "/outofservice.json");
+            Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", url + "/outofservice.json");
+            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo>();
+            (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired) = ("", false, false);
+            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
+            cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
+        }
+
+        public new void Dispose()
+        {
+            Program.Stop();
+            cloud.Stop();
+            Environment.SetEnvironmentVariable("GALSAREL_API_URL", null);
+            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", null);
+            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("", "");
+            base.Dispose();
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        static Page Shown(MainView main) => ((NavigationPage)main.Detail).CurrentPage;
+
+        // Started with the seed user's saved login: the home page; then logged in, as the login notifies.
+        static MainView StartLoggedIn()
+        {
+            Program.Launch(typeof(MainActivity).Assembly);
+            MainView main = Assert.IsType<MainView>(Application.Current.MainPage);
+            Assert.Equal("cHome", Shown(main).GetType().Name);
+            main.NotifyApp(enNotifyApp.LoggedIn, new Dictionary<string, object>());
+            return main;
+        }
+
+        static void Open(MainView main, cMenuItem item, string page)
+        {
+            ((SideMenuView)main.Master).VM.ItemSelectedCommand.Execute(item);
+            WaitFor(() => Shown(main).GetType().Name == page);
+        }
+
+        [Fact]
+        public void EachSideMenuEntryOpensItsPage()
+        {
+            MainView main = StartLoggedIn();
+            SideMenuViewModel vm = ((SideMenuView)main.Master).VM;
+            WaitFor(() => vm.HomeList?.Count == 2);
+            vm.SelectedHome = vm.HomeList.Last();
+            WaitFor(() => Shown(main) is ProgramModeView);
+            Assert.Equal(vm.HomeList.Last().ID, cAppData.Instance.PlantID);
+
+            var pages = new Dictionary<enPagesType, string>
+            {
+                [enPagesType.Thermostat] = "ProgramModeView", [enPagesType.Program] = "ThermostatProgramsView",
+                [enPagesType.UsersInformation] = "cDeviceUsers", [enPagesType.Settings] = "SettingsMainView",
+                [enPagesType.UserProfilInfo] = "AccountView", [enPagesType.SupportHelp] = "HelpView",
+                [enPagesType.About] = "AboutView", [enPagesType.SignOut] = "cLogin"
+            };
+            foreach (cMenuItem item in vm.HomeItems.Concat(vm.AccountItems).Where(i => i.PageType != enPagesType.Rate).ToList())
+                Open(main, item, pages[item.PageType]);
+            Assert.False(cAppData.Instance.IsLoggedState);
+            Assert.Equal(enPagesType.Login, vm.AccountItems.Last().PageType);
+        }
+
+        [Fact]
+        public void SleepingAndResumingStopAndRestartTheGatewayConnections()
+        {
+            MainView main = StartLoggedIn();
+            Open(main, ((SideMenuView)main.Master).VM.HomeItems.First(), nameof(ProgramModeView));
+            var connections = (ConnectionService)DependencyService.Get<IConnectionService>();
+            WaitFor(() => connections.GatewayConnections.Count == 1);
+
+            Application.Current.SendSleep();
+            Assert.Empty(connections.GatewayConnections);
+
+            Application.Current.SendResume();
+            WaitFor(() => connections.GatewayConnections.Count == 1);
+        }
+    }
+}
