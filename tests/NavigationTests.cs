@@ -12,6 +12,7 @@ using Galsarel.App.Thermostat.Pages.ViewModels;
 using Galsarel.App.AppManager.Thermostat;
 using Galsarel.Stubs.Cloud;
 using it.calravia.thermostat;
+using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
 using Xunit;
 using Program = Android.Runtime.Program;
@@ -22,16 +23,19 @@ namespace Galsarel.Tests
     public class NavigationTests : FormsTest, IDisposable
     {
         readonly CloudServer cloud = new CloudServer();
+        const string Seed = "{ \"Users\": [ { \"Email\": \"user@example.com\", \"Password\": \"Password1\" } ], \"Plants\": [ { \"PlantName\": \"Home\", \"Users\": [ \"user@example.com\" ], "
+                + "\"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:01\", \"PswOpen\": \"12345\" } ] }, { \"PlantName\": \"Lake\", \"Users\": [ \"user@example.com\" ], "
+                + "\"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:02\", \"PswOpen\": \"6789\" } ] } ] }";
 
         public NavigationTests()
         {
-            cloud.Load("{ \"Users\": [ { \"Email\": \"user@example.com\", \"Password\": \"Password1\" } ], \"Plants\": [ { \"PlantName\": \"Home\", \"Users\": [ \"user@example.com\" ], "
-                + "\"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:01\", \"PswOpen\": \"12345\" } ] }, { \"PlantName\": \"Lake\", \"Users\": [ \"user@example.com\" ], "
-                + "\"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:02\", \"PswOpen\": \"6789\" } ] } ] }");
+            cloud.Load(Seed);
             string url = "http://127.0.0.1:" + cloud.Start(0);
             Environment.SetEnvironmentVariable("GALSAREL_API_URL", url);
             Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", url + "/outofservice.json");
             Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", url + "/outofservice.json");
+            Environment.SetEnvironmentVariable("GALSAREL_WEATHER_URL", url + "/data/2.5/weather");
+            Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", "tcp://127.0.0.1:1");
             cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo>();
             (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired) = ("", false, false);
             (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
@@ -42,8 +46,7 @@ namespace Galsarel.Tests
         {
             Program.Stop();
             cloud.Stop();
-            Environment.SetEnvironmentVariable("GALSAREL_API_URL", null);
-            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", null);
+            // The addresses stay this machine's: the app's background work (push registration, re-login) outlives the test.
             (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("", "");
             base.Dispose();
         }
@@ -54,6 +57,9 @@ namespace Galsarel.Tests
                 Thread.Sleep(100);
             Assert.True(condition());
         }
+
+        static IEnumerable<Element> Tree(Element element)
+            => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
 
         static Page Shown(MainView main) => ((NavigationPage)main.Detail).CurrentPage;
 
@@ -109,6 +115,23 @@ namespace Galsarel.Tests
 
             Application.Current.SendResume();
             WaitFor(() => connections.GatewayConnections.Count == 1);
+        }
+    
+        [Fact]
+        public void TheOutOfServiceWarningShowsOnceASession()
+        {
+            cloud.Load(Seed.Replace("{ \"Users\"", "{ \"CloudOutOfService\": true, \"Users\""));
+            MainView main = StartLoggedIn();
+            // What the device manager sends when the broker does not answer.
+            MessagingCenter.Send<string>("", "CheckServersServiceStatus");
+            Func<SfPopupLayout[]> warnings = () => SfPopupLayout.OpenPopups.ToArray()
+                .Where(p => Tree(p.PopupView).OfType<Label>().Any(l => l.Text == "The cloud service is out of service.")).ToArray();
+            WaitFor(() => warnings().Length == 1);
+            warnings()[0].IsOpen = false;
+
+            MessagingCenter.Send<string>("", "CheckServersServiceStatus");
+            Thread.Sleep(1000);
+            Assert.Empty(warnings());
         }
     }
 }

@@ -624,8 +624,8 @@ namespace Galsarel.App.Thermostat
         {
 
 	    string finalMsg;
-            // The flag is set only after the user closes the alert, so checks made while it is
-            // open can show it again.
+            // The flag is set when the alert is shown, so it shows once a session (checks come from
+            // each failed broker connection).
             if (!_oneSessionAlertForMissingSrv)
             {
                 try
@@ -670,15 +670,15 @@ namespace Galsarel.App.Thermostat
                         }
 
                         // finalMsg stays "" when neither service is out, so no alert is shown.
-                        if (finalMsg != "")
+                        if (finalMsg != "" && !_oneSessionAlertForMissingSrv)
                         {
+                            _oneSessionAlertForMissingSrv = true;
                             Device.BeginInvokeOnMainThread(async () =>
                             {
                                 await new SyncFusionAlert(
                                    AppResources.ALERT_WARNING,
                                       finalMsg,
                                    AppResources.OK).ShowAsync();
-                                _oneSessionAlertForMissingSrv = true;
                             });
                         }
                     }            
