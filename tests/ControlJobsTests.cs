@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Galsarel.App.Common;
+using Galsarel.App.LibPages.Enums;
+using Galsarel.App.LibPages.Localization;
+using Galsarel.App.LibPages.Thermostat.ViewModels;
+using Galsarel.App.LibPages.ViewModel;
+using Galsarel.App.Thermostat.Pages;
+using Galsarel.Stubs.Cloud;
+using it.calravia.thermostat;
+using Thermostat;
+using Xamarin.Forms;
+using Xunit;
+using Program = Android.Runtime.Program;
+
+namespace Galsarel.Tests
+{
+    // The thermostat control jobs from the program's start: a cached login with the seed's home, whose
+    // thermostat (the stand-in) answers at 127.0.0.1; the home page asked for as the side menu's Home does.
+    public class ControlJobsTests : FormsTest, IDisposable
+    {
+        readonly CloudServer cloud = new CloudServer();
+        readonly ThermostatDevice device = new ThermostatDevice(new ThermostatSettings());
+        ProgramModeViewModel program;
+
+        public ControlJobsTests()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", "tcp://127.0.0.1:1");
+            cloud.Load(System.IO.File.ReadAllText("../../../../stubs/Cloud/seed.json"));
+            string url = "http://127.0.0.1:" + cloud.Start(0);
+            Environment.SetEnvironmentVariable("GALSAREL_API_URL", url);
+            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", url + "/outofservice.json");
+            Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", url + "/outofservice.json");
+            Environment.SetEnvironmentVariable("GALSAREL_WEATHER_URL", url + "/data/2.5/weather");
+            device.Start();
+        }
+
+        public new void Dispose()
+        {
+            Program.Stop();
+            device.Dispose();
+            cloud.Stop();
+            Environment.SetEnvironmentVariable("GALSAREL_API_URL", null);
+            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", null);
+            base.Dispose();
+        }
+
+        static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+                Thread.Sleep(100);
+            Assert.True(done());
+        }
+
+        static INavigation Detail => ((MainView)Application.Current.MainPage).Detail.Navigation;
+
+        void Start()
+        {
+            cAppDataLogin.Instance.User = "user@example.com";
+            var plant = new PlantGWsInfo { ID = 1, Lat = 45.46, Lng = 9.19 };
+            plant.Gateways.Add(new GWsInfo(1, 1, "00:03:50:00:00:01", "Living room", "12345", 0, "") { IPAddress = "127.0.0.1" });
+            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { plant };
+            (cAppData.Instance.PlantID, cAppData.Instance.GatewayID) = (1, 1);
+            (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired) = ("", false, false);
+            Program.Launch(typeof(MainActivity).Assembly);
+            Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), enPagesType.Dashboard));
+            WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is ProgramModeViewModel vm && (program = vm).Mode == ThermostatViewMode.Program);
+        }
+
+        // A mode screen opened from the thermostat's screen by one of its buttons.
+        T Open<T>(System.Windows.Input.ICommand button)
+        {
+            Device.BeginInvokeOnMainThread(() => button.Execute(null));
+            WaitFor(() => Detail.NavigationStack.Last().BindingContext is T);
+            return (T)Detail.NavigationStack.Last().BindingContext;
+        }
+
+        void Run(System.Windows.Input.ICommand ok, string mode, ThermostatViewMode shown)
+        {
+            Device.BeginInvokeOnMainThread(() => ok.Execute(null));
+            WaitFor(() => device.Values("device_state")["mode"] == mode && program.Mode == shown);
+        }
+
+        [Fact]
+        public void TheThermostatScreenShowsTheThermostatAndTheWeather()
+        {
+            Start();
+
+            WaitFor(() => program.ExternalTemperature == 12.5m);
+            Assert.Equal((19.5m, 20.0m), (program.InternalTemperature, program.SetPointTemperature));
+        }
+
+        [Fact]
+        public void AManualTemperatureUntilTomorrowReachesTheThermostat()
+        {
+            Start();
+            var manual = Open<ManualModeViewModel>(program.SwitchToManualModeClick);
+            manual.SelectedDay = AppResources.THERMOSTAT_TOMORROW;
+            manual.SelectedTemperature = 23.5m;
+
+            Run(manual.OkClick, "MANUAL", ThermostatViewMode.Manual);
+            Assert.Equal("23.5", device.Values("device_state")["setpoint"]);
+            Assert.Equal(23.5m, program.SetPointTemperature);
+        }
+
+        [Fact]
+        public void ABoostReachesTheThermostat()
+        {
+            Start();
+            var boost = Open<BoostModeViewModel>(program.SwitchToBoostModeClick);
+
+            Run(boost.OkClick, "BOOST", ThermostatViewMode.BoostMode);
+        }
+
+        [Fact]
+        public void FrostProtectionForeverReachesTheThermostatAndTheScheduleComesBack()
+        {
+            Start();
+            var off = Open<OffModeViewModel>(program.SwitchToOffModeClick);
+            off.SelectedDay = AppResources.THERMOSTAT_FOREVER;
+
+            Run(off.OkClick, "PROTECTION", ThermostatViewMode.ThermostatOff);
+            Run(program.CancelClick, "AUTOMATIC", ThermostatViewMode.Program);
+        }
+    }
+}
