@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Galsarel.App.Common;
+using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Thermostat.ViewModels;
@@ -123,6 +124,25 @@ namespace Galsarel.Tests
 
             Run(off.OkClick, "PROTECTION", ThermostatViewMode.ThermostatOff);
             Run(program.CancelClick, "AUTOMATIC", ThermostatViewMode.Program);
+        }
+    
+        [Fact]
+        public void TheSettingsSwitchTheThermostatToCooling()
+        {
+            Start();
+            Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), enPagesType.Settings));
+            WaitFor(() => Detail.NavigationStack.Last().BindingContext is SettingsMainViewModel main && main.ThermostatList?.Count == 1);
+            var home = (SettingsMainViewModel)Detail.NavigationStack.Last().BindingContext;
+            Device.BeginInvokeOnMainThread(() => home.SelectedItem = home.ThermostatList[0]);
+            WaitFor(() => Detail.NavigationStack.Last().BindingContext is SettingsThermostatViewModel);
+            var settings = (SettingsThermostatViewModel)Detail.NavigationStack.Last().BindingContext;
+            WaitFor(() => settings.IsHeating);
+            settings.IsCooling = true;
+
+            Device.BeginInvokeOnMainThread(() => settings.ChangeThermostatModeCommandAccept.Execute(null));
+            WaitFor(() => device.Values("device_state")["function"] == "COOLING");
+            Assert.Equal("MANUAL", device.Values("device_state")["mode"]);
+            Assert.True(settings.IsCooling);
         }
     }
 }
