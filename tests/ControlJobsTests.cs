@@ -12,6 +12,7 @@ using Galsarel.App.Thermostat.Pages;
 using Galsarel.Stubs.Cloud;
 using it.calravia.thermostat;
 using Thermostat;
+using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
 using Xunit;
 using Program = Android.Runtime.Program;
@@ -48,9 +49,9 @@ namespace Galsarel.Tests
             base.Dispose();
         }
 
-        static void WaitFor(Func<bool> done)
+        static void WaitFor(Func<bool> done, int tenths = 100)
         {
-            for (int i = 0; i < 100 && !done(); i++)
+            for (int i = 0; i < tenths && !done(); i++)
                 Thread.Sleep(100);
             Assert.True(done());
         }
@@ -144,5 +145,21 @@ namespace Galsarel.Tests
             Assert.Equal("MANUAL", device.Values("device_state")["mode"]);
             Assert.True(settings.IsCooling);
         }
+    
+        [Fact]
+        public void AThermostatThatDoesNotAnswerShowsTheError()
+        {
+            Start();
+            var manual = Open<ManualModeViewModel>(program.SwitchToManualModeClick);
+            manual.SelectedDay = AppResources.THERMOSTAT_FOREVER;
+            device.Dispose();
+
+            Device.BeginInvokeOnMainThread(() => manual.OkClick.Execute(null));
+            WaitFor(() => SfPopupLayout.OpenPopups.ToArray().SelectMany(p => Tree(p.PopupView)).OfType<Label>().Any(l => l.Text == AppResources.GENERIC_ERROR), 200);
+            Assert.IsType<ManualModeViewModel>(Detail.NavigationStack.Last().BindingContext);
+        }
+
+        static IEnumerable<Element> Tree(Element element)
+            => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
     }
 }

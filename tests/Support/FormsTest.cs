@@ -35,7 +35,14 @@ namespace Galsarel.Tests
         // Loads the app as MainActivity does: started, its main page shown.
         protected static void Load(Application app) => new Host().Load(app);
 
-        public void Dispose() => Directory.Delete(appDir, true);
+        // The app may still be writing its settings from a background task.
+        public void Dispose()
+        {
+            for (int i = 0; i < 20 && Directory.Exists(appDir); i++)
+            {
+                try { Directory.Delete(appDir, true); } catch (IOException) { System.Threading.Thread.Sleep(100); }
+            }
+        }
 
         class Host : FormsApplicationActivity
         {
