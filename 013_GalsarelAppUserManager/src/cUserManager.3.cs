@@ -239,6 +239,7 @@ namespace Galsarel.App.UserManager
 
                             break;
                         
+                        case enPagesType.RegUserStep1:
                         case enPagesType.cUserManager:
                             switch (functionResultValue)
                             {
@@ -608,6 +609,11 @@ namespace Galsarel.App.UserManager
                         {
                             switch (functionResultValue)
                             {
+                                case enPageFunctionResult.CreateUserOk:
+                                    myPage = null;
+                                    if (GetPage(enPagesType.RegUserStep3, ref myPage))
+                                        Device.BeginInvokeOnMainThread(() => { Detail.Navigation.PushAsync(myPage); });
+                                    break;
                                 case enPageFunctionResult.enShowContract:
                                 {
                                     myPage = null;

@@ -22,6 +22,8 @@ namespace Galsarel.Stubs.Cloud
         // Wrong passwords in a row, and the end of the lockout they lead to.
         public int FailedLogins;
         public DateTime DisabledUntil;
+        // A password past its date: the login answers 209 until it is changed.
+        public bool PasswordExpired;
     }
 
     public class CloudPlant

@@ -1,0 +1,153 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Galsarel.App.Common;
+using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Commons.Controls;
+using Galsarel.App.LibPages.Commons.Controls.Pickers;
+using Galsarel.App.LibPages.Localization;
+using Galsarel.App.Thermostat.Pages;
+using Galsarel.Stubs.Cloud;
+using it.calravia.thermostat;
+using RESTsrv.Client;
+using Syncfusion.XForms.PopupLayout;
+using Xamarin.Forms;
+using Xunit;
+using Program = Android.Runtime.Program;
+
+namespace Galsarel.Tests
+{
+    // The account jobs from the program's start, through the pages the app shows, against the cloud stand-in.
+    public class AccountJobsTests : FormsTest, IDisposable
+    {
+        readonly CloudServer cloud = new CloudServer();
+
+        public AccountJobsTests()
+        {
+            cloud.Load("{ \"Users\": [ { \"Email\": \"user@example.com\", \"Password\": \"Password1\", \"Name\": \"Ugo\" } ] }");
+            string url = "http://127.0.0.1:" + cloud.Start(0);
+            Environment.SetEnvironmentVariable("GALSAREL_API_URL", url);
+            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", url + "/outofservice.json");
+            Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", url + "/outofservice.json");
+            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo>();
+            (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired) = ("", false, false);
+            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password, cAppDataLogin.Instance.RememberLogin) = ("", "", 0);
+        }
+
+        public new void Dispose()
+        {
+            Program.Stop();
+            cloud.Stop();
+            Environment.SetEnvironmentVariable("GALSAREL_API_URL", null);
+            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", null);
+            base.Dispose();
+        }
+
+        static IEnumerable<Element> Tree(Element element)
+            => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
+
+        static Page Shown
+            => ((MainView)Application.Current.MainPage).Detail.Navigation.ModalStack.LastOrDefault() ?? ((NavigationPage)((MainView)Application.Current.MainPage).Detail).CurrentPage;
+
+        static T Control<T>(string id) where T : Element
+            => Tree(Shown).OfType<T>().First(e => e.AutomationId == id);
+
+        static void Type(string id, string text) => Control<Entry>(id).Text = text;
+
+        static void Press(string id) => Control<DefaultButton>(id).SendClicked();
+
+        static void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+
+        static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        static bool Says(string text)
+            => Tree(Shown).Concat(SfPopupLayout.OpenPopups.ToArray().SelectMany(p => Tree(p.PopupView))).OfType<Label>().Any(l => l.Text == text);
+
+        static cLogin Start()
+        {
+            Program.Launch(typeof(MainActivity).Assembly);
+            return Assert.IsType<cLogin>(Shown);
+        }
+
+        static void LogIn(string user, string password)
+        {
+            Type("txtUser", user);
+            Type("txtPwd", password);
+            Thread.Sleep(600); // the page takes one tap per half second
+            Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null).SendClicked();
+        }
+
+        [Fact]
+        public void A1_LogIn()
+        {
+            Start();
+            LogIn("user@example.com", "");
+            Assert.True(Says(AppResources.EMPTY_PASSWORD_ERROR));
+
+            LogIn("user@example.com", "Wrong1");
+            WaitFor(() => Says("Login failed: invalid password"));
+
+            LogIn("user@example.com", "Password1");
+            WaitFor(() => cAppData.Instance.Token != "");
+            Assert.Equal("Password1", cAppDataLogin.Instance.LastValidPassword);
+        }
+
+        [Fact]
+        public void A6_ResetAForgottenPassword()
+        {
+            Start();
+            Type("txtUser", "nobody@example.com");
+            Tap(Control<LabelLinkLibPages>("cmdForgot"));
+            WaitFor(() => Shown is cResetPwd);
+
+            Type("txtUser", "nobody@example.com");
+            Press("cmdResetPwd");
+            WaitFor(() => Says(AppResources.ResourceManager.GetString("RESETPWDKO")));
+        }
+        [Fact]
+        public async Task A4_CreateAnAccount()
+        {
+            Start();
+            Tap(Tree(Shown).OfType<LabelLinkLibPages>().Single(l => l.Text == AppResources.CREATE_ACCOUNT));
+            WaitFor(() => Shown is cUserInfo);
+            foreach (string id in new[] { "txtName", "txtSurname", "txtAddress", "txtZIP", "txtCity" })
+                Type(id, "Rossi");
+            Type("txtEmail", "new@example.com");
+            Tree(Shown).OfType<Button>().Single(b => b.Text == AppResources.SELECT_COUNTRY).SendClicked();
+            SyncFPicker country = Tree(Shown).OfType<SyncFPicker>().Single();
+            country.SelectedItem = ((IList)country.ItemsSource)[1];
+            Tree(country).OfType<DefaultButton>().Single(b => b.Text == AppResources.OK.ToUpper()).SendClicked();
+            Thread.Sleep(400); // the page takes no tap for 300 ms after the picker closes
+            Press("cmdUpdateUserInfo");
+            WaitFor(() => Shown is cCreateUserStep2);
+
+            foreach (Image box in Tree(Shown).OfType<Image>().Where(i => i.AutomationId != null && (i.AutomationId.StartsWith("imgChk") || i.AutomationId.EndsWith("Ok"))).ToList())
+                Tap(box);
+            Press("cmdConfirmRegister");
+            WaitFor(() => Shown is cCreateUserStep3);
+            Assert.Equal(cClientREST.enResetPwdResult.OK, await new cClientREST("CRO", "").ResetPwd("new@example.com"));
+        }
+
+        [Fact]
+        public void A7_ChangeAnExpiredPassword()
+        {
+            cloud.Load("{ \"Users\": [ { \"Email\": \"user@example.com\", \"Password\": \"Password1\", \"PasswordExpired\": true } ] }");
+            Start();
+            LogIn("user@example.com", "Password1");
+            WaitFor(() => Shown is cChangePwd);
+
+            List<Entry> entries = Tree(Shown).OfType<Entry>().ToList();
+            entries[1].Text = entries[2].Text = "Password2!";
+            Tree(Shown).OfType<DefaultButton>().Single(b => b.Text == AppResources.CHANGE_PWD.ToUpper()).SendClicked();
+            WaitFor(() => new cClientREST("CRO", "").LoginUser("user@example.com", "Password2!", "").Result.ResultCode == cLoginResult.enResultCode.Logged);
+        }
+    }
+}
