@@ -149,5 +149,13 @@ namespace Galsarel.Tests
             Tree(Shown).OfType<DefaultButton>().Single(b => b.Text == AppResources.CHANGE_PWD.ToUpper()).SendClicked();
             WaitFor(() => new cClientREST("CRO", "").LoginUser("user@example.com", "Password2!", "").Result.ResultCode == cLoginResult.enResultCode.Logged);
         }
+        [Fact]
+        public void A2_AStartWithCachedHomesShowsTheHomePage()
+        {
+            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { new PlantGWsInfo { Name = "Home" } };
+            Program.Launch(typeof(MainActivity).Assembly);
+
+            Assert.Equal("cHome", Shown.GetType().Name);
+        }
     }
 }
