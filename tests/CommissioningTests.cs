@@ -72,6 +72,7 @@ namespace Galsarel.Tests
             cManualWiFiList list = null;
             Assert.True(SpinWait.SpinUntil(() => (list = (Application.Current.MainPage as NavigationPage)?.CurrentPage as cManualWiFiList) != null, 20000));
             ListView networks = Find<ListView>(list);
+            Assert.True(SpinWait.SpinUntil(() => (networks.ItemsSource as IEnumerable<cWiFiData>)?.Any() == true, 20000));
             Assert.Equal(new[] { "Home", "Guest" }, ((IEnumerable<cWiFiData>)networks.ItemsSource).Select(n => n.SSID));
 
             // The user picks the home network and gives its password.
