@@ -49,27 +49,31 @@ namespace Galsarel.Tests
             base.Dispose();
         }
 
-        static void WaitFor(Func<bool> done, int tenths = 100)
+        static void WaitFor(Func<bool> done)
         {
-            for (int i = 0; i < tenths && !done(); i++)
+            for (int i = 0; i < 200 && !done(); i++)
                 Thread.Sleep(100);
             Assert.True(done());
         }
 
         static INavigation Detail => ((MainView)Application.Current.MainPage).Detail.Navigation;
 
-        void Start()
+        void Start(params GWsInfo[] others)
         {
             cAppDataLogin.Instance.User = "user@example.com";
             var plant = new PlantGWsInfo { ID = 1, Lat = 45.46, Lng = 9.19 };
             plant.Gateways.Add(new GWsInfo(1, 1, "00:03:50:00:00:01", "Living room", "12345", 0, "") { IPAddress = "127.0.0.1" });
+            plant.Gateways.AddRange(others);
             cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { plant };
             (cAppData.Instance.PlantID, cAppData.Instance.GatewayID) = (1, 1);
             (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired) = ("", false, false);
             Program.Launch(typeof(MainActivity).Assembly);
             Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), enPagesType.Dashboard));
-            WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is ProgramModeViewModel vm && (program = vm).Mode == ThermostatViewMode.Program);
+            if (others.Length == 0)
+                Shown();
         }
+
+        void Shown() => WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is ProgramModeViewModel vm && (program = vm).InternalTemperature == 19.5m && vm.Mode == ThermostatViewMode.Program);
 
         // A mode screen opened from the thermostat's screen by one of its buttons.
         T Open<T>(System.Windows.Input.ICommand button)
@@ -92,6 +96,18 @@ namespace Galsarel.Tests
 
             WaitFor(() => program.ExternalTemperature == 12.5m);
             Assert.Equal((19.5m, 20.0m), (program.InternalTemperature, program.SetPointTemperature));
+        }
+
+        [Fact]
+        public void TheHomesDashboardOpensTheThermostatTapped()
+        {
+            Start(new GWsInfo(2, 1, "00:03:50:00:00:02", "Bedroom", "12345", 0, ""));
+            WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is DashboardViewModel);
+            var dashboard = (DashboardViewModel)Detail.NavigationStack.Last().BindingContext;
+            WaitFor(() => dashboard.Thermostat1.Gateway?.ID == 1 && dashboard.Thermostat2.Gateway?.ID == 2);
+
+            Device.BeginInvokeOnMainThread(() => dashboard.Thermostat1.ThermostatSelectedCommand.Execute(null));
+            Shown();
         }
 
         [Fact]
@@ -155,7 +171,7 @@ namespace Galsarel.Tests
             device.Dispose();
 
             Device.BeginInvokeOnMainThread(() => manual.OkClick.Execute(null));
-            WaitFor(() => SfPopupLayout.OpenPopups.ToArray().SelectMany(p => Tree(p.PopupView)).OfType<Label>().Any(l => l.Text == AppResources.GENERIC_ERROR), 200);
+            WaitFor(() => SfPopupLayout.OpenPopups.ToArray().SelectMany(p => Tree(p.PopupView)).OfType<Label>().Any(l => l.Text == AppResources.GENERIC_ERROR));
             Assert.IsType<ManualModeViewModel>(Detail.NavigationStack.Last().BindingContext);
         }
 
