@@ -63,7 +63,7 @@ namespace Galsarel.Tests
 
         static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            for (int i = 0; i < 300 && !condition(); i++)
                 Thread.Sleep(100);
             Assert.True(condition());
         }

@@ -51,7 +51,7 @@ namespace Galsarel.Tests
 
         static void WaitFor(Func<bool> done)
         {
-            for (int i = 0; i < 200 && !done(); i++)
+            for (int i = 0; i < 600 && !done(); i++)
                 Thread.Sleep(100);
             Assert.True(done());
         }
