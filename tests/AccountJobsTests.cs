@@ -21,59 +21,16 @@ using Program = Android.Runtime.Program;
 namespace Galsarel.Tests
 {
     // The account jobs from the program's start, through the pages the app shows, against the cloud stand-in.
-    public class AccountJobsTests : FormsTest, IDisposable
+    public class AccountJobsTests : JobTest
     {
-        readonly CloudServer cloud = new CloudServer();
-
         public AccountJobsTests()
         {
             cloud.Load("{ \"Users\": [ { \"Email\": \"user@example.com\", \"Password\": \"Password1\", \"Name\": \"Ugo\" } ] }");
-            string url = "http://127.0.0.1:" + cloud.Start(0);
-            Environment.SetEnvironmentVariable("GALSAREL_API_URL", url);
-            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", url + "/outofservice.json");
-            Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", url + "/outofservice.json");
-            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo>();
-            (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired) = ("", false, false);
-            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password, cAppDataLogin.Instance.RememberLogin) = ("", "", 0);
         }
-
-        public new void Dispose()
-        {
-            Program.Stop();
-            cloud.Stop();
-            Environment.SetEnvironmentVariable("GALSAREL_API_URL", null);
-            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", null);
-            base.Dispose();
-        }
-
-        static IEnumerable<Element> Tree(Element element)
-            => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
-
-        static Page Shown
-            => ((MainView)Application.Current.MainPage).Detail.Navigation.ModalStack.LastOrDefault() ?? ((NavigationPage)((MainView)Application.Current.MainPage).Detail).CurrentPage;
-
-        static T Control<T>(string id) where T : Element
-            => Tree(Shown).OfType<T>().First(e => e.AutomationId == id);
-
-        static void Type(string id, string text) => Control<Entry>(id).Text = text;
-
-        static void Press(string id) => Control<DefaultButton>(id).SendClicked();
-
-        static void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
-
-        static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 300 && !condition(); i++)
-                Thread.Sleep(100);
-            Assert.True(condition());
-        }
-
-        static bool Says(string text)
-            => Tree(Shown).Concat(SfPopupLayout.OpenPopups.ToArray().SelectMany(p => Tree(p.PopupView))).OfType<Label>().Any(l => l.Text == text);
 
         static cLogin Start()
         {
-            Program.Launch(typeof(MainActivity).Assembly);
+            Launch();
             return Assert.IsType<cLogin>(Shown);
         }
 
@@ -153,7 +110,7 @@ namespace Galsarel.Tests
         public void A2_AStartWithCachedHomesShowsTheHomePage()
         {
             cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { new PlantGWsInfo { Name = "Home" } };
-            Program.Launch(typeof(MainActivity).Assembly);
+            Launch();
 
             Assert.Equal("cHome", Shown.GetType().Name);
         }

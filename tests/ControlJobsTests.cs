@@ -21,66 +21,24 @@ namespace Galsarel.Tests
 {
     // The thermostat control jobs from the program's start: a cached login with the seed's home, whose
     // thermostat (the stand-in) answers at 127.0.0.1; the home page asked for as the side menu's Home does.
-    public class ControlJobsTests : FormsTest, IDisposable
+    public class ControlJobsTests : JobTest
     {
-        readonly CloudServer cloud = new CloudServer();
-        readonly ThermostatDevice device = new ThermostatDevice(new ThermostatSettings());
         ProgramModeViewModel program;
-
-        public ControlJobsTests()
-        {
-            Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", "tcp://127.0.0.1:1");
-            cloud.Load(System.IO.File.ReadAllText("../../../../stubs/Cloud/seed.json"));
-            string url = "http://127.0.0.1:" + cloud.Start(0);
-            Environment.SetEnvironmentVariable("GALSAREL_API_URL", url);
-            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", url + "/outofservice.json");
-            Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", url + "/outofservice.json");
-            Environment.SetEnvironmentVariable("GALSAREL_WEATHER_URL", url + "/data/2.5/weather");
-            device.Start();
-        }
-
-        public new void Dispose()
-        {
-            Program.Stop();
-            device.Dispose();
-            cloud.Stop();
-            Environment.SetEnvironmentVariable("GALSAREL_API_URL", null);
-            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", null);
-            base.Dispose();
-        }
-
-        static void WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 600 && !done(); i++)
-                Thread.Sleep(100);
-            Assert.True(done());
-        }
-
-        static INavigation Detail => ((MainView)Application.Current.MainPage).Detail.Navigation;
 
         void Start(params GWsInfo[] others)
         {
-            cAppDataLogin.Instance.User = "user@example.com";
-            var plant = new PlantGWsInfo { ID = 1, Lat = 45.46, Lng = 9.19 };
-            plant.Gateways.Add(new GWsInfo(1, 1, "00:03:50:00:00:01", "Living room", "12345", 0, "") { IPAddress = "127.0.0.1" });
-            plant.Gateways.AddRange(others);
-            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { plant };
-            (cAppData.Instance.PlantID, cAppData.Instance.GatewayID) = (1, 1);
-            (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired) = ("", false, false);
-            Program.Launch(typeof(MainActivity).Assembly);
-            Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), enPagesType.Dashboard));
+            StartLoggedIn(enPagesType.Dashboard, others);
             if (others.Length == 0)
                 Shown();
         }
 
-        void Shown() => WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is ProgramModeViewModel vm && (program = vm).InternalTemperature == 19.5m && vm.Mode == ThermostatViewMode.Program);
+        new void Shown() => WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is ProgramModeViewModel vm && (program = vm).InternalTemperature == 19.5m && vm.Mode == ThermostatViewMode.Program);
 
         // A mode screen opened from the thermostat's screen by one of its buttons.
-        T Open<T>(System.Windows.Input.ICommand button)
+        static T Open<T>(System.Windows.Input.ICommand button) where T : class
         {
             Device.BeginInvokeOnMainThread(() => button.Execute(null));
-            WaitFor(() => Detail.NavigationStack.Last().BindingContext is T);
-            return (T)Detail.NavigationStack.Last().BindingContext;
+            return Top<T>();
         }
 
         void Run(System.Windows.Input.ICommand ok, string mode, ThermostatViewMode shown)
@@ -171,11 +129,8 @@ namespace Galsarel.Tests
             device.Dispose();
 
             Device.BeginInvokeOnMainThread(() => manual.OkClick.Execute(null));
-            WaitFor(() => SfPopupLayout.OpenPopups.ToArray().SelectMany(p => Tree(p.PopupView)).OfType<Label>().Any(l => l.Text == AppResources.GENERIC_ERROR));
+            WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.GENERIC_ERROR));
             Assert.IsType<ManualModeViewModel>(Detail.NavigationStack.Last().BindingContext);
         }
-
-        static IEnumerable<Element> Tree(Element element)
-            => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
     }
 }
