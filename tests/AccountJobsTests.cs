@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -107,12 +108,23 @@ namespace Galsarel.Tests
             WaitFor(() => new cClientREST("CRO", "").LoginUser("user@example.com", "Password2!", "").Result.ResultCode == cLoginResult.enResultCode.Logged);
         }
         [Fact]
-        public void A2_AStartWithCachedHomesShowsTheHomePage()
+        public async Task A2_StayLoggedIn()
         {
-            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { new PlantGWsInfo { Name = "Home" } };
-            Launch();
+            cloud.Load(File.ReadAllText("../../../../stubs/Cloud/seed.json"));
+            Start();
+            Tap((View)Tree(Shown).OfType<StackLayout>().First(s => s.Children.OfType<Label>().Any(l => l.Text == AppResources.REMEMBER)).Children[0]);
+            LogIn("user@example.com", "Password1");
+            WaitFor(() => Shown.GetType().Name == "cHome");
+            Assert.Equal(1, cAppDataLogin.Instance.RememberLogin);
 
+            // The next start, its session ended by the cloud: the cached home at once, the re-login with the saved credentials behind it.
+            Program.Stop();
+            string ended = cAppData.Instance.Token;
+            await new cClientREST("CRO", ended).LogoutUser();
+            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("", "");
+            Launch();
             Assert.Equal("cHome", Shown.GetType().Name);
+            WaitFor(() => cAppData.Instance.Token != ended && cAppData.Instance.Token != "");
         }
     }
 }

@@ -100,6 +100,7 @@ namespace Galsarel.App.UserManager
                                 case enPageFunctionResult.enCancelAction:
                                     break;
                                 case enPageFunctionResult.enLoginOk:
+                                    OnNotifyApp(enNotifyApp.InitHomePage, ref myParams);
                                     break;
                                 case enPageFunctionResult.enForgotYourPasswordLinkPressed:
                                     myPage = null;
