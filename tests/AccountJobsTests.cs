@@ -126,5 +126,29 @@ namespace Galsarel.Tests
             Assert.Equal("cHome", Shown.GetType().Name);
             WaitFor(() => cAppData.Instance.Token != ended && cAppData.Instance.Token != "");
         }
+
+        [Fact]
+        public async Task A3_LogOut()
+        {
+            cloud.Load(File.ReadAllText("../../../../stubs/Cloud/seed.json"));
+            Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", "fcm-1");
+            try
+            {
+                Start();
+                LogIn("user@example.com", "Password1");
+                WaitFor(() => Shown.GetType().Name == "cHome" && cAppData.Instance.PlantGatewaysInfo.Any(p => p.PushNotifyId > 0));
+                int plant = cAppData.Instance.PlantGatewaysInfo[0].ID;
+
+                var menu = ((SideMenuView)Main.Master).VM;
+                menu.ItemSelectedCommand.Execute(menu.AccountItems.Single(i => i.PageType == enPagesType.SignOut));
+                WaitFor(() => Shown is cLogin);
+                var client = new cClientREST("CRO", (await new cClientREST("CRO", "").LoginUser("user@example.com", "Password1", "")).Token);
+                Assert.Empty((await client.CheckAllPushRegistration(plant)).CheckAllPushRegistration);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", null);
+            }
+        }
     }
 }
