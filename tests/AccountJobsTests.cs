@@ -10,6 +10,7 @@ using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Commons.Controls.Pickers;
 using Galsarel.App.LibPages.Localization;
+using Galsarel.App.LibPages.UserManager.ViewModel;
 using Galsarel.App.Thermostat.Pages;
 using Galsarel.Stubs.Cloud;
 using it.calravia.thermostat;
@@ -41,6 +42,17 @@ namespace Galsarel.Tests
             Type("txtPwd", password);
             Thread.Sleep(600); // the page takes one tap per half second
             Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null).SendClicked();
+        }
+
+        // From the start, logged in through the login page with the cloud's seed: the home page.
+        void LogInHome(bool remember = false)
+        {
+            cloud.Load(File.ReadAllText("../../../../stubs/Cloud/seed.json"));
+            Start();
+            if (remember)
+                Tap((View)Tree(Shown).OfType<StackLayout>().First(s => s.Children.OfType<Label>().Any(l => l.Text == AppResources.REMEMBER)).Children[0]);
+            LogIn("user@example.com", "Password1");
+            WaitFor(() => Shown.GetType().Name == "cHome");
         }
 
         [Fact]
@@ -110,11 +122,7 @@ namespace Galsarel.Tests
         [Fact]
         public async Task A2_StayLoggedIn()
         {
-            cloud.Load(File.ReadAllText("../../../../stubs/Cloud/seed.json"));
-            Start();
-            Tap((View)Tree(Shown).OfType<StackLayout>().First(s => s.Children.OfType<Label>().Any(l => l.Text == AppResources.REMEMBER)).Children[0]);
-            LogIn("user@example.com", "Password1");
-            WaitFor(() => Shown.GetType().Name == "cHome");
+            LogInHome(remember: true);
             Assert.Equal(1, cAppDataLogin.Instance.RememberLogin);
 
             // The next start, its session ended by the cloud: the cached home at once, the re-login with the saved credentials behind it.
@@ -130,13 +138,11 @@ namespace Galsarel.Tests
         [Fact]
         public async Task A3_LogOut()
         {
-            cloud.Load(File.ReadAllText("../../../../stubs/Cloud/seed.json"));
             Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", "fcm-1");
             try
             {
-                Start();
-                LogIn("user@example.com", "Password1");
-                WaitFor(() => Shown.GetType().Name == "cHome" && cAppData.Instance.PlantGatewaysInfo.Any(p => p.PushNotifyId > 0));
+                LogInHome();
+                WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Any(p => p.PushNotifyId > 0));
                 int plant = cAppData.Instance.PlantGatewaysInfo[0].ID;
 
                 var menu = ((SideMenuView)Main.Master).VM;
@@ -149,6 +155,37 @@ namespace Galsarel.Tests
             {
                 Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", null);
             }
+        }
+
+        [Fact]
+        public void A8_SeeAndEditMyData()
+        {
+            LogInHome();
+            Navigate(enPagesType.UserProfilInfo);
+            Top<AccountViewModel>().AccountInfoCommand.Execute(null);
+            WaitFor(() => Shown is cUserInfo);
+            Assert.Equal("Anna", Control<Entry>("txtName").Text);
+
+            Type("txtName", "Anita");
+            Press("cmdUpdateUserInfo");
+            WaitFor(() => new cClientREST("CRO", cAppData.Instance.Token).GetUserInfo().Result.UserData?.Name == "Anita");
+        }
+
+        [Fact]
+        public async Task A9_DeleteMyAccount()
+        {
+            LogInHome();
+            Navigate(enPagesType.UserProfilInfo);
+            Top<AccountViewModel>().DeleteAccountCommand.Execute(null);
+            Top<DeleteUserPreconfirmationViewModel>();
+            Type("txtUser", "user@example.com");
+            Type("txtPwd", "Password1");
+            Press("cmdConfirmDelete");
+            WaitFor(() => Shown is cDelUserStep2);
+
+            Press("cmdDeleteAccount");
+            WaitFor(() => Shown is cLogin);
+            Assert.NotEqual(cLoginResult.enResultCode.Logged, (await new cClientREST("CRO", "").LoginUser("user@example.com", "Password1", "")).ResultCode);
         }
     }
 }

@@ -167,8 +167,6 @@ namespace Galsarel.App.Common
         cBrowserPage,
         cCheckOutPage,
         cContract,
-        cDelUserStep1,
-        cDelUserStep2,
         cDevicesListInvitation,
         cInviteUser,
         cInviteUserQrCodePage,
@@ -265,6 +263,8 @@ namespace Galsarel.App.Common
         cForgotPassword = ResetPwd,
         cCreateUserStep1 = RegUserStep1,
         cCreateUserStep2 = RegUserStep2,
+        cDelUserStep1 = DelUserStep0,
+        cDelUserStep2 = DelUserStep1,
         LoginPage = Login,
         P0009_Login = Login,
         e_login = Login,
@@ -606,7 +606,6 @@ namespace Galsarel.App.Common
         CreateUserOk,
         CreateUserStep3Ok,
         DeleteUser,
-        DeletionOk,
         GetUserDataKo,
         GetUserDataOk,
         GoToHome,
@@ -679,7 +678,6 @@ namespace Galsarel.App.Common
         FEDERATION_CONFIRM_TERMS_AND_CON,
         GetPrivacyPolicy,
         GetTermsAndCondition,
-        e_user_DeleteAccountConfirmed,
 
         // The results 004's commissioning gives its pages and handles.
         AbortApp,
@@ -737,6 +735,8 @@ namespace Galsarel.App.Common
         enForgotYourPasswordLinkPressed = ForgotPwd,
         enPasswordUpdateRequired = ToPasswordExpired,
         enLoginOk = GoToHome,
+        e_user_DeleteAccountConfirmed = enDeleteUserOk,
+        DeletionOk = enDeleteUserOk,
         AcceptInvitation = InvitationAccepted,
         DeclineInvitation = InvitationDeclined,
         AwayModeAllHouse = AwayAllHouse,
@@ -1098,7 +1098,6 @@ namespace Galsarel.App.Common
         SendLog,
         UnhandledException,
         emConfigDevice,
-        emLogOut,
         emManageDevices,
         emSelThermostat,
         emShowMainPage,
@@ -1174,6 +1173,7 @@ namespace Galsarel.App.Common
         CheckServersServiceStatus = CheckServerStatus,
         LoggedIn = UserLoggedin,
         RequestLoggedOut = UserLogout,
+        emLogOut = UserLogout,
 
         // The notifications raised under another name than App's that does their work: 013's
         // settings save, its browser start and its login's way home, 004's end of commissioning,

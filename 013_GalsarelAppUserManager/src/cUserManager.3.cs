@@ -374,6 +374,18 @@ namespace Galsarel.App.UserManager
                                     break;
                             }
                             break;
+                        case enPagesType.Account:
+                            myPage = null;
+                            if (functionResultValue == enPageFunctionResult.ToLoginUser)
+                                _lcUser = (cUser)Params["UserClass"];
+                            if ((functionResultValue == enPageFunctionResult.ToLoginUser && GetPage(enPagesType.UserInfo, ref myPage)) ||
+                                (functionResultValue == enPageFunctionResult.ToDeleteAccountPage && GetPage(enPagesType.DelUserStep0, ref myPage)))
+                                Device.BeginInvokeOnMainThread(() => { Detail.Navigation.PushAsync(myPage); });
+                            break;
+                        case enPagesType.UserInfo:
+                            if (functionResultValue == enPageFunctionResult.SetUserData)
+                                MyPage_ActRequest(enPagesType.SesMng, enPageRequestType.ModifyUser, Params);
+                            break;
                         case enPagesType.cInviteUser:
                             {
                                 myParams = null;

@@ -1221,9 +1221,11 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
+                    case enPagesType.Account:
                     case enPagesType.AccountPage_CRO:
                         switch (requestType)
                         {
+                            case enPageRequestType.AccountInfo:
                             case enPageRequestType.None:
                                 cLoginResult ResLogin = new cLoginResult { ResultCode = cLoginResult.enResultCode.UnAuthorized };
                                 cClientREST ClientRestGetUserInfo = null;
@@ -1360,6 +1362,7 @@ namespace Galsarel.App.UserManager
                             case enPageRequestType.PendingRequests:
                                 (cUserManager._lcCurrentPage as AccountView)?.SetFunctionResult(enPageFunctionResult.PendingPage, null);
                                 break;
+                            case enPageRequestType.e_user_DeleteAccountPage:
                             case enPageRequestType.DeleteAccount:
                                 (cUserManager._lcCurrentPage as AccountView)?.SetFunctionResult(enPageFunctionResult.ToDeleteAccountPage, null);
                                 break;
