@@ -187,5 +187,18 @@ namespace Galsarel.Tests
             WaitFor(() => Shown is cLogin);
             Assert.NotEqual(cLoginResult.enResultCode.Logged, (await new cClientREST("CRO", "").LoginUser("user@example.com", "Password1", "")).ResultCode);
         }
+
+        [Fact]
+        public void A5_AcceptUpdatedTerms()
+        {
+            cloud.Load(File.ReadAllText("../../../../stubs/Cloud/seed.json").Replace("\"Users\"", "\"ContractVersion\": 2, \"Users\""));
+            Start();
+            LogIn("user@example.com", "Password1");
+            WaitFor(() => Shown is cCreateUserStep2);
+
+            Press("cmdConfirmRegister");
+            WaitFor(() => Shown.GetType().Name == "cHome");
+            Assert.Equal(cLoginResult.enResultCode.Logged, new cClientREST("CRO", "").LoginUser("user@example.com", "Password1", "").Result.ResultCode);
+        }
     }
 }

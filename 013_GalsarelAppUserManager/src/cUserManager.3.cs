@@ -382,6 +382,10 @@ namespace Galsarel.App.UserManager
                                 (functionResultValue == enPageFunctionResult.ToDeleteAccountPage && GetPage(enPagesType.DelUserStep0, ref myPage)))
                                 Device.BeginInvokeOnMainThread(() => { Detail.Navigation.PushAsync(myPage); });
                             break;
+                        case enPagesType.ActivateAccount:
+                            if (functionResultValue == enPageFunctionResult.ModifyUserDataOk)
+                                OnNotifyApp(enNotifyApp.InitHomePage, ref Params);
+                            break;
                         case enPagesType.UserInfo:
                             if (functionResultValue == enPageFunctionResult.SetUserData)
                                 MyPage_ActRequest(enPagesType.SesMng, enPageRequestType.ModifyUser, Params);

@@ -1221,6 +1221,10 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
+                    case enPagesType.cContract:
+                        await SendContractVersion(true);
+                        break;
+
                     case enPagesType.Account:
                     case enPagesType.AccountPage_CRO:
                         switch (requestType)
