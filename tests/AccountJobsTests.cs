@@ -133,6 +133,7 @@ namespace Galsarel.Tests
             Launch();
             Assert.Equal("cHome", Shown.GetType().Name);
             WaitFor(() => cAppData.Instance.Token != ended && cAppData.Instance.Token != "");
+            Assert.Equal(1, cAppDataLogin.Instance.RememberLogin);
         }
 
         [Fact]
