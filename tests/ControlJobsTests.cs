@@ -121,6 +121,32 @@ namespace Galsarel.Tests
         }
     
         [Fact]
+        public void TheWholeHouseOffBoostAndAwayReachTheThermostatAndListTheOneThatFailed()
+        {
+            Start(new GWsInfo(2, 1, "00:03:50:00:00:02", "Bedroom", "12345", 0, ""));
+            var dashboard = Top<DashboardViewModel>();
+            WaitFor(() => dashboard.Thermostat1.Mode == ThermostatViewMode.Program);
+            var off = Open<App.LibPages.AllHouse.ViewModels.OffModeViewModel>(dashboard.AllHouseOffCommand);
+            off.SelectedDay = AppResources.THERMOSTAT_FOREVER;
+
+            Device.BeginInvokeOnMainThread(() => off.ConfirmCommand.Execute(null));
+            WaitFor(() => Popups.OfType<Label>().Any(l => l.Text?.StartsWith(AppResources.UNABLE_TO_SEND_COMMAND_TO_GWS) == true));
+            Assert.Equal("PROTECTION", device.Values("device_state")["mode"]);
+            Assert.EndsWith("\n\nBedroom (" + AppResources.GENERIC_ERROR + ").", Popups.OfType<Label>().Last().Text);
+
+            Device.BeginInvokeOnMainThread(() => Detail.PopAsync());
+            var boost = Open<App.LibPages.AllHouse.ViewModels.BoostModeViewModel>(dashboard.AllHouseBoostCommand);
+            Device.BeginInvokeOnMainThread(() => boost.OkClick.Execute(null));
+            WaitFor(() => device.Values("device_state")["mode"] == "BOOST");
+
+            Device.BeginInvokeOnMainThread(() => Detail.PopAsync());
+            var away = Open<App.LibPages.AllHouse.ViewModels.AwayModeViewModel>(dashboard.AllHouseManualCommand);
+            away.SelectedDay = AppResources.THERMOSTAT_FOREVER;
+            Device.BeginInvokeOnMainThread(() => away.OkClick.Execute(null));
+            WaitFor(() => device.Values("device_state")["mode"] == "MANUAL");
+        }
+
+        [Fact]
         public void AThermostatThatDoesNotAnswerShowsTheError()
         {
             Start();
