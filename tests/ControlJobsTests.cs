@@ -147,6 +147,19 @@ namespace Galsarel.Tests
         }
 
         [Fact]
+        public void ACommandTheThermostatRefusesShowsTheError()
+        {
+            Start();
+            var boost = Open<BoostModeViewModel>(program.SwitchToBoostModeClick);
+            device.Refusal = "400";
+
+            Device.BeginInvokeOnMainThread(() => boost.OkClick.Execute(null));
+            WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.GENERIC_ERROR));
+            Assert.IsType<BoostModeViewModel>(Detail.NavigationStack.Last().BindingContext);
+            Assert.Equal("AUTOMATIC", device.Values("device_state")["mode"]);
+        }
+
+        [Fact]
         public void AThermostatThatDoesNotAnswerShowsTheError()
         {
             Start();

@@ -143,6 +143,9 @@ namespace Thermostat
             _programs[0] = Now();
         }
 
+        /// <summary>The NACK code it refuses each state SET with, as a device that will not take a command; none when empty.</summary>
+        public string Refusal { get; set; } = "";
+
         /// <summary>The port listened on (the setting's, or the one given for port 0).</summary>
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
@@ -223,6 +226,10 @@ namespace Thermostat
                         replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID, DeviceState()));
                         break;
                     case "device_state SET":
+                        if (Refusal != "")
+                        {
+                            return Nack(request, Refusal);
+                        }
                         Dictionary<string, string> state = _state["device_state"];
                         foreach (KeyValuePair<string, string> value in request.Params.Where(p => SettableState.Contains(p.Key)))
                         {
