@@ -21,9 +21,12 @@ namespace Galsarel.Tests
 {
     // The thermostat control jobs from the program's start: a cached login with the seed's home, whose
     // thermostat (the stand-in) answers at 127.0.0.1; the home page asked for as the side menu's Home does.
-    public class ControlJobsTests : JobTest
+    public class ControlJobsTests : JobTest, IClassFixture<Broker>
     {
+        readonly Broker broker;
         ProgramModeViewModel program;
+
+        public ControlJobsTests(Broker broker) => this.broker = broker;
 
         void Start(params GWsInfo[] others)
         {
@@ -54,6 +57,31 @@ namespace Galsarel.Tests
 
             WaitFor(() => program.ExternalTemperature == 12.5m);
             Assert.Equal((19.5m, 20.0m), (program.InternalTemperature, program.SetPointTemperature));
+        }
+
+        // The thermostat not on the local network (no address): the app reaches it through the broker.
+        [Fact]
+        public void OverTheBrokerTheScreenShowsTheThermostatAndABoostReachesIt()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", broker.Url);
+            Environment.SetEnvironmentVariable("GALSAREL_MQTT_CA", broker.Ca);
+            using var remote = new ThermostatDevice(new ThermostatSettings { Port = 0, Password = Broker.Password, MqttUrl = broker.Url, MqttCa = broker.Ca, GatewayId = Broker.Gateway });
+            remote.Start();
+            var plant = new PlantGWsInfo { ID = 1, Name = "Home" };
+            plant.Gateways.Add(new GWsInfo(Broker.Gateway, 1, "00:03:50:A0:00:01", "Living room", Broker.Password, 0, ""));
+            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { plant };
+            (cAppData.Instance.PlantID, cAppData.Instance.GatewayID) = (1, Broker.Gateway);
+            Launch();
+            // The login the app keeps (its file is not there: the app starts with none).
+            cAppDataLogin.Instance.User = Broker.User;
+            Navigate(enPagesType.Dashboard);
+            Shown();
+            // The connection-problem banner, shown while the state had not come, goes once the connection is up.
+            WaitFor(() => !program.AreConnectionProblems);
+
+            var boost = Open<BoostModeViewModel>(program.SwitchToBoostModeClick);
+            Device.BeginInvokeOnMainThread(() => boost.OkClick.Execute(null));
+            WaitFor(() => remote.Values("device_state")["mode"] == "BOOST" && program.Mode == ThermostatViewMode.BoostMode);
         }
 
         [Fact]

@@ -48,16 +48,14 @@ namespace Galsarel.App.LibPages.Service
         }
 
         /// <summary>
-        /// A connection is up: the wait ends and any problems reported are cleared.
+        /// A connection is up: the wait ends and the problems are cleared, also those a page
+        /// shows for a gateway that had no state yet.
         /// </summary>
         public void Connected()
         {
             Stop();
-            if (AreConnectionProblems)
-            {
-                AreConnectionProblems = false;
-                NoConnectionProblems?.Invoke(this, EventArgs.Empty);
-            }
+            AreConnectionProblems = false;
+            NoConnectionProblems?.Invoke(this, EventArgs.Empty);
         }
     }
 }
