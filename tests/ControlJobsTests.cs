@@ -33,6 +33,10 @@ namespace Galsarel.Tests
             StartLoggedIn(enPagesType.Dashboard, others);
             if (others.Length == 0)
                 Shown();
+            else
+                Top<DashboardViewModel>();
+            // The page asked for restarts the connections: the thermostat's is up again.
+            WaitFor(() => DependencyService.Get<App.LibPages.Service.IConnectionService>().GetGatewayConnection(1)?.LocalConnection == true);
         }
 
         new void Shown() => WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is ProgramModeViewModel vm && (program = vm).InternalTemperature == 19.5m && vm.Mode == ThermostatViewMode.Program);
@@ -153,7 +157,6 @@ namespace Galsarel.Tests
         {
             Start(new GWsInfo(2, 1, "00:03:50:00:00:02", "Bedroom", "12345", 0, ""));
             var dashboard = Top<DashboardViewModel>();
-            WaitFor(() => dashboard.Thermostat1.Mode == ThermostatViewMode.Program);
             var off = Open<App.LibPages.AllHouse.ViewModels.OffModeViewModel>(dashboard.AllHouseOffCommand);
             off.SelectedDay = AppResources.THERMOSTAT_FOREVER;
 
