@@ -21,15 +21,22 @@ namespace Galsarel.Tests
 {
     // The thermostat control jobs from the program's start: a cached login with the seed's home, whose
     // thermostat (the stand-in) answers at 127.0.0.1; the home page asked for as the side menu's Home does.
-    public class ControlJobsTests : JobTest
+    public class ControlJobsTests : JobTest, IClassFixture<Broker>
     {
+        readonly Broker broker;
         ProgramModeViewModel program;
+
+        public ControlJobsTests(Broker broker) => this.broker = broker;
 
         void Start(params GWsInfo[] others)
         {
             StartLoggedIn(enPagesType.Dashboard, others);
             if (others.Length == 0)
                 Shown();
+            else
+                Top<DashboardViewModel>();
+            // The page asked for restarts the connections: the thermostat's is up again.
+            WaitFor(() => DependencyService.Get<App.LibPages.Service.IConnectionService>().GetGatewayConnection(1)?.LocalConnection == true);
         }
 
         new void Shown() => WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is ProgramModeViewModel vm && (program = vm).InternalTemperature == 19.5m && vm.Mode == ThermostatViewMode.Program);
@@ -54,6 +61,31 @@ namespace Galsarel.Tests
 
             WaitFor(() => program.ExternalTemperature == 12.5m);
             Assert.Equal((19.5m, 20.0m), (program.InternalTemperature, program.SetPointTemperature));
+        }
+
+        // The thermostat not on the local network (no address): the app reaches it through the broker.
+        [Fact]
+        public void OverTheBrokerTheScreenShowsTheThermostatAndABoostReachesIt()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", broker.Url);
+            Environment.SetEnvironmentVariable("GALSAREL_MQTT_CA", broker.Ca);
+            using var remote = new ThermostatDevice(new ThermostatSettings { Port = 0, Password = Broker.Password, MqttUrl = broker.Url, MqttCa = broker.Ca, GatewayId = Broker.Gateway });
+            remote.Start();
+            var plant = new PlantGWsInfo { ID = 1, Name = "Home" };
+            plant.Gateways.Add(new GWsInfo(Broker.Gateway, 1, "00:03:50:A0:00:01", "Living room", Broker.Password, 0, ""));
+            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { plant };
+            (cAppData.Instance.PlantID, cAppData.Instance.GatewayID) = (1, Broker.Gateway);
+            Launch();
+            // The login the app keeps (its file is not there: the app starts with none).
+            cAppDataLogin.Instance.User = Broker.User;
+            Navigate(enPagesType.Dashboard);
+            Shown();
+            // The connection-problem banner, shown while the state had not come, goes once the connection is up.
+            WaitFor(() => !program.AreConnectionProblems);
+
+            var boost = Open<BoostModeViewModel>(program.SwitchToBoostModeClick);
+            Device.BeginInvokeOnMainThread(() => boost.OkClick.Execute(null));
+            WaitFor(() => remote.Values("device_state")["mode"] == "BOOST" && program.Mode == ThermostatViewMode.BoostMode);
         }
 
         [Fact]
@@ -120,6 +152,44 @@ namespace Galsarel.Tests
             Assert.True(settings.IsCooling);
         }
     
+        [Fact]
+        public void TheWholeHouseOffBoostAndAwayReachTheThermostatAndListTheOneThatFailed()
+        {
+            Start(new GWsInfo(2, 1, "00:03:50:00:00:02", "Bedroom", "12345", 0, ""));
+            var dashboard = Top<DashboardViewModel>();
+            var off = Open<App.LibPages.AllHouse.ViewModels.OffModeViewModel>(dashboard.AllHouseOffCommand);
+            off.SelectedDay = AppResources.THERMOSTAT_FOREVER;
+
+            Device.BeginInvokeOnMainThread(() => off.ConfirmCommand.Execute(null));
+            WaitFor(() => Popups.OfType<Label>().Any(l => l.Text?.StartsWith(AppResources.UNABLE_TO_SEND_COMMAND_TO_GWS) == true));
+            Assert.Equal("PROTECTION", device.Values("device_state")["mode"]);
+            Assert.EndsWith("\n\nBedroom (" + AppResources.GENERIC_ERROR + ").", Popups.OfType<Label>().Last().Text);
+
+            Device.BeginInvokeOnMainThread(() => Detail.PopAsync());
+            var boost = Open<App.LibPages.AllHouse.ViewModels.BoostModeViewModel>(dashboard.AllHouseBoostCommand);
+            Device.BeginInvokeOnMainThread(() => boost.OkClick.Execute(null));
+            WaitFor(() => device.Values("device_state")["mode"] == "BOOST");
+
+            Device.BeginInvokeOnMainThread(() => Detail.PopAsync());
+            var away = Open<App.LibPages.AllHouse.ViewModels.AwayModeViewModel>(dashboard.AllHouseManualCommand);
+            away.SelectedDay = AppResources.THERMOSTAT_FOREVER;
+            Device.BeginInvokeOnMainThread(() => away.OkClick.Execute(null));
+            WaitFor(() => device.Values("device_state")["mode"] == "MANUAL");
+        }
+
+        [Fact]
+        public void ACommandTheThermostatRefusesShowsTheError()
+        {
+            Start();
+            var boost = Open<BoostModeViewModel>(program.SwitchToBoostModeClick);
+            device.Refusal = "400";
+
+            Device.BeginInvokeOnMainThread(() => boost.OkClick.Execute(null));
+            WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.GENERIC_ERROR));
+            Assert.IsType<BoostModeViewModel>(Detail.NavigationStack.Last().BindingContext);
+            Assert.Equal("AUTOMATIC", device.Values("device_state")["mode"]);
+        }
+
         [Fact]
         public void AThermostatThatDoesNotAnswerShowsTheError()
         {
