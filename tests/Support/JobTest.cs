@@ -51,7 +51,15 @@ namespace Galsarel.Tests
             base.Dispose();
         }
 
-        protected static void Launch() => Program.Launch(typeof(MainActivity).Assembly);
+        // A settings file that the previous test's app wrote into this test's folder in its last moments is
+        // not what this start loads.
+        protected static void Launch()
+        {
+            string settings = Path.Combine(Xamarin.Forms.Platform.Android.HeadlessPlatform.AppDirectory, "UserFiles", "settings.xml");
+            if (File.Exists(settings))
+                File.Delete(settings);
+            Program.Launch(typeof(MainActivity).Assembly);
+        }
 
         // A start logged in with the seed's home cached (plant 1, its gateway 1 at 127.0.0.1 and the others
         // given), then the page asked for as the side menu asks for it.
