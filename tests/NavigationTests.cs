@@ -37,7 +37,7 @@ namespace Galsarel.Tests
             Environment.SetEnvironmentVariable("GALSAREL_WEATHER_URL", url + "/data/2.5/weather");
             Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", "tcp://127.0.0.1:1");
             cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo>();
-            (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired) = ("", false, false);
+            (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired, cAppData.Instance.IsLoggedState) = ("", false, false, false);
             (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
             cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
         }
@@ -63,13 +63,12 @@ namespace Galsarel.Tests
 
         static Page Shown(MainView main) => ((NavigationPage)main.Detail).CurrentPage;
 
-        // Started with the seed user's saved login: the home page; then logged in, as the login notifies.
+        // Started with the seed user's saved login: the home page, the side menu logged in.
         static MainView StartLoggedIn()
         {
             Program.Launch(typeof(MainActivity).Assembly);
             MainView main = Assert.IsType<MainView>(Application.Current.MainPage);
             Assert.Equal("cHome", Shown(main).GetType().Name);
-            main.NotifyApp(enNotifyApp.LoggedIn, new Dictionary<string, object>());
             return main;
         }
 

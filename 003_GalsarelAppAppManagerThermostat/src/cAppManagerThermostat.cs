@@ -243,6 +243,23 @@ namespace Galsarel.App.AppManager.Thermostat
 
         private bool isInternetMissing = false;
 
+        /// <summary>
+        /// A login at the start (the saved credentials, or the cached homes) is told to the app
+        /// once: the side menu takes the logged-in state and asks for the home page again, which
+        /// then is built in place of this one.
+        /// </summary>
+        private bool NotifyLoggedInAtStart(ref Page pageOut)
+        {
+            if (cAppData.Instance.IsLoggedState)
+                return false;
+
+            _IsHomePageRequestProcessing = false;
+            pageOut = null;
+            Dictionary<string, object> Params = new Dictionary<string, object>();
+            OnNotifyApp(enNotifyApp.LoggedIn, ref Params);
+            return true;
+        }
+
         public bool GetPage(Common.enPagesType pagesType, ref Page pageOut)
         {
             try
@@ -372,6 +389,9 @@ namespace Galsarel.App.AppManager.Thermostat
                                 }
                                 else
                                 {
+                                    if (NotifyLoggedInAtStart(ref pageOut))
+                                        return false;
+
                                     // Invitations are fetched only after a successful blocking
                                     // login, 3 s later, off the page-building path. The blocking
                                     // Wait inside holds a pool thread for that time.
@@ -385,6 +405,9 @@ namespace Galsarel.App.AppManager.Thermostat
                             }
                             else
                             {
+                                if (NotifyLoggedInAtStart(ref pageOut))
+                                    return false;
+
                                 // Skip login process
                                 Task.Run(async () =>
                                 {
