@@ -1392,6 +1392,11 @@ namespace Galsarel.App.UserManager
                             (cUserManager._lcCurrentPage as TermsAndCondView)?.SetFunctionResult(enPageFunctionResult.TermsAccepted, Params);
                         break;
 
+                    case enPagesType.About:
+                        if (requestType == enPageRequestType.WeatherCredits)
+                            OnNotifyApp(enNotifyApp.BrowserStartRequest, ref Params);
+                        break;
+
                     case enPagesType.Body_CRO:
                         if (requestType == enPageRequestType.Logout)
                             OnNotifyApp(enNotifyApp.CheckLogout, ref Params);
