@@ -1,10 +1,12 @@
 using System;
+using System.IO;
 using System.Linq;
 using Android.Content;
 using Galsarel.App.Common;
 using Galsarel.App.Common.CustomApp;
 using Galsarel.App.Common.Thermostat;
 using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.Thermostat;
@@ -46,6 +48,20 @@ namespace Galsarel.Tests
 
             Tap(Link(AppResources.HELP_FAQ));
             WaitFor(() => Opened(UrlConstants.CalberixHelpUrl));
+        }
+
+        [Fact]
+        public void I2_AReportedProblemIsSentWithTheLog()
+        {
+            StartLoggedIn(enPagesType.SupportHelp);
+            WaitFor(() => Shown is Galsarel.App.LibPages.Help.Views.HelpView);
+            Tap(Link(AppResources.HelpReportProblem));
+            WaitFor(() => Shown is Galsarel.App.LibPages.Help.Views.ReportProblemView);
+
+            Tree(Shown).OfType<Editor>().Single().Text = "The display stays dark";
+            Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single().SendClicked());
+            WaitFor(() => Directory.EnumerateFiles(HeadlessPlatform.AppDirectory, "*.txt", SearchOption.AllDirectories)
+                .Any(f => File.ReadAllText(f).Contains("The display stays dark")));
         }
 
         [Fact]

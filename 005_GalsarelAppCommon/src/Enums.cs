@@ -181,7 +181,6 @@ namespace Galsarel.App.Common
         cUserManager,
 
         // 009's view models' names: the pages they name, and the side menu's entries they open
-        ContactLocalTechnician,
         P0020,
         P0071,
         Plant,
@@ -370,7 +369,10 @@ namespace Galsarel.App.Common
         LOGOUT = LogOut,
         SignUp = RegUserStep1,
         Rate = RateFeedback,
-        fDiagnosticPage = Settings
+        fDiagnosticPage = Settings,
+
+        // The problem the help's report page sends: the device log request 013 handles.
+        ContactLocalTechnician = DeviceLogPage_CRO
     }
 
     /// <summary>
@@ -921,7 +923,6 @@ namespace Galsarel.App.Common
         ChangeCurrentPasswordFromMyAccount,
         GoChangePassword,
         NAVIGATE_TO_WEB_VIEW,
-        SendEmail,
         Transfer,
         WeatherCredits,
         e_user_AccountInfoThirdPartyConnected,
@@ -1027,7 +1028,9 @@ namespace Galsarel.App.Common
         ExeActionReq = StartDwnFrw,
         ExeUpgradeReq = StartUpgradeFrw,
         ActionDone = UpdateEnd,
-        GotoTstatActualFromObj = UpdateAbort
+        GotoTstatActualFromObj = UpdateAbort,
+        // The report of a problem goes with the logs (013's DeviceLogPage_CRO).
+        SendEmail = SendLog
     }
 
     /// <summary>
@@ -1095,7 +1098,6 @@ namespace Galsarel.App.Common
         HandleMethodException,
         NotifyRetrieveGatewayLoginFINISH,
         RefreshSubMenu,
-        SendLog,
         UnhandledException,
         emConfigDevice,
         emLogOut,
@@ -1182,7 +1184,9 @@ namespace Galsarel.App.Common
         ThermostatURI = StartBrowser,
         InitHomePage = UserLoggedin,
         CommissioningNewDeviceAddEnd = PostprocessDeviceAdded,
-        GPSRefreshStart = RequestLocationServices
+        GPSRefreshStart = RequestLocationServices,
+        // 013's log to send (the user's message and the log's id): App saves the app's log with them.
+        SendLog = SaveLogs
     }
 
     /// <summary>

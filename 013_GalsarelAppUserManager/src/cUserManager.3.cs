@@ -723,6 +723,16 @@ namespace Galsarel.App.UserManager
                             }
 
                         break;
+                    case enPagesType.Help:
+                        if (functionResultValue == enPageFunctionResult.ReportProblem)
+                        {
+                            myPage = null;
+                            if (GetPage(enPagesType.HelpReportProblem, ref myPage))
+                            {
+                                Device.BeginInvokeOnMainThread(() => Detail.Navigation.PushAsync(myPage));
+                            }
+                        }
+                        break;
                     }
                 }
 
