@@ -69,7 +69,6 @@ namespace Galsarel.Tests
         {
             StartLoggedIn(enPagesType.Thermostat);
             var menu = ((SideMenuView)Main.Master).VM;
-            WaitFor(() => menu.UserLoggedIn);
             Device.BeginInvokeOnMainThread(() => menu.ItemSelectedCommand.Execute(menu.AccountItems.First(i => i.PageType == enPagesType.Rate)));
             WaitFor(() => Main.Navigation.ModalStack.LastOrDefault() is RatingView);
             Page rating = Main.Navigation.ModalStack.Last();

@@ -1081,8 +1081,6 @@ namespace Galsarel.App.Common
 
         // What 004's commissioning tells the app.
         ForceScan,
-        GET_WIFI_INFO,
-        GotoHome,
         KO_go_next_page,
         Pop_up_go_next_ok_activity,
         PostprocessDeviceAdded,
@@ -1090,10 +1088,8 @@ namespace Galsarel.App.Common
         SHOW_KEEP_PATIENCE,
         ThermostatCommissioned,
         // The notifications 013's user manager raises.
-        CheckLogout,
         CheckServerStatus,
         DeleteCache,
-        GoRoot,
         HandleImageStorage,
         HandleMethodException,
         NotifyRetrieveGatewayLoginFINISH,
@@ -1124,9 +1120,7 @@ namespace Galsarel.App.Common
         // 003's notifications
         WizardEnd,
         PlantDataChanged,
-        FirstAccess,
         PlantRemoved,
-        ClearPasswordWhenLoginFailure,
 
         // The notifications 012's App and side menu handle that no other part names.
         GPSRefreshInteractive,
@@ -1186,7 +1180,20 @@ namespace Galsarel.App.Common
         CommissioningNewDeviceAddEnd = PostprocessDeviceAdded,
         GPSRefreshStart = RequestLocationServices,
         // 013's log to send (the user's message and the log's id): App saves the app's log with them.
-        SendLog = SaveLogs
+        SendLog = SaveLogs,
+
+        // Raised under another name than the side menu's or App's that does their work: a password
+        // the cloud finds expired (003) goes to the login as an expired session does; no homes left
+        // after a refresh (013) and commissioning's way home (004) go home as a gateway no longer in
+        // the account does; leaving one's only home (003) opens the commissioning's start as a
+        // gateway not programmed does; a logout asked for (013) logs out; commissioning's Wi-Fi
+        // name is App's.
+        ClearPasswordWhenLoginFailure = NavigateLoginWhenSessionExpired,
+        GoRoot = DefaultGWIsNotInAccount,
+        GotoHome = DefaultGWIsNotInAccount,
+        FirstAccess = CodeGWCHKNotCorrect,
+        CheckLogout = NavigateLogin,
+        GET_WIFI_INFO = GetWiFiData
     }
 
     /// <summary>

@@ -1395,6 +1395,8 @@ namespace Galsarel.App.UserManager
                     case enPagesType.About:
                         if (requestType == enPageRequestType.WeatherCredits)
                             OnNotifyApp(enNotifyApp.BrowserStartRequest, ref Params);
+                        else if (requestType == enPageRequestType.Save)
+                            OnNotifyApp(enNotifyApp.SavePortal, ref Params);
                         break;
 
                     case enPagesType.Body_CRO:

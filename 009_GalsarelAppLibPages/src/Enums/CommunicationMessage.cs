@@ -38,7 +38,6 @@ namespace Galsarel.App.LibPages.Enums
         ThermostatPlantDistance,
         FirmwareUpdated,
         StopGatewayConnection,
-        GeolocationError,
         ForcedLogout,
         PlantDataChanged,
         ForcedLocationServicesState,
@@ -53,7 +52,6 @@ namespace Galsarel.App.LibPages.Enums
         ThermostatConnected,
         EnableDropdown,
         CloseSideMenu,
-        GotoLogin,
         PushPage,
         RefreshPlants,
         SetEulaPage,
@@ -61,9 +59,6 @@ namespace Galsarel.App.LibPages.Enums
 
         // 010's messages
         MapMode,
-        ProgramDeleted,
-        ClearInitialSelectedProgram,
-        ErrorLogin,
 
         // 011's messages
         PauseApp,
@@ -71,13 +66,11 @@ namespace Galsarel.App.LibPages.Enums
         InvalidCohordinates,
 
         // 002's and 003's messages
-        TurnOnOffBLE,
         MessageRequestPage,
         MessageSettingsLoaded,
         MessageRequestPreviousPage,
         InitializePage,
         TerminatePage,
-        REFRESH_SCAN,
 
         // 012's messages
         RAZNETWORK_ERROR_MSG_INET_DOWN,
@@ -86,7 +79,6 @@ namespace Galsarel.App.LibPages.Enums
         TryOpenThermostat,
         DeviceNameUpdate,
         OnFinishedLocationPermission,
-        FirstCommissioning,
 
         // 019's messages
         BatteryDrainerOn,
@@ -109,6 +101,21 @@ namespace Galsarel.App.LibPages.Enums
         HandleLostConnection = StartApp,
         MenuItem_SetMenuVisibility = MenuBarVisible,
         DisableSleepMode = BatteryDrainerOn,
-        EnableSleepMode = BatteryDrainerOff
+        EnableSleepMode = BatteryDrainerOff,
+
+        // A login the cloud refuses in commissioning (004) or in the settings (010) logs out as a
+        // forced logout does; crStatus' invalid home coordinates are the thermostat screen's
+        // location error; a commissioning started by the home with no thermostat (003), the settings
+        // or the thermostat's Wi-Fi settings (009) tells the side menu whether it is the first one and
+        // the app manager (002) whether it changes the Wi-Fi; a program deleted (010) refreshes the
+        // programs' list as new profiles do, one the thermostat refused drops its selection there.
+        GotoLogin = ForcedLogout,
+        ErrorLogin = ForcedLogout,
+        GeolocationError = InvalidCohordinates,
+        REFRESH_SCAN = Commisioning,
+        TurnOnOffBLE = Commisioning,
+        FirstCommissioning = Commisioning,
+        ProgramDeleted = ProfilesUpdated,
+        ClearInitialSelectedProgram = DeselectThermostat
     }
 }
