@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Service;
 using Galsarel.App.LibPages.Thermostat.Views;
 using Galsarel.App.Thermostat;
@@ -99,6 +100,14 @@ namespace Galsarel.Tests
                 Open(main, item, pages[item.PageType]);
             Assert.False(cAppData.Instance.IsLoggedState);
             Assert.Equal(enPagesType.Login, vm.AccountItems.Last().PageType);
+        }
+
+        [Fact]
+        public void AHomeWithoutCoordinatesShowsTheLocationErrorForItsWeather()
+        {
+            MainView main = StartLoggedIn();
+            Open(main, ((SideMenuView)main.Master).VM.HomeItems.First(), nameof(ProgramModeView));
+            WaitFor(() => Tree(Shown(main)).OfType<Label>().Any(l => l.Text == AppResources.GEOLOCATION_ERROR && l.IsVisible));
         }
 
         [Fact]
