@@ -1082,7 +1082,6 @@ namespace Galsarel.App.Common
         // What 004's commissioning tells the app.
         ForceScan,
         KO_go_next_page,
-        Pop_up_go_next_ok_activity,
         PostprocessDeviceAdded,
         RequestDeviceTransferProcess,
         SHOW_KEEP_PATIENCE,
@@ -1187,13 +1186,14 @@ namespace Galsarel.App.Common
         // after a refresh (013) and commissioning's way home (004) go home as a gateway no longer in
         // the account does; leaving one's only home (003) opens the commissioning's start as a
         // gateway not programmed does; a logout asked for (013) logs out; commissioning's Wi-Fi
-        // name is App's.
+        // name (asked for before its search and before its configuration starts) is App's.
         ClearPasswordWhenLoginFailure = NavigateLoginWhenSessionExpired,
         GoRoot = DefaultGWIsNotInAccount,
         GotoHome = DefaultGWIsNotInAccount,
         FirstAccess = CodeGWCHKNotCorrect,
         CheckLogout = NavigateLogin,
-        GET_WIFI_INFO = GetWiFiData
+        GET_WIFI_INFO = GetWiFiData,
+        Pop_up_go_next_ok_activity = GetWiFiData
     }
 
     /// <summary>
