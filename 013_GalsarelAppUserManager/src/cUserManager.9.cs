@@ -1399,6 +1399,13 @@ namespace Galsarel.App.UserManager
                             (cUserManager._lcCurrentPage as TermsAndCondView)?.SetFunctionResult(enPageFunctionResult.TermsAccepted, Params);
                         break;
 
+                    case enPagesType.About:
+                        if (requestType == enPageRequestType.WeatherCredits)
+                            OnNotifyApp(enNotifyApp.BrowserStartRequest, ref Params);
+                        else if (requestType == enPageRequestType.Save)
+                            OnNotifyApp(enNotifyApp.SavePortal, ref Params);
+                        break;
+
                     case enPagesType.Body_CRO:
                         if (requestType == enPageRequestType.Logout)
                             OnNotifyApp(enNotifyApp.CheckLogout, ref Params);
