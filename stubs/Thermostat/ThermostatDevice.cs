@@ -146,6 +146,24 @@ namespace Thermostat
         /// <summary>The port listened on (the setting's, or the one given for port 0).</summary>
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
+        /// <summary>A file the device keeps (null when it has none); a program written here is stored as the app writes one.</summary>
+        public string this[string file]
+        {
+            get { lock (_lock) { return _files.GetValueOrDefault(file); } }
+            set
+            {
+                lock (_lock)
+                {
+                    _files[file] = value;
+                    Match profile = ProfileName.Match(file);
+                    if (profile.Success)
+                    {
+                        _programs[int.Parse(profile.Groups[1].Value)] = Now();
+                    }
+                }
+            }
+        }
+
         /// <summary>The values the device keeps for an ActionID, e.g. the network it was given.</summary>
         public Dictionary<string, string> Values(string actionId)
         {
@@ -251,7 +269,13 @@ namespace Thermostat
                     case "device_file GET":
                         if (!_files.TryGetValue(request.Params.GetValueOrDefault("file_name", ""), out string content))
                         {
-                            return Nack(request, "404");
+                            // The device has eleven program slots: an empty one reads as a program marked not valid.
+                            Match slot = ProfileName.Match(request.Params.GetValueOrDefault("file_name", ""));
+                            if (!slot.Success || int.Parse(slot.Groups[1].Value) > 10)
+                            {
+                                return Nack(request, "404");
+                            }
+                            content = $"<program_profile><filename>{slot.Value}</filename><program_description><is_program_profile_valid>FALSE</is_program_profile_valid><number>{slot.Groups[1].Value}</number></program_description></program_profile>";
                         }
                         // As the app writes a file: its name and checksum, then its data.
                         replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID,

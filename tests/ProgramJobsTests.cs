@@ -1,0 +1,58 @@
+using System.Linq;
+using Galsarel.App.Common;
+using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Enums;
+using Galsarel.App.LibPages.Wizard.ViewModels;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Galsarel.Tests
+{
+    // The program jobs from the program's start: the side menu's Program entry opens the thermostat's
+    // programs, read from the thermostat stand-in, which also holds a program of the user's ("Work").
+    public class ProgramJobsTests : JobTest
+    {
+        const string Work = "device_program_profile_1.xml";
+        ThermostatProgramsViewModel list;
+        ThermostatProgramsItem thermostat;
+
+        void Start()
+        {
+            device[Work] = device["device_program_profile_0.xml"].Replace("_0.", "_1.").Replace("<number>0", "<number>1").Replace("Default", "Work");
+            // The saved login of the seed's user: the programs' folder is the user's.
+            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
+            cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
+            StartLoggedIn(enPagesType.Program);
+            list = Top<ThermostatProgramsViewModel>();
+            WaitFor(() => list.Thermostats?.FirstOrDefault()?.IsConnected == true);
+            thermostat = list.Thermostats[0];
+            if (!thermostat.IsExpanded)
+                Run(list.ExpandThermostatCommand, thermostat);
+            WaitFor(() => Programs().Contains("Work"));
+        }
+
+        static void Run(System.Windows.Input.ICommand command, object parameter = null) => Device.BeginInvokeOnMainThread(() => command.Execute(parameter));
+
+        string[] Programs() => thermostat.ThermostatPrograms?.Select(p => p.Title).ToArray() ?? new string[0];
+
+        [Fact]
+        public void TheChosenProgramBecomesTheThermostatsActiveOne()
+        {
+            Start();
+            ProfileProgramTimeline work = thermostat.ThermostatPrograms.First(p => p.Title == "Work");
+            work.IsSelected = true;
+
+            Run(list.SelectCommand);
+            WaitFor(() => device.Values("device_state")["program_number"] == "1");
+        }
+
+        [Fact]
+        public void ADeletedProgramLeavesTheThermostatAndTheList()
+        {
+            Start();
+
+            Run(list.DeleteCommand, thermostat.ThermostatPrograms.First(p => p.Title == "Work"));
+            WaitFor(() => device[Work] == null && !Programs().Contains("Work"));
+        }
+    }
+}
