@@ -54,5 +54,22 @@ namespace Galsarel.Tests
             Run(list.DeleteCommand, thermostat.ThermostatPrograms.First(p => p.Title == "Work"));
             WaitFor(() => device[Work] == null && !Programs().Contains("Work"));
         }
+
+        [Fact]
+        public void NewComfortTemperaturesReachTheThermostat()
+        {
+            Start();
+            Run(list.ProgramSettingsCommand);
+            var presets = Top<ResetTemperatureViewModel>();
+            WaitFor(() => presets.SelectedHomeTemperature == 20m);
+            presets.SelectedHomeTemperature = 21.5m;
+            Run(presets.NextCommand);
+            WaitFor(() => presets.SelectedHomeTemperature == 24m);
+            presets.SelectedNightTemperature = 25m;
+
+            Run(presets.NextCommand);
+            WaitFor(() => device["device_configuration.xml"].Contains("<heating_day_temperature>21.5") && device["device_configuration.xml"].Contains("<cooling_night_temperature>25.0"));
+            Top<ThermostatProgramsViewModel>();
+        }
     }
 }

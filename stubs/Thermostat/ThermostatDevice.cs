@@ -275,7 +275,7 @@ namespace Thermostat
                             {
                                 return Nack(request, "404");
                             }
-                            content = $"<program_profile><filename>{slot.Value}</filename><program_description><is_program_profile_valid>FALSE</is_program_profile_valid><number>{slot.Groups[1].Value}</number></program_description></program_profile>";
+                            content = $"<program_profile><filename>{slot.Value}</filename><program_description><is_program_profile_valid>FALSE</is_program_profile_valid><number>{slot.Groups[1].Value}</number></program_description><weekday /></program_profile>";
                         }
                         // As the app writes a file: its name and checksum, then its data.
                         replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID,
