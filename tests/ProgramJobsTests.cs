@@ -2,6 +2,7 @@ using System.Linq;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Enums;
+using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Wizard.ViewModels;
 using Xamarin.Forms;
 using Xunit;
@@ -70,6 +71,27 @@ namespace Galsarel.Tests
             Run(presets.NextCommand);
             WaitFor(() => device["device_configuration.xml"].Contains("<heating_day_temperature>21.5") && device["device_configuration.xml"].Contains("<cooling_night_temperature>25.0"));
             Top<ThermostatProgramsViewModel>();
+        }
+
+        [Fact]
+        public void TheWizardsProgramReachesTheThermostat()
+        {
+            Start();
+            Run(list.AddProgramCommand);
+            Run(Top<StartWizardNewProgramsViewModel>().StartWizardCommand);
+            Run(Top<SelectProgramTypeViewModel>().NextCommand);
+            Run(Top<SetWakeUpTimeViewModel>().NextCommand);
+            Run(Top<SetAwayTimeViewModel>().NextCommand);
+            var days = Top<SetWeekDaysViewModel>();
+            days.Days.Last().AtHome = true;
+            Run(days.NextCommand);
+            Run(Top<SetTemperatureProgramViewModel>().NextCommand);
+            var summary = Top<SummaryProgramViewModel>();
+            summary.ProgramName = "Holiday";
+
+            Run(summary.NextCommand);
+            WaitFor(() => device["device_program_profile_2.xml"]?.Contains("Holiday") == true);
+            WaitFor(() => device.Values("device_state")["program_number"] == "2" && Says(AppResources.OPERATION_COMPLETED));
         }
     }
 }

@@ -605,6 +605,14 @@ namespace Galsarel.App.ProfilesWizard
                                     this.Detail.Navigation.PushAsync(editProgramPage);
                                 }
                                 break;
+                            case enPageFunctionResult.BasePageResultAddProgramMirror:
+                                Page newProgramPage = null;
+
+                                if (this.GetPage(enPagesType.StartWizardNewPrograms, ref newProgramPage))
+                                {
+                                    this.Detail.Navigation.PushAsync(newProgramPage);
+                                }
+                                break;
                             case enPageFunctionResult.ResetTemperatureRequested:
                                 Page resetTemperaturePage = null;
 
