@@ -1,6 +1,9 @@
 using System.Linq;
+using System.Xml.Linq;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Commons.Controls;
+using Galsarel.App.LibPages.Commons.Enums;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Wizard.ViewModels;
@@ -19,7 +22,7 @@ namespace Galsarel.Tests
 
         void Start()
         {
-            device[Work] = device["device_program_profile_0.xml"].Replace("_0.", "_1.").Replace("<number>0", "<number>1").Replace("Default", "Work");
+            device[Work] = device["device_program_profile_0.xml"].Replace("_0.", "_1.").Replace("<number>0", "<number>1").Replace("Default", "Work").Replace("<monday><slot id=\"0\" preset=\"DAY\" time=\"06:00", "<monday><slot id=\"0\" preset=\"DAY\" time=\"07:00");
             // The saved login of the seed's user: the programs' folder is the user's.
             (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
             cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
@@ -92,6 +95,31 @@ namespace Galsarel.Tests
             Run(summary.NextCommand);
             WaitFor(() => device["device_program_profile_2.xml"]?.Contains("Holiday") == true);
             WaitFor(() => device.Values("device_state")["program_number"] == "2" && Says(AppResources.OPERATION_COMPLETED));
+        }
+
+        // The edit page of the user's program, opened from the list.
+        EditProgramViewModel Edit()
+        {
+            Run(list.EditCommand, thermostat.ThermostatPrograms.First(p => p.Title == "Work"));
+            return Top<EditProgramViewModel>();
+        }
+
+        string FirstSlot(string day) => XDocument.Parse(device[Work]).Descendants(day).Single().Elements("slot").First().Attribute("time").Value;
+
+        [Fact]
+        public void MondayCopiedToSundayReachesTheThermostat()
+        {
+            Start();
+            var edit = Edit();
+            var days = Tree(Shown).OfType<DayProgramListView>().Single();
+            Device.BeginInvokeOnMainThread(() => days.CopyClicked(edit.ThermostatPrograms[0]));
+            WaitFor(() => edit.ThermostatProgramsColor != Color.Transparent);
+            edit.ThermostatPrograms.Single(p => p.Day == WeekDays.Sunday).IsChecked = true;
+            Run(edit.ConfirmCommand);
+            WaitFor(() => edit.ThermostatProgramsColor == Color.Transparent);
+
+            Run(edit.ConfirmCommand);
+            WaitFor(() => FirstSlot("sunday") == "07:00");
         }
     }
 }
