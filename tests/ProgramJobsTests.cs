@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Xml.Linq;
 using Galsarel.App.Common;
@@ -120,6 +121,28 @@ namespace Galsarel.Tests
 
             Run(edit.ConfirmCommand);
             WaitFor(() => FirstSlot("sunday") == "07:00");
+        }
+
+        [Fact]
+        public void AnAwaySlotAddedToMondayReachesTheThermostat()
+        {
+            Start();
+            var edit = Edit();
+            edit.SelectedThermostatProgram = edit.ThermostatPrograms[0];
+            Run(edit.EditCommand);
+            Run(Top<EditDayViewModel>().AddTimeSlotCommand, null);
+            var slot = Top<AddTimeSlotViewModel>();
+            (slot.HomeSelected, slot.SelectedStartTime, slot.SelectedEndTime) = (true, new TimeSpan(8, 0, 0), new TimeSpan(9, 0, 0));
+            Run(slot.ConfirmCommand);
+            WaitFor(() => slot.ErrorText == AppResources.WIZARD_ADD_PRESET_ALREADY_EXISTS);
+            (slot.AwaySelected, slot.SelectedStartTime, slot.SelectedEndTime) = (true, new TimeSpan(12, 0, 0), new TimeSpan(14, 0, 0));
+            Run(slot.ConfirmCommand);
+            Top<EditDayViewModel>();
+            Device.BeginInvokeOnMainThread(() => Detail.PopAsync());
+            Top<EditProgramViewModel>();
+
+            Run(edit.ConfirmCommand);
+            WaitFor(() => XDocument.Parse(device[Work]).Descendants("monday").Single().Elements("slot").Any(e => (string)e.Attribute("time") == "12:00" && (string)e.Attribute("preset") == "AWAY"));
         }
     }
 }
