@@ -65,7 +65,7 @@ namespace Galsarel.Tests
             Assert.Equal((enCommandContent.GET_DEVICE_FILE_RESP, profile, "3", true), (read.type, read.values["thermostat_file_content"], read.values["program_number"], read.values.ContainsKey("ACK")));
 
             Assert.True(Answer(manager.SetFile(new Dictionary<string, string> { ["thermostat_file_name"] = "device_program_profile_3.xml", ["thermostat_file_content"] = "ERASE" })).values.ContainsKey("ACK"));
-            Assert.Equal(404, Answer(manager.GetFile(file)).values["NACK"]);
+            Assert.Contains("<is_program_profile_valid>FALSE<", Answer(manager.GetFile(file)).values["thermostat_file_content"].ToString());
         }
 
         [Fact]
