@@ -24,8 +24,8 @@ namespace Galsarel.Tests
         void Start()
         {
             device[Work] = device["device_program_profile_0.xml"].Replace("_0.", "_1.").Replace("<number>0", "<number>1").Replace("Default", "Work").Replace("<monday><slot id=\"0\" preset=\"DAY\" time=\"06:00", "<monday><slot id=\"0\" preset=\"DAY\" time=\"07:00");
-            // The saved login of the seed's user: the programs' folder is the user's.
-            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
+            // A saved login keeps its user at the start: the programs' folder is the user's.
+            cAppDataLogin.Instance.User = "user@example.com";
             cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
             StartLoggedIn(enPagesType.Program);
             list = Top<ThermostatProgramsViewModel>();
