@@ -686,8 +686,11 @@ namespace Galsarel.App.DeviceManager.FwrManager.ChrthrWifi
                                 }
                                 else
                                 {
-                                    // Reached only if a write-status reply changed the state to
-                                    // FrwUpgradeEnd during the wait. This ends the session.
+                                    // No answer within 15 s (the device still restarting): the
+                                    // next pass connects and asks again.
+                                    terminatelcDeviceManagerCrono();
+                                    lcDeviceManagerCrono.Disconnect();
+                                    lcStatusUpdate = enStatusUpdate.ReqPollingActUpgrade;
                                     if (lcStatusUpdate == enStatusUpdate.FrwUpgradeEnd)
                                     {
                                         lcAbortFreeRunning = true;

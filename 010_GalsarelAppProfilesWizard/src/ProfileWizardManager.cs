@@ -381,6 +381,10 @@ namespace Galsarel.App.ProfilesWizard
                                     OnNotifyApp(enNotifyApp.ProgramRequested, ref programparam);
 
                                     break;
+                                case enPageFunctionResult.eGotoDeviceCommand:
+                                    // The firmware update page (003's Devices).
+                                    MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), enPagesType.Devices);
+                                    break;
                             }
                         }
                         break;
