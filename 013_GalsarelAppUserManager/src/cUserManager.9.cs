@@ -1375,6 +1375,14 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
+                    case enPagesType.Account:
+                        // The account's link with an external identity: the page of the linked account, or the one that links it.
+                        Page federationPage = null;
+                        if ((requestType == enPageRequestType.e_user_AccountInfoThirdPartyConnected && GetPage(enPagesType.AccountFederated, ref federationPage, Params)) ||
+                            (requestType == enPageRequestType.e_user_AccountInfoThirdPartyDisconnected && GetPage(enPagesType.AccountNotFederated, ref federationPage, Params)))
+                            Device.BeginInvokeOnMainThread(() => Detail.Navigation.PushAsync(federationPage));
+                        break;
+
                     case enPagesType.UserNotFederatedPage_CRO:
                         switch (requestType)
                         {

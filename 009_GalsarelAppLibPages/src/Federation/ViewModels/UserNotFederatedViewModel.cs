@@ -18,6 +18,9 @@ using ApplicationAuthenticationResult = Microsoft.IdentityModel.Clients.ActiveDi
 using AuthenticationContext = Microsoft.IdentityModel.Clients.ActiveDirectory.AuthenticationContext;
 using ClientCredential = Microsoft.IdentityModel.Clients.ActiveDirectory.ClientCredential;
 
+[assembly: Dependency(typeof(FederationService))]
+[assembly: Dependency(typeof(ConsentService))]
+
 namespace Galsarel.App.LibPages.Federation.ViewModels
 {
     /// <summary>
