@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Galsarel.App.Common;
@@ -5,6 +6,7 @@ using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Federation.ViewModels;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.UserManager.ViewModel;
+using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
 using Xunit;
 
@@ -39,8 +41,9 @@ namespace Galsarel.Tests
             linked.PropertyChanged += (s, e) => done |= e.PropertyName == nameof(linked.IsDeleteFederationEnabled) && linked.IsDeleteFederationEnabled;
 
             Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().First(b => b.Text == AppResources.DISCONNECT.ToUpper()).SendClicked());
-            WaitFor(() => Popups.OfType<Button>().Any(b => b.Text == AppResources.OK));
-            Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().First(b => b.Text == AppResources.OK).SendClicked());
+            Func<SfPopupLayout> warning = () => SfPopupLayout.OpenPopups.ToArray().FirstOrDefault(p => Tree(p.PopupView).OfType<Label>().Any(l => l.Text == AppResources.DELETE_FEDERATION_WARNING));
+            WaitFor(() => warning() != null);
+            Device.BeginInvokeOnMainThread(() => Tree(warning().PopupView).OfType<Button>().First(b => b.Text == AppResources.OK).SendClicked());
             WaitFor(() => done);
 
             // Asked again, the account is no longer linked: the page that links it.

@@ -688,9 +688,9 @@ namespace Galsarel.App.DeviceManager.FwrManager.ChrthrWifi
                                 {
                                     // No answer within 15 s (the device still restarting): the
                                     // next pass connects and asks again.
+                                    lcStatusUpdate = enStatusUpdate.ReqPollingActUpgrade;
                                     terminatelcDeviceManagerCrono();
                                     lcDeviceManagerCrono.Disconnect();
-                                    lcStatusUpdate = enStatusUpdate.ReqPollingActUpgrade;
                                     if (lcStatusUpdate == enStatusUpdate.FrwUpgradeEnd)
                                     {
                                         lcAbortFreeRunning = true;
