@@ -8,7 +8,6 @@ using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Thermostat.ViewModels;
-using Galsarel.App.Thermostat.Pages;
 using Rg.Plugins.Popup.Services;
 using Thermostat;
 using Xamarin.Forms;
@@ -67,8 +66,7 @@ namespace Galsarel.Tests
         {
             StartLoggedIn(enPagesType.Dashboard);
 
-            WaitFor(() => ((SideMenuView)Main.Master).IsRedDotVisible);
-            Assert.Equal("menuWarning.png", ((FileImageSource)Main.Master.Icon).File);
+            WaitFor(() => (Main.Master.Icon as FileImageSource)?.File == "menuWarning.png");
         }
 
         [Fact]
