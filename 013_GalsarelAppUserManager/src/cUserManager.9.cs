@@ -1376,18 +1376,18 @@ namespace Galsarel.App.UserManager
                             case enPageRequestType.UserInvitationsResponse:
                                 (cUserManager._lcCurrentPage as AccountView)?.SetFunctionResult(enPageFunctionResult.UserInvitationsResponse, Params);
                                 break;
+                            case enPageRequestType.e_user_AccountInfoThirdPartyConnected:
+                            case enPageRequestType.e_user_AccountInfoThirdPartyDisconnected:
+                                // The account's link with an external identity: the page of the linked account, or the one that links it.
+                                Page federationPage = null;
+                                if ((requestType == enPageRequestType.e_user_AccountInfoThirdPartyConnected && GetPage(enPagesType.AccountFederated, ref federationPage, Params)) ||
+                                    (requestType == enPageRequestType.e_user_AccountInfoThirdPartyDisconnected && GetPage(enPagesType.AccountNotFederated, ref federationPage, Params)))
+                                    Device.BeginInvokeOnMainThread(() => Detail.Navigation.PushAsync(federationPage));
+                                break;
                             case enPageRequestType.ChangePwd:
                                 (cUserManager._lcCurrentPage as AccountView)?.SetFunctionResult(enPageFunctionResult.ToChangePwdPage, null);
                                 break;
                         }
-                        break;
-
-                    case enPagesType.Account:
-                        // The account's link with an external identity: the page of the linked account, or the one that links it.
-                        Page federationPage = null;
-                        if ((requestType == enPageRequestType.e_user_AccountInfoThirdPartyConnected && GetPage(enPagesType.AccountFederated, ref federationPage, Params)) ||
-                            (requestType == enPageRequestType.e_user_AccountInfoThirdPartyDisconnected && GetPage(enPagesType.AccountNotFederated, ref federationPage, Params)))
-                            Device.BeginInvokeOnMainThread(() => Detail.Navigation.PushAsync(federationPage));
                         break;
 
                     case enPagesType.UserNotFederatedPage_CRO:
