@@ -8,6 +8,7 @@ using Galsarel.App.LibPages.Commons.Enums;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Wizard.ViewModels;
+using Galsarel.App.LibPages.XmlStoreData;
 using Xamarin.Forms;
 using Xunit;
 
@@ -77,10 +78,9 @@ namespace Galsarel.Tests
             Top<ThermostatProgramsViewModel>();
         }
 
-        [Fact]
-        public void TheWizardsProgramReachesTheThermostat()
+        // The wizard from the list to its temperatures' step.
+        SetTemperatureProgramViewModel Wizard()
         {
-            Start();
             Run(list.AddProgramCommand);
             Run(Top<StartWizardNewProgramsViewModel>().StartWizardCommand);
             Run(Top<SelectProgramTypeViewModel>().NextCommand);
@@ -89,13 +89,34 @@ namespace Galsarel.Tests
             var days = Top<SetWeekDaysViewModel>();
             days.Days.Last().AtHome = true;
             Run(days.NextCommand);
-            Run(Top<SetTemperatureProgramViewModel>().NextCommand);
+            return Top<SetTemperatureProgramViewModel>();
+        }
+
+        [Fact]
+        public void TheWizardsProgramReachesTheThermostat()
+        {
+            Start();
+            Run(Wizard().NextCommand);
             var summary = Top<SummaryProgramViewModel>();
             summary.ProgramName = "Holiday";
 
             Run(summary.NextCommand);
             WaitFor(() => device["device_program_profile_2.xml"]?.Contains("Holiday") == true);
             WaitFor(() => device.Values("device_state")["program_number"] == "2" && Says(AppResources.OPERATION_COMPLETED));
+        }
+
+        [Fact]
+        public void RefusedTemperaturesLeaveTheOldOnes()
+        {
+            Start();
+            var presets = Wizard();
+            WaitFor(() => presets.HeatHomeTemperature == 20m);
+            presets.HeatHomeTemperature = 21.5m;
+            device.Refusal = "400";
+
+            Run(presets.NextCommand);
+            WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.GENERIC_ERROR));
+            Assert.Equal("20.0", new ThermostatConfigurationProvider(cAppDataLogin.Instance.User, 1, 1).Heating_day_temperature);
         }
 
         // The edit page of the user's program, opened from the list.

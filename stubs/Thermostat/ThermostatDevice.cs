@@ -143,7 +143,7 @@ namespace Thermostat
             _programs[0] = Now();
         }
 
-        /// <summary>The NACK code it refuses each state SET with, as a device that will not take a command; none when empty.</summary>
+        /// <summary>The NACK code it refuses each state SET and configuration file write with, as a device that will not take a command; none when empty.</summary>
         public string Refusal { get; set; } = "";
 
         /// <summary>The port listened on (the setting's, or the one given for port 0).</summary>
@@ -293,6 +293,10 @@ namespace Thermostat
                         string name = request.Params.GetValueOrDefault("file_name", "");
                         string data = request.Params.GetValueOrDefault(OWNMessage.FileData, "");
                         Match profile = ProfileName.Match(name);
+                        if (Refusal != "" && name == "device_configuration.xml")
+                        {
+                            return Nack(request, Refusal);
+                        }
                         if (request.Params.GetValueOrDefault("sha256sum") != Sha256(data))
                         {
                             return Nack(request, "400");

@@ -306,8 +306,9 @@ namespace Galsarel.App.LibPages.Wizard.ViewModels
             GatewayConnection gateway = _connectionService.GatewayConnections?.FirstOrDefault(gw => gw.Key == cAppData.Instance.GatewayID).Value;
             if (gateway != null && (gateway.LocalConnection || gateway.MQTTConnection))
             {
-                // Presets and daily programs are stored before the gateway answers, so a gateway
-                // NACK does not undo them. Only the configuration XML is restored.
+                // Daily programs are stored before the gateway answers, so a gateway NACK does not
+                // undo them. The configuration XML, which holds the presets, is restored from this.
+                ThermostatConfigurationProvider backup = new ThermostatConfigurationProvider(cAppDataLogin.Instance.User, cAppData.Instance.PlantID, cAppData.Instance.GatewayID);
                 _temperatureProvider.Items = GetNewPresets();
                 _temperatureProvider.Save();
 
@@ -319,10 +320,6 @@ namespace Galsarel.App.LibPages.Wizard.ViewModels
                     cAppDataLogin.Instance.User, 
                     cAppData.Instance.PlantID, 
                     cAppData.Instance.GatewayID);
-
-                // This copies the reference, not the object. The setpoint assignments below also
-                // change it, so a NACK re-saves the new values rather than the old ones.
-                ThermostatConfigurationProvider backup = thermostatConfigProvider;
 
                 // When no configuration file was loaded, nothing is sent. The spinner is stopped,
                 // yet the presets and daily programs saved above stay in place.
