@@ -159,6 +159,21 @@ namespace Galsarel.Tests
         }
 
         [Fact]
+        public void A7_ChangeMyPasswordFromMyAccount()
+        {
+            LogInHome();
+            Navigate(enPagesType.UserProfilInfo);
+            Top<AccountViewModel>().ChangePasswordCommand.Execute(null);
+            WaitFor(() => Shown is cChangePwd);
+
+            List<Entry> entries = Tree(Shown).OfType<Entry>().ToList();
+            entries[0].Text = "Password1";
+            entries[1].Text = entries[2].Text = "Password2!";
+            Tree(Shown).OfType<DefaultButton>().Single(b => b.Text == AppResources.CHANGE_PWD.ToUpper()).SendClicked();
+            WaitFor(() => new cClientREST("CRO", "").LoginUser("user@example.com", "Password2!", "").Result.ResultCode == cLoginResult.enResultCode.Logged);
+        }
+
+        [Fact]
         public void A8_SeeAndEditMyData()
         {
             LogInHome();

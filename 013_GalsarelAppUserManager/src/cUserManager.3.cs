@@ -379,7 +379,8 @@ namespace Galsarel.App.UserManager
                             if (functionResultValue == enPageFunctionResult.ToLoginUser)
                                 _lcUser = (cUser)Params["UserClass"];
                             if ((functionResultValue == enPageFunctionResult.ToLoginUser && GetPage(enPagesType.UserInfo, ref myPage)) ||
-                                (functionResultValue == enPageFunctionResult.ToDeleteAccountPage && GetPage(enPagesType.DelUserStep0, ref myPage)))
+                                (functionResultValue == enPageFunctionResult.ToDeleteAccountPage && GetPage(enPagesType.DelUserStep0, ref myPage)) ||
+                                (functionResultValue == enPageFunctionResult.ToChangePwdPage && GetPage(enPagesType.ChangePwd, ref myPage)))
                                 Device.BeginInvokeOnMainThread(() => { Detail.Navigation.PushAsync(myPage); });
                             break;
                         case enPagesType.ActivateAccount:

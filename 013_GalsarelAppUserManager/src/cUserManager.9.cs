@@ -1376,6 +1376,7 @@ namespace Galsarel.App.UserManager
                             case enPageRequestType.UserInvitationsResponse:
                                 (cUserManager._lcCurrentPage as AccountView)?.SetFunctionResult(enPageFunctionResult.UserInvitationsResponse, Params);
                                 break;
+                            case enPageRequestType.ChangeCurrentPasswordFromMyAccount:
                             case enPageRequestType.ChangePwd:
                                 (cUserManager._lcCurrentPage as AccountView)?.SetFunctionResult(enPageFunctionResult.ToChangePwdPage, null);
                                 break;
