@@ -163,7 +163,8 @@ namespace Galsarel.Tests
         {
             LogInHome();
             Navigate(enPagesType.UserProfilInfo);
-            Top<AccountViewModel>().ChangePasswordCommand.Execute(null);
+            AccountViewModel account = Top<AccountViewModel>();
+            Device.BeginInvokeOnMainThread(() => account.ChangePasswordCommand.Execute(null)); // as the page's tap, on the main thread
             WaitFor(() => Shown is cChangePwd);
 
             List<Entry> entries = Tree(Shown).OfType<Entry>().ToList();
