@@ -1384,6 +1384,7 @@ namespace Galsarel.App.UserManager
                                     (requestType == enPageRequestType.e_user_AccountInfoThirdPartyDisconnected && GetPage(enPagesType.AccountNotFederated, ref federationPage, Params)))
                                     Device.BeginInvokeOnMainThread(() => Detail.Navigation.PushAsync(federationPage));
                                 break;
+                            case enPageRequestType.ChangeCurrentPasswordFromMyAccount:
                             case enPageRequestType.ChangePwd:
                                 (cUserManager._lcCurrentPage as AccountView)?.SetFunctionResult(enPageFunctionResult.ToChangePwdPage, null);
                                 break;
