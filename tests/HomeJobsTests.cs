@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Galsarel.App.AppManager.Thermostat;
+using Galsarel.App.Common;
+using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Commons.Controls;
+using Galsarel.App.LibPages.Localization;
+using Galsarel.App.Thermostat.Pages;
+using it.calravia.thermostat;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Galsarel.Tests
+{
+    // The home and sharing jobs from the program's start: a saved login whose homes come from the cloud stand-in.
+    public class HomeJobsTests : JobTest
+    {
+        public HomeJobsTests()
+        {
+            cloud.Load("{ \"Users\": [ { \"Email\": \"user@example.com\", \"Password\": \"Password1\", \"Name\": \"Anna\", \"Surname\": \"Rossi\" }, "
+                + "{ \"Email\": \"bea@example.com\", \"Password\": \"Password1\", \"Name\": \"Bea\", \"Surname\": \"Neri\" } ], "
+                + "\"Plants\": [ { \"PlantName\": \"Home\", \"Users\": [ \"user@example.com\", \"bea@example.com\" ], \"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:01\", \"Description\": \"Living room\", \"PswOpen\": \"12345\" } ] } ] }");
+        }
+
+        // Started with the seed user's saved login: the homes come from the cloud, then the page asked for.
+        static void Start(enPagesType page)
+        {
+            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
+            cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
+            Launch();
+            WaitFor(() => Shown?.GetType().Name == "cHome");
+            Navigate(page);
+        }
+
+        // The names in the page's list, as its rows show them.
+        static string[] Rows() => ((ITemplatedItemsView<Cell>)Tree(Shown).OfType<ListView>().Single()).TemplatedItems.Cast<ViewCell>()
+            .SelectMany(c => Tree(c.View)).OfType<Label>().Select(l => l.Text).ToArray();
+
+        static void Accept() => Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()).SendClicked());
+
+        [Fact]
+        public void B3_SeeWhoHasAccessToAHome()
+        {
+            Start(enPagesType.UsersInformation);
+            WaitFor(() => Shown is cDeviceUsers && Rows().Contains("Bea Neri"));
+        }
+
+        [Fact]
+        public void B4_InviteAPerson()
+        {
+            Start(enPagesType.UsersInformation);
+            WaitFor(() => Shown is cDeviceUsers && Rows().Length == 2);
+            Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single().SendClicked());
+            WaitFor(() => Shown is cNewInvite);
+            List<Entry> mails = Tree(Shown).OfType<Entry>().ToList();
+            (mails[0].Text, mails[1].Text) = ("carlo@example.com", "carla@example.com");
+            Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single().SendClicked());
+            WaitFor(() => Says(AppResources.ERROR_EMAIL_INVITE));
+
+            mails[1].Text = "carlo@example.com";
+            Thread.Sleep(1500);
+            Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single().SendClicked());
+            WaitFor(() => Shown is cNewInviteResult);
+        }
+
+        [Fact]
+        public void B5_RemoveAPerson()
+        {
+            Start(enPagesType.UsersInformation);
+            WaitFor(() => Shown is cDeviceUsers && Rows().Length == 2);
+            ListView list = Tree(Shown).OfType<ListView>().Single();
+            Device.BeginInvokeOnMainThread(() => list.NotifyRowTapped(0, 1, null));
+            WaitFor(() => Popups.Any());
+            Accept();
+            WaitFor(() => Rows().SequenceEqual(new[] { "Anna Rossi" }));
+        }
+    }
+}
