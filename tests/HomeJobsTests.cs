@@ -6,9 +6,11 @@ using Galsarel.App.AppManager.Thermostat;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls;
+using Galsarel.App.LibPages.Invitation;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.Thermostat.Pages;
 using it.calravia.thermostat;
+using RESTsrv.Client;
 using Xamarin.Forms;
 using Xunit;
 
@@ -21,7 +23,9 @@ namespace Galsarel.Tests
         {
             cloud.Load("{ \"Users\": [ { \"Email\": \"user@example.com\", \"Password\": \"Password1\", \"Name\": \"Anna\", \"Surname\": \"Rossi\" }, "
                 + "{ \"Email\": \"bea@example.com\", \"Password\": \"Password1\", \"Name\": \"Bea\", \"Surname\": \"Neri\" } ], "
-                + "\"Plants\": [ { \"PlantName\": \"Home\", \"Users\": [ \"user@example.com\", \"bea@example.com\" ], \"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:01\", \"Description\": \"Living room\", \"PswOpen\": \"12345\" } ] } ] }");
+                + "\"Plants\": [ { \"PlantName\": \"Home\", \"Users\": [ \"user@example.com\", \"bea@example.com\" ], \"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:01\", \"Description\": \"Living room\", \"PswOpen\": \"12345\" } ] }, "
+                + "{ \"PlantName\": \"Lake\", \"Users\": [ \"bea@example.com\" ], \"Invitations\": [ { \"InvitationId\": 100, \"Email\": \"user@example.com\" } ] }, "
+                + "{ \"PlantName\": \"Sea\", \"Users\": [ \"bea@example.com\" ], \"Invitations\": [ { \"InvitationId\": 101, \"Email\": \"user@example.com\" } ] } ] }");
         }
 
         // Started with the seed user's saved login: the homes come from the cloud, then the page asked for.
@@ -75,6 +79,27 @@ namespace Galsarel.Tests
             WaitFor(() => Popups.Any());
             Accept();
             WaitFor(() => Rows().SequenceEqual(new[] { "Anna Rossi" }));
+        }
+
+        [Fact]
+        public void B6_DeclineAnInvitationAndAcceptAnother()
+        {
+            Launch();
+            WaitFor(() => Shown is cLogin);
+            Type("txtUser", "user@example.com");
+            Type("txtPwd", "Password1");
+            Thread.Sleep(600); // the page takes one tap per half second
+            Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null).SendClicked());
+            // The invitations the login found, one page each: decline the one on top, accept the other.
+            foreach ((string home, int button) in new[] { ("Sea", 1), ("Lake", 0) })
+            {
+                WaitFor(() => Shown is cInvitationReceived && Says(home));
+                Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().ElementAt(button).SendClicked());
+                WaitFor(() => !Says(home));
+            }
+            WaitFor(() => !(Shown is cInvitationReceived));
+            Assert.Equal(new[] { "Home", "Lake" }, cAppData.Instance.PlantGatewaysInfo.Select(p => p.Name).OrderBy(n => n));
+            Assert.Empty(new cClientREST("CRO", cAppData.Instance.Token).ViewUserInvitation().Result.InvitaitonData);
         }
     }
 }

@@ -209,7 +209,7 @@ namespace Galsarel.App.UserManager
                                             // This prevents Navigation Animation from working (by putting it on hold similar to the above functions.)
                                             Device.BeginInvokeOnMainThread(() =>
                                             {
-                                                Detail.Navigation.PushAsync((Page)myInvitationReceivedPage);
+                                                Detail.Navigation.PushModalAsync((Page)myInvitationReceivedPage);
                                             });
                                         }
                                         else
@@ -408,6 +408,7 @@ namespace Galsarel.App.UserManager
                             }
                             break;
                         case enPagesType.cDevicesListInvitation:
+                        case enPagesType.PreLogin:
                         {
                             myParams = null;
                             switch (functionResultValue)
@@ -416,6 +417,7 @@ namespace Galsarel.App.UserManager
                                     OnNotifyApp(enNotifyApp.emShowMainPage, ref myParams);
                                     break;
                                 case enPageFunctionResult.enInvitationAccepted:
+                                case enPageFunctionResult.AcceptInvitation:
                                     if (Params.ContainsKey("InviteUser"))
                                     {
                                         cViewUsersInvitation _lcInvitation = (cViewUsersInvitation)Params["InviteUser"];
@@ -428,6 +430,7 @@ namespace Galsarel.App.UserManager
                                     }
                                     break;
                                 case enPageFunctionResult.enInvitationRejected:
+                                case enPageFunctionResult.DeclineInvitation:
                                     if (Params.ContainsKey("InviteUser"))
                                     {
                                         cViewUsersInvitation _lcInvitation = (cViewUsersInvitation)Params["InviteUser"];

@@ -318,6 +318,8 @@ namespace Galsarel.App.UserManager
                     .ContinueWith(task =>
                     {
                         MreOperationInProgress?.WaitOne();
+                        GetAllPlantsInfos(true).Wait();
+                        HideInvitationPage(detailPage);
                     });
                 }
                 else

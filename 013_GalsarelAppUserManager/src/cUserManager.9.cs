@@ -304,7 +304,7 @@ namespace Galsarel.App.UserManager
                                                 var parameters = new Dictionary<string, Object>();
                                                 parameters.Add("DeviceListUser", item);
                                                 Params = parameters;
-                                                UserPage?.SetFunctionResult(enPageFunctionResult.ToPendingRequestPage, Params);
+                                                UserPage?.SetFunctionResult(enPageFunctionResult.enInvitationReceived, Params);
                                             }
                                         }
                                         else

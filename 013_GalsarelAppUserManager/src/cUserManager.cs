@@ -357,6 +357,7 @@ namespace Galsarel.App.UserManager
                         _lcCurrentPage = pageOut;
                         break;
                     case enPagesType.InvitationReceived:
+                    case enPagesType.cDevicesListInvitation:
                         pageOut = new cInvitationReceived(pagesType);
                         _lcCurrentPage = pageOut;
 
