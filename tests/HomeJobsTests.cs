@@ -9,6 +9,10 @@ using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Invitation;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.Thermostat.Pages;
+using Android.App;
+using Android.Content;
+using FCMClient;
+using Firebase.Messaging;
 using it.calravia.thermostat;
 using RESTsrv.Client;
 using Xamarin.Forms;
@@ -17,7 +21,7 @@ using Xunit;
 namespace Galsarel.Tests
 {
     // The home and sharing jobs from the program's start: a saved login whose homes come from the cloud stand-in.
-    public class HomeJobsTests : JobTest
+    public class HomeJobsTests : JobTest, IDisposable
     {
         public HomeJobsTests()
         {
@@ -28,14 +32,21 @@ namespace Galsarel.Tests
                 + "{ \"PlantName\": \"Sea\", \"Users\": [ \"bea@example.com\" ], \"Invitations\": [ { \"InvitationId\": 101, \"Email\": \"user@example.com\" } ] } ] }");
         }
 
+        public new void Dispose()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", null);
+            base.Dispose();
+        }
+
         // Started with the seed user's saved login: the homes come from the cloud, then the page asked for.
-        static void Start(enPagesType page)
+        static void Start(enPagesType? page = null)
         {
             (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
             cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
             Launch();
             WaitFor(() => Shown?.GetType().Name == "cHome");
-            Navigate(page);
+            if (page != null)
+                Navigate(page.Value);
         }
 
         // The names in the page's list, as its rows show them.
@@ -100,6 +111,26 @@ namespace Galsarel.Tests
             WaitFor(() => !(Shown is cInvitationReceived));
             Assert.Equal(new[] { "Home", "Lake" }, cAppData.Instance.PlantGatewaysInfo.Select(p => p.Name).OrderBy(n => n));
             Assert.Empty(new cClientREST("CRO", cAppData.Instance.Token).ViewUserInvitation().Result.InvitaitonData);
+        }
+
+        [Fact]
+        public void B7_PushRegistrationAtLoginAndAPushReceived()
+        {
+            // The phone's token, kept in the settings since an earlier start.
+            Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", cAppData.Instance.CurrentPushToken = "fcm-token-1");
+            Start();
+            WaitFor(() => cAppData.Instance.StorePushToken == "fcm-token-1");
+            PlantGWsInfo home = cAppData.Instance.PlantGatewaysInfo.Single();
+            var client = new cClientREST("CRO", cAppData.Instance.Token);
+            Assert.Contains(home.PushNotifyId, client.CheckAllPushRegistration(home.ID).Result.CheckAllPushRegistration.Select(r => r.PushNotifId));
+
+            // A plant change is handled in the app, not shown; other pushes are shown.
+            var shown = ((NotificationManager)Android.App.Application.Context.GetSystemService(Context.NotificationService)).Notifications;
+            shown.Clear();
+            foreach (string id in new[] { "FWAVAIL", "PLANTCHG" })
+                new MyFirebaseMessagingService().OnMessageReceived(new RemoteMessage("fcm", "1", new Dictionary<string, string>
+                    { ["id_gateway"] = home.Gateways[0].ID.ToString(), ["id_message"] = id, ["message"] = id + " push" }, null));
+            Assert.Equal("FWAVAIL push", shown.Values.Single().Text);
         }
     }
 }

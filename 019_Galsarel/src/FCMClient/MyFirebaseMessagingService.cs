@@ -73,8 +73,10 @@ namespace FCMClient
                     }
                 }
                              
-                // The app's push handlers (App, cAppManagerThermostat.OnPushMessage) get the message's data.
+                // The app's push handlers (App, cAppManagerThermostat.OnPushMessage) get the message's data and say whether it is shown.
                 cPushData.OnPushMessage(Newtonsoft.Json.Linq.JObject.FromObject(message.Data), 0);
+                bool show = true;
+                cPushData.OnPushShouldShowNotification(ref show);
 
                 if (IsGatewayManaged(gateway))
                 {
@@ -89,7 +91,7 @@ namespace FCMClient
                     }
 
                     // An empty body still passes this check, because only null is excluded.
-                    if (msg != null && !notify)
+                    if (msg != null && !notify && show)
                     {
                         SendNotification(msg);
                     }
