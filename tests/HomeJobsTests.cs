@@ -56,6 +56,25 @@ namespace Galsarel.Tests
         static void Accept() => Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()).SendClicked());
 
         [Fact]
+        public void B2_RenameAHome()
+        {
+            Start(enPagesType.Settings);
+            WaitFor(() => Shown is SettingsMainView && Says("Home"));
+            var edit = Tree(Shown).OfType<Galsarel.App.LibPages.ImageButton>().Single(b => b.ClickCommand == ((SettingsMainViewModel)Shown.BindingContext).EditPlantNameCommand);
+            foreach (string name in new[] { " ", "Casa" })
+            {
+                Device.BeginInvokeOnMainThread(() => Tree(edit).OfType<DefaultButton>().Single().SendClicked());
+                WaitFor(() => Tree(Shown).OfType<Entry>().Any(e => e.IsVisible));
+                Tree(Shown).OfType<Entry>().Single(e => e.IsVisible).Text = name;
+                Thread.Sleep(1100); // the button takes one tap a second
+                Device.BeginInvokeOnMainThread(() => Tree(edit).OfType<DefaultButton>().Single().SendClicked());
+                WaitFor(() => Says(name == " " ? AppResources.EMPTY_PLANT_NAME_ERROR : "Casa"));
+                Thread.Sleep(1100);
+            }
+            Assert.Equal("Casa", new cClientREST("CRO", cAppData.Instance.Token).GetUserPlants().Result.PlantData.Single().PlantName);
+        }
+
+        [Fact]
         public void B3_SeeWhoHasAccessToAHome()
         {
             Start(enPagesType.UsersInformation);
