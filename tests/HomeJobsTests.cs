@@ -8,12 +8,10 @@ using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Invitation;
 using Galsarel.App.LibPages.Localization;
-using Galsarel.App.Thermostat.Pages;
 using Android.App;
 using Android.Content;
 using FCMClient;
 using Firebase.Messaging;
-using it.calravia.thermostat;
 using RESTsrv.Client;
 using Xamarin.Forms;
 using Xunit;
@@ -52,8 +50,6 @@ namespace Galsarel.Tests
         // The names in the page's list, as its rows show them.
         static string[] Rows() => ((ITemplatedItemsView<Cell>)Tree(Shown).OfType<ListView>().Single()).TemplatedItems.Cast<ViewCell>()
             .SelectMany(c => Tree(c.View)).OfType<Label>().Select(l => l.Text).ToArray();
-
-        static void Accept() => Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()).SendClicked());
 
         [Fact]
         public void B2_RenameAHome()
@@ -94,9 +90,11 @@ namespace Galsarel.Tests
             WaitFor(() => Says(AppResources.ERROR_EMAIL_INVITE));
 
             mails[1].Text = "carlo@example.com";
-            Thread.Sleep(1500);
+            Thread.Sleep(1500); // the page hooks its button back once the refusal has shown
             Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single().SendClicked());
             WaitFor(() => Shown is cNewInviteResult);
+            Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single().SendClicked());
+            WaitFor(() => Shown is cDeviceUsers);
         }
 
         [Fact]
@@ -106,8 +104,8 @@ namespace Galsarel.Tests
             WaitFor(() => Shown is cDeviceUsers && Rows().Length == 2);
             ListView list = Tree(Shown).OfType<ListView>().Single();
             Device.BeginInvokeOnMainThread(() => list.NotifyRowTapped(0, 1, null));
-            WaitFor(() => Popups.Any());
-            Accept();
+            WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == string.Format(AppResources.QUERY_DELETE_INVITEUSER, "bea@example.com")));
+            Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()).SendClicked());
             WaitFor(() => Rows().SequenceEqual(new[] { "Anna Rossi" }));
         }
 
