@@ -36,9 +36,11 @@ namespace Galsarel.Tests
             base.Dispose();
         }
 
-        // Started with the seed user's saved login: the homes come from the cloud, then the page asked for.
+        // Started with the seed user's saved login and the phone's push token, kept in the settings since an
+        // earlier start: the homes come from the cloud, then the page asked for.
         static void Start(enPagesType? page = null)
         {
+            Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", cAppData.Instance.CurrentPushToken = "fcm-token-1");
             (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
             cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
             Launch();
@@ -133,10 +135,8 @@ namespace Galsarel.Tests
         [Fact]
         public void B7_PushRegistrationAtLoginAndAPushReceived()
         {
-            // The phone's token, kept in the settings since an earlier start.
-            Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", cAppData.Instance.CurrentPushToken = "fcm-token-1");
             Start();
-            WaitFor(() => cAppData.Instance.StorePushToken == "fcm-token-1");
+            WaitFor(() => cAppData.Instance.PlantGatewaysInfo.SingleOrDefault()?.PushNotifyId > 0);
             PlantGWsInfo home = cAppData.Instance.PlantGatewaysInfo.Single();
             var client = new cClientREST("CRO", cAppData.Instance.Token);
             Assert.Contains(home.PushNotifyId, client.CheckAllPushRegistration(home.ID).Result.CheckAllPushRegistration.Select(r => r.PushNotifId));
