@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -9,6 +10,7 @@ using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Commons.Controls.Pickers;
 using Galsarel.App.LibPages.Localization;
+using Galsarel.App.LibPages.UserManager.ViewModel;
 using Galsarel.App.Thermostat.Pages;
 using Galsarel.Stubs.Cloud;
 using it.calravia.thermostat;
@@ -40,6 +42,17 @@ namespace Galsarel.Tests
             Type("txtPwd", password);
             Thread.Sleep(600); // the page takes one tap per half second
             Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null).SendClicked();
+        }
+
+        // From the start, logged in through the login page with the cloud's seed: the home page.
+        void LogInHome(bool remember = false)
+        {
+            cloud.Load(File.ReadAllText("../../../../stubs/Cloud/seed.json"));
+            Start();
+            if (remember)
+                Tap((View)Tree(Shown).OfType<StackLayout>().First(s => s.Children.OfType<Label>().Any(l => l.Text == AppResources.REMEMBER)).Children[0]);
+            LogIn("user@example.com", "Password1");
+            WaitFor(() => Shown.GetType().Name == "cHome");
         }
 
         [Fact]
@@ -107,12 +120,86 @@ namespace Galsarel.Tests
             WaitFor(() => new cClientREST("CRO", "").LoginUser("user@example.com", "Password2!", "").Result.ResultCode == cLoginResult.enResultCode.Logged);
         }
         [Fact]
-        public void A2_AStartWithCachedHomesShowsTheHomePage()
+        public async Task A2_StayLoggedIn()
         {
-            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { new PlantGWsInfo { Name = "Home" } };
-            Launch();
+            LogInHome(remember: true);
+            Assert.Equal(1, cAppDataLogin.Instance.RememberLogin);
 
+            // The next start, its session ended by the cloud: the cached home at once, the re-login with the saved credentials behind it.
+            Program.Stop();
+            string ended = cAppData.Instance.Token;
+            await new cClientREST("CRO", ended).LogoutUser();
+            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("", "");
+            Launch();
             Assert.Equal("cHome", Shown.GetType().Name);
+            WaitFor(() => cAppData.Instance.Token != ended && cAppData.Instance.Token != "");
+            Assert.Equal(1, cAppDataLogin.Instance.RememberLogin);
+        }
+
+        [Fact]
+        public async Task A3_LogOut()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", "fcm-1");
+            try
+            {
+                LogInHome();
+                WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Any(p => p.PushNotifyId > 0));
+                int plant = cAppData.Instance.PlantGatewaysInfo[0].ID;
+
+                var menu = ((SideMenuView)Main.Master).VM;
+                menu.ItemSelectedCommand.Execute(menu.AccountItems.Single(i => i.PageType == enPagesType.SignOut));
+                WaitFor(() => Shown is cLogin);
+                var client = new cClientREST("CRO", (await new cClientREST("CRO", "").LoginUser("user@example.com", "Password1", "")).Token);
+                Assert.Empty((await client.CheckAllPushRegistration(plant)).CheckAllPushRegistration);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", null);
+            }
+        }
+
+        [Fact]
+        public void A8_SeeAndEditMyData()
+        {
+            LogInHome();
+            Navigate(enPagesType.UserProfilInfo);
+            Top<AccountViewModel>().AccountInfoCommand.Execute(null);
+            WaitFor(() => Shown is cUserInfo);
+            Assert.Equal("Anna", Control<Entry>("txtName").Text);
+
+            Type("txtName", "Anita");
+            Press("cmdUpdateUserInfo");
+            WaitFor(() => new cClientREST("CRO", cAppData.Instance.Token).GetUserInfo().Result.UserData?.Name == "Anita");
+        }
+
+        [Fact]
+        public async Task A9_DeleteMyAccount()
+        {
+            LogInHome();
+            Navigate(enPagesType.UserProfilInfo);
+            Top<AccountViewModel>().DeleteAccountCommand.Execute(null);
+            Top<DeleteUserPreconfirmationViewModel>();
+            Type("txtUser", "user@example.com");
+            Type("txtPwd", "Password1");
+            Press("cmdConfirmDelete");
+            WaitFor(() => Shown is cDelUserStep2);
+
+            Press("cmdDeleteAccount");
+            WaitFor(() => Shown is cLogin);
+            Assert.NotEqual(cLoginResult.enResultCode.Logged, (await new cClientREST("CRO", "").LoginUser("user@example.com", "Password1", "")).ResultCode);
+        }
+
+        [Fact]
+        public void A5_AcceptUpdatedTerms()
+        {
+            cloud.Load(File.ReadAllText("../../../../stubs/Cloud/seed.json").Replace("\"Users\"", "\"ContractVersion\": 2, \"Users\""));
+            Start();
+            LogIn("user@example.com", "Password1");
+            WaitFor(() => Shown is cCreateUserStep2);
+
+            Press("cmdConfirmRegister");
+            WaitFor(() => Shown.GetType().Name == "cHome");
+            Assert.Equal(cLoginResult.enResultCode.Logged, new cClientREST("CRO", "").LoginUser("user@example.com", "Password1", "").Result.ResultCode);
         }
     }
 }

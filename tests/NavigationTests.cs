@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Service;
 using Galsarel.App.LibPages.Thermostat.Views;
 using Galsarel.App.Thermostat;
@@ -37,7 +38,7 @@ namespace Galsarel.Tests
             Environment.SetEnvironmentVariable("GALSAREL_WEATHER_URL", url + "/data/2.5/weather");
             Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", "tcp://127.0.0.1:1");
             cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo>();
-            (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired) = ("", false, false);
+            (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired, cAppData.Instance.IsLoggedState) = ("", false, false, false);
             (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
             cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
         }
@@ -63,13 +64,12 @@ namespace Galsarel.Tests
 
         static Page Shown(MainView main) => ((NavigationPage)main.Detail).CurrentPage;
 
-        // Started with the seed user's saved login: the home page; then logged in, as the login notifies.
+        // Started with the seed user's saved login: the home page, the side menu logged in.
         static MainView StartLoggedIn()
         {
             Program.Launch(typeof(MainActivity).Assembly);
             MainView main = Assert.IsType<MainView>(Application.Current.MainPage);
             Assert.Equal("cHome", Shown(main).GetType().Name);
-            main.NotifyApp(enNotifyApp.LoggedIn, new Dictionary<string, object>());
             return main;
         }
 
@@ -100,6 +100,14 @@ namespace Galsarel.Tests
                 Open(main, item, pages[item.PageType]);
             Assert.False(cAppData.Instance.IsLoggedState);
             Assert.Equal(enPagesType.Login, vm.AccountItems.Last().PageType);
+        }
+
+        [Fact]
+        public void AHomeWithoutCoordinatesShowsTheLocationErrorForItsWeather()
+        {
+            MainView main = StartLoggedIn();
+            Open(main, ((SideMenuView)main.Master).VM.HomeItems.First(), nameof(ProgramModeView));
+            WaitFor(() => Tree(Shown(main)).OfType<Label>().Any(l => l.Text == AppResources.GEOLOCATION_ERROR && l.IsVisible));
         }
 
         [Fact]

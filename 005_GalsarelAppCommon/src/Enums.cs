@@ -165,10 +165,7 @@ namespace Galsarel.App.Common
         UserNotFederatedPage_CRO,
         Users,
         cBrowserPage,
-        cCheckOutPage,
         cContract,
-        cDelUserStep1,
-        cDelUserStep2,
         cDevicesListInvitation,
         cInviteUser,
         cInviteUserQrCodePage,
@@ -181,7 +178,6 @@ namespace Galsarel.App.Common
         cUserManager,
 
         // 009's view models' names: the pages they name, and the side menu's entries they open
-        ContactLocalTechnician,
         P0020,
         P0071,
         Plant,
@@ -265,6 +261,9 @@ namespace Galsarel.App.Common
         cForgotPassword = ResetPwd,
         cCreateUserStep1 = RegUserStep1,
         cCreateUserStep2 = RegUserStep2,
+        cDelUserStep1 = DelUserStep0,
+        cDelUserStep2 = DelUserStep1,
+        cCheckOutPage = ActivateAccount,
         LoginPage = Login,
         P0009_Login = Login,
         e_login = Login,
@@ -370,7 +369,10 @@ namespace Galsarel.App.Common
         LOGOUT = LogOut,
         SignUp = RegUserStep1,
         Rate = RateFeedback,
-        fDiagnosticPage = Settings
+        fDiagnosticPage = Settings,
+
+        // The problem the help's report page sends: the device log request 013 handles.
+        ContactLocalTechnician = DeviceLogPage_CRO
     }
 
     /// <summary>
@@ -606,7 +608,6 @@ namespace Galsarel.App.Common
         CreateUserOk,
         CreateUserStep3Ok,
         DeleteUser,
-        DeletionOk,
         GetUserDataKo,
         GetUserDataOk,
         GoToHome,
@@ -651,8 +652,6 @@ namespace Galsarel.App.Common
         enInvitationRejected,
         enLogOut,
         enLogOutAndInvalidateToken,
-        enLoginOk,
-        enLoginOkAsAdmin,
         enOpionalClosePressed,
         enOpiontalClose,
         enPasswordChanged,
@@ -680,7 +679,6 @@ namespace Galsarel.App.Common
         FEDERATION_CONFIRM_TERMS_AND_CON,
         GetPrivacyPolicy,
         GetTermsAndCondition,
-        e_user_DeleteAccountConfirmed,
 
         // The results 004's commissioning gives its pages and handles.
         AbortApp,
@@ -737,6 +735,10 @@ namespace Galsarel.App.Common
         enNewUser = CreateUser,
         enForgotYourPasswordLinkPressed = ForgotPwd,
         enPasswordUpdateRequired = ToPasswordExpired,
+        enLoginOk = GoToHome,
+        e_user_DeleteAccountConfirmed = enDeleteUserOk,
+        DeletionOk = enDeleteUserOk,
+        enLoginOkAsAdmin = ToContractExpired,
         AcceptInvitation = InvitationAccepted,
         DeclineInvitation = InvitationDeclined,
         AwayModeAllHouse = AwayAllHouse,
@@ -921,7 +923,6 @@ namespace Galsarel.App.Common
         ChangeCurrentPasswordFromMyAccount,
         GoChangePassword,
         NAVIGATE_TO_WEB_VIEW,
-        SendEmail,
         Transfer,
         WeatherCredits,
         e_user_AccountInfoThirdPartyConnected,
@@ -1027,7 +1028,9 @@ namespace Galsarel.App.Common
         ExeActionReq = StartDwnFrw,
         ExeUpgradeReq = StartUpgradeFrw,
         ActionDone = UpdateEnd,
-        GotoTstatActualFromObj = UpdateAbort
+        GotoTstatActualFromObj = UpdateAbort,
+        // The report of a problem goes with the logs (013's DeviceLogPage_CRO).
+        SendEmail = SendLog
     }
 
     /// <summary>
@@ -1078,27 +1081,20 @@ namespace Galsarel.App.Common
 
         // What 004's commissioning tells the app.
         ForceScan,
-        GET_WIFI_INFO,
-        GotoHome,
         KO_go_next_page,
-        Pop_up_go_next_ok_activity,
         PostprocessDeviceAdded,
         RequestDeviceTransferProcess,
         SHOW_KEEP_PATIENCE,
         ThermostatCommissioned,
         // The notifications 013's user manager raises.
-        CheckLogout,
         CheckServerStatus,
         DeleteCache,
-        GoRoot,
         HandleImageStorage,
         HandleMethodException,
         NotifyRetrieveGatewayLoginFINISH,
         RefreshSubMenu,
-        SendLog,
         UnhandledException,
         emConfigDevice,
-        emLogOut,
         emManageDevices,
         emSelThermostat,
         emShowMainPage,
@@ -1122,9 +1118,7 @@ namespace Galsarel.App.Common
         // 003's notifications
         WizardEnd,
         PlantDataChanged,
-        FirstAccess,
         PlantRemoved,
-        ClearPasswordWhenLoginFailure,
 
         // The notifications 012's App and side menu handle that no other part names.
         GPSRefreshInteractive,
@@ -1174,6 +1168,7 @@ namespace Galsarel.App.Common
         CheckServersServiceStatus = CheckServerStatus,
         LoggedIn = UserLoggedin,
         RequestLoggedOut = UserLogout,
+        emLogOut = UserLogout,
 
         // The notifications raised under another name than App's that does their work: 013's
         // settings save, its browser start and its login's way home, 004's end of commissioning,
@@ -1182,7 +1177,23 @@ namespace Galsarel.App.Common
         ThermostatURI = StartBrowser,
         InitHomePage = UserLoggedin,
         CommissioningNewDeviceAddEnd = PostprocessDeviceAdded,
-        GPSRefreshStart = RequestLocationServices
+        GPSRefreshStart = RequestLocationServices,
+        // 013's log to send (the user's message and the log's id): App saves the app's log with them.
+        SendLog = SaveLogs,
+
+        // Raised under another name than the side menu's or App's that does their work: a password
+        // the cloud finds expired (003) goes to the login as an expired session does; no homes left
+        // after a refresh (013) and commissioning's way home (004) go home as a gateway no longer in
+        // the account does; leaving one's only home (003) opens the commissioning's start as a
+        // gateway not programmed does; a logout asked for (013) logs out; commissioning's Wi-Fi
+        // name (asked for before its search and before its configuration starts) is App's.
+        ClearPasswordWhenLoginFailure = NavigateLoginWhenSessionExpired,
+        GoRoot = DefaultGWIsNotInAccount,
+        GotoHome = DefaultGWIsNotInAccount,
+        FirstAccess = CodeGWCHKNotCorrect,
+        CheckLogout = NavigateLogin,
+        GET_WIFI_INFO = GetWiFiData,
+        Pop_up_go_next_ok_activity = GetWiFiData
     }
 
     /// <summary>

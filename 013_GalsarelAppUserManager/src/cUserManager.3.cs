@@ -100,6 +100,7 @@ namespace Galsarel.App.UserManager
                                 case enPageFunctionResult.enCancelAction:
                                     break;
                                 case enPageFunctionResult.enLoginOk:
+                                    OnNotifyApp(enNotifyApp.InitHomePage, ref myParams);
                                     break;
                                 case enPageFunctionResult.enForgotYourPasswordLinkPressed:
                                     myPage = null;
@@ -372,6 +373,22 @@ namespace Galsarel.App.UserManager
                                     }
                                     break;
                             }
+                            break;
+                        case enPagesType.Account:
+                            myPage = null;
+                            if (functionResultValue == enPageFunctionResult.ToLoginUser)
+                                _lcUser = (cUser)Params["UserClass"];
+                            if ((functionResultValue == enPageFunctionResult.ToLoginUser && GetPage(enPagesType.UserInfo, ref myPage)) ||
+                                (functionResultValue == enPageFunctionResult.ToDeleteAccountPage && GetPage(enPagesType.DelUserStep0, ref myPage)))
+                                Device.BeginInvokeOnMainThread(() => { Detail.Navigation.PushAsync(myPage); });
+                            break;
+                        case enPagesType.ActivateAccount:
+                            if (functionResultValue == enPageFunctionResult.ModifyUserDataOk)
+                                OnNotifyApp(enNotifyApp.InitHomePage, ref Params);
+                            break;
+                        case enPagesType.UserInfo:
+                            if (functionResultValue == enPageFunctionResult.SetUserData)
+                                MyPage_ActRequest(enPagesType.SesMng, enPageRequestType.ModifyUser, Params);
                             break;
                         case enPagesType.cInviteUser:
                             {
@@ -725,6 +742,16 @@ namespace Galsarel.App.UserManager
                                 });
                             }
 
+                        break;
+                    case enPagesType.Help:
+                        if (functionResultValue == enPageFunctionResult.ReportProblem)
+                        {
+                            myPage = null;
+                            if (GetPage(enPagesType.HelpReportProblem, ref myPage))
+                            {
+                                Device.BeginInvokeOnMainThread(() => Detail.Navigation.PushAsync(myPage));
+                            }
+                        }
                         break;
                     }
                 }

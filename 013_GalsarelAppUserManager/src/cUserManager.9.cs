@@ -1221,9 +1221,15 @@ namespace Galsarel.App.UserManager
                         }
                         break;
 
+                    case enPagesType.cContract:
+                        await SendContractVersion(true);
+                        break;
+
+                    case enPagesType.Account:
                     case enPagesType.AccountPage_CRO:
                         switch (requestType)
                         {
+                            case enPageRequestType.AccountInfo:
                             case enPageRequestType.None:
                                 cLoginResult ResLogin = new cLoginResult { ResultCode = cLoginResult.enResultCode.UnAuthorized };
                                 cClientREST ClientRestGetUserInfo = null;
@@ -1360,6 +1366,7 @@ namespace Galsarel.App.UserManager
                             case enPageRequestType.PendingRequests:
                                 (cUserManager._lcCurrentPage as AccountView)?.SetFunctionResult(enPageFunctionResult.PendingPage, null);
                                 break;
+                            case enPageRequestType.e_user_DeleteAccountPage:
                             case enPageRequestType.DeleteAccount:
                                 (cUserManager._lcCurrentPage as AccountView)?.SetFunctionResult(enPageFunctionResult.ToDeleteAccountPage, null);
                                 break;
@@ -1390,6 +1397,13 @@ namespace Galsarel.App.UserManager
                     case enPagesType.FederationTermsPage_CRO:
                         if (requestType == enPageRequestType.AcceptTerms)
                             (cUserManager._lcCurrentPage as TermsAndCondView)?.SetFunctionResult(enPageFunctionResult.TermsAccepted, Params);
+                        break;
+
+                    case enPagesType.About:
+                        if (requestType == enPageRequestType.WeatherCredits)
+                            OnNotifyApp(enNotifyApp.BrowserStartRequest, ref Params);
+                        else if (requestType == enPageRequestType.Save)
+                            OnNotifyApp(enNotifyApp.SavePortal, ref Params);
                         break;
 
                     case enPagesType.Body_CRO:

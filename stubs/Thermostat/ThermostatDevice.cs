@@ -143,8 +143,29 @@ namespace Thermostat
             _programs[0] = Now();
         }
 
+        /// <summary>The NACK code it refuses each state SET with, as a device that will not take a command; none when empty.</summary>
+        public string Refusal { get; set; } = "";
+
         /// <summary>The port listened on (the setting's, or the one given for port 0).</summary>
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        /// <summary>A file the device keeps (null when it has none); a program written here is stored as the app writes one.</summary>
+        public string this[string file]
+        {
+            get { lock (_lock) { return _files.GetValueOrDefault(file); } }
+            set
+            {
+                lock (_lock)
+                {
+                    _files[file] = value;
+                    Match profile = ProfileName.Match(file);
+                    if (profile.Success)
+                    {
+                        _programs[int.Parse(profile.Groups[1].Value)] = Now();
+                    }
+                }
+            }
+        }
 
         /// <summary>The values the device keeps for an ActionID, e.g. the network it was given.</summary>
         public Dictionary<string, string> Values(string actionId)
@@ -223,6 +244,10 @@ namespace Thermostat
                         replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID, DeviceState()));
                         break;
                     case "device_state SET":
+                        if (Refusal != "")
+                        {
+                            return Nack(request, Refusal);
+                        }
                         Dictionary<string, string> state = _state["device_state"];
                         foreach (KeyValuePair<string, string> value in request.Params.Where(p => SettableState.Contains(p.Key)))
                         {
@@ -251,7 +276,13 @@ namespace Thermostat
                     case "device_file GET":
                         if (!_files.TryGetValue(request.Params.GetValueOrDefault("file_name", ""), out string content))
                         {
-                            return Nack(request, "404");
+                            // The device has eleven program slots: an empty one reads as a program marked not valid.
+                            Match slot = ProfileName.Match(request.Params.GetValueOrDefault("file_name", ""));
+                            if (!slot.Success || int.Parse(slot.Groups[1].Value) > 10)
+                            {
+                                return Nack(request, "404");
+                            }
+                            content = $"<program_profile><filename>{slot.Value}</filename><program_description><is_program_profile_valid>FALSE</is_program_profile_valid><number>{slot.Groups[1].Value}</number></program_description><weekday /></program_profile>";
                         }
                         // As the app writes a file: its name and checksum, then its data.
                         replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID,
