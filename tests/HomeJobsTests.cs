@@ -112,6 +112,20 @@ namespace Galsarel.Tests
         }
 
         [Fact]
+        public void B5_LeaveTheOnlyHome()
+        {
+            Start(enPagesType.UsersInformation);
+            WaitFor(() => Shown is cDeviceUsers && Rows().Length == 2);
+            ListView list = Tree(Shown).OfType<ListView>().Single();
+            Device.BeginInvokeOnMainThread(() => list.NotifyRowTapped(0, 0, null));
+            WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.QUERY_DELETE_SELFUSER));
+            Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()).SendClicked());
+            // With no home left the app starts over with adding a thermostat.
+            WaitFor(() => Shown is cStartCommissioning);
+            Assert.Empty(new cClientREST("CRO", cAppData.Instance.Token).GetUserPlants().Result.PlantData);
+        }
+
+        [Fact]
         public void B6_DeclineAnInvitationAndAcceptAnother()
         {
             Launch();
