@@ -32,7 +32,7 @@ namespace Galsarel.Tests
 
         public new void Dispose()
         {
-            Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", null);
+            Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", cAppData.Instance.CurrentPushToken = "");
             base.Dispose();
         }
 
