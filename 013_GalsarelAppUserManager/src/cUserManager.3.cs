@@ -210,7 +210,7 @@ namespace Galsarel.App.UserManager
                                             // This prevents Navigation Animation from working (by putting it on hold similar to the above functions.)
                                             Device.BeginInvokeOnMainThread(() =>
                                             {
-                                                Detail.Navigation.PushAsync((Page)myInvitationReceivedPage);
+                                                Detail.Navigation.PushModalAsync((Page)myInvitationReceivedPage);
                                             });
                                         }
                                         else
@@ -426,6 +426,7 @@ namespace Galsarel.App.UserManager
                             }
                             break;
                         case enPagesType.cDevicesListInvitation:
+                        case enPagesType.PreLogin:
                         {
                             myParams = null;
                             switch (functionResultValue)
@@ -434,6 +435,7 @@ namespace Galsarel.App.UserManager
                                     OnNotifyApp(enNotifyApp.emShowMainPage, ref myParams);
                                     break;
                                 case enPageFunctionResult.enInvitationAccepted:
+                                case enPageFunctionResult.AcceptInvitation:
                                     if (Params.ContainsKey("InviteUser"))
                                     {
                                         cViewUsersInvitation _lcInvitation = (cViewUsersInvitation)Params["InviteUser"];
@@ -446,6 +448,7 @@ namespace Galsarel.App.UserManager
                                     }
                                     break;
                                 case enPageFunctionResult.enInvitationRejected:
+                                case enPageFunctionResult.DeclineInvitation:
                                     if (Params.ContainsKey("InviteUser"))
                                     {
                                         cViewUsersInvitation _lcInvitation = (cViewUsersInvitation)Params["InviteUser"];
