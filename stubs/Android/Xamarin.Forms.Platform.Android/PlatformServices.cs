@@ -68,7 +68,8 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        // The callback runs again after `interval` as long as it returns true, never overlapping itself.
+        // The callback runs again after `interval` as long as it returns true, never overlapping itself, and
+        // while this platform is the one installed: a later Forms.Init (the app's next run in this process) ends it.
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Task.Run(async () =>
@@ -77,7 +78,7 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     await Task.Delay(interval);
                 }
-                while (await Device.InvokeOnMainThreadAsync(callback));
+                while (Device.PlatformServices == this && await Device.InvokeOnMainThreadAsync(callback));
             });
         }
 
