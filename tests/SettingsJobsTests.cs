@@ -1,0 +1,122 @@
+using System.Linq;
+using Galsarel.App.Common;
+using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Localization;
+using Galsarel.App.LibPages.Settings.ViewModels;
+using Galsarel.App.LibPages.XmlStoreData;
+using RESTsrv.Client;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Galsarel.Tests
+{
+    // The settings and geofencing jobs from the program's start: a cached login with the seed's home,
+    // its thermostat the stand-in at 127.0.0.1, the settings asked for as the side menu's entry does.
+    public class SettingsJobsTests : JobTest
+    {
+
+        // A start with the seed user's saved login and home as the cloud numbers them (plant 2, gateway 3).
+        static SettingsMainViewModel Home()
+        {
+            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
+            cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
+            var plant = new PlantGWsInfo { ID = 2, Name = "Home", Lat = 45.46, Lng = 9.19 };
+            plant.Gateways.Add(new GWsInfo(3, 2, "00:03:50:00:00:01", "Living room", "12345", 0, "") { IPAddress = "127.0.0.1" });
+            cAppData.Instance.PlantGatewaysInfo = new System.Collections.Generic.List<PlantGWsInfo> { plant };
+            (cAppData.Instance.PlantID, cAppData.Instance.GatewayID) = (2, 3);
+            Launch();
+            Navigate(enPagesType.Dashboard);
+            WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is Galsarel.App.LibPages.Thermostat.ViewModels.ProgramModeViewModel vm && vm.InternalTemperature == 19.5m);
+            // The settings' guard is the process's: a request within 2 s of the last test's ends the app.
+            WaitFor(() => !Galsarel.App.Common.Thermostat.Constants._IsStatusPageRequestProcessing);
+            Navigate(enPagesType.Settings);
+            WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is SettingsMainViewModel home && home.ThermostatList?.Count == 1);
+            return Top<SettingsMainViewModel>();
+        }
+
+        static SettingsThermostatViewModel Thermostat()
+        {
+            var home = Home();
+            Device.BeginInvokeOnMainThread(() => home.SelectedItem = home.ThermostatList[0]);
+            var settings = Top<SettingsThermostatViewModel>();
+            WaitFor(() => settings.IsHeating);
+            return settings;
+        }
+
+        // The cloud's record, read as the app reads it, with the seed user's login.
+        static cClientREST Cloud()
+        {
+            var client = new cClientREST();
+            string token = client.LoginUser("user@example.com", "Password1", "").Result.Token;
+            client.SetHeaderParam(new System.Collections.Generic.Dictionary<string, object> { { "prj_name", "CRO" }, { "auth_token", token } });
+            return client;
+        }
+
+        [Fact]
+        public void TheHomesSettingsListItsThermostatsAndOpenItsLocation()
+        {
+            var home = Home();
+            Assert.Equal("Living room", home.ThermostatList[0].Name);
+            Assert.Equal("Home", home.HouseName);
+
+            Device.BeginInvokeOnMainThread(() => home.LocationServicesCommand.Execute(null));
+            var location = Top<SettingsLocationServicesViewModel>();
+            WaitFor(() => location.LocationAddress == "Via Roma 1");
+        }
+
+        [Fact]
+        public void AThermostatRenamedReachesTheCloudAndItsConfiguration()
+        {
+            var settings = Thermostat();
+            settings.EditNameCommand.Execute(null);
+            settings.ThermostatName = "Kitchen";
+
+            Device.BeginInvokeOnMainThread(() => settings.EditNameCommand.Execute(null));
+            WaitFor(() => Says(AppResources.OPERATION_COMPLETED));
+            WaitFor(() => Configuration().Friendly_name == "Kitchen");
+            Assert.Equal("Kitchen", Cloud().GetGatewayInfo(2, 3).Result.ReturnedData.Description);
+        }
+
+        static ThermostatConfigurationProvider Configuration() => new ThermostatConfigurationProvider("user@example.com", 2, 3);
+
+        // A settings page opened from the thermostat's settings by its command.
+        static T Open<T>(System.Windows.Input.ICommand command) where T : class
+        {
+            Device.BeginInvokeOnMainThread(() => command.Execute(null));
+            return Top<T>();
+        }
+
+        [Fact]
+        public void TheBacklightSavedReachesTheThermostat()
+        {
+            var backlight = Open<SettingsBacklightViewModel>(Thermostat().ThermostatDisplayCommand);
+            backlight.SelectedBacklightMode = AppResources.BACKLIGHT_LEVEL_OFF;
+            backlight.LockTouchIsEnabled = false;
+
+            Device.BeginInvokeOnMainThread(() => backlight.OkCommand.Execute(null));
+            Top<SettingsThermostatViewModel>();
+            Assert.Equal(("STAND_BY_BRIGHTNESS_OFF", "OFF"), (Configuration().Stand_by_brightness, Configuration().Key_user_interface_enable));
+        }
+
+        [Fact]
+        public void AdvancedSettingsCalibrateTheThermostatAndTheCalibrationIsDeleted()
+        {
+            var thermostat = Thermostat();
+            var advanced = Open<AdvancedSettingsViewModel>(thermostat.AdvancedSettingsCommand);
+            advanced.SelectedBeepStatus = AppResources.ON_MODE;
+            Device.BeginInvokeOnMainThread(() => advanced.CalibrateCommand.Execute(null));
+            WaitFor(() => advanced.CalibrationSteps == CalibrationStatus.CalibrationInProgress);
+            advanced.SelectedCalibrationValue = 20.0m;
+
+            Device.BeginInvokeOnMainThread(() => advanced.OkCommand.Execute(null));
+            Top<SettingsThermostatViewModel>();
+            Assert.Equal(("ON", 0.5m), (Configuration().Buzzer_enable, decimal.Parse(Configuration().Ambient_temperature_calibration, System.Globalization.CultureInfo.InvariantCulture)));
+
+            advanced = Open<AdvancedSettingsViewModel>(thermostat.AdvancedSettingsCommand);
+            WaitFor(() => advanced.CalibrationSteps == CalibrationStatus.CalibrationDone);
+            Device.BeginInvokeOnMainThread(() => advanced.DeleteCalibrationCommand.Execute(null));
+            WaitFor(() => Says(AppResources.OPERATION_COMPLETED) && advanced.CalibrationSteps == CalibrationStatus.NoCalibration);
+            Assert.Equal("0.0", Configuration().Ambient_temperature_calibration);
+        }
+    }
+}
