@@ -2,6 +2,7 @@ using System.Linq;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Localization;
+using Galsarel.App.LibPages.Service;
 using Galsarel.App.LibPages.Settings.ViewModels;
 using Galsarel.App.LibPages.XmlStoreData;
 using RESTsrv.Client;
@@ -27,6 +28,8 @@ namespace Galsarel.Tests
             Launch();
             Navigate(enPagesType.Dashboard);
             WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is Galsarel.App.LibPages.Thermostat.ViewModels.ProgramModeViewModel vm && vm.InternalTemperature == 19.5m);
+            // Logged in again in the background: the session the settings' calls carry.
+            WaitFor(() => cAppData.Instance.Token != "");
             // The settings' guard is the process's: a request within 2 s of the last test's ends the app.
             WaitFor(() => !Galsarel.App.Common.Thermostat.Constants._IsStatusPageRequestProcessing);
             Navigate(enPagesType.Settings);
@@ -77,12 +80,23 @@ namespace Galsarel.Tests
             Assert.Equal("Kitchen", Cloud().GetGatewayInfo(2, 3).Result.ReturnedData.Description);
         }
 
+        // The alert's button of that text pressed, once it shows.
+        static void Answer(string text)
+        {
+            WaitFor(() => Popups.OfType<Button>().Any(b => string.Equals(b.Text, text, System.StringComparison.OrdinalIgnoreCase)));
+            Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().First(b => string.Equals(b.Text, text, System.StringComparison.OrdinalIgnoreCase)).SendClicked());
+        }
+
         static ThermostatConfigurationProvider Configuration() => new ThermostatConfigurationProvider("user@example.com", 2, 3);
 
-        // A settings page opened from the thermostat's settings by its command.
+        // A settings page opened from the thermostat's settings by its command, once it has appeared
+        // (the platform's handler of Pushed, which raises Appearing, is the first).
         static T Open<T>(System.Windows.Input.ICommand command) where T : class
         {
+            bool shown = false;
+            ((NavigationPage)Main.Detail).Pushed += (sender, e) => shown |= e.Page.BindingContext is T;
             Device.BeginInvokeOnMainThread(() => command.Execute(null));
+            WaitFor(() => shown);
             return Top<T>();
         }
 
@@ -116,7 +130,18 @@ namespace Galsarel.Tests
             WaitFor(() => advanced.CalibrationSteps == CalibrationStatus.CalibrationDone);
             Device.BeginInvokeOnMainThread(() => advanced.DeleteCalibrationCommand.Execute(null));
             WaitFor(() => Says(AppResources.OPERATION_COMPLETED) && advanced.CalibrationSteps == CalibrationStatus.NoCalibration);
-            Assert.Equal("0.0", Configuration().Ambient_temperature_calibration);
+            WaitFor(() => Configuration().Ambient_temperature_calibration == "0.0");
+        }
+    
+        [Fact]
+        public void AThermostatRemovedLeavesTheHomeInTheCloud()
+        {
+            Thermostat();
+            Device.BeginInvokeOnMainThread(() => Tap(Tree(Shown).OfType<ButtonNavigateLibPages>().First(b => Tree(b).OfType<Label>().Any(l => l.Text == AppResources.REMOVE_THERMOSTAT))));
+            Answer(AppResources.ACCEPT_LP);
+            WaitFor(() => Says(AppResources.ResourceManager.GetString("LOGIN_AFTER_DELETE_DEVICE")));
+            Assert.Empty(Cloud().GetAllGatewaybyPlant(2).Result.GatewayId);
+            WaitFor(() => DependencyService.Get<IConnectionService>().GetGatewayConnection(3) == null);
         }
     }
 }
