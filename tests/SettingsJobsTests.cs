@@ -62,9 +62,33 @@ namespace Galsarel.Tests
             Assert.Equal("Living room", home.ThermostatList[0].Name);
             Assert.Equal("Home", home.HouseName);
 
+            Location(home);
+        }
+
+        // The home's location page, as its settings open it with the cloud's plant.
+        static SettingsLocationServicesViewModel Location(SettingsMainViewModel home)
+        {
             Device.BeginInvokeOnMainThread(() => home.LocationServicesCommand.Execute(null));
             var location = Top<SettingsLocationServicesViewModel>();
             WaitFor(() => location.LocationAddress == "Via Roma 1");
+            return location;
+        }
+
+        [Fact]
+        public void GeofencingTurnedOnWithConsentAndARadiusReachesTheHome()
+        {
+            var location = Location(Home());
+            location.LocationIsEnabled = true;
+            Device.BeginInvokeOnMainThread(() => location.LocationStateChangedCommand.Execute(null));
+            Answer(AppResources.YES_LP);
+            WaitFor(() => Cloud().GetPlantData(2).Result.PlantData.GeolocEnable == 1);
+            Assert.Equal(1, Cloud().GetUserInfo().Result.UserData.PrivacyGeolocalization);
+
+            // The consent given holds the page busy for its half second, as a finger's next tap would wait.
+            System.Threading.Thread.Sleep(1000);
+            location.DistanceSliderValue = 20;
+            Device.BeginInvokeOnMainThread(() => location.EditDistanceCommand.Execute(null));
+            WaitFor(() => Cloud().GetPlantData(2).Result.PlantData.Threshold == 20);
         }
 
         [Fact]
