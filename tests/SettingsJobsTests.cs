@@ -167,5 +167,27 @@ namespace Galsarel.Tests
             Assert.Empty(Cloud().GetAllGatewaybyPlant(2).Result.GatewayId);
             WaitFor(() => DependencyService.Get<IConnectionService>().GetGatewayConnection(3) == null);
         }
+    
+        [Fact]
+        public void APhoneTakingPartIsSwitchedOffAndDeleted()
+        {
+            var home = Home();
+            var cloud = Cloud();
+            cloud.PushPlantData(2, new cPushPlant { GeolocEnable = 1 }).Wait();
+            var user = cloud.GetUserInfo().Result.UserData;
+            user.PrivacyGeolocalization = 1;
+            cloud.ModifyUser(user).Wait();
+            // This phone takes part once the background login has registered it.
+            WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 1);
+            var location = Location(home);
+            var phone = location.Devices.Single(d => d.IsControlEnabled);
+
+            phone.IsEnabled = false;
+            Device.BeginInvokeOnMainThread(() => location.DeviceEnableToggleCommand.Execute(phone));
+            WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData[0].Enable == "0");
+            System.Threading.Thread.Sleep(1000); // the page's busy second after the switch
+            Device.BeginInvokeOnMainThread(() => location.DeleteDeviceCommand.Execute(phone));
+            WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 0 && !location.Devices.Contains(phone));
+        }
     }
 }
