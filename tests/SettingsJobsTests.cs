@@ -189,5 +189,22 @@ namespace Galsarel.Tests
             Device.BeginInvokeOnMainThread(() => location.DeleteDeviceCommand.Execute(phone));
             WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 0 && !location.Devices.Contains(phone));
         }
+    
+        [Fact]
+        public void AnotherThermostatAddedOpensCommissioning()
+        {
+            var home = Home();
+
+            Device.BeginInvokeOnMainThread(() => home.AddThermostatCommand.Execute(null));
+            WaitFor(() => Shown is cStartCommissioning);
+            Assert.False(DependencyService.Get<IConnectionService>().GetGatewayConnection(3)?.LocalConnection ?? false);
+        }
+
+        [Fact]
+        public void AThermostatMovedToAnotherWiFiOpensCommissioning()
+        {
+            Device.BeginInvokeOnMainThread(() => Thermostat().WiFiSettingsCommand.Execute(null));
+            WaitFor(() => Shown is cStartCommissioning);
+        }
     }
 }

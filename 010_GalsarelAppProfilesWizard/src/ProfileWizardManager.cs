@@ -340,6 +340,9 @@ namespace Galsarel.App.ProfilesWizard
                                         });
                                     }
                                     break;
+                                case enPageFunctionResult.lcCommisioning:
+                                    MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), enPagesType.Start);
+                                    break;
 
                             }
                         }
@@ -349,6 +352,9 @@ namespace Galsarel.App.ProfilesWizard
                             switch (FunctionResultValue)
                             {
                                 case enPageFunctionResult.LocationServices:
+                                    break;
+                                case enPageFunctionResult.eGotoWifiSetting:
+                                    MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), enPagesType.Start);
                                     break;
                                 case enPageFunctionResult.SaveRequested:
                                     Dictionary<string, System.Object> ParamsT = new Dictionary<string, object>();

@@ -34,7 +34,6 @@ namespace Galsarel.App.LibPages.Enums
         AllHouseCommandSuccesfullySentToDevices,
         FederationDisconnectFail,
         FederationAccountAlreadyFederated,
-        Commisioning,
         ThermostatPlantDistance,
         FirmwareUpdated,
         StopGatewayConnection,
@@ -109,6 +108,10 @@ namespace Galsarel.App.LibPages.Enums
         HandleLostConnection = StartApp,
         MenuItem_SetMenuVisibility = MenuBarVisible,
         DisableSleepMode = BatteryDrainerOn,
-        EnableSleepMode = BatteryDrainerOff
+        EnableSleepMode = BatteryDrainerOff,
+
+        // The settings' commissioning (a thermostat added, or moved to another Wi-Fi) tells 002
+        // which one: the thermostat's settings move it with the device's password.
+        Commisioning = TurnOnOffBLE
     }
 }
