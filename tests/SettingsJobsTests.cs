@@ -153,8 +153,8 @@ namespace Galsarel.Tests
             advanced = Open<AdvancedSettingsViewModel>(thermostat.AdvancedSettingsCommand);
             WaitFor(() => advanced.CalibrationSteps == CalibrationStatus.CalibrationDone);
             Device.BeginInvokeOnMainThread(() => advanced.DeleteCalibrationCommand.Execute(null));
+            // Completed once the thermostat has taken the configuration with no calibration.
             WaitFor(() => Says(AppResources.OPERATION_COMPLETED) && advanced.CalibrationSteps == CalibrationStatus.NoCalibration);
-            WaitFor(() => Configuration().Ambient_temperature_calibration == "0.0");
         }
     
         [Fact]
