@@ -77,6 +77,31 @@ namespace Galsarel.App.Commissioning
                                     Detail.Navigation.PushAsync(myPageCrH);
                                 }
                                 break;
+                            case enPageFunctionResult.PopulateGeolocalizationItems:
+                            case enPageFunctionResult.NewPage:
+                                PushOnMainThread(enPagesType.CommissioningSelectMode);
+                                break;
+                        }
+                        break;
+
+                    case enPagesType.cSelectMode:
+                        switch (FunctionResultValue)
+                        {
+                            case enPageFunctionResult.To_Manual:
+                                PushOnMainThread(enPagesType.CommissioningWiFiCarousel);
+                                break;
+                            case enPageFunctionResult.To_WPS:
+                                PushOnMainThread(enPagesType.WPSCarousel);
+                                break;
+                        }
+                        break;
+
+                    case enPagesType.cManualCarousel:
+                        switch (FunctionResultValue)
+                        {
+                            case enPageFunctionResult.Push_SelectionWifi:
+                                PushOnMainThread(enPagesType.CommissioningVersionPick);
+                                break;
                         }
                         break;
 
@@ -678,6 +703,15 @@ namespace Galsarel.App.Commissioning
                 TraceIt("CheckUserAddress", "Exception while managing plant address!", enLoggingType.Error, exc);
             }
         }
+        void PushOnMainThread(enPagesType pagesType)
+        {
+            Page myPage = null;
+            if (GetPage(pagesType, ref myPage))
+            {
+                Device.BeginInvokeOnMainThread(() => Detail.Navigation.PushAsync(myPage));
+            }
+        }
+
         void MyPage_PageAppearing(enPagesType PagesType, Page CurrentPage)
         {
             // lcCurrentPage is the page that receives the results from the worker threads above.

@@ -262,7 +262,7 @@ namespace Galsarel.App.Commissioning
                             {
                                 case enPageRequestType.drillDown:
                                     {
-                                        var myPage = lcCurrentPage as cManualCarouselB;
+                                        var myPage = lcCurrentPage as cManualCarousel;
                                         if (myPage != null)
                                             myPage.SetFunctionResult(enPageFunctionResult.Push_SelectionWifi);
                                         break;

@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android's Android.OS.Build and BuildVersionCodes: this device runs Android 10 (API 29).
+// Stand-in for Mono.Android's Android.OS.Build and BuildVersionCodes: this device runs Android 10 (API 29),
+// or the API level of the setting GALSAREL_ANDROID_SDK (e.g. 28, Android 9).
 namespace Android.OS
 {
     public enum BuildVersionCodes
@@ -15,7 +16,7 @@ namespace Android.OS
         {
             public static string Release => "10";
 
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+            public static BuildVersionCodes SdkInt => (BuildVersionCodes)int.Parse(System.Environment.GetEnvironmentVariable("GALSAREL_ANDROID_SDK") ?? "29");
         }
     }
 }
