@@ -8,89 +8,85 @@ using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.Thermostat.Pages;
 using RESTsrv.Client;
-using Xamarin.Forms;
 using Thermostat;
+using Xamarin.Forms;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Galsarel.Tests
 {
+    // The commissioning jobs from the program's start: the seed's user with its home cached, the side menu's
+    // Start; a new thermostat (the stand-in) whose access point and home-network address are 127.0.0.1, on an
+    // Android 9 phone (the app joins the access point itself) that sees the thermostat on mDNS.
     public class CommissioningJobsTests : JobTest, IDisposable
     {
-        readonly ITestOutputHelper output;
         // A new thermostat: its password is still its access point's (004's lccSoftAP_RemotePwd).
         readonly ThermostatDevice fresh = new ThermostatDevice(new ThermostatSettings { Password = "<SOFTAP_PASSWORD>" });
 
-        public CommissioningJobsTests(ITestOutputHelper output)
+        public CommissioningJobsTests()
         {
-            this.output = output;
             device.Dispose();
             fresh.Start();
             Environment.SetEnvironmentVariable("GALSAREL_SOFTAP_HOST", "127.0.0.1");
             Environment.SetEnvironmentVariable("GALSAREL_WIFI_SSID", "Home");
-            Environment.SetEnvironmentVariable("GALSAREL_ANDROID_SDK", "28");
             Environment.SetEnvironmentVariable("GALSAREL_WIFI_NETWORKS", "WiFi thermostat 12-b0-f6");
+            Environment.SetEnvironmentVariable("GALSAREL_ANDROID_SDK", "28");
+            Environment.SetEnvironmentVariable("GALSAREL_MDNS_HOSTS", "127.0.0.1,MAC=00-03-50-A0-00-01");
         }
 
         public new void Dispose()
         {
             fresh.Dispose();
+            Environment.SetEnvironmentVariable("GALSAREL_ANDROID_SDK", null);
+            Environment.SetEnvironmentVariable("GALSAREL_MDNS_HOSTS", null);
             base.Dispose();
         }
 
+        // The commissioning pages replace the app's main page from the Wi-Fi list on.
         static Page Current => Application.Current.MainPage is MainView ? Shown : Application.Current.MainPage is NavigationPage n ? n.CurrentPage : Application.Current.MainPage;
 
-        void Dump(string step)
-        {
-            output.WriteLine(step + ": " + Current?.GetType().Name + " | " + string.Join(" / ", Tree(Current).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrEmpty(t))));
-            output.WriteLine("  buttons: " + string.Join(" / ", Tree(Current).OfType<Button>().Select(b => b.AutomationId + ":" + b.Text)));
-        }
+        static void Next(string image = "img_07.png") => Tree(Current).OfType<DefaultButton>().Last(b => b.Source == image).SendClicked();
 
-        static DefaultButton Button(string source) => Tree(Current).OfType<DefaultButton>().Last(b => b.Source == source);
-
-        void Step(Func<bool> done, string name)
-        {
-            for (int i = 0; i < 300 && !done(); i++)
-                Thread.Sleep(100);
-            Dump(name);
-            if (!done())
-                foreach (var line in System.IO.File.ReadAllLines(System.IO.Path.Combine(Environment.GetEnvironmentVariable("GALSAREL_APP_DIR"), "GalsarelApp.log")).Where(l => !l.Contains("cAppManagerGlobal:") && !l.Contains("ThermostatTime")).TakeLast(40))
-                    output.WriteLine(line.Length > 300 ? line.Substring(0, 300) : line);
-            Assert.True(done());
-        }
-
-        // The seed's home cached and its user's password kept once the app has read its login back, then the side menu's Start.
+        // The seed's home cached and its user's login kept once the app has read its own back, then the side menu's Start.
         static void Begin()
         {
             StartLoggedIn(enPagesType.cHomeGlobalPage);
             (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
             Navigate(enPagesType.Start);
+            WaitFor(() => Current is cStartCommissioning);
         }
 
         [Fact]
-        public void F1_Explore()
+        public void F1_ThroughTheAccessPointTheThermostatGetsTheHomeNetworkAndAGatewayInTheHomeChosen()
         {
             Begin();
-            Step(() => Current is cStartCommissioning, "start");
             Tree(Current).OfType<DefaultButton>().Last().SendClicked();
-            Step(() => Current is cCommissioningSelectHouse && Tree(Current).OfType<AddItemPicker>().Single().Items?.Cast<object>().Any() == true, "house");
+            WaitFor(() => Tree(Current).OfType<Grid>().Any(g => g.BindingContext is cUserPlant));
             Tap(Tree(Current).OfType<Grid>().First(g => g.BindingContext is cUserPlant p && p.PlantName == "Home"));
             Thread.Sleep(300);
-            Button("img_07.png").SendClicked();
-            Step(() => Current is cSelectMode, "mode");
-            Button("img_07.png").SendClicked();
-            Step(() => Current is cManualCarousel, "carousel");
-            Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.NEXT).SendClicked();
-            Step(() => Current is cVersionPick, "pick");
+            Next();
+            WaitFor(() => Current is cSelectMode);
+            Next();
+            WaitFor(() => Current is cManualCarousel);
+            Next();
+            WaitFor(() => Current is cVersionPick);
             Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE).SendClicked();
-            Step(() => Current is cManualWiFiList && Tree(Current).OfType<ListView>().Single().ItemsSource?.Cast<object>().Any() == true, "list");
+
+            // The app joined the thermostat's access point and read its networks.
+            WaitFor(() => Current is cManualWiFiList && Tree(Current).OfType<ListView>().Single().ItemsSource?.Cast<object>().Any() == true);
             Tree(Current).OfType<ListView>().Single().NotifyRowTapped(0);
-            Step(() => Current is cManualWiFiPwd, "pwd");
+            WaitFor(() => Current is cManualWiFiPwd);
             foreach (var entry in Tree(Current).OfType<Entry>())
                 entry.Text = "home-secret";
-            Button("img_07.png").SendClicked();
-            Step(() => Current is cCommissioningConfiguring, "configuring");
-            Step(() => fresh.Values("device_current_network").GetValueOrDefault("ssid") == "Home", "network");
+            Next();
+            WaitFor(() => fresh.Values("device_current_network").GetValueOrDefault("ssid") == "Home");
+            Assert.Equal("home-secret", fresh.Values("device_current_network")["password"]);
+
+            // The thermostat leaves its access point and the phone is back on the home network: the search finds it.
+            ((Android.Net.Wifi.WifiManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.WifiService)).EnableNetwork(0, true);
+            Next();
+            WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Any(p => p.Name == "Home" && p.Gateways.Any(g => g.MACAddress == "00:03:50:A0:00:01")));
+            var user = new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
+            Assert.Equal(2, user.GetUserPlantsGateways().Result.PlantsGatewaysData.Single().PlantInfo[0].gatewayList.Length);
         }
     }
 }

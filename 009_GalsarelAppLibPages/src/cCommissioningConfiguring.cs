@@ -85,9 +85,8 @@ namespace Galsarel.App.LibPages
 				}
 			};
 
-			// Only the cancel button goes into the grid; the refresh button has its visibility
-			// toggled but is never placed in the layout.
 			btnGrid.Children.Add(_cmdCancel, 0, 0);
+			btnGrid.Children.Add(_cmdRefreshUpnp, 1, 0);
 
 			var grid1 = new Grid
 			{

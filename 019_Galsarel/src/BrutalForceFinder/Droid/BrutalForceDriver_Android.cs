@@ -304,10 +304,10 @@ namespace BrutalForceFinder.Droid
 										if (kv.Key.Contains("MAC"))
 										{
 											ip = host.IPAddress;
-											// MACs are normalised to colon form so they compare
-											// equal to the /proc/net/arp format; the first IP seen
-											// for a MAC is kept.
-											mac_str = kv.Value.Replace('-', ':');
+											// MACs are normalised to upper case with '-' separators,
+											// the form the device manager looks them up in; the
+											// first IP seen for a MAC is kept.
+											mac_str = kv.Value.ToUpper().Replace(':', '-');
 
 											if (!FoundServices.ContainsKey(mac_str))
 												FoundServices.Add(mac_str, ip);
