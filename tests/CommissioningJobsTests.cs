@@ -6,6 +6,7 @@ using Galsarel.App.Common;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Localization;
+using Galsarel.App.LibPages.Thermostat.ViewModels;
 using Galsarel.App.Thermostat.Pages;
 using RESTsrv.Client;
 using Thermostat;
@@ -56,7 +57,7 @@ namespace Galsarel.Tests
         }
 
         [Fact]
-        public void F1_ThroughTheAccessPointTheThermostatGetsTheHomeNetworkAndAGatewayInTheHomeChosen()
+        public void F1_F5_ThroughTheAccessPointANewThermostatJoinsTheHomeChosenNamedAndShowsOnItsDashboard()
         {
             Begin();
             Tree(Current).OfType<DefaultButton>().Last().SendClicked();
@@ -85,8 +86,17 @@ namespace Galsarel.Tests
             ((Android.Net.Wifi.WifiManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.WifiService)).EnableNetwork(0, true);
             Next();
             WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Any(p => p.Name == "Home" && p.Gateways.Any(g => g.MACAddress == "00:03:50:A0:00:01")));
+
+            // F5: the thermostat named; the app is back on its main page, saved, and the home's dashboard shows it.
+            WaitFor(() => Current is cCommissioningEnd);
+            Tree(Current).OfType<Entry>().Single().Text = "Kitchen";
+            Tree(Current).OfType<DefaultButton>().Single(b => b.AutomationId == "cmdOk").SendClicked();
+            WaitFor(() => Application.Current.MainPage is MainView);
             var user = new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
-            Assert.Equal(2, user.GetUserPlantsGateways().Result.PlantsGatewaysData.Single().PlantInfo[0].gatewayList.Length);
+            Assert.Equal("00:03:50:A0:00:01", cAppData.Instance.Dev_MAC);
+            Assert.Equal("Kitchen", user.GetGatewayInfo(cAppData.Instance.PlantID, cAppData.Instance.GatewayID).Result.ReturnedData.Description);
+            Navigate(enPagesType.Dashboard);
+            WaitFor(() => Shown.BindingContext is DashboardViewModel d && d.Thermostat2.Gateway?.MACAddress == "00:03:50:A0:00:01");
         }
     }
 }

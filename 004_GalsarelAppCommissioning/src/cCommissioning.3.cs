@@ -284,6 +284,10 @@ namespace Galsarel.App.Commissioning
 
                                     _isDownloading = false;
                                 }
+                                else
+                                {
+                                    (lcCurrentPage as cCommissioningConfiguring)?.SetFunctionResult(enPageFunctionResult.Commissioning_End, new Dictionary<string, object> { { "EndCommissioning", true } });
+                                }
                             });
                         }
                         break;

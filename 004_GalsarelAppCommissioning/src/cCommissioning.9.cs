@@ -685,6 +685,7 @@ namespace Galsarel.App.Commissioning
                                                 myParams.Add("CommissioningNewDev_PushNotifId", this.lcPushNotifId);
                                                 myParams.Add("DeviceName", lcAppData.Dev_Name);
                                                 myParams.Add("EndCommissioning", true);
+                                                await InitClientRest(lcAppData.ProjectKey, lcAppData.Token, lcAppData.CurrentCulture).ModifyGatewayName(new cGatewayNameUpd { Description = lcAppData.Dev_Name }, this.lcPlantID.ToString(), this.lcGatewayId.ToString());
 
                                                 if (Params.ContainsKey("GatewayId"))
                                                 {
@@ -731,7 +732,7 @@ namespace Galsarel.App.Commissioning
                                                     }));
                                                 }
 
-
+                                                OnNotifyApp(enNotifyApp.PostprocessDeviceAdded, ref myParams);
                                            }
                                             else
                                             {
