@@ -27,18 +27,23 @@ namespace Galsarel.Tests
         {
             device.Dispose();
             fresh.Start();
-            Environment.SetEnvironmentVariable("GALSAREL_SOFTAP_HOST", "127.0.0.1");
-            Environment.SetEnvironmentVariable("GALSAREL_WIFI_SSID", "Home");
-            Environment.SetEnvironmentVariable("GALSAREL_WIFI_NETWORKS", "WiFi thermostat 12-b0-f6");
-            Environment.SetEnvironmentVariable("GALSAREL_ANDROID_SDK", "28");
-            Environment.SetEnvironmentVariable("GALSAREL_MDNS_HOSTS", "127.0.0.1,MAC=00-03-50-A0-00-01");
+            foreach (var setting in settings)
+                Environment.SetEnvironmentVariable(setting.Key, setting.Value);
+            // The phone's mDNS browse is kept 10 s; this run's network is browsed anew.
+            Galsarel.App.Common.Thermostat.Connection._MdnsFindTstamp = DateTime.MinValue;
         }
+
+        readonly Dictionary<string, string> settings = new Dictionary<string, string>
+        {
+            { "GALSAREL_SOFTAP_HOST", "127.0.0.1" }, { "GALSAREL_WIFI_SSID", "Home" }, { "GALSAREL_WIFI_NETWORKS", "WiFi thermostat 12-b0-f6" },
+            { "GALSAREL_ANDROID_SDK", "28" }, { "GALSAREL_MDNS_HOSTS", "127.0.0.1,MAC=00-03-50-A0-00-01" }
+        };
 
         public new void Dispose()
         {
             fresh.Dispose();
-            Environment.SetEnvironmentVariable("GALSAREL_ANDROID_SDK", null);
-            Environment.SetEnvironmentVariable("GALSAREL_MDNS_HOSTS", null);
+            foreach (var setting in settings.Keys.Where(k => k != "GALSAREL_SOFTAP_HOST"))
+                Environment.SetEnvironmentVariable(setting, null);
             base.Dispose();
         }
 
@@ -56,8 +61,9 @@ namespace Galsarel.Tests
             WaitFor(() => Current is cStartCommissioning);
         }
 
-        [Fact]
-        public void F1_F5_ThroughTheAccessPointANewThermostatJoinsTheHomeChosenNamedAndShowsOnItsDashboard()
+        // From the start through the home chosen, manual mode, the instructions, the LED colour, the access point's
+        // networks and the home network's password, until the thermostat has the home network and the phone is back on it.
+        void ToTheSearch()
         {
             Begin();
             Tree(Current).OfType<DefaultButton>().Last().SendClicked();
@@ -82,8 +88,14 @@ namespace Galsarel.Tests
             WaitFor(() => fresh.Values("device_current_network").GetValueOrDefault("ssid") == "Home");
             Assert.Equal("home-secret", fresh.Values("device_current_network")["password"]);
 
-            // The thermostat leaves its access point and the phone is back on the home network: the search finds it.
             ((Android.Net.Wifi.WifiManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.WifiService)).EnableNetwork(0, true);
+        }
+
+        [Fact]
+        public void F1_F5_ThroughTheAccessPointANewThermostatJoinsTheHomeChosenNamedAndShowsOnItsDashboard()
+        {
+            ToTheSearch();
+            // The search finds it on the home network.
             Next();
             WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Any(p => p.Name == "Home" && p.Gateways.Any(g => g.MACAddress == "00:03:50:A0:00:01")));
 
@@ -97,6 +109,25 @@ namespace Galsarel.Tests
             Assert.Equal("Kitchen", user.GetGatewayInfo(cAppData.Instance.PlantID, cAppData.Instance.GatewayID).Result.ReturnedData.Description);
             Navigate(enPagesType.Dashboard);
             WaitFor(() => Shown.BindingContext is DashboardViewModel d && d.Thermostat2.Gateway?.MACAddress == "00:03:50:A0:00:01");
+        }
+
+        [Fact]
+        public void F3_ANewThermostatNotFoundOnTheHomeNetworkIsAddedByItsIP()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_MDNS_HOSTS", null);
+            ToTheSearch();
+            Next();
+            WaitFor(() => Current is cManualIP);
+            var ip = Tree(Current).OfType<Entry>().ToList();
+            (ip[0].Text, ip[1].Text, ip[2].Text, ip[3].Text) = ("127", "0", "0", "256");
+            Next();
+            Assert.Contains(Tree(Current).OfType<Label>(), l => l.Text == AppResources.IP_ADDRESS_NOT_VALID);
+
+            ip[3].Text = "1";
+            Thread.Sleep(700); // the page takes no press for 500 ms after one
+            Next();
+            WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Any(p => p.Name == "Home" && p.Gateways.Any(g => g.MACAddress == "00:03:50:A0:00:01")));
+            WaitFor(() => Current is cCommissioningEnd);
         }
     }
 }

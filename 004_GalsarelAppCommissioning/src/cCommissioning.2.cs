@@ -388,6 +388,13 @@ namespace Galsarel.App.Commissioning
                                 Dictionary<string, object> paramIn = null;
                                 NotifyApp(enNotifyApp.GotoHome, ref paramIn);
                                 break;
+                            case enPageFunctionResult.BackToPage:
+                                Page myPageIP = null;
+                                if (GetPage(enPagesType.CommissioningManualIPData, ref myPageIP))
+                                {
+                                    Application.Current.MainPage = myPageIP;
+                                }
+                                break;
                             case enPageFunctionResult.Back:
                                 Page myPageBack = null;
                                 if (GetPage(enPagesType.Main, ref myPageBack))
@@ -404,6 +411,7 @@ namespace Galsarel.App.Commissioning
                         }
                         break;
                     case enPagesType.CommissioningConfiguringWPS:
+                    case enPagesType.cManualIP:
                         switch (FunctionResultValue)
                         {
                             case enPageFunctionResult.OnAgree:
