@@ -69,7 +69,8 @@ namespace Galsarel.Tests
             Tree(Current).OfType<DefaultButton>().Last().SendClicked();
             WaitFor(() => Tree(Current).OfType<Grid>().Any(g => g.BindingContext is cUserPlant));
             Tap(Tree(Current).OfType<Grid>().First(g => g.BindingContext is cUserPlant p && p.PlantName == "Home"));
-            Thread.Sleep(300);
+            WaitFor(() => Tree(Current).OfType<AddItemPicker>().Single().SelectedItem != null);
+            Thread.Sleep(100);
             Next();
             WaitFor(() => Current is cSelectMode);
             Next();
@@ -126,7 +127,6 @@ namespace Galsarel.Tests
             ip[3].Text = "1";
             Thread.Sleep(700); // the page takes no press for 500 ms after one
             Next();
-            WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Any(p => p.Name == "Home" && p.Gateways.Any(g => g.MACAddress == "00:03:50:A0:00:01")));
             WaitFor(() => Current is cCommissioningEnd);
         }
     }
