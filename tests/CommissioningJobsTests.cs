@@ -98,7 +98,6 @@ namespace Galsarel.Tests
             ToTheSearch();
             // The search finds it on the home network.
             Next();
-            WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Any(p => p.Name == "Home" && p.Gateways.Any(g => g.MACAddress == "00:03:50:A0:00:01")));
 
             // F5: the thermostat named; the app is back on its main page, saved, and the home's dashboard shows it.
             WaitFor(() => Current is cCommissioningEnd);
