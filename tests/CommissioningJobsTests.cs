@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Android.Net.Wifi;
+using Galsarel.App.Common;
+using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Commons.Controls;
+using Galsarel.App.LibPages.Localization;
+using Galsarel.App.LibPages.Thermostat.ViewModels;
+using Galsarel.App.Thermostat.Pages;
+using RESTsrv.Client;
+using Thermostat;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Galsarel.Tests
+{
+    // The commissioning jobs from the program's start: the seed's user with its home cached, the side menu's
+    // Start; a new thermostat (the stand-in) whose access point and home-network address are 127.0.0.1, on an
+    // Android 9 phone (the app joins the access point itself) that sees the thermostat on mDNS.
+    public class CommissioningJobsTests : JobTest, IDisposable
+    {
+        // A new thermostat: its password is still its access point's (004's lccSoftAP_RemotePwd).
+        readonly ThermostatDevice fresh = new ThermostatDevice(new ThermostatSettings { Password = "<SOFTAP_PASSWORD>" });
+
+        public CommissioningJobsTests()
+        {
+            device.Dispose();
+            fresh.Start();
+            foreach (var setting in settings)
+                Environment.SetEnvironmentVariable(setting.Key, setting.Value);
+            // The phone's mDNS browse is kept 10 s; this run's network is browsed anew.
+            Galsarel.App.Common.Thermostat.Connection._MdnsFindTstamp = DateTime.MinValue;
+        }
+
+        readonly Dictionary<string, string> settings = new Dictionary<string, string>
+        {
+            { "GALSAREL_SOFTAP_HOST", "127.0.0.1" }, { "GALSAREL_WIFI_SSID", "Home" }, { "GALSAREL_WIFI_NETWORKS", "Home;WiFi thermostat 12-b0-f6" },
+            { "GALSAREL_ANDROID_SDK", "28" }, { "GALSAREL_MDNS_HOSTS", "127.0.0.1,MAC=00-03-50-A0-00-01" }
+        };
+
+        public new void Dispose()
+        {
+            fresh.Dispose();
+            foreach (var setting in settings.Keys.Where(k => k != "GALSAREL_SOFTAP_HOST"))
+                Environment.SetEnvironmentVariable(setting, null);
+            base.Dispose();
+        }
+
+        // The commissioning pages replace the app's main page from the Wi-Fi list on.
+        static Page Current => Application.Current.MainPage is MainView ? Shown : Application.Current.MainPage is NavigationPage n ? n.CurrentPage : Application.Current.MainPage;
+
+        static void Next(string image = "img_07.png") => Tree(Current).OfType<DefaultButton>().Last(b => b.Source == image).SendClicked();
+
+        // The phone on its home Wi-Fi (the device's Wi-Fi lasts the process: an earlier test may have made it without).
+        static void Home()
+        {
+            var wifi = (WifiManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.WifiService);
+            wifi.EnableNetwork(wifi.ConfiguredNetworks.FirstOrDefault(n => n.Ssid == "\"Home\"")?.NetworkId ?? wifi.AddNetwork(new WifiConfiguration { Ssid = "\"Home\"" }), true);
+        }
+
+        // The seed's home cached and its user's login kept once the app has read its own back, then the side menu's Start.
+        static void Begin()
+        {
+            StartLoggedIn(enPagesType.cHomeGlobalPage);
+            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
+            Home();
+            Navigate(enPagesType.Start);
+            WaitFor(() => Current is cStartCommissioning);
+        }
+
+        // From the start through the home chosen, manual mode, the instructions, the LED colour, the access point's
+        // networks and the home network's password, until the thermostat has the home network and the phone is back on it.
+        void ToTheSearch()
+        {
+            Begin();
+            Tree(Current).OfType<DefaultButton>().Last().SendClicked();
+            WaitFor(() => Tree(Current).OfType<Grid>().Any(g => g.BindingContext is cUserPlant));
+            Tap(Tree(Current).OfType<Grid>().First(g => g.BindingContext is cUserPlant p && p.PlantName == "Home"));
+            WaitFor(() => Tree(Current).OfType<AddItemPicker>().Single().SelectedItem != null);
+            Thread.Sleep(100);
+            Next();
+            WaitFor(() => Current is cSelectMode);
+            Next();
+            WaitFor(() => Current is cManualCarousel);
+            Next();
+            WaitFor(() => Current is cVersionPick);
+            Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE).SendClicked();
+
+            // The app joined the thermostat's access point and read its networks.
+            WaitFor(() => Current is cManualWiFiList && Tree(Current).OfType<ListView>().Single().ItemsSource?.Cast<object>().Any() == true);
+            Tree(Current).OfType<ListView>().Single().NotifyRowTapped(0);
+            WaitFor(() => Current is cManualWiFiPwd);
+            foreach (var entry in Tree(Current).OfType<Entry>())
+                entry.Text = "home-secret";
+            Next();
+            WaitFor(() => fresh.Values("device_current_network").GetValueOrDefault("ssid") == "Home");
+            Assert.Equal("home-secret", fresh.Values("device_current_network")["password"]);
+
+            Home();
+        }
+
+        [Fact]
+        public void F1_F5_ThroughTheAccessPointANewThermostatJoinsTheHomeChosenNamedAndShowsOnItsDashboard()
+        {
+            ToTheSearch();
+            // The search finds it on the home network.
+            Next();
+
+            // F5: the thermostat named; the app is back on its main page, saved, and the home's dashboard shows it.
+            WaitFor(() => Current is cCommissioningEnd);
+            Tree(Current).OfType<Entry>().Single().Text = "Kitchen";
+            Tree(Current).OfType<DefaultButton>().Single(b => b.AutomationId == "cmdOk").SendClicked();
+            WaitFor(() => Application.Current.MainPage is MainView);
+            var user = new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
+            Assert.Equal("00:03:50:A0:00:01", cAppData.Instance.Dev_MAC);
+            Assert.Equal("Kitchen", user.GetGatewayInfo(cAppData.Instance.PlantID, cAppData.Instance.GatewayID).Result.ReturnedData.Description);
+            Navigate(enPagesType.Dashboard);
+            WaitFor(() => Shown.BindingContext is DashboardViewModel d && d.Thermostat2.Gateway?.MACAddress == "00:03:50:A0:00:01");
+        }
+
+        [Fact]
+        public void F3_ANewThermostatNotFoundOnTheHomeNetworkIsAddedByItsIP()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_MDNS_HOSTS", null);
+            ToTheSearch();
+            Next();
+            WaitFor(() => Current is cManualIP);
+            var ip = Tree(Current).OfType<Entry>().ToList();
+            (ip[0].Text, ip[1].Text, ip[2].Text, ip[3].Text) = ("127", "0", "0", "256");
+            Next();
+            Assert.Contains(Tree(Current).OfType<Label>(), l => l.Text == AppResources.IP_ADDRESS_NOT_VALID);
+
+            ip[3].Text = "1";
+            Thread.Sleep(700); // the page takes no press for 500 ms after one
+            Next();
+            WaitFor(() => Current is cCommissioningEnd);
+        }
+    }
+}
