@@ -77,6 +77,31 @@ namespace Galsarel.App.Commissioning
                                     Detail.Navigation.PushAsync(myPageCrH);
                                 }
                                 break;
+                            case enPageFunctionResult.PopulateGeolocalizationItems:
+                            case enPageFunctionResult.NewPage:
+                                PushOnMainThread(enPagesType.CommissioningSelectMode);
+                                break;
+                        }
+                        break;
+
+                    case enPagesType.cSelectMode:
+                        switch (FunctionResultValue)
+                        {
+                            case enPageFunctionResult.To_Manual:
+                                PushOnMainThread(enPagesType.CommissioningWiFiCarousel);
+                                break;
+                            case enPageFunctionResult.To_WPS:
+                                PushOnMainThread(enPagesType.WPSCarousel);
+                                break;
+                        }
+                        break;
+
+                    case enPagesType.cManualCarousel:
+                        switch (FunctionResultValue)
+                        {
+                            case enPageFunctionResult.Push_SelectionWifi:
+                                PushOnMainThread(enPagesType.CommissioningVersionPick);
+                                break;
                         }
                         break;
 
@@ -363,6 +388,13 @@ namespace Galsarel.App.Commissioning
                                 Dictionary<string, object> paramIn = null;
                                 NotifyApp(enNotifyApp.GotoHome, ref paramIn);
                                 break;
+                            case enPageFunctionResult.BackToPage:
+                                Page myPageIP = null;
+                                if (GetPage(enPagesType.CommissioningManualIPData, ref myPageIP))
+                                {
+                                    Application.Current.MainPage = myPageIP;
+                                }
+                                break;
                             case enPageFunctionResult.Back:
                                 Page myPageBack = null;
                                 if (GetPage(enPagesType.Main, ref myPageBack))
@@ -379,6 +411,7 @@ namespace Galsarel.App.Commissioning
                         }
                         break;
                     case enPagesType.CommissioningConfiguringWPS:
+                    case enPagesType.cManualIP:
                         switch (FunctionResultValue)
                         {
                             case enPageFunctionResult.OnAgree:
@@ -678,6 +711,15 @@ namespace Galsarel.App.Commissioning
                 TraceIt("CheckUserAddress", "Exception while managing plant address!", enLoggingType.Error, exc);
             }
         }
+        void PushOnMainThread(enPagesType pagesType)
+        {
+            Page myPage = null;
+            if (GetPage(pagesType, ref myPage))
+            {
+                Device.BeginInvokeOnMainThread(() => Detail.Navigation.PushAsync(myPage));
+            }
+        }
+
         void MyPage_PageAppearing(enPagesType PagesType, Page CurrentPage)
         {
             // lcCurrentPage is the page that receives the results from the worker threads above.
