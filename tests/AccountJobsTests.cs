@@ -172,6 +172,7 @@ namespace Galsarel.Tests
             entries[1].Text = entries[2].Text = "Password2!";
             Tree(Shown).OfType<DefaultButton>().Single(b => b.Text == AppResources.CHANGE_PWD.ToUpper()).SendClicked();
             WaitFor(() => new cClientREST("CRO", "").LoginUser("user@example.com", "Password2!", "").Result.ResultCode == cLoginResult.enResultCode.Logged);
+            WaitFor(() => Shown.GetType().Name == "cHome");
         }
 
         [Fact]

@@ -45,6 +45,7 @@ namespace Galsarel.Tests
             WaitFor(() => warning() != null);
             Device.BeginInvokeOnMainThread(() => Tree(warning().PopupView).OfType<Button>().First(b => b.Text == AppResources.OK).SendClicked());
             WaitFor(() => done);
+            WaitFor(() => Shown.GetType().Name == "ProgramModeView");
 
             // Asked again, the account is no longer linked: the page that links it.
             Navigate(enPagesType.UserProfilInfo);

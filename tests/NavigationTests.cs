@@ -126,6 +126,20 @@ namespace Galsarel.Tests
         }
     
         [Fact]
+        public void LeavingOneOfTwoHomesGoesHome()
+        {
+            MainView main = StartLoggedIn();
+            Open(main, ((SideMenuView)main.Master).VM.HomeItems.Single(i => i.PageType == enPagesType.UsersInformation), "cDeviceUsers");
+            ListView list = null;
+            WaitFor(() => (list = Tree(Shown(main)).OfType<ListView>().SingleOrDefault())?.ItemsSource?.Cast<object>().Any() == true);
+            Device.BeginInvokeOnMainThread(() => list.NotifyRowTapped(0, 0, null));
+            Func<IEnumerable<Element>> popups = () => SfPopupLayout.OpenPopups.ToArray().SelectMany(p => Tree(p.PopupView));
+            WaitFor(() => popups().OfType<Label>().Any(l => l.Text == AppResources.QUERY_DELETE_SINGLEUSER));
+            Device.BeginInvokeOnMainThread(() => popups().OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()).SendClicked());
+            WaitFor(() => Shown(main).GetType().Name == "cHome" && cAppData.Instance.PlantGatewaysInfo.Count == 1);
+        }
+
+        [Fact]
         public void TheOutOfServiceWarningShowsOnceASession()
         {
             cloud.Load(Seed.Replace("{ \"Users\"", "{ \"CloudOutOfService\": true, \"Users\""));

@@ -34,7 +34,6 @@ namespace Galsarel.App.Common
 
         Splash,
 
-        HomePage,
         HomePageAfterCommisioning,
         Login,
         ChangePwd,
@@ -255,6 +254,8 @@ namespace Galsarel.App.Common
 
         AboutView = About,
         FEDERATION_ACCEPT_TERMS_AND_COND = FederationAcceptTermsAndCond,
+        // The side menu's home entry, as the federation pages name it.
+        HomePage = Thermostat,
         HOME = HomePage,
         cLogin = Login,
         cChangePwd = ChangePwd,
@@ -625,7 +626,6 @@ namespace Galsarel.App.Common
         TermsAccepted,
         ToChangePwdFailed,
         ToChangePwdPage,
-        ToChangePwdSuccessful,
         ToContractExpired,
         ToDeleteAccountPage,
         ToFederation,
@@ -802,7 +802,10 @@ namespace Galsarel.App.Common
         SHOW_STATUS_FROM_HOME = InitStatusWizard,
         TEST_THERMOSTAT = WizardEnd,
         COMMISSIONING_WIZARD = InitWizard,
-        SINGLE_THERMOSTAT_CHOOSED = SingleThermostat
+        SINGLE_THERMOSTAT_CHOOSED = SingleThermostat,
+
+        // 013's result of a password changed (from the account, or the expired one at login)
+        ToChangePwdSuccessful = enPasswordChanged
     }
 
     /// <summary>
@@ -1097,7 +1100,6 @@ namespace Galsarel.App.Common
         emConfigDevice,
         emManageDevices,
         emSelThermostat,
-        emShowMainPage,
 
         // 010's and 011's notifications
         RequestLocationServices,
@@ -1118,7 +1120,6 @@ namespace Galsarel.App.Common
         // 003's notifications
         WizardEnd,
         PlantDataChanged,
-        PlantRemoved,
 
         // The notifications 012's App and side menu handle that no other part names.
         GPSRefreshInteractive,
@@ -1191,6 +1192,10 @@ namespace Galsarel.App.Common
         GoRoot = DefaultGWIsNotInAccount,
         GotoHome = DefaultGWIsNotInAccount,
         FirstAccess = CodeGWCHKNotCorrect,
+        // Leaving one of several homes (003) goes home as a gateway no longer in the account does;
+        // 013's way to the main page (a password changed) goes home as a login does.
+        PlantRemoved = DefaultGWIsNotInAccount,
+        emShowMainPage = UserLoggedin,
         CheckLogout = NavigateLogin,
         GET_WIFI_INFO = GetWiFiData,
         Pop_up_go_next_ok_activity = GetWiFiData
