@@ -72,13 +72,16 @@ namespace Galsarel.Tests
 
         // From the start through the home chosen, manual mode, the instructions, the LED colour, the access point's
         // networks and the home network's password, until the thermostat has the home network and the phone is back on it.
-        void ToTheSearch()
+        void ToTheSearch(Action home = null)
         {
             Begin();
             Tree(Current).OfType<DefaultButton>().Last().SendClicked();
             WaitFor(() => Tree(Current).OfType<Grid>().Any(g => g.BindingContext is cUserPlant));
-            Tap(Tree(Current).OfType<Grid>().First(g => g.BindingContext is cUserPlant p && p.PlantName == "Home"));
-            WaitFor(() => Tree(Current).OfType<AddItemPicker>().Single().SelectedItem != null);
+            (home ?? (() =>
+            {
+                Tap(Tree(Current).OfType<Grid>().First(g => g.BindingContext is cUserPlant p && p.PlantName == "Home"));
+                WaitFor(() => Tree(Current).OfType<AddItemPicker>().Single().SelectedItem != null);
+            }))();
             Thread.Sleep(100);
             Next();
             WaitFor(() => Current is cSelectMode);
@@ -118,6 +121,30 @@ namespace Galsarel.Tests
             Assert.Equal("Kitchen", user.GetGatewayInfo(cAppData.Instance.PlantID, cAppData.Instance.GatewayID).Result.ReturnedData.Description);
             Navigate(enPagesType.Dashboard);
             WaitFor(() => Shown.BindingContext is DashboardViewModel d && d.Thermostat2.Gateway?.MACAddress == "00:03:50:A0:00:01");
+        }
+
+        [Fact]
+        public void F4_ANewHomeLocatedByItsAddressIsCreatedInTheCloudAtItsPosition()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_GEOCODE_URL", Environment.GetEnvironmentVariable("GALSAREL_API_URL") + "/maps/api/geocode/json");
+            ToTheSearch(() =>
+            {
+                Tap(Tree(Current).OfType<Grid>().First(g => g.AutomationId?.StartsWith("addGrid_") == true));
+                WaitFor(() => Tree(Current).OfType<EntryLibPages>().All(e => e.IsVisible));
+                var entries = Tree(Current).OfType<EntryLibPages>().ToList();
+                (entries[0].Text, entries[1].Text) = ("Office", "Via Po 10");
+                Tree(Current).OfType<DefaultButton>().Single(b => b.Source == "search.png").SendClicked();
+                WaitFor(() => entries[1].Text == "Via Po 10, 10124 Torino TO, Italy");
+                Thread.Sleep(700); // the page takes no press for 500 ms after one
+            });
+            Next();
+            WaitFor(() => Current is cCommissioningEnd);
+            Tree(Current).OfType<Entry>().Single().Text = "Hall";
+            Tree(Current).OfType<DefaultButton>().Single(b => b.AutomationId == "cmdOk").SendClicked();
+            WaitFor(() => Application.Current.MainPage is MainView);
+            var user = new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
+            var plant = user.GetPlantData(cAppData.Instance.PlantID).Result.PlantData;
+            Assert.Equal(("Office", "Via Po 10, 10124 Torino TO, Italy", 45.07, 7.69), (plant.PlantName, plant.Address, plant.Lat, plant.Lng));
         }
 
         [Fact]

@@ -32,16 +32,16 @@ namespace Galsarel.App.Common
                 {
                     Language = culture.Split('-')[0];
                     Region = culture.Split('-')[1];
-                    gMapsApi = "https://maps.googleapis.com/maps/api/geocode/json?address=" + address + "&region=" + Region.ToLower() + "&language=" + Language.ToLower() +
+                    gMapsApi = Constants.GeocodeUrl + "?address=" + address + "&region=" + Region.ToLower() + "&language=" + Language.ToLower() +
                                "&key=" + Constants.GoogleApiKey + "&sensor=true";
                 }
                 else if (!string.IsNullOrEmpty(culture))
                 {
-                    gMapsApi = "https://maps.googleapis.com/maps/api/geocode/json?address=" + address + "&language=" + culture.ToLower() + "&key=" + Constants.GoogleApiKey + "&sensor=true";
+                    gMapsApi = Constants.GeocodeUrl + "?address=" + address + "&language=" + culture.ToLower() + "&key=" + Constants.GoogleApiKey + "&sensor=true";
                 }
                 else
                 {
-                    gMapsApi = "https://maps.googleapis.com/maps/api/geocode/json?address=" + address + "&key=" + Constants.GoogleApiKey + "&sensor=true";
+                    gMapsApi = Constants.GeocodeUrl + "?address=" + address + "&key=" + Constants.GoogleApiKey + "&sensor=true";
                 }
 
                 cLogger.TraceIt(method, string.Format("Asking to google for: {0}", address), cLogger.enLoggingType.InfoLogging, global::Galsarel.App.Common.Thermostat.Utils.GetCurrentTime());
@@ -97,17 +97,17 @@ namespace Galsarel.App.Common
                     Language = culture.Split('-')[0];
                     // ToString uses the device culture, so a comma decimal is turned into a dot:
                     // 45,5 becomes 45.5, giving latlng=45.5,9.2.
-                    gMapsApi = "https://maps.googleapis.com/maps/api/geocode/json?latlng=" + latitude.ToString().Replace(",", ".") + "," + longitude.ToString().Replace(",", ".") + "&language=" + Language.ToLower()
+                    gMapsApi = Constants.GeocodeUrl + "?latlng=" + latitude.ToString().Replace(",", ".") + "," + longitude.ToString().Replace(",", ".") + "&language=" + Language.ToLower()
                                + "&key=" + Constants.GoogleApiKey + "&sensor=true";
                 }
                 else if (!string.IsNullOrEmpty(culture))
                 {
-                    gMapsApi = "https://maps.googleapis.com/maps/api/geocode/json?latlng=" + latitude.ToString().Replace(",", ".") + "," + longitude.ToString().Replace(",", ".") + "&language=" + culture.ToLower()
+                    gMapsApi = Constants.GeocodeUrl + "?latlng=" + latitude.ToString().Replace(",", ".") + "," + longitude.ToString().Replace(",", ".") + "&language=" + culture.ToLower()
                                + "&key=" + Constants.GoogleApiKey + "&sensor=true";
                 }
                 else
                 {
-                    gMapsApi = "https://maps.googleapis.com/maps/api/geocode/json?latlng=" + latitude.ToString().Replace(",", ".") + "," + longitude.ToString().Replace(",", ".")
+                    gMapsApi = Constants.GeocodeUrl + "?latlng=" + latitude.ToString().Replace(",", ".") + "," + longitude.ToString().Replace(",", ".")
                                + "&key=" + Constants.GoogleApiKey + "&sensor=true";
                 }
 

@@ -10,6 +10,8 @@ namespace Galsarel.Stubs.Cloud
     {
         public List<CloudUser> Users = new List<CloudUser>();
         public List<CloudPlant> Plants = new List<CloudPlant>();
+        /// <summary>The places the geocoding service knows.</summary>
+        public List<CloudPlace> Places = new List<CloudPlace>();
         public int ContractVersion = 1;
         public bool CloudOutOfService, MqttOutOfService;
     }
@@ -49,6 +51,13 @@ namespace Galsarel.Stubs.Cloud
         public int Id, Humidity;
         public string Icon = "";
         public double Temp;
+    }
+
+    /// <summary>A place of the geocoding service: its formatted address and position.</summary>
+    public class CloudPlace
+    {
+        public string Address = "";
+        public double Lat, Lng;
     }
 
     public class CloudGateway

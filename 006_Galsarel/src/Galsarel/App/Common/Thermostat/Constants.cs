@@ -50,6 +50,8 @@ namespace Galsarel.App.Common.Thermostat
         public static string ConsentBaseURL { get => Setting("GALSAREL_CONSENT_URL", _ConsentBaseURL); set => _ConsentBaseURL = value; }
         // The current-weather service the dashboard's weather comes from (OpenWeatherMap's, credited on the About page).
         public static string WeatherUrl => Setting("GALSAREL_WEATHER_URL", "https://api.openweathermap.org/data/2.5/weather");
+        // The geocoding service homes are located by (005 cUtils: address to position and back).
+        public static string GeocodeUrl => Setting("GALSAREL_GEOCODE_URL", "https://maps.googleapis.com/maps/api/geocode/json");
 
         public static string AppVersion = "1.0";
         public static string ProjectNumber = "YOUR_GCM_PROJECT_NUMBER";
