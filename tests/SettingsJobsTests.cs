@@ -191,6 +191,44 @@ namespace Galsarel.Tests
         }
     
         [Fact]
+        public void GeofencingOnReportsLeavingAndComingHome()
+        {
+            var home = Home();
+            var cloud = Cloud();
+            cloud.PushPlantData(2, new cPushPlant { GeolocEnable = 1 }).Wait();
+            var user = cloud.GetUserInfo().Result.UserData;
+            user.PrivacyGeolocalization = 1;
+            cloud.ModifyUser(user).Wait();
+            WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 1);
+            System.Environment.SetEnvironmentVariable("GALSAREL_LONGITUDE", "9.19");
+            try
+            {
+                // 1,150 km south of home, the plant's threshold 500 km.
+                System.Environment.SetEnvironmentVariable("GALSAREL_LATITUDE", "35.0");
+                var location = Location(home);
+                var phone = location.Devices.Single(d => d.IsControlEnabled);
+                phone.IsEnabled = true;
+                Device.BeginInvokeOnMainThread(() => location.DeviceEnableToggleCommand.Execute(phone));
+                WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData[0].Enable == "1");
+                System.Threading.Thread.Sleep(1000); // the page's busy second after the switch
+                // The phone's last job and position are the process's: those of earlier tests' runs are not this phone's.
+                (cAppData.Instance.LastJob, cAppData.Instance.LastLocation) = (System.DateTime.MinValue, System.DateTime.MinValue);
+                location.LocationIsEnabled = true;
+                Device.BeginInvokeOnMainThread(() => location.LocationStateChangedCommand.Execute(null));
+                WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData[0].InOut == "1");
+
+                cAppData.Instance.LastLocation = System.DateTime.MinValue; // the job takes a position 3 minutes after the last
+                System.Environment.SetEnvironmentVariable("GALSAREL_LATITUDE", "45.46");
+                WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData[0].InOut == "0");
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("GALSAREL_LATITUDE", null);
+                System.Environment.SetEnvironmentVariable("GALSAREL_LONGITUDE", null);
+            }
+        }
+
+        [Fact]
         public void AnotherThermostatAddedOpensCommissioning()
         {
             var home = Home();

@@ -899,6 +899,7 @@ namespace Galsarel.App.LibPages
                 switch (result)
                 {
                     case cClientREST.enPushPlantResult.OK:
+                        view.OnFunctionResult(enPagesType.P0033_LocationService, enPageFunctionResult.LocationServiceToggle, null);
                         _plocationIsEnabledBackup = LocationIsEnabled;
                         _pDistanceSliderValueBackup = DistanceSliderValue;
                         _pLocationAddressBackup = LocationAddress;

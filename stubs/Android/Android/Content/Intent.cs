@@ -96,7 +96,10 @@ namespace Android.Content
         public ComponentName(Context context, Java.Lang.Class cls)
         {
             ClassName = cls.Type.FullName;
+            Type = cls.Type;
         }
+
+        internal System.Type Type { get; }
 
         public string ClassName { get; }
     }

@@ -1,8 +1,9 @@
 // Stand-in for Mono.Android's Android.Locations: the device's position comes from the settings
 // GALSAREL_LATITUDE and GALSAREL_LONGITUDE (as in Plugin.Geolocator's stand-in). With them location
 // is on and the GPS provider has that fix; without them location is off. Updates go to the
-// requesting thread's Looper, as on Android, while the listener is registered; the position does
-// not move, so one update comes.
+// requesting thread's Looper, as on Android, while the listener is registered: the first at once,
+// then one each time the position of the settings (read each second) has moved minDistance or more
+// from the last one sent (minTime is not waited).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -139,6 +140,29 @@ namespace Android.Locations
                 listeners.Add(listener);
             }
             var fix = Fix();
+            Send(looper, provider, listener, fix);
+            System.Threading.Timer moves = null;
+            moves = new System.Threading.Timer(_ =>
+            {
+                lock (listeners)
+                {
+                    if (!listeners.Contains(listener))
+                    {
+                        moves.Dispose();
+                        return;
+                    }
+                }
+                var now = Fix();
+                if (now != null && (fix == null || fix.DistanceTo(now) >= minDistance))
+                {
+                    fix = now;
+                    Send(looper, provider, listener, now);
+                }
+            }, null, 1000, 1000);
+        }
+
+        void Send(Looper looper, string provider, ILocationListener listener, Location fix)
+        {
             looper.Post(() =>
             {
                 lock (listeners)

@@ -1,5 +1,7 @@
 // Stand-in for Mono.Android's Android.App.Job: the job scheduler keeps the jobs the app schedules
-// (AllPendingJobs) but runs none of them; a job service is the base of the app's background jobs.
+// (AllPendingJobs) and runs each once when it is scheduled, as Android runs a periodic job within its
+// first period (its later periods are not run here): the job's service is created and its
+// OnStartJob called off the main thread; a job service is the base of the app's background jobs.
 using System.Collections.Generic;
 using Android.Content;
 
@@ -70,6 +72,7 @@ namespace Android.App.Job
                 jobs.RemoveAll(j => j.Id == job.Id);
                 jobs.Add(job);
             }
+            System.Threading.Tasks.Task.Run(() => ((JobService)System.Activator.CreateInstance(job.Service.Type)).OnStartJob(new JobParameters()));
             return ResultSuccess;
         }
 
@@ -88,7 +91,7 @@ namespace Android.App.Job
 
         public abstract bool OnStopJob(JobParameters @params);
 
-        // The job is over; no scheduler runs it here, so there is no one to tell.
+        // The job is over; its next run is not made here, so there is no one to tell.
         public void JobFinished(JobParameters @params, bool wantsReschedule)
         {
         }
