@@ -34,8 +34,7 @@ namespace Plugin.Settings
         {
             get
             {
-                folder ??= Environment.GetEnvironmentVariable("GALSAREL_APP_DIR") ?? Directory.CreateTempSubdirectory("galsarel").FullName;
-                return Path.Combine(folder, "settings.json");
+                return Path.Combine(Environment.GetEnvironmentVariable("GALSAREL_APP_DIR") ?? (folder ??= Directory.CreateTempSubdirectory("galsarel").FullName), "settings.json");
             }
         }
 

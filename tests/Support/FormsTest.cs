@@ -2,6 +2,9 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Reflection;
+using Galsarel.App.Common.Thermostat;
+using Rg.Plugins.Popup.Services;
+using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -23,6 +26,12 @@ namespace Galsarel.Tests
             // The phone's internet probe asks this machine (tests with the cloud stand-in point it there).
             Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", "http://127.0.0.1:9/");
             Application.ClearCurrent();
+            // A new process: the app's static flags and static events start afresh, and no popup of an earlier run is on screen.
+            (Constants._IsStatusPageRequestProcessing, Constants.RetrievingPlants, Constants.RetrievedPlants, Constants.PlantChanged, Constants.DashBarInconsistent) = (false, false, false, false, false);
+            foreach (var e in typeof(cPushData).GetEvents())
+                typeof(cPushData).GetField(e.Name, Hidden).SetValue(null, null);
+            ((IList)SfPopupLayout.OpenPopups).Clear();
+            ((IList)PopupNavigation.Instance.PopupStack).Clear();
             typeof(MessagingCenter).GetMethod("ClearSubscribers", Hidden).Invoke(null, null);
             ((IList)typeof(DependencyService).GetField("DependencyTypes", Hidden).GetValue(null)).Clear();
             ((IDictionary)typeof(DependencyService).GetField("DependencyImplementations", Hidden).GetValue(null)).Clear();
