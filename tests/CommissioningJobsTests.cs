@@ -6,6 +6,7 @@ using Android.Net.Wifi;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls;
+using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Thermostat.ViewModels;
 using Galsarel.App.Thermostat.Pages;
@@ -70,9 +71,8 @@ namespace Galsarel.Tests
             WaitFor(() => Current is cStartCommissioning);
         }
 
-        // From the start through the home chosen, manual mode, the instructions, the LED colour, the access point's
-        // networks and the home network's password, until the thermostat has the home network and the phone is back on it.
-        void ToTheSearch(Action home = null)
+        // From the start through the home chosen, manual mode and the instructions to the LED colour.
+        static void ToTheColour(Action home = null)
         {
             Begin();
             Tree(Current).OfType<DefaultButton>().Last().SendClicked();
@@ -89,6 +89,13 @@ namespace Galsarel.Tests
             WaitFor(() => Current is cManualCarousel);
             Next();
             WaitFor(() => Current is cVersionPick);
+        }
+
+        // On through the access point's networks and the home network's password, until the thermostat has the home
+        // network and the phone is back on it.
+        void ToTheSearch(Action home = null)
+        {
+            ToTheColour(home);
             Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE).SendClicked();
 
             // The app joined the thermostat's access point and read its networks.
@@ -102,6 +109,21 @@ namespace Galsarel.Tests
             Assert.Equal("home-secret", fresh.Values("device_current_network")["password"]);
 
             Home();
+        }
+
+        [Fact]
+        public void I5_ABlueLightShowsTheNewVersionNoticeWhoseBadgeOpensTheStore()
+        {
+            ToTheColour();
+            Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_BLUE).SendClicked();
+            WaitFor(() => Main.Navigation.ModalStack.LastOrDefault() is NewVersionInfoView);
+
+            Tap(Tree(Main.Navigation.ModalStack.Last()).OfType<Image>().Single(i => i.GestureRecognizers.Any()));
+            WaitFor(() =>
+            {
+                lock (Android.Content.Context.StartedActivities)
+                    return Android.Content.Context.StartedActivities.Any(i => i.Data?.ToString() == "market://details?id=com.example.homeapp");
+            });
         }
 
         [Fact]
