@@ -11,19 +11,16 @@ using Galsarel.App.Thermostat;
 using Galsarel.App.Thermostat.Pages;
 using Galsarel.App.Thermostat.Pages.ViewModels;
 using Galsarel.App.AppManager.Thermostat;
-using Galsarel.Stubs.Cloud;
 using it.calravia.thermostat;
 using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
 using Xunit;
-using Program = Android.Runtime.Program;
 
 namespace Galsarel.Tests
 {
     // The app's navigation from the start, logged in against the cloud stand-in with its seed user.
-    public class NavigationTests : FormsTest, IDisposable
+    public class NavigationTests : JobTest
     {
-        readonly CloudServer cloud = new CloudServer();
         const string Seed = "{ \"Users\": [ { \"Email\": \"user@example.com\", \"Password\": \"Password1\" } ], \"Plants\": [ { \"PlantName\": \"Home\", \"Users\": [ \"user@example.com\" ], "
                 + "\"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:01\", \"PswOpen\": \"12345\" } ] }, { \"PlantName\": \"Lake\", \"Users\": [ \"user@example.com\" ], "
                 + "\"Gateways\": [ { \"MacAddress\": \"00:03:50:00:00:02\", \"PswOpen\": \"6789\" } ] } ] }";
@@ -31,52 +28,23 @@ namespace Galsarel.Tests
         public NavigationTests()
         {
             cloud.Load(Seed);
-            string url = "http://127.0.0.1:" + cloud.Start(0);
-            Environment.SetEnvironmentVariable("GALSAREL_API_URL", url);
-            Environment.SetEnvironmentVariable("GALSAREL_OUTOFSERVICE_URL", url + "/outofservice.json");
-            Environment.SetEnvironmentVariable("GALSAREL_PROBE_URL", url + "/outofservice.json");
-            Environment.SetEnvironmentVariable("GALSAREL_WEATHER_URL", url + "/data/2.5/weather");
-            Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", "tcp://127.0.0.1:1");
-            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo>();
-            (cAppData.Instance.Token, cAppData.Instance.LoginRequired, cAppData.Instance.LoginNotBkRequired, cAppData.Instance.IsLoggedState) = ("", false, false, false);
+            cAppData.Instance.IsLoggedState = false;
             (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
             cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
         }
 
-        public new void Dispose()
-        {
-            Program.Stop();
-            cloud.Stop();
-            // The addresses stay this machine's: the app's background work (push registration, re-login) outlives the test.
-            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("", "");
-            base.Dispose();
-        }
-
-        static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 200 && !condition(); i++)
-                Thread.Sleep(100);
-            Assert.True(condition());
-        }
-
-        static IEnumerable<Element> Tree(Element element)
-            => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Tree));
-
-        static Page Shown(MainView main) => ((NavigationPage)main.Detail).CurrentPage;
-
         // Started with the seed user's saved login: the home page, the side menu logged in.
         static MainView StartLoggedIn()
         {
-            Program.Launch(typeof(MainActivity).Assembly);
-            MainView main = Assert.IsType<MainView>(Application.Current.MainPage);
-            Assert.Equal("cHome", Shown(main).GetType().Name);
-            return main;
+            Launch();
+            Assert.Equal("cHome", Shown.GetType().Name);
+            return Main;
         }
 
         static void Open(MainView main, cMenuItem item, string page)
         {
             ((SideMenuView)main.Master).VM.ItemSelectedCommand.Execute(item);
-            WaitFor(() => Shown(main).GetType().Name == page);
+            WaitFor(() => Shown.GetType().Name == page);
         }
 
         [Fact]
@@ -86,7 +54,7 @@ namespace Galsarel.Tests
             SideMenuViewModel vm = ((SideMenuView)main.Master).VM;
             WaitFor(() => vm.HomeList?.Count == 2);
             vm.SelectedHome = vm.HomeList.Last();
-            WaitFor(() => Shown(main) is ProgramModeView);
+            WaitFor(() => Shown is ProgramModeView);
             Assert.Equal(vm.HomeList.Last().ID, cAppData.Instance.PlantID);
 
             var pages = new Dictionary<enPagesType, string>
@@ -107,7 +75,7 @@ namespace Galsarel.Tests
         {
             MainView main = StartLoggedIn();
             Open(main, ((SideMenuView)main.Master).VM.HomeItems.First(), nameof(ProgramModeView));
-            WaitFor(() => Tree(Shown(main)).OfType<Label>().Any(l => l.Text == AppResources.GEOLOCATION_ERROR && l.IsVisible));
+            WaitFor(() => Tree(Shown).OfType<Label>().Any(l => l.Text == AppResources.GEOLOCATION_ERROR && l.IsVisible));
         }
 
         [Fact]
@@ -131,12 +99,11 @@ namespace Galsarel.Tests
             MainView main = StartLoggedIn();
             Open(main, ((SideMenuView)main.Master).VM.HomeItems.Single(i => i.PageType == enPagesType.UsersInformation), "cDeviceUsers");
             ListView list = null;
-            WaitFor(() => (list = Tree(Shown(main)).OfType<ListView>().SingleOrDefault())?.ItemsSource?.Cast<object>().Any() == true);
+            WaitFor(() => (list = Tree(Shown).OfType<ListView>().SingleOrDefault())?.ItemsSource?.Cast<object>().Any() == true);
             Device.BeginInvokeOnMainThread(() => list.NotifyRowTapped(0, 0, null));
-            Func<IEnumerable<Element>> popups = () => SfPopupLayout.OpenPopups.ToArray().SelectMany(p => Tree(p.PopupView));
-            WaitFor(() => popups().OfType<Label>().Any(l => l.Text == AppResources.QUERY_DELETE_SINGLEUSER));
-            Device.BeginInvokeOnMainThread(() => popups().OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()).SendClicked());
-            WaitFor(() => Shown(main).GetType().Name == "cHome" && cAppData.Instance.PlantGatewaysInfo.Count == 1);
+            WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.QUERY_DELETE_SINGLEUSER));
+            Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()).SendClicked());
+            WaitFor(() => Shown.GetType().Name == "cHome" && cAppData.Instance.PlantGatewaysInfo.Count == 1);
         }
 
         [Fact]

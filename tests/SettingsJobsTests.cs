@@ -168,8 +168,9 @@ namespace Galsarel.Tests
             WaitFor(() => DependencyService.Get<IConnectionService>().GetGatewayConnection(3) == null);
         }
     
-        [Fact]
-        public void APhoneTakingPartIsSwitchedOffAndDeleted()
+        // The home's geolocation on and the user's consent given: this phone takes part once the background login has
+        // registered it.
+        static (SettingsMainViewModel, cClientREST) TakingPart()
         {
             var home = Home();
             var cloud = Cloud();
@@ -177,8 +178,14 @@ namespace Galsarel.Tests
             var user = cloud.GetUserInfo().Result.UserData;
             user.PrivacyGeolocalization = 1;
             cloud.ModifyUser(user).Wait();
-            // This phone takes part once the background login has registered it.
             WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 1);
+            return (home, cloud);
+        }
+
+        [Fact]
+        public void APhoneTakingPartIsSwitchedOffAndDeleted()
+        {
+            var (home, cloud) = TakingPart();
             var location = Location(home);
             var phone = location.Devices.Single(d => d.IsControlEnabled);
 
@@ -193,13 +200,7 @@ namespace Galsarel.Tests
         [Fact]
         public void GeofencingOnReportsLeavingAndComingHome()
         {
-            var home = Home();
-            var cloud = Cloud();
-            cloud.PushPlantData(2, new cPushPlant { GeolocEnable = 1 }).Wait();
-            var user = cloud.GetUserInfo().Result.UserData;
-            user.PrivacyGeolocalization = 1;
-            cloud.ModifyUser(user).Wait();
-            WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 1);
+            var (home, cloud) = TakingPart();
             System.Environment.SetEnvironmentVariable("GALSAREL_LONGITUDE", "9.19");
             try
             {
