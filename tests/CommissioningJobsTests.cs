@@ -7,10 +7,12 @@ using Galsarel.App.Common;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Commons.Controls.PopUps;
+using Galsarel.App.LibPages.Commons.Controls.Switches;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Thermostat.ViewModels;
 using Galsarel.App.Thermostat.Pages;
 using RESTsrv.Client;
+using Syncfusion.SfRangeSlider.XForms;
 using Thermostat;
 using Xamarin.Forms;
 using Xunit;
@@ -71,8 +73,9 @@ namespace Galsarel.Tests
             WaitFor(() => Current is cStartCommissioning);
         }
 
-        // From the start through the home chosen, manual mode and the instructions to the LED colour.
-        static void ToTheColour(Action home = null)
+        // From the start through the home chosen (an existing one, or a new one without an address, goes through the
+        // location services: a 10 km threshold unless told otherwise), manual mode and the instructions to the LED colour.
+        static void ToTheColour(Action home = null, Action location = null)
         {
             Begin();
             Tree(Current).OfType<DefaultButton>().Last().SendClicked();
@@ -84,6 +87,12 @@ namespace Galsarel.Tests
             }))();
             Thread.Sleep(100);
             Next();
+            WaitFor(() => Current is cLocationServices || Current is cSelectMode);
+            if (Current is cLocationServices)
+            {
+                (location ?? (() => Tree(Current).OfType<SfRangeSlider>().Single().Value = 10))();
+                Next();
+            }
             WaitFor(() => Current is cSelectMode);
             Next();
             WaitFor(() => Current is cManualCarousel);
@@ -93,9 +102,9 @@ namespace Galsarel.Tests
 
         // On through the access point's networks and the home network's password, until the thermostat has the home
         // network and the phone is back on it.
-        void ToTheSearch(Action home = null)
+        void ToTheSearch(Action home = null, Action location = null)
         {
-            ToTheColour(home);
+            ToTheColour(home, location);
             Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE).SendClicked();
 
             // The app joined the thermostat's access point and read its networks.
@@ -167,6 +176,32 @@ namespace Galsarel.Tests
             var user = new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
             var plant = user.GetPlantData(cAppData.Instance.PlantID).Result.PlantData;
             Assert.Equal(("Office", "Via Po 10, 10124 Torino TO, Italy", 45.07, 7.69), (plant.PlantName, plant.Address, plant.Lat, plant.Lng));
+        }
+
+        [Fact]
+        public void F6_LocationServicesTurnedOnForANewHomeAskTheUsersConsentAndReachTheHome()
+        {
+            ToTheSearch(() =>
+            {
+                Tap(Tree(Current).OfType<Grid>().First(g => g.AutomationId?.StartsWith("addGrid_") == true));
+                WaitFor(() => Tree(Current).OfType<EntryLibPages>().All(e => e.IsVisible));
+                Tree(Current).OfType<EntryLibPages>().First().Text = "Office";
+                Thread.Sleep(700); // the page takes no press for 500 ms after one
+            }, () =>
+            {
+                Tree(Current).OfType<Button>().Single(b => b.BackgroundColor == Color.Transparent).SendClicked();
+                WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.ALERT_GIVE_GEOLOCALIZATION_CONSENT_NO_CONTRACT));
+                Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.YES.ToUpper()).SendClicked());
+                WaitFor(() => Tree(Current).OfType<SyncFSwitch>().Single().SelectedIndex == 1 && !Popups.Any());
+                Tree(Current).OfType<SfRangeSlider>().Single().Value = 20;
+                Thread.Sleep(1000); // the switch takes no tap for a second after one
+            });
+            Next();
+            WaitFor(() => Current is cCommissioningEnd);
+            var user = new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
+            var plant = user.GetPlantData(user.GetUserPlants().Result.PlantData.Single(p => p.PlantName == "Office").PlantId).Result.PlantData;
+            Assert.Equal((1, 20), (plant.GeolocEnable, plant.Threshold));
+            Assert.Equal(1, user.GetUserInfo().Result.UserData.PrivacyGeolocalization);
         }
 
         [Fact]

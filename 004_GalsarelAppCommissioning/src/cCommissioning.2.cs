@@ -59,6 +59,7 @@ namespace Galsarel.App.Commissioning
 
                     case enPagesType.SelectHouse:
                     case enPagesType.CreateHouse:
+                    case enPagesType.cLocationServices:
                         switch (FunctionResultValue)
                         {
                             case enPageFunctionResult.OnDisAgree:
@@ -78,6 +79,8 @@ namespace Galsarel.App.Commissioning
                                 }
                                 break;
                             case enPageFunctionResult.PopulateGeolocalizationItems:
+                                PushOnMainThread(enPagesType.CommissioningLocationRequest);
+                                break;
                             case enPageFunctionResult.NewPage:
                                 PushOnMainThread(enPagesType.CommissioningSelectMode);
                                 break;

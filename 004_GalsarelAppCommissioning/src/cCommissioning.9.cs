@@ -1042,6 +1042,16 @@ namespace Galsarel.App.Commissioning
 
                                         break;
                                     }
+                                case enPageRequestType.ActivateLocationService:
+                                    {
+                                        var page = lcCurrentPage as cLocationServices;
+                                        if (page != null)
+                                        {
+                                            page.ShowSpinningOperation(Localization.AppResources.OPERATION_IN_PROGRESS);
+                                            _ = MyPage_GeolocalizationRequest(page);
+                                        }
+                                        break;
+                                    }
                                 case enPageRequestType.EnableLocationByPosition:
                                     {
                                         #region + Extracting from parameters

@@ -955,6 +955,7 @@ namespace Galsarel.App.Common
         LocalWifiSetupStart,
         AutoCarouselB,
         Imsenable,
+        ActivateLocationService,
 
         // 011's requests (above the joined names)
         ManageFavouriteProfiles,
@@ -1006,7 +1007,6 @@ namespace Galsarel.App.Common
         GetPlantPosition = ReloadCoordinates,
         NextForCommissioning = RetrieveCoordinates,
         LocationServiceConfigured = InitializeVariables,
-        ActivateLocationService = EnableLocationByPosition,
 
         // 010's names of the view models' requests
         Refresh = Transfer,
