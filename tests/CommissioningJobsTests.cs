@@ -136,6 +136,20 @@ namespace Galsarel.Tests
         }
 
         [Fact]
+        public void ACommissioningWhoseThermostatSeesNoNetworkIsFinishedBackHome()
+        {
+            fresh.Dispose();
+            using var blind = new ThermostatDevice(new ThermostatSettings { Password = "<SOFTAP_PASSWORD>", Networks = "" });
+            blind.Start();
+            ToTheColour();
+            Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE).SendClicked();
+            WaitFor(() => Current is cManaualRequestData && Tree(Current).OfType<Label>().Any(l => l.Text == AppResources.WIFI_NOT_AVAILABLE));
+
+            Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.COMMISSIONING_FINISH).SendClicked();
+            WaitFor(() => Application.Current.MainPage is MainView);
+        }
+
+        [Fact]
         public void F1_F5_ThroughTheAccessPointANewThermostatJoinsTheHomeChosenNamedAndShowsOnItsDashboard()
         {
             ToTheSearch();

@@ -528,6 +528,7 @@ namespace Galsarel.App.Commissioning
                             }
                             break;
                         }
+                    case enPagesType.CommissioningAssistant:
                     case enPagesType.cCommissioningConfiguring:
                         {
                             switch (RequestType)

@@ -320,7 +320,7 @@ namespace Thermostat
                         }
                         break;
                     case "device_network_scan_list GET":
-                        replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID, _settings.Networks.Split(',').Select(network => network.Split(':')).Select((network, i) => new Dictionary<string, string>
+                        replies.Add(OWNMessage.Build("RSP", request.SID, next, request.ActionID, _settings.Networks.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(network => network.Split(':')).Select((network, i) => new Dictionary<string, string>
                         {
                             ["network_number"] = i.ToString(),
                             ["ssid"] = network[0],
