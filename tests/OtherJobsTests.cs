@@ -51,9 +51,12 @@ namespace Galsarel.Tests
         }
 
         [Fact]
-        public void I2_AReportedProblemIsSentWithTheLog()
+        public void I2_I3_AReportedProblemIsSentWithTheAppsAndTheThermostatsLog()
         {
-            StartLoggedIn(enPagesType.SupportHelp);
+            // The thermostat reached from its dashboard first.
+            StartLoggedIn(enPagesType.Thermostat);
+            WaitFor(() => DependencyService.Get<Galsarel.App.LibPages.Service.IConnectionService>().GetGatewayConnection(1)?.LocalConnection == true);
+            Navigate(enPagesType.SupportHelp);
             WaitFor(() => Shown is Galsarel.App.LibPages.Help.Views.HelpView);
             Tap(Link(AppResources.HelpReportProblem));
             WaitFor(() => Shown is Galsarel.App.LibPages.Help.Views.ReportProblemView);
@@ -62,6 +65,8 @@ namespace Galsarel.Tests
             Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single().SendClicked());
             WaitFor(() => Directory.EnumerateFiles(HeadlessPlatform.AppDirectory, "*.txt", SearchOption.AllDirectories)
                 .Any(f => File.ReadAllText(f).Contains("The display stays dark")));
+            // I3: the thermostat is asked to send its log under the same id.
+            WaitFor(() => device.Values("send_log").ContainsKey("u_code"));
         }
 
         [Fact]
