@@ -186,5 +186,36 @@ namespace Galsarel.Tests
             Next();
             WaitFor(() => Current is cCommissioningEnd);
         }
+
+        [Fact]
+        public void F2_ThroughWPSTheThermostatFoundOnTheHomeNetworkIsChosenAndJoinsTheHomeChosenInTheCloud()
+        {
+            // On the home network by WPS: the other address of the phone's network (.ci/run's 127.0.0.2/31), with the
+            // password a search by UDN prefix logs in with (007's _gwPassword).
+            using var wps = new ThermostatDevice(new ThermostatSettings { Address = "127.0.0.3", Password = "<GATEWAY_PASSWORD>", Mac = "00:03:50:A0:00:02" });
+            wps.Start();
+            Begin();
+            Tree(Current).OfType<DefaultButton>().Last().SendClicked();
+            WaitFor(() => Tree(Current).OfType<Grid>().Any(g => g.BindingContext is cUserPlant));
+            Tap(Tree(Current).OfType<Grid>().First(g => g.BindingContext is cUserPlant p && p.PlantName == "Home"));
+            WaitFor(() => Tree(Current).OfType<AddItemPicker>().Single().SelectedItem != null);
+            Thread.Sleep(100);
+            Next();
+            WaitFor(() => Current is cSelectMode);
+            Tap(Tree(Current).OfType<Image>().First(i => i.GestureRecognizers.Any()));
+            Next();
+            WaitFor(() => Current is cWPSCarousel);
+            Next();
+            WaitFor(() => Current is cWPSCarouselB);
+            Next();
+
+            WaitFor(() => Current is cCommissioningConfiguringWPS && Tree(Current).OfType<ListView>().Single().ItemsSource?.Cast<object>().Any() == true);
+            var found = Tree(Current).OfType<ListView>().Single();
+            found.SelectedItem = found.ItemsSource.Cast<cUPNPDevice>().Single(d => d.IP == "127.0.0.3");
+            WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Single(p => p.Name == "Home").Gateways.Any(g => g.MACAddress == "00:03:50:A0:00:02"));
+            var home = cAppData.Instance.PlantGatewaysInfo.Single(p => p.Name == "Home");
+            var user = new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
+            Assert.Equal("00:03:50:A0:00:02", user.GetGatewayInfo(home.ID, home.Gateways.Single(g => g.MACAddress == "00:03:50:A0:00:02").ID).Result.ReturnedData.MacAddress);
+        }
     }
 }

@@ -88,11 +88,20 @@ namespace Galsarel.App.Commissioning
                         switch (FunctionResultValue)
                         {
                             case enPageFunctionResult.To_Manual:
+                                lcIsCommissioningWPS = false;
                                 PushOnMainThread(enPagesType.CommissioningWiFiCarousel);
                                 break;
                             case enPageFunctionResult.To_WPS:
+                                lcIsCommissioningWPS = true;
                                 PushOnMainThread(enPagesType.WPSCarousel);
                                 break;
+                        }
+                        break;
+
+                    case enPagesType.cWPSCarousel:
+                        if (FunctionResultValue == enPageFunctionResult.PushSetup)
+                        {
+                            PushOnMainThread(enPagesType.WPSCarouselB);
                         }
                         break;
 
@@ -470,6 +479,7 @@ namespace Galsarel.App.Commissioning
                             }
                         }
                         break;
+                    case enPagesType.cWPSCarouselB:
                     case enPagesType.CommissioningWPSConfigurationAp:
                         if (FunctionResultValue == enPageFunctionResult.Cancel)
                         {

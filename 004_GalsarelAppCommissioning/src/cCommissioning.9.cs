@@ -202,6 +202,13 @@ namespace Galsarel.App.Commissioning
                                             myPage.SetFunctionResult(enPageFunctionResult.AbortApp);
                                         break;
                                     }
+                                case enPageRequestType.Imsenable:
+                                    {
+                                        var myPage = lcCurrentPage as cWPSCarouselB;
+                                        if (myPage != null)
+                                            myPage.SetFunctionResult(enPageFunctionResult.Imsenable);
+                                        break;
+                                    }
                             }
                             break;
                         }

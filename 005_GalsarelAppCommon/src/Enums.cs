@@ -777,6 +777,7 @@ namespace Galsarel.App.Common
         PopulateWifiDevices = AddWiFi,
         PopulateGlobalVar = WiFiCheckStatus,
         CommissioningCompleted = OnAgree,
+        Imsenable = Cancel,
 
         // 010's results joined to those the view models raise
         ThermostatServices = SelectedGatewayChanged,

@@ -763,12 +763,13 @@ namespace Galsarel.App.DeviceManager
 
                                 lock (_lock)
                                 {
-                                    // A match needs both a live connection and an exact,
-                                    // case-sensitive match with macAddress as passed in. On a
+                                    // A match needs a live connection and, in a search by MAC,
+                                    // an exact, case-sensitive match with macAddress as passed in
+                                    // (a search by UDN prefix takes the gateway that answered). On a
                                     // match the client is closed, and cancelling the token stops
                                     // the other workers and ends ForEach with
                                     // OperationCanceledException.
-                                    if (statusConnection && mac.Equals(macAddress))
+                                    if (statusConnection && (mac.Equals(macAddress) || !string.IsNullOrEmpty(prefixUdn)))
                                     {
                                         deviceFound = true;
                                         ipAddress = address;

@@ -22,6 +22,8 @@ namespace Thermostat
 {
     public class ThermostatSettings
     {
+        // The address it listens on: 127.0.0.1, or another loopback address (a phone's network of a test run).
+        public string Address { get; set; } = "127.0.0.1";
         public int Port { get; set; } = 40000;
         public string Password { get; set; } = "12345";
         public string Mac { get; set; } = "00:03:50:A0:00:01";
@@ -129,7 +131,7 @@ namespace Thermostat
         public ThermostatDevice(ThermostatSettings settings)
         {
             _settings = settings;
-            _listener = new TcpListener(IPAddress.Loopback, settings.Port);
+            _listener = new TcpListener(IPAddress.Parse(settings.Address), settings.Port);
             _password = settings.Password;
             _state["device_diagnostic"]["application_firmware_version"] = settings.FirmwareVersion;
             _state["device_diagnostic"]["is_firmware_update_available"] = settings.NewFirmwareVersion != "" && settings.NewFirmwareVersion != settings.FirmwareVersion ? "TRUE" : "FALSE";
