@@ -74,8 +74,8 @@ namespace Galsarel.Tests
         }
 
         // From the start through the home chosen (an existing one, or a new one without an address, goes through the
-        // location services: a 10 km threshold unless told otherwise), manual mode and the instructions to the LED colour.
-        static void ToTheColour(Action home = null, Action location = null)
+        // location services: a 10 km threshold unless told otherwise) to the choice of mode.
+        static void ToTheMode(Action home = null, Action location = null)
         {
             Begin();
             Tree(Current).OfType<DefaultButton>().Last().SendClicked();
@@ -94,6 +94,12 @@ namespace Galsarel.Tests
                 Next();
             }
             WaitFor(() => Current is cSelectMode);
+        }
+
+        // On through manual mode and the instructions to the LED colour.
+        static void ToTheColour(Action home = null, Action location = null)
+        {
+            ToTheMode(home, location);
             Next();
             WaitFor(() => Current is cManualCarousel);
             Next();
@@ -243,14 +249,7 @@ namespace Galsarel.Tests
             // password a search by UDN prefix logs in with (007's _gwPassword).
             using var wps = new ThermostatDevice(new ThermostatSettings { Address = "127.0.0.3", Password = "<GATEWAY_PASSWORD>", Mac = "00:03:50:A0:00:02" });
             wps.Start();
-            Begin();
-            Tree(Current).OfType<DefaultButton>().Last().SendClicked();
-            WaitFor(() => Tree(Current).OfType<Grid>().Any(g => g.BindingContext is cUserPlant));
-            Tap(Tree(Current).OfType<Grid>().First(g => g.BindingContext is cUserPlant p && p.PlantName == "Home"));
-            WaitFor(() => Tree(Current).OfType<AddItemPicker>().Single().SelectedItem != null);
-            Thread.Sleep(100);
-            Next();
-            WaitFor(() => Current is cSelectMode);
+            ToTheMode();
             Tap(Tree(Current).OfType<Image>().First(i => i.GestureRecognizers.Any()));
             Next();
             WaitFor(() => Current is cWPSCarousel);
