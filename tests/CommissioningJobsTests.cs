@@ -167,7 +167,7 @@ namespace Galsarel.Tests
             Tree(Current).OfType<Entry>().Single().Text = "Kitchen";
             Tree(Current).OfType<DefaultButton>().Single(b => b.AutomationId == "cmdOk").SendClicked();
             WaitFor(() => Application.Current.MainPage is MainView);
-            var user = new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
+            var user = Cloud();
             Assert.Equal("00:03:50:A0:00:01", cAppData.Instance.Dev_MAC);
             Assert.Equal("Kitchen", user.GetGatewayInfo(cAppData.Instance.PlantID, cAppData.Instance.GatewayID).Result.ReturnedData.Description);
             Navigate(enPagesType.Dashboard);
@@ -193,7 +193,7 @@ namespace Galsarel.Tests
             Tree(Current).OfType<Entry>().Single().Text = "Hall";
             Tree(Current).OfType<DefaultButton>().Single(b => b.AutomationId == "cmdOk").SendClicked();
             WaitFor(() => Application.Current.MainPage is MainView);
-            var user = new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
+            var user = Cloud();
             var plant = user.GetPlantData(cAppData.Instance.PlantID).Result.PlantData;
             Assert.Equal(("Office", "Via Po 10, 10124 Torino TO, Italy", 45.07, 7.69), (plant.PlantName, plant.Address, plant.Lat, plant.Lng));
         }
@@ -218,7 +218,7 @@ namespace Galsarel.Tests
             });
             Next();
             WaitFor(() => Current is cCommissioningEnd);
-            var user = new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
+            var user = Cloud();
             var plant = user.GetPlantData(user.GetUserPlants().Result.PlantData.Single(p => p.PlantName == "Office").PlantId).Result.PlantData;
             Assert.Equal((1, 20), (plant.GeolocEnable, plant.Threshold));
             Assert.Equal(1, user.GetUserInfo().Result.UserData.PrivacyGeolocalization);
@@ -262,7 +262,7 @@ namespace Galsarel.Tests
             found.SelectedItem = found.ItemsSource.Cast<cUPNPDevice>().Single(d => d.IP == "127.0.0.3");
             WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Single(p => p.Name == "Home").Gateways.Any(g => g.MACAddress == "00:03:50:A0:00:02"));
             var home = cAppData.Instance.PlantGatewaysInfo.Single(p => p.Name == "Home");
-            var user = new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
+            var user = Cloud();
             Assert.Equal("00:03:50:A0:00:02", user.GetGatewayInfo(home.ID, home.Gateways.Single(g => g.MACAddress == "00:03:50:A0:00:02").ID).Result.ReturnedData.MacAddress);
         }
     }

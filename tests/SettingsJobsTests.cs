@@ -46,15 +46,6 @@ namespace Galsarel.Tests
             return settings;
         }
 
-        // The cloud's record, read as the app reads it, with the seed user's login.
-        static cClientREST Cloud()
-        {
-            var client = new cClientREST();
-            string token = client.LoginUser("user@example.com", "Password1", "").Result.Token;
-            client.SetHeaderParam(new System.Collections.Generic.Dictionary<string, object> { { "prj_name", "CRO" }, { "auth_token", token } });
-            return client;
-        }
-
         [Fact]
         public void TheHomesSettingsListItsThermostatsAndOpenItsLocation()
         {

@@ -10,6 +10,7 @@ using Galsarel.App.LibPages.Enums;
 using Galsarel.App.Thermostat.Pages;
 using Galsarel.Stubs.Cloud;
 using it.calravia.thermostat;
+using RESTsrv.Client;
 using Syncfusion.XForms.PopupLayout;
 using Thermostat;
 using Xamarin.Forms;
@@ -113,5 +114,9 @@ namespace Galsarel.Tests
         protected static void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
 
         protected static bool Says(string text) => Tree(Shown).Concat(Popups).OfType<Label>().Any(l => l.Text == text);
+
+        // The cloud's record, read as the app reads it, with the seed user's login.
+        protected static cClientREST Cloud()
+            => new cClientREST("CRO", new cClientREST("CRO").LoginUser("user@example.com", "Password1", "").Result.Token);
     }
 }
