@@ -33,7 +33,8 @@ namespace Galsarel.Tests
         static cLogin Start()
         {
             Launch();
-            return Assert.IsType<cLogin>(Shown);
+            WaitFor(() => Shown is cLogin);
+            return (cLogin)Shown;
         }
 
         static void LogIn(string user, string password)
@@ -41,7 +42,7 @@ namespace Galsarel.Tests
             Type("txtUser", user);
             Type("txtPwd", password);
             Thread.Sleep(600); // the page takes one tap per half second
-            Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null).SendClicked();
+            Tap(Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null));
         }
 
         // From the start, logged in through the login page with the cloud's seed: the home page.

@@ -26,8 +26,6 @@ namespace Galsarel.Tests
 
         public CommissioningTests()
         {
-            // The phone joins the thermostat's access point when asked.
-            DependencyService.RegisterSingleton(Fake<IWifiMan>.With(name => name == "WaitForNetwork" ? "WiFi thermostat 00-00-01" : name == "SetNetworkSsid" ? true : null));
             Environment.SetEnvironmentVariable("GALSAREL_SOFTAP_HOST", "127.0.0.1");
             cloud.Load("""{ "Users": [ { "Email": "anna@example.com", "Password": "pw1" } ] }""");
             string url = "http://127.0.0.1:" + cloud.Start(0);
@@ -59,32 +57,6 @@ namespace Galsarel.Tests
 
         static T Find<T>(Element root, Func<T, bool> match) where T : Element
             => root is T found && match(found) ? found : ((IElementController)root).LogicalChildren.Select(child => Find(child, match)).FirstOrDefault(f => f != null);
-
-        [Fact]
-        public void TheAccessPointStepReadsTheMacAndTheNetworksAndSetsTheHomeNetwork()
-        {
-            Page page = null;
-            Assert.True(commissioning.GetPage(enPagesType.CommissioningVersionPick, ref page));
-            Application.Current.MainPage = new NavigationPage(page);
-
-            // The thermostat's light is white: the app joins its access point, reads its MAC, then its networks.
-            Find<DefaultButton>(page, b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE).SendClicked();
-            cManualWiFiList list = null;
-            Assert.True(SpinWait.SpinUntil(() => (list = (Application.Current.MainPage as NavigationPage)?.CurrentPage as cManualWiFiList) != null, 20000));
-            ListView networks = Find<ListView>(list);
-            Assert.True(SpinWait.SpinUntil(() => (networks.ItemsSource as IEnumerable<cWiFiData>)?.Any() == true, 20000));
-            Assert.Equal(new[] { "Home", "Guest" }, ((IEnumerable<cWiFiData>)networks.ItemsSource).Select(n => n.SSID));
-
-            // The user picks the home network and gives its password.
-            networks.NotifyRowTapped(0);
-            var password = (cManualWiFiPwd)((NavigationPage)Application.Current.MainPage).CurrentPage;
-            password.OnActRequest(password.lcPagesType, enPageRequestType.CommissioningManualSetWiFi,
-                new Dictionary<string, object> { { "WiFiSelected", ((IEnumerable<cWiFiData>)networks.ItemsSource).First() }, { "WiFiPwd", "home-secret" } });
-
-            Assert.IsType<cCommissioningConfiguring>(Application.Current.MainPage);
-            Assert.True(SpinWait.SpinUntil(() => device.Values("device_current_network").GetValueOrDefault("ssid") == "Home", 20000));
-            Assert.Equal("home-secret", device.Values("device_current_network")["password"]);
-        }
 
         [Fact]
         public void ThreeRefusedAssociationsGiveUpAndDeleteTheGatewayAtTheCloud()

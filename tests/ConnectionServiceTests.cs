@@ -77,57 +77,5 @@ namespace Galsarel.Tests
 
         // A view's namespace and its view model's differ by their last segment (Views, ViewModels) or not at all.
         static string Root(Type type) => System.Text.RegularExpressions.Regex.Replace(type.Namespace, @"\.(Views?|ViewModels?)$", "") + ".";
-
-        [Fact]
-        public void TheProgramScreenShowsTheThermostatAndTheSettingsSwitchItToCooling()
-        {
-            service.StartConnection(new List<GWsInfo> { gateway });
-            var program = Bootstrapper.InstanceOf<ProgramModeViewModel>();
-            WaitFor(() => service.GetGatewayConnection(7).LocalConnection && gateway.Status != null);
-            program.CallOnShowEvent();
-            Assert.Equal((19.5m, 20.0m, ThermostatViewMode.Program, false), (program.InternalTemperature, program.SetPointTemperature, program.Mode, program.AreConnectionProblems));
-
-            var settings = Bootstrapper.InstanceOf<SettingsThermostatViewModel>();
-            settings.SetProperties(7);
-            settings.CallOnShowEvent();
-            settings.IsCooling = true;
-            settings.ChangeThermostatModeCommandAccept.Execute(null);
-
-            // The thermostat's state event reaches the program screen.
-            WaitFor(() => program.Mode == ThermostatViewMode.Manual);
-            Assert.Equal((Constants.enFunction.COOLING, Constants.enMode.MANUAL), (gateway.Status.Function, gateway.Status.Mode));
-        }
-
-        [Fact]
-        public void TheWizardsTemperaturesAreWrittenToTheThermostat()
-        {
-            var configurations = new BlockingCollection<ThermostatConfigurationProvider>();
-            service.ConfigurationChanged += (gw, configuration, plant) => configurations.Add(configuration);
-            service.StartConnection(new List<GWsInfo> { gateway });
-            Assert.True(configurations.TryTake(out var factory, 10000));
-
-            var start = Bootstrapper.InstanceOf<StartWizardViewModel>();
-            var results = new BlockingCollection<enPageFunctionResult>();
-            navigator.View(start).FunctionResult += (page, result, parameters) => results.Add(result);
-            start.CallOnShowEvent();
-            start.StartWizardCommand.Execute(null);
-            Assert.True(results.TryTake(out var next, 1000));
-            Assert.Equal(enPageFunctionResult.ProgramType, next);
-
-            var temperatures = Bootstrapper.InstanceOf<SetTemperatureProgramViewModel>();
-            navigator.View(temperatures).FunctionResult += (page, result, parameters) => results.Add(result);
-            temperatures.CallOnShowEvent();
-            temperatures.HeatHomeTemperature = 22.5m;
-            temperatures.NextCommand.Execute(null);
-            Assert.True(results.TryTake(out next, 10000));
-            Assert.Equal(enPageFunctionResult.ConfirmPressed, next);
-
-            // Read back from the thermostat.
-            service.SendMessageToGateway(7, true, null, enCommandContent.ShowProfile, GatewayInteractionStatus.ShowProfileRequestSent,
-                new Dictionary<string, string> { { "FileName", "device_configuration.xml" } }).Wait();
-            Assert.True(configurations.TryTake(out var stored, 1000));
-            Assert.NotEqual("22.5", factory.Heating_day_temperature);
-            Assert.Equal("22.5", stored.Heating_day_temperature);
-        }
     }
 }

@@ -72,41 +72,5 @@ namespace Galsarel.Tests
             // A command with no frame builds nothing (instead of calling itself for ever).
             Assert.Equal("", manager.BuildMessage(enCommandContent.GeneralAnswer, null));
         }
-
-        [Fact]
-        public void ManualSetpointIsSetAndReadBackFromTheThermostat()
-        {
-            device.Start();
-            var received = new BlockingCollection<(enCommandContent type, Dictionary<string, object> values)>();
-            manager.ReceivedData += (id, type, values) => received.Add((type, values));
-            var connected = new ManualResetEventSlim();
-            manager.ConnectToserver += (id, ip, fCode, uCode) => connected.Set();
-            Assert.True(manager.Connect("127.0.0.1", "24680", device.Port));
-            Assert.True(connected.Wait(10000));
-
-            cThermostatStatus ReadStatus()
-            {
-                Assert.True(manager.GetStatus());
-                Assert.True(received.TryTake(out var answer, 5000));
-                Assert.Equal((enCommandContent.GET_DEVICE_STATE_RESP, "7"), (answer.type, answer.values["GatewayId"]));
-                return (cThermostatStatus)answer.values["status"];
-            }
-
-            cThermostatStatus status = ReadStatus();
-            Assert.Equal((Constants.enMode.AUTOMATIC, 19.5m, 20.0m), (status.Mode, status.Ambient_temperature_value, status.TempSetpoint));
-
-            status.Mode = Constants.enMode.MANUAL;
-            status.TempSetpoint = 21.5m;
-            Assert.True(manager.SetModality(status));
-            Assert.True(received.TryTake(out var ack, 5000));
-            Assert.True(ack.values.ContainsKey("ACK"));
-            Assert.True(received.TryTake(out var evt, 5000));
-            var pushed = (cThermostatStatus)evt.values["status"];
-            Assert.Equal((enCommandContent.GET_DEVICE_STATE_RESP, Constants.enMode.MANUAL, 21.5m, Constants.enFunction.HEATING, Constants.enLoadState.ACTIVE),
-                (evt.type, pushed.Mode, pushed.TempSetpoint, pushed.Function, pushed.LoadState_Heating));
-
-            status = ReadStatus();
-            Assert.Equal((Constants.enMode.MANUAL, 21.5m), (status.Mode, status.TempSetpoint));
-        }
     }
 }

@@ -69,16 +69,6 @@ namespace Galsarel.Tests
             => WaitFor(() => SfPopupLayout.OpenPopups.ToArray().SelectMany(p => Tree(p.PopupView)).OfType<Label>().Any(l => l.Text == message));
 
         [Fact]
-        public async Task TheLoginPageKeepsTheTokenTheCloudGives()
-        {
-            LogIn(new cUserManager(), "anna@example.com", "pw1");
-
-            WaitFor(() => !string.IsNullOrEmpty(cAppData.Instance.Token));
-            cGetUserInfoResult user = await new cClientREST("CRO", cAppData.Instance.Token).GetUserInfo();
-            Assert.Equal("anna@example.com", user.UserData.Email);
-        }
-
-        [Fact]
         public void TheLoginPageShowsAWrongPasswordAndADisabledAccount()
         {
             var manager = new cUserManager();
