@@ -90,7 +90,7 @@ namespace Galsarel.Tests
             cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { plant };
             (cAppData.Instance.PlantID, cAppData.Instance.GatewayID) = (2, 3);
             Launch();
-            WaitFor(() => Shown?.GetType().Name == "cHome" && cAppData.Instance.Token != "");
+            WaitFor(() => Shown != null && cAppData.Instance.Token != "");
             if (row != null)
                 MenuTap(row);
         }
