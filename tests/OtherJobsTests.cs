@@ -21,7 +21,7 @@ namespace Galsarel.Tests
     // start (a cached login with the seed's home); what the app opens outside goes to the device's recorders.
     public class OtherJobsTests : JobTest
     {
-        static bool Opened(string uri)
+        internal static bool Opened(string uri)
         {
             lock (Context.StartedActivities)
                 return Context.StartedActivities.Any(i => i.Data?.ToString() == uri);

@@ -933,6 +933,7 @@ namespace Galsarel.App.Common
         e_user_AccountInfoThirdPartyDisconnected,
         e_user_DeleteAccountPage,
         ResetPwdFromMyAccount_ChangePassword,
+        DeleteAccountRequest,
 
         // The requests 004's commissioning handles.
         NewPage,

@@ -391,6 +391,16 @@ namespace Galsarel.App.UserManager
                             if (functionResultValue == enPageFunctionResult.SetUserData)
                                 MyPage_ActRequest(enPagesType.SesMng, enPageRequestType.ModifyUser, Params);
                             break;
+                        case enPagesType.AccountNotFederated:
+                        case enPagesType.AcceptTermsAndCond:
+                        case enPagesType.TermsAndCond:
+                            // The link after the sign-in: the privacy consent, the terms, then the linked account.
+                            myPage = null;
+                            if ((functionResultValue == enPageFunctionResult.GetPrivacyPolicy && GetPage(enPagesType.AcceptTermsAndCond, ref myPage, Params)) ||
+                                ((functionResultValue == enPageFunctionResult.GetTermsAndCondition || functionResultValue == enPageFunctionResult.FEDERATION_CONFIRM_TERMS_AND_CON) && GetPage(enPagesType.TermsAndCond, ref myPage, Params)) ||
+                                (functionResultValue == enPageFunctionResult.ConfirmTermsAndConditionsOK && GetPage(enPagesType.FederationSuccess, ref myPage, Params)))
+                                Device.BeginInvokeOnMainThread(() => { Detail.Navigation.PushAsync(myPage); });
+                            break;
                         case enPagesType.cInviteUser:
                             {
                                 myParams = null;

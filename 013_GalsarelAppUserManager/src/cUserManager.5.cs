@@ -21,8 +21,8 @@ namespace Galsarel.App.UserManager
     {
         #region Private Methods
         /// <summary>
-        /// Re-reads the licence agreement status from the server by calling GetContract with true.
-        /// The caller continues only after that call completes.
+        /// Re-reads the contract's version from the server by calling SendContractVersion with true,
+        /// which keeps it as the last contract. The caller continues only after that call completes.
         /// </summary>
         private async Task ForceContractUpdateAsync()
         {

@@ -1408,6 +1408,19 @@ namespace Galsarel.App.UserManager
                             (cUserManager._lcCurrentPage as TermsAndCondView)?.SetFunctionResult(enPageFunctionResult.TermsAccepted, Params);
                         break;
 
+                    case enPagesType.AccountFederated:
+                    case enPagesType.AccountNotFederated:
+                    case enPagesType.TermsAndCond:
+                        // An expired password met by the federation's calls: the account's change of password.
+                        if (requestType == enPageRequestType.GoChangePassword)
+                            MyPage_FunctionResult(enPagesType.Account, enPageFunctionResult.ToChangePwdPage, Params);
+                        break;
+
+                    case enPagesType.FEDERATION_ACCEPT_TERMS_AND_COND:
+                        if (requestType == enPageRequestType.NAVIGATE_TO_WEB_VIEW)
+                            OnNotifyApp(enNotifyApp.BrowserStartRequest, ref Params);
+                        break;
+
                     case enPagesType.About:
                         if (requestType == enPageRequestType.WeatherCredits)
                             OnNotifyApp(enNotifyApp.BrowserStartRequest, ref Params);

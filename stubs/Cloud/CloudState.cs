@@ -26,7 +26,7 @@ namespace Galsarel.Stubs.Cloud
         public DateTime DisabledUntil;
         // A password past its date: the login answers 209 until it is changed.
         public bool PasswordExpired;
-        // The external identity (its e-mail) the account is linked with; none when empty.
+        // The external identity (its e-mail, or the token of the sign-in that linked it) the account is linked with; none when empty.
         public string Federation = "";
     }
 
