@@ -14,14 +14,15 @@ namespace Galsarel.Tests
         static string HexOfDecimalText(string text) => string.Concat(Enumerable.Range(0, text.Length / 2).Select(i => int.Parse(text.Substring(i * 2, 2)).ToString("x")));
         static string Hex(byte[] bytes) => Convert.ToHexString(bytes).ToLowerInvariant();
 
-        [Theory]
-        [InlineData(cSHASupport.SupportedShaAlg.SHA1)]
-        [InlineData(cSHASupport.SupportedShaAlg.SHA256)]
-        public void ClientDigestAndServerProofFollowTheHandshake(cSHASupport.SupportedShaAlg alg)
+        // A thermostat that hands a 20-byte Ra (SHA1; the job tests' thermostat uses SHA256), and one that
+        // cannot prove the password.
+        [Fact]
+        public void ClientDigestAndServerProofFollowTheHandshake()
         {
-            Func<string, byte[]> sha = s => alg == cSHASupport.SupportedShaAlg.SHA1 ? SHA1.HashData(Encoding.UTF8.GetBytes(s)) : SHA256.HashData(Encoding.UTF8.GetBytes(s));
+            var alg = cSHASupport.SupportedShaAlg.SHA1;
+            Func<string, byte[]> sha = s => SHA1.HashData(Encoding.UTF8.GetBytes(s));
             var support = new cSHASupport();
-            string ra = DecimalText(RandomNumberGenerator.GetBytes(alg == cSHASupport.SupportedShaAlg.SHA1 ? 20 : 32));
+            string ra = DecimalText(RandomNumberGenerator.GetBytes(20));
             string rb = "", digest = "";
 
             Assert.True(support.MakeSHA(alg, "12345", cSHASupport.lccA_Str, cSHASupport.lccB_Str, ra, ref rb, ref digest));
@@ -35,6 +36,7 @@ namespace Galsarel.Tests
             Assert.False(support.EvalueteSHA(alg, "54321", ra, rb, serverProof));
         }
 
+        // The older login, a welcome that carries a nonce's operation (the job tests' thermostat asks for the HMAC one).
         [Fact]
         public void NoncePasswordAppliesEachStepOfTheOperation()
         {
