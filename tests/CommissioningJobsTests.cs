@@ -19,17 +19,17 @@ using Xunit;
 
 namespace Galsarel.Tests
 {
-    // The commissioning jobs from the program's start: the seed's user with its home cached, the side menu's
-    // Start; a new thermostat (the stand-in) whose access point and home-network address are 127.0.0.1, on an
-    // Android 9 phone (the app joins the access point itself) that sees the thermostat on mDNS.
+    // The commissioning jobs from the program's start: the seed's user with its home cached, whose thermostat
+    // answers at 127.0.0.1, the settings' add-a-thermostat from the side menu's Settings; a second, new thermostat
+    // (the stand-in) whose access point and home-network address are 127.0.0.2, on an Android 9 phone (the app
+    // joins the access point itself) that sees the thermostat on mDNS.
     public class CommissioningJobsTests : JobTest, IDisposable
     {
         // A new thermostat: its password is still its access point's (004's lccSoftAP_RemotePwd).
-        readonly ThermostatDevice fresh = new ThermostatDevice(new ThermostatSettings { Password = "<SOFTAP_PASSWORD>" });
+        ThermostatDevice fresh = new ThermostatDevice(new ThermostatSettings { Address = "127.0.0.2", Password = "<SOFTAP_PASSWORD>" });
 
         public CommissioningJobsTests()
         {
-            device.Dispose();
             fresh.Start();
             foreach (var setting in settings)
                 Environment.SetEnvironmentVariable(setting.Key, setting.Value);
@@ -39,22 +39,24 @@ namespace Galsarel.Tests
 
         readonly Dictionary<string, string> settings = new Dictionary<string, string>
         {
-            { "GALSAREL_SOFTAP_HOST", "127.0.0.1" }, { "GALSAREL_WIFI_SSID", "Home" }, { "GALSAREL_WIFI_NETWORKS", "Home;WiFi thermostat 12-b0-f6" },
-            { "GALSAREL_ANDROID_SDK", "28" }, { "GALSAREL_MDNS_HOSTS", "127.0.0.1,MAC=00-03-50-A0-00-01" }
+            { "GALSAREL_SOFTAP_HOST", "127.0.0.2" }, { "GALSAREL_WIFI_SSID", "Home" }, { "GALSAREL_WIFI_NETWORKS", "Home;WiFi thermostat 12-b0-f6" },
+            { "GALSAREL_ANDROID_SDK", "28" }, { "GALSAREL_MDNS_HOSTS", "127.0.0.2,MAC=00-03-50-A0-00-01" }
         };
 
         public new void Dispose()
         {
             fresh.Dispose();
-            foreach (var setting in settings.Keys.Where(k => k != "GALSAREL_SOFTAP_HOST"))
-                Environment.SetEnvironmentVariable(setting, null);
+            foreach (var setting in settings.Keys)
+                Environment.SetEnvironmentVariable(setting, setting == "GALSAREL_SOFTAP_HOST" ? "127.0.0.1" : null);
             base.Dispose();
         }
 
         // The commissioning pages replace the app's main page from the Wi-Fi list on.
-        static Page Current => Application.Current.MainPage is MainView ? Shown : Application.Current.MainPage is NavigationPage n ? n.CurrentPage : Application.Current.MainPage;
+        static Page Current => Ui(() => Application.Current.MainPage is MainView ? Shown : Application.Current.MainPage is NavigationPage n ? n.CurrentPage : Application.Current.MainPage);
 
-        static void Next(string image = "img_07.png") => Tree(Current).OfType<DefaultButton>().Last(b => b.Source == image).SendClicked();
+        static T One<T>(Func<T, bool> which = null) => Ui(() => Tree(Current).OfType<T>().Single(which ?? (_ => true)));
+
+        static void Next(string image = "img_07.png") => Tap(Ui(() => Tree(Current).OfType<DefaultButton>().Last(b => b.Source == image)));
 
         // The phone on its home Wi-Fi (the device's Wi-Fi lasts the process: an earlier test may have made it without).
         static void Home()
@@ -63,13 +65,13 @@ namespace Galsarel.Tests
             wifi.EnableNetwork(wifi.ConfiguredNetworks.FirstOrDefault(n => n.Ssid == "\"Home\"")?.NetworkId ?? wifi.AddNetwork(new WifiConfiguration { Ssid = "\"Home\"" }), true);
         }
 
-        // The seed's home cached and its user's login kept once the app has read its own back, then the side menu's Start.
+        // The seed's home cached and its user's login kept, the side menu's Settings, then its add-a-thermostat.
         static void Begin()
         {
-            StartLoggedIn(enPagesType.cHomeGlobalPage);
-            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
+            StartLoggedIn(AppResources.SWIPEMENU_SETTINGS);
             Home();
-            Navigate(enPagesType.Start);
+            var home = Top<SettingsMainViewModel>();
+            Tap(Ui(() => Tree(Shown).OfType<ButtonNavigateLibPages>().Single(b => b.ClickCommand == home.AddThermostatCommand)));
             WaitFor(() => Current is cStartCommissioning);
         }
 
@@ -78,19 +80,19 @@ namespace Galsarel.Tests
         static void ToTheMode(Action home = null, Action location = null)
         {
             Begin();
-            Tree(Current).OfType<DefaultButton>().Last().SendClicked();
-            WaitFor(() => Tree(Current).OfType<Grid>().Any(g => g.BindingContext is cUserPlant));
+            Tap(Ui(() => Tree(Current).OfType<DefaultButton>().Last()));
+            WaitFor(() => Ui(() => Tree(Current).OfType<Grid>().Any(g => g.BindingContext is cUserPlant)));
             (home ?? (() =>
             {
-                Tap(Tree(Current).OfType<Grid>().First(g => g.BindingContext is cUserPlant p && p.PlantName == "Home"));
-                WaitFor(() => Tree(Current).OfType<AddItemPicker>().Single().SelectedItem != null);
+                Tap(Ui(() => Tree(Current).OfType<Grid>().First(g => g.BindingContext is cUserPlant p && p.PlantName == "Home")));
+                WaitFor(() => Ui(() => One<AddItemPicker>().SelectedItem != null));
             }))();
             Thread.Sleep(100);
             Next();
             WaitFor(() => Current is cLocationServices || Current is cSelectMode);
             if (Current is cLocationServices)
             {
-                (location ?? (() => Tree(Current).OfType<SfRangeSlider>().Single().Value = 10))();
+                (location ?? (() => Ui(() => One<SfRangeSlider>().Value = 10)))();
                 Next();
             }
             WaitFor(() => Current is cSelectMode);
@@ -111,14 +113,13 @@ namespace Galsarel.Tests
         void ToTheSearch(Action home = null, Action location = null)
         {
             ToTheColour(home, location);
-            Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE).SendClicked();
+            Tap(One<DefaultButton>(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE));
 
             // The app joined the thermostat's access point and read its networks.
-            WaitFor(() => Current is cManualWiFiList && Tree(Current).OfType<ListView>().Single().ItemsSource?.Cast<object>().Any() == true);
-            Tree(Current).OfType<ListView>().Single().NotifyRowTapped(0);
+            WaitFor(() => Current is cManualWiFiList && Ui(() => One<ListView>().ItemsSource?.Cast<object>().Any() == true));
+            Ui(() => One<ListView>().NotifyRowTapped(0));
             WaitFor(() => Current is cManualWiFiPwd);
-            foreach (var entry in Tree(Current).OfType<Entry>())
-                entry.Text = "home-secret";
+            Ui(() => Tree(Current).OfType<Entry>().ToList().ForEach(entry => entry.Text = "home-secret"));
             Next();
             WaitFor(() => fresh.Values("device_current_network").GetValueOrDefault("ssid") == "Home");
             Assert.Equal("home-secret", fresh.Values("device_current_network")["password"]);
@@ -126,14 +127,22 @@ namespace Galsarel.Tests
             Home();
         }
 
+        // The new thermostat named on the last page.
+        static void Name(string name)
+        {
+            WaitFor(() => Current is cCommissioningEnd);
+            Ui(() => One<Entry>().Text = name);
+            Tap(One<DefaultButton>(b => b.AutomationId == "cmdOk"));
+        }
+
         [Fact]
         public void I5_ABlueLightShowsTheNewVersionNoticeWhoseBadgeOpensTheStore()
         {
             ToTheColour();
-            Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_BLUE).SendClicked();
-            WaitFor(() => Main.Navigation.ModalStack.LastOrDefault() is NewVersionInfoView);
+            Tap(One<DefaultButton>(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_BLUE));
+            WaitFor(() => Ui(() => Main.Navigation.ModalStack.LastOrDefault() is NewVersionInfoView));
 
-            Tap(Tree(Main.Navigation.ModalStack.Last()).OfType<Image>().Single(i => i.GestureRecognizers.Any()));
+            Tap(Ui(() => Tree(Main.Navigation.ModalStack.Last()).OfType<Image>().Single(i => i.GestureRecognizers.Any())));
             WaitFor(() =>
             {
                 lock (Android.Content.Context.StartedActivities)
@@ -145,14 +154,14 @@ namespace Galsarel.Tests
         public void ACommissioningWhoseThermostatSeesNoNetworkIsFinishedBackHome()
         {
             fresh.Dispose();
-            using var blind = new ThermostatDevice(new ThermostatSettings { Password = "<SOFTAP_PASSWORD>", Networks = "" });
-            blind.Start();
+            fresh = new ThermostatDevice(new ThermostatSettings { Address = "127.0.0.2", Password = "<SOFTAP_PASSWORD>", Networks = "" });
+            fresh.Start();
             ToTheColour();
-            Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE).SendClicked();
-            WaitFor(() => Current is cManaualRequestData && Tree(Current).OfType<Label>().Any(l => l.Text == AppResources.WIFI_NOT_AVAILABLE));
+            Tap(One<DefaultButton>(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE));
+            WaitFor(() => Current is cManaualRequestData && Ui(() => Tree(Current).OfType<Label>().Any(l => l.Text == AppResources.WIFI_NOT_AVAILABLE)));
 
-            Tree(Current).OfType<DefaultButton>().Single(b => b.Text == AppResources.COMMISSIONING_FINISH).SendClicked();
-            WaitFor(() => Application.Current.MainPage is MainView);
+            Tap(One<DefaultButton>(b => b.Text == AppResources.COMMISSIONING_FINISH));
+            WaitFor(() => Ui(() => Application.Current.MainPage is MainView && Shown.GetType().Name == "cHome"));
         }
 
         [Fact]
@@ -162,16 +171,38 @@ namespace Galsarel.Tests
             // The search finds it on the home network.
             Next();
 
-            // F5: the thermostat named; the app is back on its main page, saved, and the home's dashboard shows it.
-            WaitFor(() => Current is cCommissioningEnd);
-            Tree(Current).OfType<Entry>().Single().Text = "Kitchen";
-            Tree(Current).OfType<DefaultButton>().Single(b => b.AutomationId == "cmdOk").SendClicked();
-            WaitFor(() => Application.Current.MainPage is MainView);
+            // F5: the thermostat named; the app is back on its home, saved, and the home's dashboard shows it by its name.
+            Name("Kitchen");
+            WaitFor(() => Ui(() => Application.Current.MainPage is MainView && !Detail.NavigationStack.OfType<cStartCommissioning>().Any()));
             var user = Cloud();
             Assert.Equal("00:03:50:A0:00:01", cAppData.Instance.Dev_MAC);
             Assert.Equal("Kitchen", user.GetGatewayInfo(cAppData.Instance.PlantID, cAppData.Instance.GatewayID).Result.ReturnedData.Description);
-            Navigate(enPagesType.Dashboard);
-            WaitFor(() => Shown.BindingContext is DashboardViewModel d && d.Thermostat2.Gateway?.MACAddress == "00:03:50:A0:00:01");
+            MenuTap(AppResources.SWIPEMENU_HOME);
+            Top<DashboardViewModel>();
+            var kitchen = Ui(() => Tree(Shown).OfType<DashboardItemView>().Single(t => Tree(t).OfType<Label>().Any(l => l.Text == "Kitchen")));
+
+            // Its screen shows its state and keeps its address (the stand-in reports its own, 127.0.0.2).
+            Tap(kitchen);
+            WaitFor(() => Top<ProgramModeViewModel>().InternalTemperature == 19.5m);
+            Assert.Equal("127.0.0.2", cAppData.Instance.PlantGatewaysInfo.Single(p => p.Name == "Home").Gateways.Single(g => g.MACAddress == "00:03:50:A0:00:01").IPAddress);
+        }
+
+        // The thermostat found refuses the association the cloud's token asks for (it keeps another cloud's): after the
+        // third refusal the gateway the cloud made for it is deleted.
+        [Fact]
+        public void ThreeRefusedAssociationsGiveUpAndDeleteTheGatewayAtTheCloud()
+        {
+            fresh.Dispose();
+            fresh = new ThermostatDevice(new ThermostatSettings { Address = "127.0.0.2", Password = "<SOFTAP_PASSWORD>", SecToken = "another-cloud's-token" });
+            fresh.Start();
+            ToTheSearch();
+            Next();
+
+            WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Single(p => p.Name == "Home").Gateways.Any(g => g.MACAddress == "00:03:50:A0:00:01"));
+            string made = cAppData.Instance.PlantGatewaysInfo.Single(p => p.Name == "Home").Gateways.Single(g => g.MACAddress == "00:03:50:A0:00:01").ID.ToString();
+            var user = Cloud();
+            WaitFor(() => user.GetUserPlantsGateways().Result.PlantsGatewaysData.SelectMany(p => p.PlantInfo).SelectMany(p => p.gatewayList).All(g => g.GatewayID != made));
+            Assert.Empty(fresh.Values("device_gateway_association"));
         }
 
         [Fact]
@@ -180,19 +211,17 @@ namespace Galsarel.Tests
             Environment.SetEnvironmentVariable("GALSAREL_GEOCODE_URL", Environment.GetEnvironmentVariable("GALSAREL_API_URL") + "/maps/api/geocode/json");
             ToTheSearch(() =>
             {
-                Tap(Tree(Current).OfType<Grid>().First(g => g.AutomationId?.StartsWith("addGrid_") == true));
-                WaitFor(() => Tree(Current).OfType<EntryLibPages>().All(e => e.IsVisible));
-                var entries = Tree(Current).OfType<EntryLibPages>().ToList();
-                (entries[0].Text, entries[1].Text) = ("Office", "Via Po 10");
-                Tree(Current).OfType<DefaultButton>().Single(b => b.Source == "search.png").SendClicked();
-                WaitFor(() => entries[1].Text == "Via Po 10, 10124 Torino TO, Italy");
+                Tap(Ui(() => Tree(Current).OfType<Grid>().First(g => g.AutomationId?.StartsWith("addGrid_") == true)));
+                WaitFor(() => Ui(() => Tree(Current).OfType<EntryLibPages>().All(e => e.IsVisible)));
+                var entries = Ui(() => Tree(Current).OfType<EntryLibPages>().ToList());
+                Ui(() => (entries[0].Text, entries[1].Text) = ("Office", "Via Po 10"));
+                Tap(One<DefaultButton>(b => b.Source == "search.png"));
+                WaitFor(() => Ui(() => entries[1].Text) == "Via Po 10, 10124 Torino TO, Italy");
                 Thread.Sleep(700); // the page takes no press for 500 ms after one
             });
             Next();
-            WaitFor(() => Current is cCommissioningEnd);
-            Tree(Current).OfType<Entry>().Single().Text = "Hall";
-            Tree(Current).OfType<DefaultButton>().Single(b => b.AutomationId == "cmdOk").SendClicked();
-            WaitFor(() => Application.Current.MainPage is MainView);
+            Name("Hall");
+            WaitFor(() => Ui(() => Application.Current.MainPage is MainView));
             var user = Cloud();
             var plant = user.GetPlantData(cAppData.Instance.PlantID).Result.PlantData;
             Assert.Equal(("Office", "Via Po 10, 10124 Torino TO, Italy", 45.07, 7.69), (plant.PlantName, plant.Address, plant.Lat, plant.Lng));
@@ -203,17 +232,18 @@ namespace Galsarel.Tests
         {
             ToTheSearch(() =>
             {
-                Tap(Tree(Current).OfType<Grid>().First(g => g.AutomationId?.StartsWith("addGrid_") == true));
-                WaitFor(() => Tree(Current).OfType<EntryLibPages>().All(e => e.IsVisible));
-                Tree(Current).OfType<EntryLibPages>().First().Text = "Office";
+                Tap(Ui(() => Tree(Current).OfType<Grid>().First(g => g.AutomationId?.StartsWith("addGrid_") == true)));
+                WaitFor(() => Ui(() => Tree(Current).OfType<EntryLibPages>().All(e => e.IsVisible)));
+                Ui(() => Tree(Current).OfType<EntryLibPages>().First().Text = "Office");
                 Thread.Sleep(700); // the page takes no press for 500 ms after one
             }, () =>
             {
-                Tree(Current).OfType<Button>().Single(b => b.BackgroundColor == Color.Transparent).SendClicked();
-                WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.ALERT_GIVE_GEOLOCALIZATION_CONSENT_NO_CONTRACT));
-                Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.YES.ToUpper()).SendClicked());
-                WaitFor(() => Tree(Current).OfType<SyncFSwitch>().Single().SelectedIndex == 1 && !Popups.Any());
-                Tree(Current).OfType<SfRangeSlider>().Single().Value = 20;
+                // The switch's tap leaves the main thread free while the cloud is asked.
+                Tap(One<Button>(b => b.BackgroundColor == Color.Transparent));
+                WaitFor(() => Ui(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.ALERT_GIVE_GEOLOCALIZATION_CONSENT_NO_CONTRACT)));
+                Tap(Ui(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.YES.ToUpper())));
+                WaitFor(() => Ui(() => One<SyncFSwitch>().SelectedIndex == 1 && !Popups.Any()));
+                Ui(() => One<SfRangeSlider>().Value = 20);
                 Thread.Sleep(1000); // the switch takes no tap for a second after one
             });
             Next();
@@ -231,12 +261,12 @@ namespace Galsarel.Tests
             ToTheSearch();
             Next();
             WaitFor(() => Current is cManualIP);
-            var ip = Tree(Current).OfType<Entry>().ToList();
-            (ip[0].Text, ip[1].Text, ip[2].Text, ip[3].Text) = ("127", "0", "0", "256");
+            var ip = Ui(() => Tree(Current).OfType<Entry>().ToList());
+            Ui(() => (ip[0].Text, ip[1].Text, ip[2].Text, ip[3].Text) = ("127", "0", "0", "256"));
             Next();
-            Assert.Contains(Tree(Current).OfType<Label>(), l => l.Text == AppResources.IP_ADDRESS_NOT_VALID);
+            Assert.Contains(Ui(() => Tree(Current).OfType<Label>().Select(l => l.Text).ToList()), t => t == AppResources.IP_ADDRESS_NOT_VALID);
 
-            ip[3].Text = "1";
+            Ui(() => ip[3].Text = "2");
             Thread.Sleep(700); // the page takes no press for 500 ms after one
             Next();
             WaitFor(() => Current is cCommissioningEnd);
@@ -250,16 +280,19 @@ namespace Galsarel.Tests
             using var wps = new ThermostatDevice(new ThermostatSettings { Address = "127.0.0.3", Password = "<GATEWAY_PASSWORD>", Mac = "00:03:50:A0:00:02" });
             wps.Start();
             ToTheMode();
-            Tap(Tree(Current).OfType<Image>().First(i => i.GestureRecognizers.Any()));
+            Tap(Ui(() => Tree(Current).OfType<Image>().First(i => i.GestureRecognizers.Any())));
             Next();
             WaitFor(() => Current is cWPSCarousel);
             Next();
             WaitFor(() => Current is cWPSCarouselB);
             Next();
 
-            WaitFor(() => Current is cCommissioningConfiguringWPS && Tree(Current).OfType<ListView>().Single().ItemsSource?.Cast<object>().Any() == true);
-            var found = Tree(Current).OfType<ListView>().Single();
-            found.SelectedItem = found.ItemsSource.Cast<cUPNPDevice>().Single(d => d.IP == "127.0.0.3");
+            WaitFor(() => Current is cCommissioningConfiguringWPS && Ui(() => One<ListView>().ItemsSource?.Cast<object>().Any() == true));
+            Ui(() =>
+            {
+                var found = One<ListView>();
+                found.NotifyRowTapped(found.ItemsSource.Cast<cUPNPDevice>().ToList().FindIndex(d => d.IP == "127.0.0.3"));
+            });
             WaitFor(() => cAppData.Instance.PlantGatewaysInfo.Single(p => p.Name == "Home").Gateways.Any(g => g.MACAddress == "00:03:50:A0:00:02"));
             var home = cAppData.Instance.PlantGatewaysInfo.Single(p => p.Name == "Home");
             var user = Cloud();

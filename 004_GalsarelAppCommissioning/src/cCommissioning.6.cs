@@ -163,7 +163,7 @@ namespace Galsarel.App.Commissioning
                 };
                 clientRest.SetHeaderParam(lcHeaderParam);
 
-                var userInfo = clientRest.GetUserInfo().Result;
+                var userInfo = await clientRest.GetUserInfo();
 
                 // A failed user info call gets one retry after logging in again with the stored
                 // credentials. If that also fails, the toggle is reset and an error is shown.
@@ -173,7 +173,7 @@ namespace Galsarel.App.Commissioning
                     var loginResult = await clientRest.LoginUser(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password, cAppData.Instance.CurrentPushToken);
                     if (loginResult.ResultCode == cLoginResult.enResultCode.Ok)
                     {
-                        userInfo = clientRest.GetUserInfo().Result;
+                        userInfo = await clientRest.GetUserInfo();
                     }
                 }
 

@@ -684,6 +684,8 @@ namespace Galsarel.App.Commissioning
                                                 lcAppData.Dev_IP = this.lcIP;
                                                 lcAppData.Dev_Password = this.lcSEC_TOCKEN;
                                                 lcAppData.Dev_Name = Params["DeviceName"] as string;
+                                                // The new gateway was saved as "Thermostat" (.4): it takes the name given.
+                                                lcAppData.PlantGatewaysInfo.SelectMany(p => p.Gateways).Where(g => g.ID == this.lcGatewayId).ToList().ForEach(g => g.Name = lcAppData.Dev_Name);
 
                                                 myParams.Add("CommissioningNewDev_PlantID", this.lcPlantID);
                                                 myParams.Add("CommissioningNewDev_GatewayId", this.lcGatewayId);

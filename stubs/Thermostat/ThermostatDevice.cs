@@ -95,7 +95,6 @@ namespace Thermostat
                 ["ambient_relative_humidity_value"] = "45",
                 ["is_device_date_and_time_valid"] = "TRUE",
                 ["is_ipv4_valid"] = "TRUE",
-                ["ip"] = "127.0.0.1",
             },
             ["device_diagnostic"] = new Dictionary<string, string>
             {
@@ -133,6 +132,7 @@ namespace Thermostat
             _settings = settings;
             _listener = new TcpListener(IPAddress.Parse(settings.Address), settings.Port);
             _password = settings.Password;
+            _state["device_state"]["ip"] = settings.Address;
             _state["device_diagnostic"]["application_firmware_version"] = settings.FirmwareVersion;
             _state["device_diagnostic"]["is_firmware_update_available"] = settings.NewFirmwareVersion != "" && settings.NewFirmwareVersion != settings.FirmwareVersion ? "TRUE" : "FALSE";
             foreach (string name in new[] { "device_configuration.xml", "device_program_profile_0.xml" })

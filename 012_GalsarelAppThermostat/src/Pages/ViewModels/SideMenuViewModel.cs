@@ -383,6 +383,8 @@ namespace Galsarel.App.Thermostat.Pages.ViewModels
 
                 // The selected GW isn't in the account.
                 case enNotifyApp.DefaultGWIsNotInAccount:
+                // Commissioning ended (the new thermostat named) or was left.
+                case enNotifyApp.PostprocessDeviceAdded:
                     {
                         var menuItem = new cMenuItem();
 
