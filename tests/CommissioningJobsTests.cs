@@ -238,9 +238,9 @@ namespace Galsarel.Tests
                 Thread.Sleep(700); // the page takes no press for 500 ms after one
             }, () =>
             {
-                // The switch's tap leaves the main thread free while the cloud is asked.
+                // The switch's tap leaves the main thread free while the cloud is asked (a blocked one fails at once).
                 Tap(One<Button>(b => b.BackgroundColor == Color.Transparent));
-                WaitFor(() => Ui(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.ALERT_GIVE_GEOLOCALIZATION_CONSENT_NO_CONTRACT)));
+                Assert.True(SpinWait.SpinUntil(() => Ui(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.ALERT_GIVE_GEOLOCALIZATION_CONSENT_NO_CONTRACT)), 60000));
                 Tap(Ui(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.YES.ToUpper())));
                 WaitFor(() => Ui(() => One<SyncFSwitch>().SelectedIndex == 1 && !Popups.Any()));
                 Ui(() => One<SfRangeSlider>().Value = 20);
