@@ -77,6 +77,7 @@ namespace Galsarel.App.LibPages.Wizard.ViewModels
         private void Edit()
         {
             IsOperationRunning = true;
+            Bootstrapper.InstanceOf<EditProgramViewModel>().SetMode(EditProgramMode.BackMode, WizardSharedData.TemperatureProgramType == TemperatureProgramType.Heating);
             var view = Navigator.View<SummaryProgramViewModel>(this);
             view.OnFunctionResult(view.lcPagesType, enPageFunctionResult.EditPeriod, null);
             SetToFalseIsOperationRunning(OperationDelay);
@@ -98,7 +99,6 @@ namespace Galsarel.App.LibPages.Wizard.ViewModels
                     { "TimelineItemsDataProvider", Provider },
                     { "GatewayId", cAppData.Instance.GatewayID }
                 });
-                view.OnFunctionResult(view.lcPagesType, enPageFunctionResult.ProgramSaved, null);
             }
             SetToFalseIsOperationRunning(OperationDelay);
         }

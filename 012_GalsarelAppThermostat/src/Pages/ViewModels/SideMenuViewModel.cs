@@ -486,6 +486,7 @@ namespace Galsarel.App.Thermostat.Pages.ViewModels
                     }
                     break;
 
+                case enNotifyApp.ProgramSaved:
                 case enNotifyApp.OpenProgram:
                     {
                         var menuItem = new cMenuItem() { PageType = enPagesType.Program };

@@ -37,6 +37,11 @@ namespace Galsarel.App.LibPages.Commons.Controls.Partial.Thermostat.Shared
             set { SetValue(ItemsProperty, value); }
         }
 
+        // The sources of the program rows' bindings.
+        public ICommand DeleteCommand => (ICommand)GetValue(DeleteCommandProperty);
+        public ICommand EditCommand => (ICommand)GetValue(EditCommandProperty);
+        public ICommand SelectCommand => (ICommand)GetValue(SelectCommandProperty);
+
         private void Build()
         {
             Children.Clear();
