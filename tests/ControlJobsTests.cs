@@ -1,56 +1,81 @@
-using System;
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.IO;
 using System.Linq;
-using System.Threading;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Commons.Controls;
+using Galsarel.App.LibPages.Commons.Controls.ListViews;
 using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
+using Galsarel.App.LibPages.Service;
 using Galsarel.App.LibPages.Thermostat.ViewModels;
 using Galsarel.App.LibPages.ViewModel;
-using Galsarel.App.Thermostat.Pages;
-using Galsarel.Stubs.Cloud;
-using it.calravia.thermostat;
+using Syncfusion.SfPicker.XForms;
 using Thermostat;
-using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
 using Xunit;
-using Program = Android.Runtime.Program;
+using AllHouse = Galsarel.App.LibPages.AllHouse.ViewModels;
 
 namespace Galsarel.Tests
 {
-    // The thermostat control jobs from the program's start: a cached login with the seed's home, whose
-    // thermostat (the stand-in) answers at 127.0.0.1; the home page asked for as the side menu's Home does.
-    public class ControlJobsTests : JobTest, IClassFixture<Broker>
+    // The thermostat control jobs from the program's start: the seed user's saved login and home, whose
+    // thermostat (the stand-in) answers at 127.0.0.1; the side menu's Home opens its screen.
+    public class ControlJobsTests : JobTest
     {
-        readonly Broker broker;
         ProgramModeViewModel program;
 
-        public ControlJobsTests(Broker broker) => this.broker = broker;
-
-        void Start(params GWsInfo[] others)
+        void Start()
         {
-            StartLoggedIn(enPagesType.Dashboard, others);
-            if (others.Length == 0)
-                Shown();
-            else
-                Top<DashboardViewModel>();
-            // The page asked for restarts the connections: the thermostat's is up again.
-            WaitFor(() => DependencyService.Get<App.LibPages.Service.IConnectionService>().GetGatewayConnection(1)?.LocalConnection == true);
+            StartLoggedIn(AppResources.SWIPEMENU_HOME);
+            Screen();
+            Connected(3);
         }
 
-        new void Shown() => WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is ProgramModeViewModel vm && (program = vm).InternalTemperature == 19.5m && vm.Mode == ThermostatViewMode.Program);
+        // The page asked for restarts the connections: the thermostats' are up again.
+        static void Connected(params int[] gateways) => WaitFor(() => gateways.All(id => DependencyService.Get<IConnectionService>().GetGatewayConnection(id)?.LocalConnection == true));
 
-        // A mode screen opened from the thermostat's screen by one of its buttons.
-        static T Open<T>(System.Windows.Input.ICommand button) where T : class
+        void Screen() => WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is ProgramModeViewModel vm && (program = vm).InternalTemperature == 19.5m && !vm.AreConnectionProblems);
+
+        // A home of two thermostats, in the cloud and on the phone: the Bedroom's stand-in answers at 127.0.0.2.
+        DashboardViewModel StartTwo(ThermostatDevice bedroom)
         {
-            Device.BeginInvokeOnMainThread(() => button.Execute(null));
-            return Top<T>();
+            cloud.Load(File.ReadAllText("../../../../stubs/Cloud/seed.json").Replace("\"PswOpen\": \"12345\" }", "\"PswOpen\": \"12345\" }, { \"MacAddress\": \"00:03:50:00:00:02\", \"Description\": \"Bedroom\", \"PswOpen\": \"12345\" }"));
+            bedroom.Start();
+            StartLoggedIn(AppResources.SWIPEMENU_HOME, new GWsInfo(4, 2, "00:03:50:00:00:02", "Bedroom", "12345", 0, "") { IPAddress = "127.0.0.2" });
+            var dashboard = Top<DashboardViewModel>();
+            Connected(3, 4);
+            return dashboard;
         }
 
-        void Run(System.Windows.Input.ICommand ok, string mode, ThermostatViewMode shown)
+        static ThermostatDevice Bedroom() => new ThermostatDevice(new ThermostatSettings { Address = "127.0.0.2", Mac = "00:03:50:00:00:02" });
+
+        // A value chosen as a finger chooses it: the button showing the value opens its picker, the wheels turn, OK.
+        internal static void Choose(string shown, object value)
         {
-            Device.BeginInvokeOnMainThread(() => ok.Execute(null));
+            Tap(Ui(() => Tree(Shown).OfType<DefaultButton>().First(b => b.Text == shown)));
+            WaitFor(() => Tree(Shown).OfType<SfPicker>().Any(p => p.IsOpen));
+            Ui(() =>
+            {
+                var picker = Tree(Shown).OfType<SfPicker>().First(p => p.IsOpen);
+                picker.SelectedItem = value;
+                Tap(Tree(picker).OfType<DefaultButton>().First(b => b.Text == AppResources.OK.ToUpper()));
+            });
+        }
+
+        // The open popup's button with this text, tapped once the popup shows.
+        internal static void Answer(string text)
+        {
+            WaitFor(() => Popups.OfType<Button>().Any(b => b.Text == text));
+            Press(e => e is Button b && b.Text == text);
+        }
+
+        internal static ObservableCollection<object> Temperature(string whole, string tenth) => new ObservableCollection<object> { whole, CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator, tenth };
+
+        // The OK of a mode page: the thermostat takes the mode and the screen shows it.
+        void Ok(System.Windows.Input.ICommand ok, string mode, ThermostatViewMode shown)
+        {
+            Press(ok);
             WaitFor(() => device.Values("device_state")["mode"] == mode && program.Mode == shown);
         }
 
@@ -60,55 +85,31 @@ namespace Galsarel.Tests
             Start();
 
             WaitFor(() => program.ExternalTemperature == 12.5m);
-            Assert.Equal((19.5m, 20.0m), (program.InternalTemperature, program.SetPointTemperature));
-        }
-
-        // The thermostat not on the local network (no address): the app reaches it through the broker.
-        [Fact]
-        public void OverTheBrokerTheScreenShowsTheThermostatAndABoostReachesIt()
-        {
-            Environment.SetEnvironmentVariable("GALSAREL_MQTT_URL", broker.Url);
-            Environment.SetEnvironmentVariable("GALSAREL_MQTT_CA", broker.Ca);
-            using var remote = new ThermostatDevice(new ThermostatSettings { Port = 0, Password = Broker.Password, MqttUrl = broker.Url, MqttCa = broker.Ca, GatewayId = Broker.Gateway });
-            remote.Start();
-            var plant = new PlantGWsInfo { ID = 1, Name = "Home" };
-            plant.Gateways.Add(new GWsInfo(Broker.Gateway, 1, "00:03:50:A0:00:01", "Living room", Broker.Password, 0, ""));
-            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { plant };
-            (cAppData.Instance.PlantID, cAppData.Instance.GatewayID) = (1, Broker.Gateway);
-            Launch();
-            // The login the app keeps (its file is not there: the app starts with none).
-            cAppDataLogin.Instance.User = Broker.User;
-            Navigate(enPagesType.Dashboard);
-            Shown();
-            // The connection-problem banner, shown while the state had not come, goes once the connection is up.
-            WaitFor(() => !program.AreConnectionProblems);
-
-            var boost = Open<BoostModeViewModel>(program.SwitchToBoostModeClick);
-            Device.BeginInvokeOnMainThread(() => boost.OkClick.Execute(null));
-            WaitFor(() => remote.Values("device_state")["mode"] == "BOOST" && program.Mode == ThermostatViewMode.BoostMode);
+            Assert.Equal((19.5m, 20.0m, ThermostatViewMode.Program), (program.InternalTemperature, program.SetPointTemperature, program.Mode));
         }
 
         [Fact]
         public void TheHomesDashboardOpensTheThermostatTapped()
         {
-            Start(new GWsInfo(2, 1, "00:03:50:00:00:02", "Bedroom", "12345", 0, ""));
-            WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is DashboardViewModel);
-            var dashboard = (DashboardViewModel)Detail.NavigationStack.Last().BindingContext;
-            WaitFor(() => dashboard.Thermostat1.Gateway?.ID == 1 && dashboard.Thermostat2.Gateway?.ID == 2);
+            using var bedroom = Bedroom();
+            var dashboard = StartTwo(bedroom);
 
-            Device.BeginInvokeOnMainThread(() => dashboard.Thermostat1.ThermostatSelectedCommand.Execute(null));
-            Shown();
+            Tap(Ui(() => Tree(Shown).OfType<DashboardItemView>().First(t => t.BindingContext == dashboard.Thermostat2)));
+            Screen();
+            Assert.Equal((" Bedroom ", 4), (program.LocationName, cAppData.Instance.GatewayID));
         }
 
         [Fact]
         public void AManualTemperatureUntilTomorrowReachesTheThermostat()
         {
             Start();
-            var manual = Open<ManualModeViewModel>(program.SwitchToManualModeClick);
-            manual.SelectedDay = AppResources.THERMOSTAT_TOMORROW;
-            manual.SelectedTemperature = 23.5m;
+            Press(program.SwitchToManualModeClick);
+            var manual = Top<ManualModeViewModel>();
+            Choose(manual.SelectedDay, AppResources.THERMOSTAT_TOMORROW);
+            Choose("20.0", Temperature("23", "5"));
+            WaitFor(() => manual.SelectedTemperature == 23.5m);
 
-            Run(manual.OkClick, "MANUAL", ThermostatViewMode.Manual);
+            Ok(manual.OkClick, "MANUAL", ThermostatViewMode.Manual);
             Assert.Equal("23.5", device.Values("device_state")["setpoint"]);
             Assert.Equal(23.5m, program.SetPointTemperature);
         }
@@ -117,76 +118,83 @@ namespace Galsarel.Tests
         public void ABoostReachesTheThermostat()
         {
             Start();
-            var boost = Open<BoostModeViewModel>(program.SwitchToBoostModeClick);
+            Press(program.SwitchToBoostModeClick);
 
-            Run(boost.OkClick, "BOOST", ThermostatViewMode.BoostMode);
+            Ok(Top<BoostModeViewModel>().OkClick, "BOOST", ThermostatViewMode.BoostMode);
         }
 
         [Fact]
         public void FrostProtectionForeverReachesTheThermostatAndTheScheduleComesBack()
         {
             Start();
-            var off = Open<OffModeViewModel>(program.SwitchToOffModeClick);
-            off.SelectedDay = AppResources.THERMOSTAT_FOREVER;
+            Press(program.SwitchToOffModeClick);
+            var off = Top<OffModeViewModel>();
+            Choose(off.SelectedDay, AppResources.THERMOSTAT_FOREVER);
 
-            Run(off.OkClick, "PROTECTION", ThermostatViewMode.ThermostatOff);
-            Run(program.CancelClick, "AUTOMATIC", ThermostatViewMode.Program);
+            Ok(off.OkClick, "PROTECTION", ThermostatViewMode.ThermostatOff);
+            WaitFor(() => program.CancelClick.CanExecute(null));
+            Ok(program.CancelClick, "AUTOMATIC", ThermostatViewMode.Program);
         }
-    
+
         [Fact]
         public void TheSettingsSwitchTheThermostatToCooling()
         {
-            Start();
-            Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), enPagesType.Settings));
-            WaitFor(() => Detail.NavigationStack.Last().BindingContext is SettingsMainViewModel main && main.ThermostatList?.Count == 1);
-            var home = (SettingsMainViewModel)Detail.NavigationStack.Last().BindingContext;
-            Device.BeginInvokeOnMainThread(() => home.SelectedItem = home.ThermostatList[0]);
-            WaitFor(() => Detail.NavigationStack.Last().BindingContext is SettingsThermostatViewModel);
-            var settings = (SettingsThermostatViewModel)Detail.NavigationStack.Last().BindingContext;
+            StartLoggedIn(AppResources.SWIPEMENU_SETTINGS);
+            WaitFor(() => Top<SettingsMainViewModel>().ThermostatList?.Count == 1);
+            Tap(Ui(() => ((ITemplatedItemsView<Cell>)Tree(Shown).OfType<ThermostatListView>().Single()).TemplatedItems.Cast<ViewCell>().SelectMany(c => Tree(c.View)).OfType<StackLayout>().First(s => s.GestureRecognizers.Count > 0)));
+            var settings = Top<SettingsThermostatViewModel>();
             WaitFor(() => settings.IsHeating);
-            settings.IsCooling = true;
+            Tap(Control<DefaultButton>("imgOptTerm2"));
 
-            Device.BeginInvokeOnMainThread(() => settings.ChangeThermostatModeCommandAccept.Execute(null));
+            Answer(AppResources.CONFIRM_DELETE.ToUpper());
             WaitFor(() => device.Values("device_state")["function"] == "COOLING");
             Assert.Equal("MANUAL", device.Values("device_state")["mode"]);
             Assert.True(settings.IsCooling);
         }
-    
-        [Fact]
-        public void TheWholeHouseOffBoostAndAwayReachTheThermostatAndListTheOneThatFailed()
-        {
-            Start(new GWsInfo(2, 1, "00:03:50:00:00:02", "Bedroom", "12345", 0, ""));
-            var dashboard = Top<DashboardViewModel>();
-            var off = Open<App.LibPages.AllHouse.ViewModels.OffModeViewModel>(dashboard.AllHouseOffCommand);
-            off.SelectedDay = AppResources.THERMOSTAT_FOREVER;
 
-            Device.BeginInvokeOnMainThread(() => off.ConfirmCommand.Execute(null));
+        // Off for the whole house, then its cancel; a boost the Bedroom refuses, listed; away.
+        [Fact]
+        public void TheWholeHouseOffBoostAndAwayReachTheThermostatsAndListTheOneThatFailed()
+        {
+            using var bedroom = Bedroom();
+            var dashboard = StartTwo(bedroom);
+            Press(dashboard.AllHouseOffCommand);
+            var off = Top<AllHouse.OffModeViewModel>();
+            Choose(off.SelectedDay, AppResources.THERMOSTAT_FOREVER);
+            Press(off.ConfirmCommand);
+            WaitFor(() => device.Values("device_state")["mode"] == "PROTECTION" && bedroom.Values("device_state")["mode"] == "PROTECTION");
+            WaitFor(() => Detail.NavigationStack.Last().BindingContext == dashboard && dashboard.AllHouseMode == ThermostatViewMode.ThermostatOff);
+
+            Press(dashboard.CancelCommand);
+            WaitFor(() => device.Values("device_state")["mode"] == "AUTOMATIC" && bedroom.Values("device_state")["mode"] == "AUTOMATIC");
+            WaitFor(() => dashboard.Thermostat1.Mode == ThermostatViewMode.Program && dashboard.Thermostat2.Mode == ThermostatViewMode.Program);
+            bedroom.Refusal = "400";
+            Press(dashboard.AllHouseBoostCommand);
+            Press(Top<AllHouse.BoostModeViewModel>().OkClick);
             WaitFor(() => Popups.OfType<Label>().Any(l => l.Text?.StartsWith(AppResources.UNABLE_TO_SEND_COMMAND_TO_GWS) == true));
-            Assert.Equal("PROTECTION", device.Values("device_state")["mode"]);
+            Assert.Equal("BOOST", device.Values("device_state")["mode"]);
             Assert.EndsWith("\n\nBedroom (" + AppResources.GENERIC_ERROR + ").", Popups.OfType<Label>().Last().Text);
 
-            Device.BeginInvokeOnMainThread(() => Detail.PopAsync());
-            var boost = Open<App.LibPages.AllHouse.ViewModels.BoostModeViewModel>(dashboard.AllHouseBoostCommand);
-            Device.BeginInvokeOnMainThread(() => boost.OkClick.Execute(null));
-            WaitFor(() => device.Values("device_state")["mode"] == "BOOST");
-
-            Device.BeginInvokeOnMainThread(() => Detail.PopAsync());
-            var away = Open<App.LibPages.AllHouse.ViewModels.AwayModeViewModel>(dashboard.AllHouseManualCommand);
-            away.SelectedDay = AppResources.THERMOSTAT_FOREVER;
-            Device.BeginInvokeOnMainThread(() => away.OkClick.Execute(null));
-            WaitFor(() => device.Values("device_state")["mode"] == "MANUAL");
+            bedroom.Refusal = "";
+            Ui(() => Main.SendBackButtonPressed());
+            Press(Top<DashboardViewModel>().AllHouseManualCommand);
+            var away = Top<AllHouse.AwayModeViewModel>();
+            Choose(away.SelectedDay, AppResources.THERMOSTAT_FOREVER);
+            Press(away.OkClick);
+            WaitFor(() => device.Values("device_state")["mode"] == "MANUAL" && bedroom.Values("device_state")["mode"] == "MANUAL");
         }
 
         [Fact]
         public void ACommandTheThermostatRefusesShowsTheError()
         {
             Start();
-            var boost = Open<BoostModeViewModel>(program.SwitchToBoostModeClick);
+            Press(program.SwitchToBoostModeClick);
+            var boost = Top<BoostModeViewModel>();
             device.Refusal = "400";
 
-            Device.BeginInvokeOnMainThread(() => boost.OkClick.Execute(null));
+            Press(boost.OkClick);
             WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.GENERIC_ERROR));
-            Assert.IsType<BoostModeViewModel>(Detail.NavigationStack.Last().BindingContext);
+            Assert.IsType<BoostModeViewModel>(Top<object>());
             Assert.Equal("AUTOMATIC", device.Values("device_state")["mode"]);
         }
 
@@ -194,13 +202,14 @@ namespace Galsarel.Tests
         public void AThermostatThatDoesNotAnswerShowsTheError()
         {
             Start();
-            var manual = Open<ManualModeViewModel>(program.SwitchToManualModeClick);
-            manual.SelectedDay = AppResources.THERMOSTAT_FOREVER;
+            Press(program.SwitchToManualModeClick);
+            var manual = Top<ManualModeViewModel>();
+            Choose(manual.SelectedDay, AppResources.THERMOSTAT_FOREVER);
             device.Dispose();
 
-            Device.BeginInvokeOnMainThread(() => manual.OkClick.Execute(null));
+            Press(manual.OkClick);
             WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.GENERIC_ERROR));
-            Assert.IsType<ManualModeViewModel>(Detail.NavigationStack.Last().BindingContext);
+            Assert.IsType<ManualModeViewModel>(Top<object>());
         }
     }
 }

@@ -197,6 +197,9 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
         private static void ShowStatus(DashboardItemViewModel item)
         {
             var status = item.Gateway.Status;
+            // The tile takes its thermostat's new state (a whole-house override keeps a tile's mode
+            // only while it lasts); ShowAllHouseMode sets the override again.
+            item.IsAllHouseCommandOn = false;
             item.Mode = ModeOf(status);
             if (status != null)
             {
