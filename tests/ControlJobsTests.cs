@@ -51,9 +51,11 @@ namespace Galsarel.Tests
         static ThermostatDevice Bedroom() => new ThermostatDevice(new ThermostatSettings { Address = "127.0.0.2", Mac = "00:03:50:00:00:02" });
 
         // A value chosen as a finger chooses it: the button showing the value opens its picker, the wheels turn, OK.
-        internal static void Choose(string shown, object value)
+        internal static void Choose(string shown, object value) => Choose(Ui(() => Tree(Shown).OfType<DefaultButton>().First(b => b.Text == shown)), value);
+
+        internal static void Choose(Element button, object value)
         {
-            Tap(Ui(() => Tree(Shown).OfType<DefaultButton>().First(b => b.Text == shown)));
+            Tap(button);
             WaitFor(() => Tree(Shown).OfType<SfPicker>().Any(p => p.IsOpen));
             Ui(() =>
             {

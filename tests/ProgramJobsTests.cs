@@ -1,54 +1,52 @@
-using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Linq;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls;
+using Galsarel.App.LibPages.Commons.Controls.Buttons;
 using Galsarel.App.LibPages.Commons.Enums;
-using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Wizard.ViewModels;
 using Galsarel.App.LibPages.XmlStoreData;
 using Xamarin.Forms;
 using Xunit;
+using static Galsarel.Tests.ControlJobsTests;
 
 namespace Galsarel.Tests
 {
-    // The program jobs from the program's start: the side menu's Program entry opens the thermostat's
+    // The program jobs from the program's start: the side menu's Program opens the thermostat's
     // programs, read from the thermostat stand-in, which also holds a program of the user's ("Work").
     public class ProgramJobsTests : JobTest
     {
         const string Work = "device_program_profile_1.xml";
         ThermostatProgramsViewModel list;
-        ThermostatProgramsItem thermostat;
 
         void Start()
         {
             device[Work] = device["device_program_profile_0.xml"].Replace("_0.", "_1.").Replace("<number>0", "<number>1").Replace("Default", "Work").Replace("<monday><slot id=\"0\" preset=\"DAY\" time=\"06:00", "<monday><slot id=\"0\" preset=\"DAY\" time=\"07:00");
-            // A saved login keeps its user at the start: the programs' folder is the user's.
-            cAppDataLogin.Instance.User = "user@example.com";
-            cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
-            StartLoggedIn(enPagesType.Program);
+            StartLoggedIn(AppResources.SWIPEMENU_PROGRAM);
             list = Top<ThermostatProgramsViewModel>();
-            WaitFor(() => list.Thermostats?.FirstOrDefault()?.IsConnected == true);
-            thermostat = list.Thermostats[0];
-            if (!thermostat.IsExpanded)
-                Run(list.ExpandThermostatCommand, thermostat);
+            WaitFor(() => list.Thermostats?.FirstOrDefault()?.IsConnected == true && list.ExpandThermostatCommand.CanExecute(null));
+            if (!list.Thermostats[0].IsExpanded)
+                Press(e => e is DefaultButton b && b.Text == list.Thermostats[0].Header);
             WaitFor(() => Programs().Contains("Work"));
         }
 
-        static void Run(System.Windows.Input.ICommand command, object parameter = null) => Device.BeginInvokeOnMainThread(() => command.Execute(parameter));
+        // The program rows shown: each row's choice button bears its program's name.
+        static string[] Programs() => Ui(() => Tree(Shown).OfType<ToggleButton>().Where(t => t.BindingContext is ProfileProgramTimeline).Select(t => t.Text).ToArray());
 
-        string[] Programs() => thermostat.ThermostatPrograms?.Select(p => p.Title).ToArray() ?? new string[0];
+        static Grid Row(string program) => Ui(() => (Grid)Tree(Shown).OfType<ToggleButton>().First(t => t.BindingContext is ProfileProgramTimeline && t.Text == program).Parent);
+
+        // A row's icon (edit, delete, copy) tapped.
+        static void Icon(View row, string source) => Tap(Ui(() => Tree(row).OfType<App.LibPages.ImageButton>().First(i => i.Source.File == source)));
 
         [Fact]
         public void TheChosenProgramBecomesTheThermostatsActiveOne()
         {
             Start();
-            ProfileProgramTimeline work = thermostat.ThermostatPrograms.First(p => p.Title == "Work");
-            work.IsSelected = true;
 
-            Run(list.SelectCommand);
+            Tap(Row("Work"));
             WaitFor(() => device.Values("device_state")["program_number"] == "1");
         }
 
@@ -56,8 +54,9 @@ namespace Galsarel.Tests
         public void ADeletedProgramLeavesTheThermostatAndTheList()
         {
             Start();
+            Icon(Row("Work"), "img_basket.png");
 
-            Run(list.DeleteCommand, thermostat.ThermostatPrograms.First(p => p.Title == "Work"));
+            Answer(AppResources.CONFIRM_DELETE.ToUpper());
             WaitFor(() => device[Work] == null && !Programs().Contains("Work"));
         }
 
@@ -65,44 +64,50 @@ namespace Galsarel.Tests
         public void NewComfortTemperaturesReachTheThermostat()
         {
             Start();
-            Run(list.ProgramSettingsCommand);
+            Press(e => e is DefaultButton b && b.Text == AppResources.RESET_TEMPERATURE);
             var presets = Top<ResetTemperatureViewModel>();
             WaitFor(() => presets.SelectedHomeTemperature == 20m);
-            presets.SelectedHomeTemperature = 21.5m;
-            Run(presets.NextCommand);
-            WaitFor(() => presets.SelectedHomeTemperature == 24m);
-            presets.SelectedNightTemperature = 25m;
+            Choose("20.0", Temperature("21", "5"));
+            WaitFor(() => presets.SelectedHomeTemperature == 21.5m);
+            Press("_btnNext");
+            WaitFor(() => presets.SelectedNightTemperature == 26m);
+            Choose("26.0", Temperature("25", "0"));
+            WaitFor(() => presets.SelectedNightTemperature == 25m);
+            // The page takes a Next a second after the last one.
+            System.Threading.Thread.Sleep(1000);
 
-            Run(presets.NextCommand);
+            Press("_btnNext");
             WaitFor(() => device["device_configuration.xml"].Contains("<heating_day_temperature>21.5") && device["device_configuration.xml"].Contains("<cooling_night_temperature>25.0"));
             Top<ThermostatProgramsViewModel>();
         }
 
-        // The wizard from the list to its temperatures' step.
+        // The wizard from the list to its temperatures' step: the default times, Sunday at home.
         SetTemperatureProgramViewModel Wizard()
         {
-            Run(list.AddProgramCommand);
-            Run(Top<StartWizardNewProgramsViewModel>().StartWizardCommand);
-            Run(Top<SelectProgramTypeViewModel>().NextCommand);
-            Run(Top<SetWakeUpTimeViewModel>().NextCommand);
-            Run(Top<SetAwayTimeViewModel>().NextCommand);
+            Press(e => e is DefaultButton b && b.Text == AppResources.NEW_PROGRAM_INFO);
+            Press(Top<StartWizardNewProgramsViewModel>().StartWizardCommand);
+            Press(Top<SelectProgramTypeViewModel>().NextCommand);
+            Press(Top<SetWakeUpTimeViewModel>().NextCommand);
+            Press(Top<SetAwayTimeViewModel>().NextCommand);
             var days = Top<SetWeekDaysViewModel>();
-            days.Days.Last().AtHome = true;
-            Run(days.NextCommand);
+            Ui(() => Tree(Shown).OfType<Switch>().Single(s => ((SetWeekDaysViewModel.AtHomeDay)s.BindingContext).Day == WeekDays.Sunday).IsToggled = true);
+            Press(days.NextCommand);
             return Top<SetTemperatureProgramViewModel>();
         }
 
+        // The wizard's program is saved to the thermostat and made its active one; the program list shows again.
         [Fact]
         public void TheWizardsProgramReachesTheThermostat()
         {
             Start();
-            Run(Wizard().NextCommand);
+            Press(Wizard().NextCommand);
             var summary = Top<SummaryProgramViewModel>();
-            summary.ProgramName = "Holiday";
+            Type("myProgram", "Holiday");
 
-            Run(summary.NextCommand);
+            Press(summary.NextCommand);
             WaitFor(() => device["device_program_profile_2.xml"]?.Contains("Holiday") == true);
             WaitFor(() => device.Values("device_state")["program_number"] == "2" && Says(AppResources.OPERATION_COMPLETED));
+            Top<ThermostatProgramsViewModel>();
         }
 
         [Fact]
@@ -111,59 +116,90 @@ namespace Galsarel.Tests
             Start();
             var presets = Wizard();
             WaitFor(() => presets.HeatHomeTemperature == 20m);
-            presets.HeatHomeTemperature = 21.5m;
+            Choose("20.0", Temperature("21", "5"));
+            WaitFor(() => presets.HeatHomeTemperature == 21.5m);
             device.Refusal = "400";
 
-            Run(presets.NextCommand);
+            Press(presets.NextCommand);
             WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.GENERIC_ERROR));
-            Assert.Equal("20.0", new ThermostatConfigurationProvider(cAppDataLogin.Instance.User, 1, 1).Heating_day_temperature);
+            Assert.Equal("20.0", new ThermostatConfigurationProvider(cAppDataLogin.Instance.User, 2, 3).Heating_day_temperature);
         }
 
-        // The edit page of the user's program, opened from the list.
+        // The edit page's row of a day.
+        static View Day(WeekDays day) => Ui(() => ((ITemplatedItemsView<Cell>)Tree(Shown).OfType<DayProgramListView>().Single()).TemplatedItems.Cast<ViewCell>().First(c => ((ProgramTimeline)c.BindingContext).Day == day).View);
+
+        // The summary's Edit lists the wizard's days, whose edits reach the thermostat with the program.
+        [Fact]
+        public void TheWizardsSummaryEditsTheNewProgramsDays()
+        {
+            Start();
+            Press(Wizard().NextCommand);
+            Press(Top<SummaryProgramViewModel>().EditCommand);
+            var edit = Top<EditProgramViewModel>();
+            WaitFor(() => edit.ThermostatPrograms?.Count == 7);
+            Icon(Day(WeekDays.Monday), "copy.png");
+            WaitFor(() => edit.ThermostatProgramsColor != Color.Transparent);
+            Tap(Ui(() => Tree(Day(WeekDays.Sunday)).OfType<ToggleButton>().Single()));
+            Press("cmdOk");
+            WaitFor(() => edit.ThermostatProgramsColor == Color.Transparent && edit.ConfirmCommand.CanExecute(null));
+
+            Press("cmdOk");
+            WaitFor(() => device["device_program_profile_2.xml"] is string saved && Slots(saved, "sunday") == Slots(saved, "monday"));
+        }
+
+        static string Slots(string program, string day) => string.Join(" ", XDocument.Parse(program).Descendants(day).Single().Elements("slot").Select(e => (string)e.Attribute("preset") + "@" + (string)e.Attribute("time")));
+
+        // The edit page of the user's program, opened from its row in the list.
         EditProgramViewModel Edit()
         {
-            Run(list.EditCommand, thermostat.ThermostatPrograms.First(p => p.Title == "Work"));
+            Icon(Row("Work"), "icon_edit.png");
             return Top<EditProgramViewModel>();
         }
-
-        string FirstSlot(string day) => XDocument.Parse(device[Work]).Descendants(day).Single().Elements("slot").First().Attribute("time").Value;
 
         [Fact]
         public void MondayCopiedToSundayReachesTheThermostat()
         {
             Start();
             var edit = Edit();
-            var days = Tree(Shown).OfType<DayProgramListView>().Single();
-            Device.BeginInvokeOnMainThread(() => days.CopyClicked(edit.ThermostatPrograms[0]));
+            Icon(Day(WeekDays.Monday), "copy.png");
             WaitFor(() => edit.ThermostatProgramsColor != Color.Transparent);
-            edit.ThermostatPrograms.Single(p => p.Day == WeekDays.Sunday).IsChecked = true;
-            Run(edit.ConfirmCommand);
-            WaitFor(() => edit.ThermostatProgramsColor == Color.Transparent);
+            Tap(Ui(() => Tree(Day(WeekDays.Sunday)).OfType<ToggleButton>().Single()));
+            Press("cmdOk");
+            WaitFor(() => edit.ThermostatProgramsColor == Color.Transparent && edit.ConfirmCommand.CanExecute(null));
 
-            Run(edit.ConfirmCommand);
-            WaitFor(() => FirstSlot("sunday") == "07:00");
+            Press("cmdOk");
+            WaitFor(() => Slots(device[Work], "sunday") == Slots(device[Work], "monday"));
         }
+
+        // A slot's time chosen on its time button's picker.
+        static void Time(int button, string hour, string minute)
+            => Choose(Ui(() => Tree(Shown).OfType<TimeButton>().ElementAt(button)), new ObservableCollection<object> { hour, ":", minute });
 
         [Fact]
         public void AnAwaySlotAddedToMondayReachesTheThermostat()
         {
             Start();
             var edit = Edit();
-            edit.SelectedThermostatProgram = edit.ThermostatPrograms[0];
-            Run(edit.EditCommand);
-            Run(Top<EditDayViewModel>().AddTimeSlotCommand, null);
+            Icon(Day(WeekDays.Monday), "program_edit.png");
+            Press(Top<EditDayViewModel>().AddTimeSlotCommand);
             var slot = Top<AddTimeSlotViewModel>();
-            (slot.HomeSelected, slot.SelectedStartTime, slot.SelectedEndTime) = (true, new TimeSpan(8, 0, 0), new TimeSpan(9, 0, 0));
-            Run(slot.ConfirmCommand);
+            Tap(Ui(() => Tree(Shown).OfType<ToggleButton>().First(t => t.Text == slot.HomeTempValue)));
+            Time(0, "08", "00");
+            Time(1, "09", "00");
+            WaitFor(() => slot.HomeSelected && slot.SelectedEndTime.Hours == 9);
+            Press(slot.ConfirmCommand);
             WaitFor(() => slot.ErrorText == AppResources.WIZARD_ADD_PRESET_ALREADY_EXISTS);
-            (slot.AwaySelected, slot.SelectedStartTime, slot.SelectedEndTime) = (true, new TimeSpan(12, 0, 0), new TimeSpan(14, 0, 0));
-            Run(slot.ConfirmCommand);
+            Tap(Ui(() => Tree(Shown).OfType<ToggleButton>().First(t => t.Text == slot.AwayTempValue)));
+            Time(0, "12", "00");
+            Time(1, "14", "00");
+            WaitFor(() => slot.AwaySelected && slot.SelectedEndTime.Hours == 14 && slot.ConfirmCommand.CanExecute(null));
+            Press(slot.ConfirmCommand);
             Top<EditDayViewModel>();
-            Device.BeginInvokeOnMainThread(() => Detail.PopAsync());
+            Ui(() => Main.SendBackButtonPressed());
             Top<EditProgramViewModel>();
 
-            Run(edit.ConfirmCommand);
-            WaitFor(() => XDocument.Parse(device[Work]).Descendants("monday").Single().Elements("slot").Any(e => (string)e.Attribute("time") == "12:00" && (string)e.Attribute("preset") == "AWAY"));
+            Press("cmdOk");
+            WaitFor(() => Slots(device[Work], "monday").Contains("AWAY@12:00"));
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Galsarel.App.LibPages
     /// A day's list ends with a slot at the next midnight (IsDayEnd) and a timeline may hold a bar
     /// for the thermostat's now (IsNowBar); neither is saved.
     /// </summary>
-    public class TimelineItem : INotifyPropertyChanged
+    public class TimelineItem : INotifyPropertyChanged, ISelectable
     {
         private Color background;
         private bool isEnabled = true;
@@ -29,6 +29,7 @@ namespace Galsarel.App.LibPages
         public bool IsCelsius { get; set; } = true;
         public bool IsNowBar { get; set; }
         public string Label { get; set; }
+        public bool IsSelected { get; set; }
         internal bool IsDayEnd { get; set; }
 
         /// <summary>
