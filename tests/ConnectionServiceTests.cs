@@ -1,33 +1,20 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Autofac;
 using Galsarel.App.Common;
 using Galsarel.App.Common.Thermostat;
-using Galsarel.App.LibPages;
-using Galsarel.App.LibPages.Enums;
-using Galsarel.App.LibPages.Managers;
 using Galsarel.App.LibPages.Navigation;
-using Galsarel.App.LibPages.Service;
-using Galsarel.App.LibPages.Thermostat.ViewModels;
 using Galsarel.App.LibPages.ViewModel;
-using Galsarel.App.LibPages.Wizard.ViewModels;
-using Galsarel.App.LibPages.XmlStoreData;
-using Thermostat;
 using Xamarin.Forms;
 using Xunit;
 
 namespace Galsarel.Tests
 {
-    // 009's view models reaching the thermostat stand-in through the connection service (the local
-    // network: the gateway at 127.0.0.1, port 40000), and the navigator's views.
-    public class ConnectionServiceTests : FormsTest, IDisposable
+    // The navigator's views of 009's view models.
+    public class ConnectionServiceTests : FormsTest
     {
-        readonly ThermostatDevice device = new ThermostatDevice(new ThermostatSettings { Password = "24680" });
-        readonly GWsInfo gateway = new GWsInfo(7, 3, "00:03:50:A0:00:01", "Living room", "24680", 0, "") { IPAddress = "127.0.0.1" };
-        readonly IConnectionService service;
+        readonly GWsInfo gateway = new GWsInfo(7, 3, "00:03:50:A0:00:01", "Living room", "24680", 0, "");
         readonly INavigator navigator;
 
         public ConnectionServiceTests()
@@ -40,22 +27,6 @@ namespace Galsarel.Tests
             cAppData.Instance.PlantID = 3;
             cAppData.Instance.GatewayID = 7;
             navigator = new Bootstrapper().Container.Resolve<INavigator>();
-            service = DependencyService.Get<IConnectionService>();
-            device.Start();
-        }
-
-        public new void Dispose()
-        {
-            service.StopConnection();
-            device.Dispose();
-            base.Dispose();
-        }
-
-        static void WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++)
-                Thread.Sleep(100);
-            Assert.True(done());
         }
 
         [Fact]

@@ -10,7 +10,6 @@ using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Service;
 using Galsarel.App.LibPages.Thermostat.ViewModels;
-using Galsarel.App.LibPages.ViewModel;
 using Syncfusion.SfPicker.XForms;
 using Thermostat;
 using Xamarin.Forms;

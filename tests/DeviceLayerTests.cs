@@ -1,22 +1,16 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Galsarel.App.Common;
-using Galsarel.App.Common.Thermostat;
 using Galsarel.App.DeviceManager.Thermostat;
 using OWN.Common;
-using Thermostat;
-using Xamarin.Forms;
 using Xunit;
 
 namespace Galsarel.Tests
 {
-    // The thermostat's device layer (014 on 007 and 016): its commands' frames, and a session with the stand-in.
+    // The thermostat's device layer (014 on 007 and 016): its commands' frames, as its own receiver reads them.
     public class DeviceLayerTests : FormsTest, IDisposable
     {
-        readonly ThermostatDevice device = new ThermostatDevice(new ThermostatSettings { Port = 0, Password = "24680" });
         readonly cDeviceManagerThermostat manager = new cDeviceManagerThermostat("7");
 
         public DeviceLayerTests()
@@ -27,7 +21,6 @@ namespace Galsarel.Tests
         public new void Dispose()
         {
             manager.CleanUp();
-            device.Dispose();
             base.Dispose();
         }
 

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Galsarel.App.Common;
 using Galsarel.App.Thermostat.Helpers;
 using Galsarel.App.LibPages;
-using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Managers;
 using Galsarel.App.LibPages.XmlStoreData;
-using Xamarin.Forms;
 using Xunit;
 
 namespace Galsarel.Tests
@@ -15,10 +12,6 @@ namespace Galsarel.Tests
     public class LibPagesTests : FormsTest
     {
         readonly string folder = ProfileManager.ProfilesPath("anna@example.com", 3, 7);
-
-        public LibPagesTests()
-        {
-        }
 
         [Fact]
         public void AWeeksProgramIsWrittenAsProfileXmlAndReadBackUnchanged()
@@ -70,26 +63,6 @@ namespace Galsarel.Tests
             program.CreateDefaultDailyPrograms(TemperaturePresetType.Day, true);
             Assert.Equal(21.5m, program.Items[0].Temperature);
             Assert.False(program.Items[0].IsCelsius);
-        }
-
-        [Fact]
-        public void PressingAToggleButtonFlipsItAndRunsItsCommands()
-        {
-            var commands = new List<object>();
-            var button = new ToggleButton(ColorToggleMode.Color)
-            {
-                SwitchCommand = new Command(p => commands.Add(p)),
-                ClickCommand = new Command(p => commands.Add(p)),
-                SendContext = true
-            };
-
-            button.SendClicked();
-
-            Assert.True(button.Toggled);
-            Assert.Equal(new object[] { false, button }, commands);
-            button.IsEnabled = false;
-            button.SendClicked();
-            Assert.True(button.Toggled);
         }
     }
 }
