@@ -153,7 +153,8 @@ namespace Galsarel.Tests
             Assert.True(settings.IsCooling);
         }
 
-        // Off for the whole house, then its cancel; a boost the Bedroom refuses, listed; away.
+        // Off for the whole house, then its cancel: the tiles show their schedules again and the whole-house
+        // buttons are back; a boost the Bedroom refuses, listed; away.
         [Fact]
         public void TheWholeHouseOffBoostAndAwayReachTheThermostatsAndListTheOneThatFailed()
         {
