@@ -61,7 +61,17 @@ namespace Android.OS
             }
         }
 
-        internal void Post(Action action) => queue.Add(action);
+        // A looper that has quit drops what is sent to it, as Android's does.
+        internal void Post(Action action)
+        {
+            try
+            {
+                queue.Add(action);
+            }
+            catch (InvalidOperationException)
+            {
+            }
+        }
 
         internal void Quit() => queue.CompleteAdding();
 
