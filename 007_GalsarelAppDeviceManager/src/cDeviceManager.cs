@@ -539,6 +539,7 @@ namespace Galsarel.App.DeviceManager
                 if (!lcMQTT.DisconnectServer())
                     throw new Exception("Impossibile to disconnect");
 
+                this.StatusConnectionMQTT = false;
                 return true;
             }
             catch (Exception ex)

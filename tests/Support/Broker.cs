@@ -9,7 +9,7 @@ namespace Galsarel.Tests
 {
     // The cloud's MQTT broker for a test class: the stand-in's broker.sh (mosquitto, TLS on 127.0.0.1, a
     // CA made now), started once with the accounts of the tests: the user's e-mail and the gateway id,
-    // each with the gateway's password.
+    // each with the gateway's password; and the cloud seed's (user@example.com, its gateway 3, password 12345).
     public class Broker : IDisposable
     {
         public const string User = "anna@example.com", Password = "24680";
@@ -24,7 +24,7 @@ namespace Galsarel.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            process = Process.Start(new ProcessStartInfo("bash") { ArgumentList = { Path.Combine(AppContext.BaseDirectory, "broker.sh"), dir, port.ToString(), User + ":" + Password, Gateway + ":" + Password } });
+            process = Process.Start(new ProcessStartInfo("bash") { ArgumentList = { Path.Combine(AppContext.BaseDirectory, "broker.sh"), dir, port.ToString(), User + ":" + Password, Gateway + ":" + Password, "user@example.com:12345", "3:12345" } });
             for (int i = 0; ; i++)
             {
                 try
