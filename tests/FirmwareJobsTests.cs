@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Galsarel.App.AppManager.Thermostat;
-using Galsarel.App.Common;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls;
-using Galsarel.App.LibPages.Enums;
 using Galsarel.App.LibPages.Localization;
-using Galsarel.App.LibPages.Thermostat.ViewModels;
 using Rg.Plugins.Popup.Services;
 using Thermostat;
 using Xamarin.Forms;
@@ -15,7 +12,7 @@ using Xunit;
 
 namespace Galsarel.Tests
 {
-    // The firmware jobs from the program's start: the seed's home cached, its thermostat (the stand-in)
+    // The firmware jobs from the program's start: a saved login with the seed's home, its thermostat (the stand-in)
     // offered firmware 2.0.0 over its 1.0.0.
     public class FirmwareJobsTests : JobTest, IDisposable
     {
@@ -40,23 +37,15 @@ namespace Galsarel.Tests
             return started;
         }
 
-        // The update page, opened as the thermostat's settings page opens it, once it offers the download.
+        // The update page, opened by the thermostat's settings' row, once it offers the download.
         static void OpenUpdate()
         {
-            StartLoggedIn(enPagesType.Dashboard);
-            WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is ProgramModeViewModel vm && vm.InternalTemperature == 19.5m);
-            Navigate(enPagesType.Settings);
-            WaitFor(() => Detail.NavigationStack.Last().BindingContext is SettingsMainViewModel main && main.ThermostatList?.Count == 1);
-            var home = (SettingsMainViewModel)Detail.NavigationStack.Last().BindingContext;
-            Device.BeginInvokeOnMainThread(() => home.SelectedItem = home.ThermostatList[0]);
-            WaitFor(() => Detail.NavigationStack.Last().BindingContext is SettingsThermostatViewModel vm && vm.DeviceCommand.CanExecute(null));
-            var settings = (SettingsThermostatViewModel)Detail.NavigationStack.Last().BindingContext;
-            Device.BeginInvokeOnMainThread(() => settings.DeviceCommand.Execute(null));
+            SettingsJobsTests.Home();
+            SettingsJobsTests.Open(SettingsJobsTests.Thermostat().DeviceCommand);
             WaitFor(() => Shown is cDeviceUpgrade && Says(AppResources.UPGRADE_NEW_FRW));
         }
 
-        static void Click(string text)
-            => Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().First(b => b.Text == text).SendClicked());
+        static void Click(string text) => Tap(Tree(Shown).OfType<DefaultButton>().First(b => b.Text == text));
 
         static IEnumerable<string> Progress
             => PopupNavigation.Instance.PopupStack.ToArray().SelectMany(Tree).OfType<Label>().Select(l => l.Text).Where(t => t?.EndsWith("%") == true);
@@ -64,7 +53,7 @@ namespace Galsarel.Tests
         [Fact]
         public void TheSideMenuShowsThatAnUpdateExists()
         {
-            StartLoggedIn(enPagesType.Dashboard);
+            StartLoggedIn(AppResources.SWIPEMENU_HOME);
 
             WaitFor(() => (Main.Master.Icon as FileImageSource)?.File == "menuWarning.png");
         }

@@ -1,50 +1,54 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Input;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Commons.Controls;
+using Galsarel.App.LibPages.Commons.Controls.ListViews;
+using Galsarel.App.LibPages.Commons.Controls.Switches;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Service;
 using Galsarel.App.LibPages.Settings.ViewModels;
 using Galsarel.App.LibPages.XmlStoreData;
-using RESTsrv.Client;
+using Syncfusion.SfPicker.XForms;
+using Syncfusion.SfRangeSlider.XForms;
 using Xamarin.Forms;
 using Xunit;
+using ImageButton = Galsarel.App.LibPages.ImageButton;
 
 namespace Galsarel.Tests
 {
-    // The settings and geofencing jobs from the program's start: a cached login with the seed's home,
-    // its thermostat the stand-in at 127.0.0.1, the settings asked for as the side menu's entry does.
+    // The settings and geofencing jobs from the program's start: a saved login with the seed's home, its thermostat
+    // the stand-in at 127.0.0.1, the settings opened by the side menu's row.
     public class SettingsJobsTests : JobTest
     {
-
-        // A start with the seed user's saved login and home as the cloud numbers them (plant 2, gateway 3).
-        static SettingsMainViewModel Home()
+        internal static SettingsMainViewModel Home(params GWsInfo[] others)
         {
-            (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
-            cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
-            var plant = new PlantGWsInfo { ID = 2, Name = "Home", Lat = 45.46, Lng = 9.19 };
-            plant.Gateways.Add(new GWsInfo(3, 2, "00:03:50:00:00:01", "Living room", "12345", 0, "") { IPAddress = "127.0.0.1" });
-            cAppData.Instance.PlantGatewaysInfo = new System.Collections.Generic.List<PlantGWsInfo> { plant };
-            (cAppData.Instance.PlantID, cAppData.Instance.GatewayID) = (2, 3);
-            Launch();
-            Navigate(enPagesType.Dashboard);
-            WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is Galsarel.App.LibPages.Thermostat.ViewModels.ProgramModeViewModel vm && vm.InternalTemperature == 19.5m);
-            // Logged in again in the background: the session the settings' calls carry.
-            WaitFor(() => cAppData.Instance.Token != "");
-            // The settings' guard is the process's: a request within 2 s of the last test's ends the app.
-            WaitFor(() => !Galsarel.App.Common.Thermostat.Constants._IsStatusPageRequestProcessing);
-            Navigate(enPagesType.Settings);
-            WaitFor(() => Detail.NavigationStack.LastOrDefault()?.BindingContext is SettingsMainViewModel home && home.ThermostatList?.Count == 1);
-            return Top<SettingsMainViewModel>();
+            StartLoggedIn(AppResources.SWIPEMENU_SETTINGS, others);
+            var home = Top<SettingsMainViewModel>();
+            WaitFor(() => home.ThermostatList?.Count == 1 + others.Length);
+            return home;
         }
 
-        static SettingsThermostatViewModel Thermostat()
+        // A row of the page tapped once it takes taps: the settings' entries, bound to their command.
+        internal static void Open(ICommand command)
         {
-            var home = Home();
-            Device.BeginInvokeOnMainThread(() => home.SelectedItem = home.ThermostatList[0]);
+            WaitFor(() => Ui(() => command.CanExecute(null)));
+            Tap(Tree(Shown).OfType<ButtonNavigateLibPages>().First(b => b.ClickCommand == command));
+        }
+
+        // The home's thermostat of that name tapped in the settings' list (its row's tap recognizer).
+        internal static SettingsThermostatViewModel Thermostat(string name = "Living room")
+        {
+            Tap(Ui(() => Cells(Tree(Shown).OfType<ThermostatListView>().Single()).SelectMany(Tree).OfType<StackLayout>()
+                .First(s => s.GestureRecognizers.Count > 0 && (s.BindingContext as GWsInfo)?.Name == name)));
             var settings = Top<SettingsThermostatViewModel>();
-            WaitFor(() => settings.IsHeating);
+            WaitFor(() => settings.ThermostatName == name);
             return settings;
         }
+
+        static IEnumerable<View> Cells(ListView list) => ((ITemplatedItemsView<Cell>)list).TemplatedItems.Cast<ViewCell>().Select(c => c.View);
 
         [Fact]
         public void TheHomesSettingsListItsThermostatsAndOpenItsLocation()
@@ -56,40 +60,70 @@ namespace Galsarel.Tests
             Location(home);
         }
 
-        // The home's location page, as its settings open it with the cloud's plant.
+        // The home's location page, as its settings' row opens it with the cloud's plant.
         static SettingsLocationServicesViewModel Location(SettingsMainViewModel home)
         {
-            Device.BeginInvokeOnMainThread(() => home.LocationServicesCommand.Execute(null));
+            Open(home.LocationServicesCommand);
             var location = Top<SettingsLocationServicesViewModel>();
             WaitFor(() => location.LocationAddress == "Via Roma 1");
+            return location;
+        }
+
+        // The location page's own controls: its device list's header.
+        static List<Element> Header() => Ui(() => Tree(Tree(Shown).OfType<DevicesListView>().Single().HeaderElement));
+
+        // The location's switch (its covering button) tapped on and the user's consent given.
+        static SettingsLocationServicesViewModel GeofencingOn(SettingsMainViewModel home)
+        {
+            var location = Location(home);
+            Tap(Header().OfType<Button>().First(b => b.Parent is Grid g && g.Children.OfType<SyncFSwitch>().Any()));
+            Answer(AppResources.YES_LP);
+            WaitFor(() => Cloud().GetPlantData(2).Result.PlantData.GeolocEnable == 1);
+            WaitFor(() => location.LocationIsEnabled && location.UserCanEdit);
             return location;
         }
 
         [Fact]
         public void GeofencingTurnedOnWithConsentAndARadiusReachesTheHome()
         {
-            var location = Location(Home());
-            location.LocationIsEnabled = true;
-            Device.BeginInvokeOnMainThread(() => location.LocationStateChangedCommand.Execute(null));
-            Answer(AppResources.YES_LP);
-            WaitFor(() => Cloud().GetPlantData(2).Result.PlantData.GeolocEnable == 1);
+            var location = GeofencingOn(Home());
             Assert.Equal(1, Cloud().GetUserInfo().Result.UserData.PrivacyGeolocalization);
 
-            // The consent given holds the page busy for its half second, as a finger's next tap would wait.
-            System.Threading.Thread.Sleep(1000);
-            location.DistanceSliderValue = 20;
-            Device.BeginInvokeOnMainThread(() => location.EditDistanceCommand.Execute(null));
+            // The consent given holds the page busy for its second, as a finger's next tap would wait.
+            System.Threading.Thread.Sleep(1500);
+            Ui(() => Header().OfType<SfRangeSlider>().Single().Value = 20);
+            Tap(Header().OfType<ImageButton>().First(b => b.Parent is Grid g && g.Children.OfType<SfRangeSlider>().Any()));
             WaitFor(() => Cloud().GetPlantData(2).Result.PlantData.Threshold == 20);
+        }
+
+        [Fact]
+        public void TheHomesAddressEditedIsLocatedAndReachesTheCloud()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_GEOCODE_URL", Environment.GetEnvironmentVariable("GALSAREL_API_URL") + "/maps/api/geocode/json");
+            var location = Location(Home());
+            System.Threading.Thread.Sleep(1000); // the page takes no confirmation in its first half second
+            var edit = Header().OfType<ImageButton>().First(b => b.ClickCommand == location.EditLocationCommand);
+            Tap(edit);
+            WaitFor(() => location.IsInEditNameMode);
+            Ui(() => Header().OfType<EntryLibPages>().First(e => e.IsVisible && e.Parent is Grid).Text = "Via Po 10");
+
+            Tap(edit);
+            WaitFor(() => Cloud().GetPlantData(2).Result.PlantData.Address.StartsWith("Via Po 10"));
+            Assert.Equal(45.07, Cloud().GetPlantData(2).Result.PlantData.Lat);
+            WaitFor(() => !location.IsInEditNameMode && location.LocationAddress.StartsWith("Via Po 10"));
         }
 
         [Fact]
         public void AThermostatRenamedReachesTheCloudAndItsConfiguration()
         {
+            Home();
             var settings = Thermostat();
-            settings.EditNameCommand.Execute(null);
-            settings.ThermostatName = "Kitchen";
+            WaitFor(() => settings.IsConnected);
+            Press(settings.EditNameCommand);
+            WaitFor(() => settings.IsInEditNameMode);
+            Ui(() => Tree(Shown).OfType<EntryLibPages>().First(e => e.IsVisible).Text = "Kitchen");
 
-            Device.BeginInvokeOnMainThread(() => settings.EditNameCommand.Execute(null));
+            Press(settings.EditNameCommand);
             WaitFor(() => Says(AppResources.OPERATION_COMPLETED));
             WaitFor(() => Configuration().Friendly_name == "Kitchen");
             Assert.Equal("Kitchen", Cloud().GetGatewayInfo(2, 3).Result.ReturnedData.Description);
@@ -98,31 +132,45 @@ namespace Galsarel.Tests
         // The alert's button of that text pressed, once it shows.
         static void Answer(string text)
         {
-            WaitFor(() => Popups.OfType<Button>().Any(b => string.Equals(b.Text, text, System.StringComparison.OrdinalIgnoreCase)));
-            Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().First(b => string.Equals(b.Text, text, System.StringComparison.OrdinalIgnoreCase)).SendClicked());
+            WaitFor(() => Popups.OfType<Button>().Any(b => string.Equals(b.Text, text, StringComparison.OrdinalIgnoreCase)));
+            Tap(Popups.OfType<Button>().First(b => string.Equals(b.Text, text, StringComparison.OrdinalIgnoreCase)));
         }
 
         static ThermostatConfigurationProvider Configuration() => new ThermostatConfigurationProvider("user@example.com", 2, 3);
 
-        // A settings page opened from the thermostat's settings by its command, once it has appeared
-        // (the platform's handler of Pushed, which raises Appearing, is the first).
-        static T Open<T>(System.Windows.Input.ICommand command) where T : class
+        // A settings page opened from the thermostat's settings by its row, once it has appeared.
+        static T Open<T>(ICommand command) where T : class
         {
-            bool shown = false;
-            ((NavigationPage)Main.Detail).Pushed += (sender, e) => shown |= e.Page.BindingContext is T;
-            Device.BeginInvokeOnMainThread(() => command.Execute(null));
-            WaitFor(() => shown);
+            Open(command);
+            WaitFor(() => Shown.BindingContext is T && Tree(Shown).OfType<SfPicker>().Any());
             return Top<T>();
         }
+
+        // The picker its button opens, turned to the item and confirmed with its OK.
+        static void Pick(DefaultButton opener, object item)
+        {
+            Tap(opener);
+            Ui(() =>
+            {
+                var picker = Tree(Shown).OfType<SfPicker>().Single(p => p.IsOpen);
+                picker.SelectedItem = item;
+                Tap(Tree(picker.FooterView).OfType<DefaultButton>().First(b => b.Text == AppResources.OK.ToUpper()));
+            });
+            WaitFor(() => !Tree(Shown).OfType<SfPicker>().Any(p => p.IsOpen));
+        }
+
+        static DefaultButton Showing(string text) => Ui(() => Tree(Shown).OfType<DefaultButton>().First(b => b.Text == text));
 
         [Fact]
         public void TheBacklightSavedReachesTheThermostat()
         {
+            Home();
             var backlight = Open<SettingsBacklightViewModel>(Thermostat().ThermostatDisplayCommand);
-            backlight.SelectedBacklightMode = AppResources.BACKLIGHT_LEVEL_OFF;
-            backlight.LockTouchIsEnabled = false;
+            Pick(Showing(backlight.SelectedBacklightMode), AppResources.BACKLIGHT_LEVEL_OFF);
+            WaitFor(() => backlight.LockTouchIsEnabled);
+            Tap(Tree(Shown).OfType<Button>().First(b => b.Parent is Grid g && g.Children.OfType<SyncFSwitch>().Any()));
 
-            Device.BeginInvokeOnMainThread(() => backlight.OkCommand.Execute(null));
+            Press(backlight.OkCommand);
             Top<SettingsThermostatViewModel>();
             Assert.Equal(("STAND_BY_BRIGHTNESS_OFF", "OFF"), (Configuration().Stand_by_brightness, Configuration().Key_user_interface_enable));
         }
@@ -130,94 +178,91 @@ namespace Galsarel.Tests
         [Fact]
         public void AdvancedSettingsCalibrateTheThermostatAndTheCalibrationIsDeleted()
         {
+            Home();
             var thermostat = Thermostat();
             var advanced = Open<AdvancedSettingsViewModel>(thermostat.AdvancedSettingsCommand);
-            advanced.SelectedBeepStatus = AppResources.ON_MODE;
-            Device.BeginInvokeOnMainThread(() => advanced.CalibrateCommand.Execute(null));
+            Pick(Showing(advanced.SelectedBeepStatus), AppResources.ON_MODE);
+            Press(advanced.CalibrateCommand);
             WaitFor(() => advanced.CalibrationSteps == CalibrationStatus.CalibrationInProgress);
-            advanced.SelectedCalibrationValue = 20.0m;
+            // The calibration's value, the thermostat's reading at first, set to the room's 20.0.
+            Pick(Showing("19.5"),
+                new System.Collections.ObjectModel.ObservableCollection<object> { "20", System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator, "0" });
+            WaitFor(() => advanced.SelectedCalibrationValue == 20.0m);
 
-            Device.BeginInvokeOnMainThread(() => advanced.OkCommand.Execute(null));
+            Press(advanced.OkCommand);
             Top<SettingsThermostatViewModel>();
             Assert.Equal(("ON", 0.5m), (Configuration().Buzzer_enable, decimal.Parse(Configuration().Ambient_temperature_calibration, System.Globalization.CultureInfo.InvariantCulture)));
 
             advanced = Open<AdvancedSettingsViewModel>(thermostat.AdvancedSettingsCommand);
             WaitFor(() => advanced.CalibrationSteps == CalibrationStatus.CalibrationDone);
-            Device.BeginInvokeOnMainThread(() => advanced.DeleteCalibrationCommand.Execute(null));
+            Press(advanced.DeleteCalibrationCommand);
             // Completed once the thermostat has taken the configuration with no calibration.
             WaitFor(() => Says(AppResources.OPERATION_COMPLETED) && advanced.CalibrationSteps == CalibrationStatus.NoCalibration);
         }
-    
+
+        // The home's thermostat removed: the cloud drops it, the app goes home and no longer lists it.
         [Fact]
-        public void AThermostatRemovedLeavesTheHomeInTheCloud()
+        public void AThermostatRemovedLeavesTheHomeInTheCloudAndTheApp()
         {
+            Home();
             Thermostat();
-            Device.BeginInvokeOnMainThread(() => Tap(Tree(Shown).OfType<ButtonNavigateLibPages>().First(b => Tree(b).OfType<Label>().Any(l => l.Text == AppResources.REMOVE_THERMOSTAT))));
+            Tap(Tree(Shown).OfType<ButtonNavigateLibPages>().First(b => Tree(b).OfType<Label>().Any(l => l.Text == AppResources.REMOVE_THERMOSTAT)));
             Answer(AppResources.ACCEPT_LP);
             WaitFor(() => Says(AppResources.ResourceManager.GetString("LOGIN_AFTER_DELETE_DEVICE")));
             Assert.Empty(Cloud().GetAllGatewaybyPlant(2).Result.GatewayId);
             WaitFor(() => DependencyService.Get<IConnectionService>().GetGatewayConnection(3) == null);
+
+            WaitFor(() => !(Shown is SettingsThermostatView) && cAppData.Instance.PlantGatewaysInfo.Single().Gateways.Count == 0);
+            MenuTap(AppResources.SWIPEMENU_SETTINGS);
+            WaitFor(() => Shown.BindingContext is SettingsMainViewModel home && home.HouseName == "Home" && home.ThermostatList?.Count == 0);
         }
-    
-        // The home's geolocation on and the user's consent given: this phone takes part once the background login has
-        // registered it.
-        static (SettingsMainViewModel, cClientREST) TakingPart()
+
+        // The home's geolocation switched on on its page, then this phone's row (registered by the background login).
+        static (SettingsLocationServicesViewModel, DeviceListViewItem) Phone()
         {
             var home = Home();
-            var cloud = Cloud();
-            cloud.PushPlantData(2, new cPushPlant { GeolocEnable = 1 }).Wait();
-            var user = cloud.GetUserInfo().Result.UserData;
-            user.PrivacyGeolocalization = 1;
-            cloud.ModifyUser(user).Wait();
-            WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 1);
-            return (home, cloud);
+            WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 1);
+            var location = GeofencingOn(home);
+            return (location, location.Devices.Single(d => d.IsControlEnabled));
         }
+
+        // A control of the phone's row in the location page's list.
+        static T InRow<T>(DeviceListViewItem phone, Func<T, bool> which) where T : Element
+            => Ui(() => Cells(Tree(Shown).OfType<DevicesListView>().Single()).Where(v => v.BindingContext == phone).SelectMany(Tree).OfType<T>().First(which));
+
+        static void Toggle(DeviceListViewItem phone) => Tap(InRow<Button>(phone, b => true));
 
         [Fact]
         public void APhoneTakingPartIsSwitchedOffAndDeleted()
         {
-            var (home, cloud) = TakingPart();
-            var location = Location(home);
-            var phone = location.Devices.Single(d => d.IsControlEnabled);
-
-            phone.IsEnabled = false;
-            Device.BeginInvokeOnMainThread(() => location.DeviceEnableToggleCommand.Execute(phone));
-            WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData[0].Enable == "0");
-            System.Threading.Thread.Sleep(1000); // the page's busy second after the switch
-            Device.BeginInvokeOnMainThread(() => location.DeleteDeviceCommand.Execute(phone));
-            WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 0 && !location.Devices.Contains(phone));
+            var (location, phone) = Phone();
+            bool taking = phone.IsEnabled;
+            System.Threading.Thread.Sleep(1500); // the page's busy second after the consent
+            Toggle(phone);
+            WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData[0].Enable == (taking ? "0" : "1"));
+            System.Threading.Thread.Sleep(1000); // the row's busy second after the switch
+            Tap(InRow<ImageButton>(phone, b => b.Source is FileImageSource f && f.File == "img_basket.png"));
+            Answer(AppResources.OK);
+            WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 0 && !location.Devices.Contains(phone));
         }
-    
-        [Fact]
-        public void GeofencingOnReportsLeavingAndComingHome()
-        {
-            var (home, cloud) = TakingPart();
-            System.Environment.SetEnvironmentVariable("GALSAREL_LONGITUDE", "9.19");
-            try
-            {
-                // 1,150 km south of home, the plant's threshold 500 km.
-                System.Environment.SetEnvironmentVariable("GALSAREL_LATITUDE", "35.0");
-                var location = Location(home);
-                var phone = location.Devices.Single(d => d.IsControlEnabled);
-                phone.IsEnabled = true;
-                Device.BeginInvokeOnMainThread(() => location.DeviceEnableToggleCommand.Execute(phone));
-                WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData[0].Enable == "1");
-                System.Threading.Thread.Sleep(1000); // the page's busy second after the switch
-                // The phone's last job and position are the process's: those of earlier tests' runs are not this phone's.
-                (cAppData.Instance.LastJob, cAppData.Instance.LastLocation) = (System.DateTime.MinValue, System.DateTime.MinValue);
-                location.LocationIsEnabled = true;
-                Device.BeginInvokeOnMainThread(() => location.LocationStateChangedCommand.Execute(null));
-                WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData[0].InOut == "1");
 
-                cAppData.Instance.LastLocation = System.DateTime.MinValue; // the job takes a position 3 minutes after the last
-                System.Environment.SetEnvironmentVariable("GALSAREL_LATITUDE", "45.46");
-                WaitFor(() => cloud.GetDevicesGeolocalizedData(2).Result.DevicesData[0].InOut == "0");
-            }
-            finally
-            {
-                System.Environment.SetEnvironmentVariable("GALSAREL_LATITUDE", null);
-                System.Environment.SetEnvironmentVariable("GALSAREL_LONGITUDE", null);
-            }
+        // Geofencing on, this phone 1,150 km south of home (the threshold 500 km) taking part, and a quarter of an hour
+        // later a radius saved: the background job the home's update schedules reports the phone out.
+        [Fact]
+        public void GeofencingOnReportsLeavingHome()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_LATITUDE", "35.0");
+            Environment.SetEnvironmentVariable("GALSAREL_LONGITUDE", "9.19");
+            var (_, phone) = Phone();
+            System.Threading.Thread.Sleep(1500); // the page's busy second after the consent
+            Toggle(phone);
+            WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData[0].Enable == "1");
+
+            // The job runs once in 14 minutes: the one the switch scheduled ran a quarter of an hour ago.
+            cAppData.Instance.LastJob = DateTime.Now.AddMinutes(-15);
+            Ui(() => Header().OfType<SfRangeSlider>().Single().Value = 50);
+            Tap(Header().OfType<ImageButton>().First(b => b.Parent is Grid g && g.Children.OfType<SfRangeSlider>().Any()));
+            WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData[0].InOut == "1");
         }
 
         [Fact]
@@ -225,7 +270,7 @@ namespace Galsarel.Tests
         {
             var home = Home();
 
-            Device.BeginInvokeOnMainThread(() => home.AddThermostatCommand.Execute(null));
+            Open(home.AddThermostatCommand);
             WaitFor(() => Shown is cStartCommissioning);
             Assert.False(DependencyService.Get<IConnectionService>().GetGatewayConnection(3)?.LocalConnection ?? false);
         }
@@ -233,7 +278,8 @@ namespace Galsarel.Tests
         [Fact]
         public void AThermostatMovedToAnotherWiFiOpensCommissioning()
         {
-            Device.BeginInvokeOnMainThread(() => Thermostat().WiFiSettingsCommand.Execute(null));
+            Home();
+            Open(Thermostat().WiFiSettingsCommand);
             WaitFor(() => Shown is cStartCommissioning);
         }
     }

@@ -406,7 +406,7 @@ namespace Galsarel.App.LibPages
 
                     if (_mustCheckAddress)
                     {
-                        mustUpdatePlantGeolocation = CheckUserAddress(EditLocationName).Result;
+                        mustUpdatePlantGeolocation = await CheckUserAddress(EditLocationName);
                     }
 
                     if (mustUpdatePlantGeolocation)

@@ -336,7 +336,7 @@ namespace Galsarel.App.ProfilesWizard
                                             vm.SetValuesNoUser(plant.GeolocEnable == 1);
                                             // The tuple carries the plant's geolocation flag
                                             // first. The second value is always false from here.
-                                            MessagingCenter.Send<object, Tuple<bool, bool>>(this, CommunicationMessage.MapMode.ToString(), new Tuple<bool, bool>(plant.GeolocEnable == 1, false));
+                                            MessagingCenter.Send<object, Tuple<bool, bool>>(this, CommunicationMessage.ForcedLocationServicesState.ToString(), new Tuple<bool, bool>(plant.GeolocEnable == 1, false));
                                         });
                                     }
                                     break;
@@ -355,6 +355,9 @@ namespace Galsarel.App.ProfilesWizard
                                     break;
                                 case enPageFunctionResult.eGotoWifiSetting:
                                     MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), enPagesType.Start);
+                                    break;
+                                case enPageFunctionResult.eGotoPlantFromSetting:
+                                    MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), enPagesType.cHomeGlobalPage);
                                     break;
                                 case enPageFunctionResult.SaveRequested:
                                     Dictionary<string, System.Object> ParamsT = new Dictionary<string, object>();

@@ -57,9 +57,6 @@ namespace Galsarel.App.LibPages.Enums
         SetEulaPage,
         ShowContent,
 
-        // 010's messages
-        MapMode,
-
         // 011's messages
         PauseApp,
         StartApp,
