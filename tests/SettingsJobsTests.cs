@@ -23,11 +23,11 @@ namespace Galsarel.Tests
     // the stand-in at 127.0.0.1, the settings opened by the side menu's row.
     public class SettingsJobsTests : JobTest
     {
-        internal static SettingsMainViewModel Home(params GWsInfo[] others)
+        internal static SettingsMainViewModel Home()
         {
-            StartLoggedIn(AppResources.SWIPEMENU_SETTINGS, others);
+            StartLoggedIn(AppResources.SWIPEMENU_SETTINGS);
             var home = Top<SettingsMainViewModel>();
-            WaitFor(() => home.ThermostatList?.Count == 1 + others.Length);
+            WaitFor(() => home.ThermostatList?.Count == 1);
             return home;
         }
 
@@ -38,13 +38,12 @@ namespace Galsarel.Tests
             Tap(Tree(Shown).OfType<ButtonNavigateLibPages>().First(b => b.ClickCommand == command));
         }
 
-        // The home's thermostat of that name tapped in the settings' list (its row's tap recognizer).
-        internal static SettingsThermostatViewModel Thermostat(string name = "Living room")
+        // The home's thermostat tapped in the settings' list (its row's tap recognizer).
+        internal static SettingsThermostatViewModel Thermostat()
         {
-            Tap(Ui(() => Cells(Tree(Shown).OfType<ThermostatListView>().Single()).SelectMany(Tree).OfType<StackLayout>()
-                .First(s => s.GestureRecognizers.Count > 0 && (s.BindingContext as GWsInfo)?.Name == name)));
+            Tap(Ui(() => Cells(Tree(Shown).OfType<ThermostatListView>().Single()).SelectMany(Tree).OfType<StackLayout>().First(s => s.GestureRecognizers.Count > 0)));
             var settings = Top<SettingsThermostatViewModel>();
-            WaitFor(() => settings.ThermostatName == name);
+            WaitFor(() => settings.ThermostatName == "Living room");
             return settings;
         }
 
@@ -217,49 +216,55 @@ namespace Galsarel.Tests
             WaitFor(() => Shown.BindingContext is SettingsMainViewModel home && home.HouseName == "Home" && home.ThermostatList?.Count == 0);
         }
 
-        // The home's geolocation switched on on its page, then this phone's row (registered by the background login).
+        // The home's geolocation switched on on its page, then this phone (registered by the background login) taking
+        // part by its row's switch.
         static (SettingsLocationServicesViewModel, DeviceListViewItem) Phone()
         {
             var home = Home();
             WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 1);
             var location = GeofencingOn(home);
-            return (location, location.Devices.Single(d => d.IsControlEnabled));
+            var phone = location.Devices.Single(d => d.IsControlEnabled);
+            System.Threading.Thread.Sleep(1500); // the page's busy second after the consent
+            Tap(InRow<Button>(phone, b => true));
+            WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData[0].Enable == "1");
+            return (location, phone);
         }
 
-        // A control of the phone's row in the location page's list.
+        // A control of the phone's row in the location page's list (its switch's covering button, its bin).
         static T InRow<T>(DeviceListViewItem phone, Func<T, bool> which) where T : Element
             => Ui(() => Cells(Tree(Shown).OfType<DevicesListView>().Single()).Where(v => v.BindingContext == phone).SelectMany(Tree).OfType<T>().First(which));
 
-        static void Toggle(DeviceListViewItem phone) => Tap(InRow<Button>(phone, b => true));
-
         [Fact]
-        public void APhoneTakingPartIsSwitchedOffAndDeleted()
+        public void APhoneTakesPartIsRenamedAndDeleted()
         {
             var (location, phone) = Phone();
-            bool taking = phone.IsEnabled;
-            System.Threading.Thread.Sleep(1500); // the page's busy second after the consent
-            Toggle(phone);
-            WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData[0].Enable == (taking ? "0" : "1"));
             System.Threading.Thread.Sleep(1000); // the row's busy second after the switch
-            Tap(InRow<ImageButton>(phone, b => b.Source is FileImageSource f && f.File == "img_basket.png"));
+            Tap(InRow<ImageButton>(phone, b => Image(b) == "program_edit.png"));
+            WaitFor(() => phone.IsInEditMode);
+            Ui(() => InRow<Entry>(phone, e => e.IsVisible).Text = "Anna's phone");
+            Tap(InRow<ImageButton>(phone, b => Image(b) == "confirm.png"));
+            WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData[0].DeviceDescription == "Anna's phone");
+
+            System.Threading.Thread.Sleep(1000); // the page's busy second after the name
+            Tap(InRow<ImageButton>(phone, b => Image(b) == "img_basket.png"));
             Answer(AppResources.OK);
             WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 0 && !location.Devices.Contains(phone));
         }
 
-        // Geofencing on, this phone 1,150 km south of home (the threshold 500 km) taking part, and a quarter of an hour
+        static string Image(ImageButton button) => (button.Source as FileImageSource)?.File;
+
+        // Geofencing on and this phone 1,150 km south of home (the threshold 500 km) taking part; a quarter of an hour
         // later a radius saved: the background job the home's update schedules reports the phone out.
         [Fact]
         public void GeofencingOnReportsLeavingHome()
         {
             Environment.SetEnvironmentVariable("GALSAREL_LATITUDE", "35.0");
             Environment.SetEnvironmentVariable("GALSAREL_LONGITUDE", "9.19");
-            var (_, phone) = Phone();
-            System.Threading.Thread.Sleep(1500); // the page's busy second after the consent
-            Toggle(phone);
-            WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData[0].Enable == "1");
+            Phone();
 
             // The job runs once in 14 minutes: the one the switch scheduled ran a quarter of an hour ago.
             cAppData.Instance.LastJob = DateTime.Now.AddMinutes(-15);
+            System.Threading.Thread.Sleep(1000); // the page's busy second after the row's switch
             Ui(() => Header().OfType<SfRangeSlider>().Single().Value = 50);
             Tap(Header().OfType<ImageButton>().First(b => b.Parent is Grid g && g.Children.OfType<SfRangeSlider>().Any()));
             WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData[0].InOut == "1");
