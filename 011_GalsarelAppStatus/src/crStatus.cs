@@ -435,6 +435,9 @@ namespace Galsarel.App.Status
                                         MyPage_PageAppearing,
                                         MyPage_PageDisappearing);
                             }
+                            // The side menu's home picker, off while a home is switched, is on again
+                            // once the thermostat screen is opened.
+                            MessagingCenter.Send(string.Empty, CommunicationMessage.TryOpenThermostat.ToString());
 							// Coordinates are looked up from the address only when both are unset;
 							// with no address the lookup is skipped, the result stays empty and
 							// the invalid-coordinates message is sent.

@@ -227,6 +227,7 @@ namespace Galsarel.App.UserManager
                             }
                             break;
                         case enPagesType.cForgotPassword:
+                        case enPagesType.RegUserStep3:
                             _lcParams = null;
                             switch (functionResultValue)
                             {
@@ -234,6 +235,12 @@ namespace Galsarel.App.UserManager
                                     break;
                                 case enPageFunctionResult.enOpiontalClose:
                                     OnNotifyApp(enNotifyApp.emShowMainPage, ref _lcParams);
+                                    break;
+                                // A password reset and a new account (the welcome page's button)
+                                // end on the login page.
+                                case enPageFunctionResult.PwdResetOk:
+                                case enPageFunctionResult.CreateUserStep3Ok:
+                                    OnNotifyApp(enNotifyApp.UserLoggedFromAG, ref _lcParams);
                                     break;
 
                             }
@@ -385,7 +392,13 @@ namespace Galsarel.App.UserManager
                             break;
                         case enPagesType.ActivateAccount:
                             if (functionResultValue == enPageFunctionResult.ModifyUserDataOk)
+                            {
+                                // The home is asked for once: the contract confirmed again while
+                                // the home is built (003 kills the app on a second request) asks no more.
+                                if (_lcCurrentPage is cPageMasterTypeContent contractPage)
+                                    contractPage.FunctionResult -= MyPage_FunctionResult;
                                 OnNotifyApp(enNotifyApp.InitHomePage, ref Params);
+                            }
                             break;
                         case enPagesType.UserInfo:
                             if (functionResultValue == enPageFunctionResult.SetUserData)

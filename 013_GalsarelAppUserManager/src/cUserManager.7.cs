@@ -82,6 +82,7 @@ namespace Galsarel.App.UserManager
                             cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
                             return;
                         }
+                        myClientRest = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
                         mJsonResult = await _retryBlock.TryMultipleTimesAsync(3,
                             () => myClientRest.GetUserPlantsGateways(), null, 200);
                         plantGatewaysList = new List<PlantGWsInfo>();

@@ -307,10 +307,7 @@ namespace Galsarel.App.UserManager
                                                 UserPage?.SetFunctionResult(enPageFunctionResult.enInvitationReceived, Params);
                                             }
                                         }
-                                        else
-                                        {
-                                            UserPage?.SetFunctionResult(enPageFunctionResult.GoToHome);
-                                        }
+                                        UserPage?.SetFunctionResult(enPageFunctionResult.GoToHome);
                                         break;
                                     case cLoginResult.enResultCode.PASSWORD_EXPIRED:
                                         _lcAppData.Token = res.Token;

@@ -413,6 +413,9 @@ namespace Galsarel.App.Thermostat.Pages.ViewModels
                     }
                     break;
 
+                // The home page, its thermostat chosen, starts the status module (cHome) and goes on
+                // to the thermostat screen as a home picked in the menu does.
+                case enNotifyApp.StatusInit:
                 case enNotifyApp.PlantChanged:
                     {
                         var menuItem = new cMenuItem() { PageType = enPagesType.Thermostat };
