@@ -90,7 +90,7 @@ namespace Galsarel.Tests
             cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { plant };
             (cAppData.Instance.PlantID, cAppData.Instance.GatewayID) = (2, 3);
             Launch();
-            WaitFor(() => Shown != null && cAppData.Instance.Token != "");
+            WaitFor(() => (Shown is Galsarel.App.LibPages.Thermostat.Views.ProgramModeView || Shown is Galsarel.App.LibPages.Thermostat.Views.DashboardView) && cAppData.Instance.Token != "");
             if (row != null)
                 MenuTap(row);
         }
