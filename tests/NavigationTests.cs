@@ -1,24 +1,25 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Galsarel.App.Common;
 using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Service;
 using Galsarel.App.LibPages.Thermostat.Views;
+using Galsarel.App.LibPages.ViewModel;
 using Galsarel.App.Thermostat;
 using Galsarel.App.Thermostat.Pages;
 using Galsarel.App.Thermostat.Pages.ViewModels;
-using Galsarel.App.AppManager.Thermostat;
-using it.calravia.thermostat;
 using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
 using Xunit;
+using Program = Android.Runtime.Program;
 
 namespace Galsarel.Tests
 {
-    // The app's navigation from the start, logged in against the cloud stand-in with its seed user.
+    // The app's navigation from the start, logged in against the cloud stand-in with its seed user and two homes.
     public class NavigationTests : JobTest
     {
         const string Seed = "{ \"Users\": [ { \"Email\": \"user@example.com\", \"Password\": \"Password1\" } ], \"Plants\": [ { \"PlantName\": \"Home\", \"Users\": [ \"user@example.com\" ], "
@@ -33,30 +34,27 @@ namespace Galsarel.Tests
             cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
         }
 
-        // Started with the seed user's saved login: the home page, the side menu logged in.
-        static MainView StartLoggedIn()
+        // Started with the seed user's saved login: the home's thermostat screen, the side menu logged in.
+        static SideMenuViewModel Start()
         {
             Launch();
-            Assert.Equal("cHome", Shown.GetType().Name);
-            return Main;
+            WaitFor(() => Shown is ProgramModeView);
+            return ((SideMenuView)Main.Master).VM;
         }
 
-        static void Open(MainView main, cMenuItem item, string page)
+        // The side menu's home picker opened by its header, then the home's row tapped.
+        static void PickHome(string name) => Ui(() =>
         {
-            ((SideMenuView)main.Master).VM.ItemSelectedCommand.Execute(item);
-            WaitFor(() => Shown.GetType().Name == page);
-        }
+            Main.IsPresented = true;
+            List<Element> picker = Tree(((SideMenuView)Main.Master).PickerHome);
+            Tap(picker.OfType<Grid>().First(g => g.GestureRecognizers.Count > 0 && g.BindingContext is ViewModelBase));
+            Tap(picker.OfType<Grid>().First(g => g.GestureRecognizers.Count > 0 && g.BindingContext is PlantGWsInfo home && home.Name == name));
+        });
 
         [Fact]
         public void EachSideMenuEntryOpensItsPage()
         {
-            MainView main = StartLoggedIn();
-            SideMenuViewModel vm = ((SideMenuView)main.Master).VM;
-            WaitFor(() => vm.HomeList?.Count == 2);
-            vm.SelectedHome = vm.HomeList.Last();
-            WaitFor(() => Shown is ProgramModeView);
-            Assert.Equal(vm.HomeList.Last().ID, cAppData.Instance.PlantID);
-
+            SideMenuViewModel menu = Start();
             var pages = new Dictionary<enPagesType, string>
             {
                 [enPagesType.Thermostat] = "ProgramModeView", [enPagesType.Program] = "ThermostatProgramsView",
@@ -64,61 +62,87 @@ namespace Galsarel.Tests
                 [enPagesType.UserProfilInfo] = "AccountView", [enPagesType.SupportHelp] = "HelpView",
                 [enPagesType.About] = "AboutView", [enPagesType.SignOut] = "cLogin"
             };
-            foreach (cMenuItem item in vm.HomeItems.Concat(vm.AccountItems).Where(i => i.PageType != enPagesType.Rate).ToList())
-                Open(main, item, pages[item.PageType]);
+            foreach (cMenuItem item in menu.HomeItems.Concat(menu.AccountItems).Where(i => i.PageType != enPagesType.Rate).ToList())
+            {
+                MenuTap(item.Title);
+                WaitFor(() => Shown.GetType().Name == pages[item.PageType]);
+            }
             Assert.False(cAppData.Instance.IsLoggedState);
-            Assert.Equal(enPagesType.Login, vm.AccountItems.Last().PageType);
+            Assert.Equal(enPagesType.Login, menu.AccountItems.Last().PageType);
+        }
+
+        [Fact]
+        public void SwitchingHomesTwiceInTheSideMenu()
+        {
+            SideMenuViewModel menu = Start();
+            WaitFor(() => menu.HomeList?.Count == 2);
+            // One home and then the other, each opening its thermostat screen, with no other row tapped between.
+            foreach (PlantGWsInfo home in new[] { menu.HomeList.Last(), menu.HomeList.First() })
+            {
+                PickHome(home.Name);
+                WaitFor(() => cAppData.Instance.PlantID == home.ID && Shown is ProgramModeView);
+            }
         }
 
         [Fact]
         public void AHomeWithoutCoordinatesShowsTheLocationErrorForItsWeather()
         {
-            MainView main = StartLoggedIn();
-            Open(main, ((SideMenuView)main.Master).VM.HomeItems.First(), nameof(ProgramModeView));
+            Start();
             WaitFor(() => Tree(Shown).OfType<Label>().Any(l => l.Text == AppResources.GEOLOCATION_ERROR && l.IsVisible));
         }
 
         [Fact]
         public void SleepingAndResumingStopAndRestartTheGatewayConnections()
         {
-            MainView main = StartLoggedIn();
-            Open(main, ((SideMenuView)main.Master).VM.HomeItems.First(), nameof(ProgramModeView));
+            Start();
             var connections = (ConnectionService)DependencyService.Get<IConnectionService>();
             WaitFor(() => connections.GatewayConnections.Count == 1);
 
-            Application.Current.SendSleep();
+            // The app leaves the screen and comes back, as the host takes its activity through its lifecycle.
+            Lifecycle("OnPause", "OnStop");
             Assert.Empty(connections.GatewayConnections);
 
-            Application.Current.SendResume();
+            Lifecycle("OnRestart", "OnStart", "OnResume");
             WaitFor(() => connections.GatewayConnections.Count == 1);
         }
-    
+
+        static void Lifecycle(params string[] steps) => Ui(() =>
+        {
+            foreach (string step in steps)
+                typeof(Android.App.Activity).GetMethod(step, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(Program.Activity, null);
+        });
+
         [Fact]
         public void LeavingOneOfTwoHomesGoesHome()
         {
-            MainView main = StartLoggedIn();
-            Open(main, ((SideMenuView)main.Master).VM.HomeItems.Single(i => i.PageType == enPagesType.UsersInformation), "cDeviceUsers");
+            Start();
+            MenuTap(AppResources.SWIPEMENU_USERS);
             ListView list = null;
-            WaitFor(() => (list = Tree(Shown).OfType<ListView>().SingleOrDefault())?.ItemsSource?.Cast<object>().Any() == true);
-            Device.BeginInvokeOnMainThread(() => list.NotifyRowTapped(0, 0, null));
+            WaitFor(() => Shown.GetType().Name == "cDeviceUsers" && (list = Tree(Shown).OfType<ListView>().SingleOrDefault())?.ItemsSource?.Cast<object>().Any() == true);
+            Ui(() => list.NotifyRowTapped(0, 0, null));
             WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.QUERY_DELETE_SINGLEUSER));
-            Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()).SendClicked());
-            WaitFor(() => Shown.GetType().Name == "cHome" && cAppData.Instance.PlantGatewaysInfo.Count == 1);
+            Tap(Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()));
+            WaitFor(() => Shown is ProgramModeView && cAppData.Instance.PlantGatewaysInfo.Count == 1);
         }
 
         [Fact]
         public void TheOutOfServiceWarningShowsOnceASession()
         {
             cloud.Load(Seed.Replace("{ \"Users\"", "{ \"CloudOutOfService\": true, \"Users\""));
-            MainView main = StartLoggedIn();
-            // What the device manager sends when the broker does not answer.
-            MessagingCenter.Send<string>("", "CheckServersServiceStatus");
-            Func<SfPopupLayout[]> warnings = () => SfPopupLayout.OpenPopups.ToArray()
-                .Where(p => Tree(p.PopupView).OfType<Label>().Any(l => l.Text == "The cloud service is out of service.")).ToArray();
+            // The app asks for the services' state each time it cannot reach the MQTT broker (none here).
+            int checks = 0;
+            MessagingCenter.Subscribe<string>(this, "CheckServersServiceStatus", _ => Interlocked.Increment(ref checks));
+            Func<SfPopupLayout[]> warnings = () => Ui(() => SfPopupLayout.OpenPopups.ToArray()
+                .Where(p => Tree(p.PopupView).OfType<Label>().Any(l => l.Text == "The cloud service is out of service.")).ToArray());
+            Start();
             WaitFor(() => warnings().Length == 1);
-            warnings()[0].IsOpen = false;
+            Tap(Tree(warnings()[0].PopupView).OfType<Button>().First());
+            WaitFor(() => warnings().Length == 0);
 
-            MessagingCenter.Send<string>("", "CheckServersServiceStatus");
+            // The home picked again connects again: the broker's failure asks again, the warning stays closed.
+            int before = checks;
+            MenuTap(AppResources.SWIPEMENU_HOME);
+            WaitFor(() => checks > before);
             Thread.Sleep(1000);
             Assert.Empty(warnings());
         }
