@@ -8,6 +8,8 @@ using Galsarel.App.LibPages;
 using Galsarel.App.LibPages.Commons.Controls;
 using Galsarel.App.LibPages.Invitation;
 using Galsarel.App.LibPages.Localization;
+using Galsarel.App.LibPages.Thermostat.Views;
+using Galsarel.App.Thermostat.Pages;
 using Android.App;
 using Android.Content;
 using FCMClient;
@@ -37,16 +39,16 @@ namespace Galsarel.Tests
         }
 
         // Started with the seed user's saved login and the phone's push token, kept in the settings since an
-        // earlier start: the homes come from the cloud, then the page asked for.
-        static void Start(enPagesType? page = null)
+        // earlier start: the homes come from the cloud, the home's thermostat screen, then the side menu's row.
+        static void Start(string row = null)
         {
             Environment.SetEnvironmentVariable("GALSAREL_FCM_TOKEN", cAppData.Instance.CurrentPushToken = "fcm-token-1");
             (cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password) = ("user@example.com", "Password1");
             cAppDataLogin.SaveAppData(cAppDataLogin.Instance);
             Launch();
-            WaitFor(() => Shown?.GetType().Name == "cHome");
-            if (page != null)
-                Navigate(page.Value);
+            WaitFor(() => Shown is ProgramModeView);
+            if (row != null)
+                MenuTap(row);
         }
 
         // The names in the page's list, as its rows show them.
@@ -56,16 +58,16 @@ namespace Galsarel.Tests
         [Fact]
         public void B2_RenameAHome()
         {
-            Start(enPagesType.Settings);
+            Start(AppResources.SWIPEMENU_SETTINGS);
             WaitFor(() => Shown is SettingsMainView && Says("Home"));
             var edit = Tree(Shown).OfType<Galsarel.App.LibPages.ImageButton>().Single(b => b.ClickCommand == ((SettingsMainViewModel)Shown.BindingContext).EditPlantNameCommand);
             foreach (string name in new[] { " ", "Casa" })
             {
-                Device.BeginInvokeOnMainThread(() => Tree(edit).OfType<DefaultButton>().Single().SendClicked());
+                Tap(edit);
                 WaitFor(() => Tree(Shown).OfType<Entry>().Any(e => e.IsVisible));
-                Tree(Shown).OfType<Entry>().Single(e => e.IsVisible).Text = name;
+                Ui(() => Tree(Shown).OfType<Entry>().Single(e => e.IsVisible).Text = name);
                 Thread.Sleep(1100); // the button takes one tap a second
-                Device.BeginInvokeOnMainThread(() => Tree(edit).OfType<DefaultButton>().Single().SendClicked());
+                Tap(edit);
                 WaitFor(() => Says(name == " " ? AppResources.EMPTY_PLANT_NAME_ERROR : "Casa"));
                 Thread.Sleep(1100);
             }
@@ -75,51 +77,51 @@ namespace Galsarel.Tests
         [Fact]
         public void B3_SeeWhoHasAccessToAHome()
         {
-            Start(enPagesType.UsersInformation);
+            Start(AppResources.SWIPEMENU_USERS);
             WaitFor(() => Shown is cDeviceUsers && Rows().Contains("Bea Neri"));
         }
 
         [Fact]
         public void B4_InviteAPerson()
         {
-            Start(enPagesType.UsersInformation);
+            Start(AppResources.SWIPEMENU_USERS);
             WaitFor(() => Shown is cDeviceUsers && Rows().Length == 2);
-            Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single().SendClicked());
+            Tap(Tree(Shown).OfType<DefaultButton>().Single());
             WaitFor(() => Shown is cNewInvite);
             List<Entry> mails = Tree(Shown).OfType<Entry>().ToList();
-            (mails[0].Text, mails[1].Text) = ("carlo@example.com", "carla@example.com");
-            Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single().SendClicked());
+            Ui(() => (mails[0].Text, mails[1].Text) = ("carlo@example.com", "carla@example.com"));
+            Tap(Tree(Shown).OfType<DefaultButton>().Single());
             WaitFor(() => Says(AppResources.ERROR_EMAIL_INVITE));
 
-            mails[1].Text = "carlo@example.com";
+            Ui(() => mails[1].Text = "carlo@example.com");
             Thread.Sleep(1500); // the page hooks its button back once the refusal has shown
-            Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single().SendClicked());
+            Tap(Tree(Shown).OfType<DefaultButton>().Single());
             WaitFor(() => Shown is cNewInviteResult);
-            Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single().SendClicked());
+            Tap(Tree(Shown).OfType<DefaultButton>().Single());
             WaitFor(() => Shown is cDeviceUsers);
         }
 
         [Fact]
         public void B5_RemoveAPerson()
         {
-            Start(enPagesType.UsersInformation);
+            Start(AppResources.SWIPEMENU_USERS);
             WaitFor(() => Shown is cDeviceUsers && Rows().Length == 2);
             ListView list = Tree(Shown).OfType<ListView>().Single();
-            Device.BeginInvokeOnMainThread(() => list.NotifyRowTapped(0, 1, null));
+            Ui(() => list.NotifyRowTapped(0, 1, null));
             WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == string.Format(AppResources.QUERY_DELETE_INVITEUSER, "bea@example.com")));
-            Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()).SendClicked());
+            Tap(Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()));
             WaitFor(() => Rows().SequenceEqual(new[] { "Anna Rossi" }));
         }
 
         [Fact]
         public void B5_LeaveTheOnlyHome()
         {
-            Start(enPagesType.UsersInformation);
+            Start(AppResources.SWIPEMENU_USERS);
             WaitFor(() => Shown is cDeviceUsers && Rows().Length == 2);
             ListView list = Tree(Shown).OfType<ListView>().Single();
-            Device.BeginInvokeOnMainThread(() => list.NotifyRowTapped(0, 0, null));
+            Ui(() => list.NotifyRowTapped(0, 0, null));
             WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.QUERY_DELETE_SELFUSER));
-            Device.BeginInvokeOnMainThread(() => Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()).SendClicked());
+            Tap(Popups.OfType<Button>().Single(b => b.Text == AppResources.ALERT_ACCEPT.ToUpper()));
             // With no home left the app starts over with adding a thermostat.
             WaitFor(() => Shown is cStartCommissioning);
             Assert.Empty(new cClientREST("CRO", cAppData.Instance.Token).GetUserPlants().Result.PlantData);
@@ -133,16 +135,17 @@ namespace Galsarel.Tests
             Type("txtUser", "user@example.com");
             Type("txtPwd", "Password1");
             Thread.Sleep(600); // the page takes one tap per half second
-            Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null).SendClicked());
-            // The invitations the login found, one page each: decline the one on top, accept the other.
+            Tap(Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null));
+            // The invitations the login found, one page each: decline the one on top, accept the other; then the
+            // home's thermostat screen, the accepted home in the side menu's picker.
             foreach ((string home, int button) in new[] { ("Sea", 1), ("Lake", 0) })
             {
                 WaitFor(() => Shown is cInvitationReceived && Says(home));
-                Device.BeginInvokeOnMainThread(() => Tree(Shown).OfType<DefaultButton>().ElementAt(button).SendClicked());
+                Tap(Tree(Shown).OfType<DefaultButton>().ElementAt(button));
                 WaitFor(() => !Says(home));
             }
-            WaitFor(() => !(Shown is cInvitationReceived));
-            Assert.Equal(new[] { "Home", "Lake" }, cAppData.Instance.PlantGatewaysInfo.Select(p => p.Name).OrderBy(n => n));
+            WaitFor(() => Shown is ProgramModeView);
+            WaitFor(() => Ui(() => ((SideMenuView)Main.Master).VM.HomeList.Select(p => p.Name).OrderBy(n => n).SequenceEqual(new[] { "Home", "Lake" })));
             Assert.Empty(new cClientREST("CRO", cAppData.Instance.Token).ViewUserInvitation().Result.InvitaitonData);
         }
 
