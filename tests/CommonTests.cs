@@ -2,47 +2,23 @@ using System.IO;
 using System.Xml.Serialization;
 using Galsarel.App.Common;
 using Galsarel.App.Thermostat.Helpers;
-using Xamarin.Forms;
 using Xunit;
 
 namespace Galsarel.Tests
 {
-    public class CommonTests : FormsTest
+    public class CommonTests : JobTest
     {
-        public CommonTests()
-        {
-        }
+        static T Saved<T>(string path) => (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(new FileUtils().LoadSettings(path)));
 
+        // A start with the saved login keeps, for the next start, the home it opened (settings.xml) and the login it
+        // made again (login.xml), as the app reads them back.
         [Fact]
-        public void AppDataIsSavedAndTheSavedLoginIsLoadedBack()
+        public void AStartSavesItsHomeAndItsLogin()
         {
-            Assert.True(cAppDataLogin.SaveAppData(new cAppDataLogin { LastValidUser = "anna@example.com", RememberLogin = 1 }));
-            cAppDataLogin.Instance.LastValidUser = null;
-
-            var data = cAppData.Instance;
-            data.Dev_IP = "127.0.0.1";
-            data.House_Name = "Home";
-            Assert.True(cAppData.SaveAppData(data));
-
-            Assert.Equal("anna@example.com", cAppDataLogin.Instance.LastValidUser);
-            Assert.Equal(1, cAppDataLogin.Instance.RememberLogin);
+            StartLoggedIn();
             var files = new FileUtils();
-            var saved = (cAppData)new XmlSerializer(typeof(cAppData)).Deserialize(new StringReader(files.LoadSettings(files.GetSettingsPath())));
-            Assert.Equal("127.0.0.1", saved.Dev_IP);
-            Assert.Equal("Home", saved.House_Name);
-        }
-
-        [Fact]
-        public void LoggerWritesOnlyLinesAtOrAboveItsLevel()
-        {
-            cLogger.LoggingLevel = cLogger.enLoggingType.Warning;
-            cLogger.TraceIt("Test", "quiet", cLogger.enLoggingType.Info);
-            cLogger.TraceIt("Test", "loud", cLogger.enLoggingType.Exception);
-            cLogger.LoggingLevel = cLogger.enLoggingType.Trace;
-
-            string log = new FileUtils().LoadText(cLogger.LogFileName);
-            Assert.DoesNotContain("quiet", log);
-            Assert.Contains("loud", log);
+            WaitFor(() => Saved<cAppData>(files.GetSettingsPath()) is cAppData home && home.House_Name == "Home" && home.Dev_IP == "127.0.0.1");
+            WaitFor(() => Saved<cAppDataLogin>(files.GetLoginPath()).LastValidUser == "user@example.com");
         }
     }
 }

@@ -76,11 +76,13 @@ namespace Galsarel.Tests
         {
             SideMenuViewModel menu = Start();
             WaitFor(() => menu.HomeList?.Count == 2);
-            // One home and then the other, each opening its thermostat screen, with no other row tapped between.
-            foreach (PlantGWsInfo home in new[] { menu.HomeList.Last(), menu.HomeList.First() })
+            // One home and then the other, each opening its thermostat screen with its thermostat (the cloud's
+            // password for it), with no other row tapped between.
+            foreach ((PlantGWsInfo home, string password) in new[] { (menu.HomeList.Last(), "6789"), (menu.HomeList.First(), "12345") })
             {
                 PickHome(home.Name);
                 WaitFor(() => cAppData.Instance.PlantID == home.ID && Shown is ProgramModeView);
+                Assert.Equal(password, cAppData.Instance.Dev_Password);
             }
         }
 
