@@ -62,9 +62,15 @@ namespace Galsarel.Tests
         [Fact]
         public void A2_StayLoggedIn()
         {
-            // A remembered start whose saved session the cloud no longer knows: the cached home at once, the saved
-            // login logs in again behind it and the homes stay, the side menu's rows with them.
-            cAppData.Instance.Token = "ended";
+            // A remembered start whose saved session the cloud no longer knows: the job tests' start keeps no settings
+            // file, so the session is given as the start has read it, before the home's background login (5 s after).
+            new Thread(() =>
+            {
+                SpinWait.SpinUntil(() => Application.Current?.MainPage is MainView, 60000);
+                cAppData.Instance.Token = "ended";
+            }).Start();
+            // The cached home at once, the saved login logs in again behind it and the homes stay, the side menu's
+            // rows with them.
             StartLoggedIn();
             WaitFor(() => cAppData.Instance.Token != "ended" && cAppData.Instance.Token != "" && HomeRowsShown);
             Assert.False(cAppData.Instance.LoginRequired);
