@@ -95,25 +95,6 @@ namespace Galsarel.Tests
                 MenuTap(row);
         }
 
-        // Before the job tests drive the side menu's rows: a start with the seed's home cached (plant 1, its gateway 1
-        // at 127.0.0.1), then the page asked for by the message.
-        [Obsolete("A job test taps the side menu's row")]
-        protected static void StartLoggedIn(enPagesType page, params GWsInfo[] others)
-        {
-            cAppDataLogin.Instance.User = "user@example.com";
-            var plant = new PlantGWsInfo { ID = 1, Name = "Home", Lat = 45.46, Lng = 9.19 };
-            plant.Gateways.Add(new GWsInfo(1, 1, "00:03:50:00:00:01", "Living room", "12345", 0, "") { IPAddress = "127.0.0.1" });
-            plant.Gateways.AddRange(others);
-            cAppData.Instance.PlantGatewaysInfo = new List<PlantGWsInfo> { plant };
-            (cAppData.Instance.PlantID, cAppData.Instance.GatewayID) = (1, 1);
-            Launch();
-            Navigate(page);
-        }
-
-        [Obsolete("A job test taps the side menu's row")]
-        protected static void Navigate(enPagesType page)
-            => Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(string.Empty, CommunicationMessage.Cross_NavigateRequested.ToString(), page));
-
         // Runs on the app's main thread and waits for it, as a finger's tap and the screen's reading do.
         [ThreadStatic] static bool onMain;
 
