@@ -10,6 +10,7 @@ using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Commons.Controls.Switches;
 using Galsarel.App.LibPages.Localization;
 using Galsarel.App.LibPages.Thermostat.ViewModels;
+using Galsarel.App.LibPages.Thermostat.Views;
 using Galsarel.App.Thermostat.Pages;
 using RESTsrv.Client;
 using Syncfusion.SfRangeSlider.XForms;
@@ -151,7 +152,7 @@ namespace Galsarel.Tests
         }
 
         [Fact]
-        public void ACommissioningWhoseThermostatSeesNoNetworkIsFinishedBackHome()
+        public void ACommissioningWhoseThermostatSeesNoNetworkIsFinishedBackOnTheHomesThermostat()
         {
             fresh.Dispose();
             fresh = new ThermostatDevice(new ThermostatSettings { Address = "127.0.0.2", Password = "<SOFTAP_PASSWORD>", Networks = "" });
@@ -161,7 +162,7 @@ namespace Galsarel.Tests
             WaitFor(() => Current is cManaualRequestData && Ui(() => Tree(Current).OfType<Label>().Any(l => l.Text == AppResources.WIFI_NOT_AVAILABLE)));
 
             Tap(One<DefaultButton>(b => b.Text == AppResources.COMMISSIONING_FINISH));
-            WaitFor(() => Ui(() => Application.Current.MainPage is MainView && Shown.GetType().Name == "cHome"));
+            WaitFor(() => Ui(() => Application.Current.MainPage is MainView && (Shown is ProgramModeView || Shown is DashboardView)));
         }
 
         [Fact]
