@@ -41,9 +41,6 @@ namespace Galsarel.Tests
             Forms.Init(null, null);
         }
 
-        // Loads the app as MainActivity does: started, its main page shown.
-        protected static void Load(Application app) => new Host().Load(app);
-
         // The app may still be writing its settings from a background task.
         public void Dispose()
         {
@@ -51,11 +48,6 @@ namespace Galsarel.Tests
             {
                 try { Directory.Delete(appDir, true); } catch (IOException) { System.Threading.Thread.Sleep(100); }
             }
-        }
-
-        class Host : FormsApplicationActivity
-        {
-            public void Load(Application app) => LoadApplication(app);
         }
     }
 }
