@@ -23,14 +23,6 @@ namespace Galsarel.Tests
     // with its seed (user@example.com / Password1, one home with one thermostat).
     public class AccountJobsTests : JobTest
     {
-        static void LogIn(string user, string password)
-        {
-            Type("txtUser", user);
-            Type("txtPwd", password);
-            Thread.Sleep(600); // the page takes one tap per half second
-            Tap(Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null));
-        }
-
         // The logged-in start, then the account page's row that runs the command.
         static void OpenFromMyAccount(Func<AccountViewModel, object> command)
         {

@@ -132,10 +132,7 @@ namespace Galsarel.Tests
         {
             Launch();
             WaitFor(() => Shown is cLogin);
-            Type("txtUser", "user@example.com");
-            Type("txtPwd", "Password1");
-            Thread.Sleep(600); // the page takes one tap per half second
-            Tap(Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null));
+            LogIn("user@example.com", "Password1");
             // The invitations the login found, one page each: decline the one on top, accept the other; then the
             // home's thermostat screen, the accepted home in the side menu's picker.
             foreach ((string home, int button) in new[] { ("Sea", 1), ("Lake", 0) })

@@ -29,10 +29,7 @@ namespace Galsarel.Tests
             remote.Start();
             Launch();
             WaitFor(() => Shown is cLogin);
-            Type("txtUser", "user@example.com");
-            Type("txtPwd", "Password1");
-            Thread.Sleep(600); // the page takes one tap per half second
-            Tap(Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null));
+            LogIn("user@example.com", "Password1");
             WaitFor(() => !(Shown is cLogin) && cAppData.Instance.Token != "");
 
             MenuTap(AppResources.SWIPEMENU_HOME);

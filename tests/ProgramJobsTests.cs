@@ -137,14 +137,19 @@ namespace Galsarel.Tests
             Press(Top<SummaryProgramViewModel>().EditCommand);
             var edit = Top<EditProgramViewModel>();
             WaitFor(() => edit.ThermostatPrograms?.Count == 7);
+            CopyMondayToSundayAndSave(edit);
+            WaitFor(() => device["device_program_profile_2.xml"] is string saved && Slots(saved, "sunday") == Slots(saved, "monday"));
+        }
+
+        // On the edit page: Monday's copy icon, Sunday ticked, the copy confirmed, then the program saved.
+        void CopyMondayToSundayAndSave(EditProgramViewModel edit)
+        {
             Icon(Day(WeekDays.Monday), "copy.png");
             WaitFor(() => edit.ThermostatProgramsColor != Color.Transparent);
             Tap(Ui(() => Tree(Day(WeekDays.Sunday)).OfType<ToggleButton>().Single()));
             Press("cmdOk");
             WaitFor(() => edit.ThermostatProgramsColor == Color.Transparent && edit.ConfirmCommand.CanExecute(null));
-
             Press("cmdOk");
-            WaitFor(() => device["device_program_profile_2.xml"] is string saved && Slots(saved, "sunday") == Slots(saved, "monday"));
         }
 
         static string Slots(string program, string day) => string.Join(" ", XDocument.Parse(program).Descendants(day).Single().Elements("slot").Select(e => (string)e.Attribute("preset") + "@" + (string)e.Attribute("time")));
@@ -161,13 +166,7 @@ namespace Galsarel.Tests
         {
             Start();
             var edit = Edit();
-            Icon(Day(WeekDays.Monday), "copy.png");
-            WaitFor(() => edit.ThermostatProgramsColor != Color.Transparent);
-            Tap(Ui(() => Tree(Day(WeekDays.Sunday)).OfType<ToggleButton>().Single()));
-            Press("cmdOk");
-            WaitFor(() => edit.ThermostatProgramsColor == Color.Transparent && edit.ConfirmCommand.CanExecute(null));
-
-            Press("cmdOk");
+            CopyMondayToSundayAndSave(edit);
             WaitFor(() => Slots(device[Work], "sunday") == Slots(device[Work], "monday"));
         }
 

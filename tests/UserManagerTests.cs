@@ -29,10 +29,7 @@ namespace Galsarel.Tests
         {
             Launch();
             WaitFor(() => Shown is cLogin);
-            Type("txtUser", "dario@example.com");
-            Type("txtPwd", "pw4");
-            Thread.Sleep(600); // the page takes one tap per half second
-            Tap(Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null));
+            LogIn("dario@example.com", "pw4");
             WaitFor(() => Says("User disabled, retry in 15 minutes"));
             Assert.Equal(string.Empty, cAppData.Instance.Token);
         }

@@ -181,6 +181,15 @@ namespace Galsarel.Tests
 
         protected static bool Says(string text) => Ui(() => All(Shown).Concat(Popups).OfType<Label>().Any(l => l.Text == text));
 
+        // The login page's credentials typed and its button tapped.
+        protected static void LogIn(string user, string password)
+        {
+            Type("txtUser", user);
+            Type("txtPwd", password);
+            Thread.Sleep(600); // the page takes one tap per half second
+            Tap(Tree(Shown).OfType<DefaultButton>().Single(b => b.AutomationId == null));
+        }
+
         // A row of the side menu tapped, the menu open.
         protected static void MenuTap(string title) => Ui(() =>
         {
