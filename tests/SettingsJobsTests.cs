@@ -88,8 +88,7 @@ namespace Galsarel.Tests
             var location = GeofencingOn(Home());
             Assert.Equal(1, Cloud().GetUserInfo().Result.UserData.PrivacyGeolocalization);
 
-            // The consent given holds the page busy for its second, as a finger's next tap would wait.
-            System.Threading.Thread.Sleep(1500);
+            WhenFree(location);
             Ui(() => Header().OfType<SfRangeSlider>().Single().Value = 20);
             Tap(Header().OfType<ImageButton>().First(b => b.Parent is Grid g && g.Children.OfType<SfRangeSlider>().Any()));
             WaitFor(() => Cloud().GetPlantData(2).Result.PlantData.Threshold == 20);
@@ -100,7 +99,7 @@ namespace Galsarel.Tests
         {
             Environment.SetEnvironmentVariable("GALSAREL_GEOCODE_URL", Environment.GetEnvironmentVariable("GALSAREL_API_URL") + "/maps/api/geocode/json");
             var location = Location(Home());
-            System.Threading.Thread.Sleep(1000); // the page takes no confirmation in its first half second
+            WhenFree(location);
             var edit = Header().OfType<ImageButton>().First(b => b.ClickCommand == location.EditLocationCommand);
             Tap(edit);
             WaitFor(() => location.IsInEditNameMode);
@@ -224,7 +223,7 @@ namespace Galsarel.Tests
             WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 1);
             var location = GeofencingOn(home);
             var phone = location.Devices.Single(d => d.IsControlEnabled);
-            System.Threading.Thread.Sleep(1500); // the page's busy second after the consent
+            WhenFree(location);
             Tap(InRow<Button>(phone, b => true));
             WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData[0].Enable == "1");
             return (location, phone);
@@ -238,14 +237,14 @@ namespace Galsarel.Tests
         public void APhoneTakesPartIsRenamedAndDeleted()
         {
             var (location, phone) = Phone();
-            System.Threading.Thread.Sleep(1000); // the row's busy second after the switch
+            WhenFree(location);
             Tap(InRow<ImageButton>(phone, b => Image(b) == "program_edit.png"));
             WaitFor(() => phone.IsInEditMode);
             Ui(() => InRow<Entry>(phone, e => e.IsVisible).Text = "Anna's phone");
             Tap(InRow<ImageButton>(phone, b => Image(b) == "confirm.png"));
             WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData[0].DeviceDescription == "Anna's phone");
 
-            System.Threading.Thread.Sleep(1000); // the page's busy second after the name
+            WhenFree(location);
             Tap(InRow<ImageButton>(phone, b => Image(b) == "img_basket.png"));
             Answer(AppResources.OK);
             WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 0 && !location.Devices.Contains(phone));
@@ -260,11 +259,11 @@ namespace Galsarel.Tests
         {
             Environment.SetEnvironmentVariable("GALSAREL_LATITUDE", "35.0");
             Environment.SetEnvironmentVariable("GALSAREL_LONGITUDE", "9.19");
-            Phone();
+            var (location, _) = Phone();
 
             // The job runs once in 14 minutes: the one the switch scheduled ran a quarter of an hour ago.
             cAppData.Instance.LastJob = DateTime.Now.AddMinutes(-15);
-            System.Threading.Thread.Sleep(1000); // the page's busy second after the row's switch
+            WhenFree(location);
             Ui(() => Header().OfType<SfRangeSlider>().Single().Value = 50);
             Tap(Header().OfType<ImageButton>().First(b => b.Parent is Grid g && g.Children.OfType<SfRangeSlider>().Any()));
             WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData[0].InOut == "1");

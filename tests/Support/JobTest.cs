@@ -128,6 +128,11 @@ namespace Galsarel.Tests
             Assert.True(done());
         }
 
+        // A page that drops taps while its operation runs and for a moment after (its view model's busy flag) takes
+        // them again: the flag read on the main thread, after what the main thread is doing.
+        protected static void WhenFree(Galsarel.App.LibPages.ViewModel.ViewModelBase page)
+            => WaitFor(() => Ui(() => !(bool)typeof(Galsarel.App.LibPages.ViewModel.ViewModelBase).GetProperty("IsOperationRunning", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page)));
+
         protected static MainView Main => Ui(() => (MainView)Application.Current.MainPage);
 
         protected static INavigation Detail => Ui(() => Main.Detail.Navigation);
