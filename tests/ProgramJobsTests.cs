@@ -31,6 +31,7 @@ namespace Galsarel.Tests
             if (!list.Thermostats[0].IsExpanded)
                 Press(e => e is DefaultButton b && b.Text == list.Thermostats[0].Header);
             WaitFor(() => Programs().Contains("Work"));
+            WhenFree(list);
         }
 
         // The program rows shown: each row's choice button bears its program's name.

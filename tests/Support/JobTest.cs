@@ -123,9 +123,10 @@ namespace Galsarel.Tests
         protected static void WaitFor(Func<bool> done)
         {
             Func<bool> holds = () => { try { return done(); } catch (Exception) { return false; } };
-            for (int i = 0; i < 600 && !holds(); i++)
+            bool held = false;
+            for (int i = 0; i < 600 && !(held = holds()); i++)
                 Thread.Sleep(100);
-            Assert.True(done());
+            Assert.True(held || done());
         }
 
         // A page that drops taps while its operation runs and for a moment after (its view model's busy flag) takes
@@ -172,8 +173,13 @@ namespace Galsarel.Tests
                 ((View)control).GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped((View)control);
         });
 
-        // The control of the page on screen or of an open popup that runs this command, tapped.
-        protected static void Press(ICommand command) => Tap(Ui(() => All(Shown).Concat(Popups).First(e => Runs(e, command))));
+        // The control of the page on screen or of an open popup that runs this command, tapped once the command takes it
+        // (a page drops taps while it is busy).
+        protected static void Press(ICommand command)
+        {
+            WaitFor(() => Ui(() => command.CanExecute(null)));
+            Tap(Ui(() => All(Shown).Concat(Popups).First(e => Runs(e, command))));
+        }
 
         static bool Runs(Element e, ICommand command)
             => e is Button b ? b.Command == command
