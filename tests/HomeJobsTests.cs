@@ -60,16 +60,16 @@ namespace Galsarel.Tests
         {
             Start(AppResources.SWIPEMENU_SETTINGS);
             WaitFor(() => Shown is SettingsMainView && Says("Home"));
-            var edit = Tree(Shown).OfType<Galsarel.App.LibPages.ImageButton>().Single(b => b.ClickCommand == ((SettingsMainViewModel)Shown.BindingContext).EditPlantNameCommand);
+            var home = (SettingsMainViewModel)Shown.BindingContext;
+            var edit = Tree(Shown).OfType<Galsarel.App.LibPages.ImageButton>().Single(b => b.ClickCommand == home.EditPlantNameCommand);
             foreach (string name in new[] { " ", "Casa" })
             {
                 Tap(edit);
                 WaitFor(() => Tree(Shown).OfType<Entry>().Any(e => e.IsVisible));
                 Ui(() => Tree(Shown).OfType<Entry>().Single(e => e.IsVisible).Text = name);
-                Thread.Sleep(1100); // the button takes one tap a second
+                WhenFree(home);
                 Tap(edit);
                 WaitFor(() => Says(name == " " ? AppResources.EMPTY_PLANT_NAME_ERROR : "Casa"));
-                Thread.Sleep(1100);
             }
             Assert.Equal("Casa", new cClientREST("CRO", cAppData.Instance.Token).GetUserPlants().Result.PlantData.Single().PlantName);
         }
