@@ -59,12 +59,13 @@ namespace Galsarel.Tests
             Location(home);
         }
 
-        // The home's location page, as its settings' row opens it with the cloud's plant.
+        // The home's location page, as its settings' row opens it with the cloud's plant, once it takes taps.
         static SettingsLocationServicesViewModel Location(SettingsMainViewModel home)
         {
             Open(home.LocationServicesCommand);
             var location = Top<SettingsLocationServicesViewModel>();
             WaitFor(() => location.LocationAddress == "Via Roma 1");
+            WhenFree(location);
             return location;
         }
 
@@ -99,7 +100,6 @@ namespace Galsarel.Tests
         {
             Environment.SetEnvironmentVariable("GALSAREL_GEOCODE_URL", Environment.GetEnvironmentVariable("GALSAREL_API_URL") + "/maps/api/geocode/json");
             var location = Location(Home());
-            WhenFree(location);
             var edit = Header().OfType<ImageButton>().First(b => b.ClickCommand == location.EditLocationCommand);
             Tap(edit);
             WaitFor(() => location.IsInEditNameMode);
