@@ -64,13 +64,6 @@ namespace Galsarel.Tests
             });
         }
 
-        // The open popup's button with this text, tapped once the popup shows.
-        internal static void Answer(string text)
-        {
-            WaitFor(() => Popups.OfType<Button>().Any(b => b.Text == text));
-            Press(e => e is Button b && b.Text == text);
-        }
-
         internal static ObservableCollection<object> Temperature(string whole, string tenth) => new ObservableCollection<object> { whole, CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator, tenth };
 
         // The OK of a mode page: the thermostat takes the mode and the screen shows it.

@@ -41,7 +41,7 @@ namespace Galsarel.Tests
         static void OpenUpdate()
         {
             SettingsJobsTests.Home();
-            SettingsJobsTests.Open(SettingsJobsTests.Thermostat().DeviceCommand);
+            Press(SettingsJobsTests.Thermostat().DeviceCommand);
             WaitFor(() => Shown is cDeviceUpgrade && Says(AppResources.UPGRADE_NEW_FRW));
         }
 

@@ -31,13 +31,6 @@ namespace Galsarel.Tests
             return home;
         }
 
-        // A row of the page tapped once it takes taps: the settings' entries, bound to their command.
-        internal static void Open(ICommand command)
-        {
-            WaitFor(() => Ui(() => command.CanExecute(null)));
-            Tap(Tree(Shown).OfType<ButtonNavigateLibPages>().First(b => b.ClickCommand == command));
-        }
-
         // The home's thermostat tapped in the settings' list (its row's tap recognizer).
         internal static SettingsThermostatViewModel Thermostat()
         {
@@ -62,7 +55,7 @@ namespace Galsarel.Tests
         // The home's location page, as its settings' row opens it with the cloud's plant, once it takes taps.
         static SettingsLocationServicesViewModel Location(SettingsMainViewModel home)
         {
-            Open(home.LocationServicesCommand);
+            Press(home.LocationServicesCommand);
             var location = Top<SettingsLocationServicesViewModel>();
             WaitFor(() => location.LocationAddress == "Via Roma 1");
             WhenFree(location);
@@ -77,7 +70,7 @@ namespace Galsarel.Tests
         {
             var location = Location(home);
             Tap(Header().OfType<Button>().First(b => b.Parent is Grid g && g.Children.OfType<SyncFSwitch>().Any()));
-            Answer(AppResources.YES_LP);
+            Answer(AppResources.YES_LP.ToUpper());
             WaitFor(() => Cloud().GetPlantData(2).Result.PlantData.GeolocEnable == 1);
             WaitFor(() => location.LocationIsEnabled && location.UserCanEdit);
             return location;
@@ -127,19 +120,12 @@ namespace Galsarel.Tests
             Assert.Equal("Kitchen", Cloud().GetGatewayInfo(2, 3).Result.ReturnedData.Description);
         }
 
-        // The alert's button of that text pressed, once it shows.
-        static void Answer(string text)
-        {
-            WaitFor(() => Popups.OfType<Button>().Any(b => string.Equals(b.Text, text, StringComparison.OrdinalIgnoreCase)));
-            Tap(Popups.OfType<Button>().First(b => string.Equals(b.Text, text, StringComparison.OrdinalIgnoreCase)));
-        }
-
         static ThermostatConfigurationProvider Configuration() => new ThermostatConfigurationProvider("user@example.com", 2, 3);
 
         // A settings page opened from the thermostat's settings by its row, once it has appeared.
         static T Open<T>(ICommand command) where T : class
         {
-            Open(command);
+            Press(command);
             WaitFor(() => Shown.BindingContext is T && Tree(Shown).OfType<SfPicker>().Any());
             return Top<T>();
         }
@@ -205,7 +191,7 @@ namespace Galsarel.Tests
             Home();
             Thermostat();
             Tap(Tree(Shown).OfType<ButtonNavigateLibPages>().First(b => Tree(b).OfType<Label>().Any(l => l.Text == AppResources.REMOVE_THERMOSTAT)));
-            Answer(AppResources.ACCEPT_LP);
+            Answer(AppResources.ACCEPT_LP.ToUpper());
             WaitFor(() => Says(AppResources.ResourceManager.GetString("LOGIN_AFTER_DELETE_DEVICE")));
             Assert.Empty(Cloud().GetAllGatewaybyPlant(2).Result.GatewayId);
             WaitFor(() => DependencyService.Get<IConnectionService>().GetGatewayConnection(3) == null);
@@ -246,7 +232,7 @@ namespace Galsarel.Tests
 
             WhenFree(location);
             Tap(InRow<ImageButton>(phone, b => Image(b) == "img_basket.png"));
-            Answer(AppResources.OK);
+            Answer(AppResources.OK.ToUpper());
             WaitFor(() => Cloud().GetDevicesGeolocalizedData(2).Result.DevicesData?.Length == 0 && !location.Devices.Contains(phone));
         }
 
@@ -274,7 +260,7 @@ namespace Galsarel.Tests
         {
             var home = Home();
 
-            Open(home.AddThermostatCommand);
+            Press(home.AddThermostatCommand);
             WaitFor(() => Shown is cStartCommissioning);
             Assert.False(DependencyService.Get<IConnectionService>().GetGatewayConnection(3)?.LocalConnection ?? false);
         }
@@ -283,7 +269,7 @@ namespace Galsarel.Tests
         public void AThermostatMovedToAnotherWiFiOpensCommissioning()
         {
             Home();
-            Open(Thermostat().WiFiSettingsCommand);
+            Press(Thermostat().WiFiSettingsCommand);
             WaitFor(() => Shown is cStartCommissioning);
         }
     }

@@ -183,12 +183,20 @@ namespace Galsarel.Tests
 
         static bool Runs(Element e, ICommand command)
             => e is Button b ? b.Command == command
+            : e is ButtonNavigateLibPages n ? n.ClickCommand == command
             : e is DefaultButton d ? d.ClickCommand == command
             : e is Galsarel.App.LibPages.ImageButton i ? i.ClickCommand == command
             : e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == command);
 
         // The first button showing this text (as the page shows it), tapped.
         protected static void Press(Func<Element, bool> which) => Tap(Ui(() => All(Shown).Concat(Popups).First(which)));
+
+        // The open popup's button with this text (as it shows it: an alert's are upper case), tapped once the popup shows.
+        protected static void Answer(string text)
+        {
+            WaitFor(() => Popups.OfType<Button>().Any(b => b.Text == text));
+            Press(e => e is Button b && b.Text == text);
+        }
 
         protected static bool Says(string text) => Ui(() => All(Shown).Concat(Popups).OfType<Label>().Any(l => l.Text == text));
 
