@@ -74,7 +74,9 @@ namespace Galsarel.Tests
             WaitFor(() => presets.SelectedNightTemperature == 26m);
             Choose("26.0", Temperature("25", "0"));
             WaitFor(() => presets.SelectedNightTemperature == 25m);
-            WhenFree(presets);
+            // The page (its view's own busy flag, beside its view model's) takes a Next a second after the last one.
+            System.Threading.Thread.Sleep(1000);
+
             Press("_btnNext");
             WaitFor(() => device["device_configuration.xml"].Contains("<heating_day_temperature>21.5") && device["device_configuration.xml"].Contains("<cooling_night_temperature>25.0"));
             Top<ThermostatProgramsViewModel>();
