@@ -38,6 +38,8 @@ namespace Galsarel.Tests
         {
             Launch();
             WaitFor(() => Shown is cLogin);
+            // The start's login with the empty saved credentials has ended, and no alert stays over the page.
+            WaitFor(() => cAppData.Instance.LoginRequired && Popups.Count == 0);
             LogIn("user@example.com", "");
             Assert.True(Says(AppResources.EMPTY_PASSWORD_ERROR));
 
