@@ -59,18 +59,15 @@ namespace Galsarel.Tests
 
         static void Next(string image = "img_07.png") => Tap(Ui(() => Tree(Current).OfType<DefaultButton>().Last(b => b.Source == image)));
 
-        // The phone on its home Wi-Fi (the device's Wi-Fi lasts the process: an earlier test may have made it without).
-        static void Home()
-        {
-            var wifi = (WifiManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.WifiService);
-            wifi.EnableNetwork(wifi.ConfiguredNetworks.FirstOrDefault(n => n.Ssid == "\"Home\"")?.NetworkId ?? wifi.AddNetwork(new WifiConfiguration { Ssid = "\"Home\"" }), true);
-        }
+        // The phone on a network as the user joins it in the phone's settings (the device's Wi-Fi lasts the process).
+        static void Join(string ssid = "Home")
+            => ((WifiManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.WifiService)).JoinInSettings(ssid);
 
         // The seed's home cached and its user's login kept, the side menu's Settings, then its add-a-thermostat.
         static void Begin()
         {
             StartLoggedIn(AppResources.SWIPEMENU_SETTINGS);
-            Home();
+            Join();
             var home = Top<SettingsMainViewModel>();
             Tap(Ui(() => Tree(Shown).OfType<ButtonNavigateLibPages>().Single(b => b.ClickCommand == home.AddThermostatCommand)));
             WaitFor(() => Current is cStartCommissioning);
@@ -110,11 +107,12 @@ namespace Galsarel.Tests
         }
 
         // On through the access point's networks and the home network's password, until the thermostat has the home
-        // network and the phone is back on it.
-        void ToTheSearch(Action home = null, Action location = null)
+        // network and the phone is back on it (what the user does after the white light's tap, before the networks).
+        void ToTheSearch(Action home = null, Action location = null, Action white = null)
         {
             ToTheColour(home, location);
             Tap(One<DefaultButton>(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE));
+            white?.Invoke();
 
             // The app joined the thermostat's access point and read its networks.
             WaitFor(() => Current is cManualWiFiList && Ui(() => One<ListView>().ItemsSource?.Cast<object>().Any() == true));
@@ -125,7 +123,7 @@ namespace Galsarel.Tests
             WaitFor(() => fresh.Values("device_current_network").GetValueOrDefault("ssid") == "Home");
             Assert.Equal("home-secret", fresh.Values("device_current_network")["password"]);
 
-            Home();
+            Join();
         }
 
         // The new thermostat named on the last page.
@@ -186,6 +184,23 @@ namespace Galsarel.Tests
             Tap(kitchen);
             WaitFor(() => Top<ProgramModeViewModel>().InternalTemperature == 19.5m);
             Assert.Equal("127.0.0.2", cAppData.Instance.PlantGatewaysInfo.Single(p => p.Name == "Home").Gateways.Single(g => g.MACAddress == "00:03:50:A0:00:01").IPAddress);
+        }
+
+        // On the default phone (Android 10) the app cannot join the access point itself: the user is told to, joins it in
+        // the phone's settings and taps the white light again; the commissioning goes on to the naming page.
+        [Fact]
+        public void F1_OnAndroid10TheUserJoinsTheAccessPointInThePhonesSettings()
+        {
+            Environment.SetEnvironmentVariable("GALSAREL_ANDROID_SDK", null);
+            ToTheSearch(white: () =>
+            {
+                WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.CHECK_SOFTAP + " " + AppResources.MANUAL_CONNECTION_PAGE2_INFO1));
+                Answer(AppResources.OK.ToUpper());
+                Join("WiFi thermostat 12-b0-f6");
+                Tap(One<DefaultButton>(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE));
+            });
+            Next();
+            WaitFor(() => Current is cCommissioningEnd);
         }
 
         // The thermostat found refuses the association the cloud's token asks for (it keeps another cloud's): after the

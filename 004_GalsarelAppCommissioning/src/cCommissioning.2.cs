@@ -4,6 +4,7 @@ using Galsarel.App.Common.Thermostat;
 using Galsarel.App.DeviceManager;
 using Galsarel.App.DeviceManager.Thermostat;
 using Galsarel.App.LibPages;
+using Galsarel.App.LibPages.Commons.Controls.PopUps;
 using Galsarel.App.LibPages.Localization;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
@@ -115,6 +116,12 @@ namespace Galsarel.App.Commissioning
                                 PushOnMainThread(enPagesType.CommissioningVersionPick);
                                 break;
                         }
+                        break;
+
+                    case enPagesType.cVersionPick:
+                        // The phone could not join the thermostat's network: the user is asked to join it.
+                        if (FunctionResultValue == enPageFunctionResult.ShowAlertDone)
+                            _ = new SyncFusionAlert(string.Empty, AppResources.CHECK_SOFTAP + " " + AppResources.MANUAL_CONNECTION_PAGE2_INFO1, AppResources.OK, null).ShowAsync();
                         break;
 
                     case enPagesType.SelectChoice:

@@ -3,7 +3,9 @@
 // it cannot tell, "<unknown ssid>"). The networks in range are that one and those of the setting
 // GALSAREL_WIFI_NETWORKS (names separated by ';'), e.g. a thermostat's "WiFi thermostat 12-b0-f6".
 // Enabling a saved network in range connects to it; switched off and on, the Wi-Fi comes back to
-// the network it was on; a scan reports the networks in range to the receivers of SCAN_RESULTS.
+// the network it was on; a scan reports the networks in range to the receivers of SCAN_RESULTS. As on
+// Android 6 and later, the app removes only the networks it added itself; the user's (the first, and
+// those a run or test joins with JoinInSettings, as the user does in the phone's settings) stay saved.
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
@@ -73,6 +75,7 @@ namespace Android.Net.Wifi
 
         readonly object locker = new object();
         readonly List<WifiConfiguration> configured = new List<WifiConfiguration>();
+        readonly HashSet<int> addedByApp = new HashSet<int>();
         readonly string homeSsid = System.Environment.GetEnvironmentVariable("GALSAREL_WIFI_SSID");
         bool enabled = true;
         bool connected = true;
@@ -83,7 +86,7 @@ namespace Android.Net.Wifi
         {
             if (homeSsid != null)
             {
-                currentId = AddNetwork(new WifiConfiguration { Ssid = "\"" + homeSsid + "\"" });
+                currentId = Save(new WifiConfiguration { Ssid = "\"" + homeSsid + "\"" });
             }
         }
 
@@ -124,9 +127,29 @@ namespace Android.Net.Wifi
         {
             lock (locker)
             {
+                addedByApp.Add(Save(config));
+                return config.NetworkId;
+            }
+        }
+
+        int Save(WifiConfiguration config)
+        {
+            lock (locker)
+            {
                 config.NetworkId = nextId++;
                 configured.Add(config);
                 return config.NetworkId;
+            }
+        }
+
+        // The user joins a network in the phone's settings: it is saved as the user's (unless saved already) and
+        // connected to when in range.
+        public bool JoinInSettings(string ssid)
+        {
+            lock (locker)
+            {
+                var network = configured.Find(c => c.Ssid == "\"" + ssid + "\"");
+                return EnableNetwork(network?.NetworkId ?? Save(new WifiConfiguration { Ssid = "\"" + ssid + "\"" }), true);
             }
         }
 
@@ -134,6 +157,10 @@ namespace Android.Net.Wifi
         {
             lock (locker)
             {
+                if (!addedByApp.Remove(netId))
+                {
+                    return false;
+                }
                 if (netId == currentId)
                 {
                     connected = false;
