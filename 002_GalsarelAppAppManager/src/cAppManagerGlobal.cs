@@ -263,6 +263,7 @@ namespace Galsarel.App.AppManager
                 lcCommisioning = new Commissioning.cCommissioning(_isWifi);
                 if (!lcCommisioning.Init())
                 {
+                    lcCommisioning = null;
                     return false;
                 }
                 lcCommisioning.LoggingLevel = _LoggingLevel;
