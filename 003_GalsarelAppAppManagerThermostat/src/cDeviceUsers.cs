@@ -279,9 +279,17 @@ namespace Galsarel.App.AppManager.Thermostat
             }
             catch (Exception ex)
             {
-                // The exception is only logged. If it is thrown after the unhook, the flag stays
-                // set and the invite button stays unhooked.
+                // The exception is logged, the invite button is hooked back once and the flag is
+                // cleared.
                 cLogger.TraceIt("cDeviceUsers", ex.Message, cLogger.enLoggingType.DebugAndroid, Utils.GetCurrentTime());
+
+                if (_cmdInvite != null)
+                {
+                    _cmdInvite.Clicked -= CmdInvite_Clicked;
+                    _cmdInvite.Clicked += CmdInvite_Clicked;
+                }
+
+                SetToFalseIsOperationRunning();
             }
         }
 
