@@ -123,10 +123,9 @@ namespace Galsarel.App.AppManager.Thermostat
 
         public void SetlblOpe(string keyString, string message)
         {
-            // Braces in the combined resource text and message are read as format items, because
-            // the text itself is the format string. GetString gives null for an unknown key, which
-            // leaves only the message.
-            _lblOpe.Text = string.Format(LibPages.Localization.AppResources.ResourceManager.GetString(keyString) + message);
+            // Braces in the combined resource text and message are shown as they are. GetString
+            // gives null for an unknown key, which leaves only the message.
+            _lblOpe.Text = LibPages.Localization.AppResources.ResourceManager.GetString(keyString) + message;
         }
     }
 }
