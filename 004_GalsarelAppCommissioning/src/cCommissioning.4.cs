@@ -612,11 +612,11 @@ namespace Galsarel.App.Commissioning
                     {
                         PlantGWsInfo OtherPlnt = lcAppData.PlantGatewaysInfo.Find(plant => plant.ID == FoundPl[0].ID);
 
-                        // A plant left with no gateways is dropped. If that is the target plant,
-                        // the Find below returns null, and only a save happens.
+                        // A plant left with no gateways is dropped, unless it is the target plant,
+                        // which keeps its entry so the new gateway can be added below.
                         OtherPlnt.Gateways.Remove(CommissioningGW[0]);
 
-                        if (OtherPlnt.Gateways.Count() == 0)
+                        if (OtherPlnt.Gateways.Count() == 0 && OtherPlnt.ID != PlInfo.ID)
                         {
                             lcAppData.PlantGatewaysInfo.Remove(FoundPl[0]);
                         }
