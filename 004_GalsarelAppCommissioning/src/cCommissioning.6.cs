@@ -57,6 +57,7 @@ namespace Galsarel.App.Commissioning
                         }
                     }
 
+                    bool privacyGeolocalization = false;
                     try
                     {
                         cClientREST clientRest = this.InitClientRest("CRO", cAppData.Instance.Token, cAppData.Instance.CurrentCulture);
@@ -72,32 +73,31 @@ namespace Galsarel.App.Commissioning
 
                         // Let's reload user data
                         var userInfo = clientRest.GetUserInfo().Result;
-                        bool privacyGeolocalization = false;
                         if (userInfo.ResultCode.Equals(cGetUserInfoResult.enResultCode.Ok))
                         {
                             // Consent is stored as an integer, and only 1 counts as given. If the
                             // user info call fails, consent stays false and the page still loads.
                             privacyGeolocalization = userInfo.UserData.PrivacyGeolocalization == 1;
                         }
-
-                        // Page updates have to run on the UI thread. If the privacy request
-                        // throws, the page is never filled and Next stays disabled.
-                        Device.BeginInvokeOnMainThread(() =>
-                        {
-                            if (!string.IsNullOrEmpty(this._plantAddress))
-                            {
-                                _page.SetPlantAddress(this._plantAddress);
-                            }
-                            _page.PrivacyGeolocalization = privacyGeolocalization;
-                            _page.LoadPlantList(plants);
-                            _page.SetNextEnable(true);
-                            _page.SetNextVisible(true, false);
-                        });
                     }
                     catch (Exception ex)
                     {
                         this.TraceIt("MyPage_ActRequest", "Unable to get PrivacyGeolocalization.", cLogger.enLoggingType.Info, ex);
                     }
+
+                    // Page updates have to run on the UI thread. If the privacy request
+                    // throws, consent stays false and the page is still filled.
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        if (!string.IsNullOrEmpty(this._plantAddress))
+                        {
+                            _page.SetPlantAddress(this._plantAddress);
+                        }
+                        _page.PrivacyGeolocalization = privacyGeolocalization;
+                        _page.LoadPlantList(plants);
+                        _page.SetNextEnable(true);
+                        _page.SetNextVisible(true, false);
+                    });
                 }
                 else if (!this._forcedLogout)
                 {
