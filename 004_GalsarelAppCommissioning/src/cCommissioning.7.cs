@@ -115,33 +115,33 @@ namespace Galsarel.App.Commissioning
                 // Check MAC address
                 Device.BeginInvokeOnMainThread(() => {
                     manualRequestDataPage.ShowSpinningOperation(AppResources.CHECKING_DEVICE);
-                    this.lcStatusCommissioning = enStatusCommissioning.GetMac;
-                    this.lcDeviceManagerThermostat.GetMACAddress();
-                    this.lcTimeoutObject.WaitOne(lccTimeOutAnswer);
-                    // A status still equal to the requested one after the wait is treated as no
-                    // answer. A reply handled elsewhere is expected to move the status on.
-                    if (this.lcStatusCommissioning == enStatusCommissioning.GetMac)
-                    {
-                        this.lcStatusCommissioning = enStatusCommissioning.Unknown;
-                        this.lcConnectionDratarelStatus = false;
-                        this.lcDeviceManagerThermostat.Disconnect();
-                        Device.BeginInvokeOnMainThread(() =>
-                        {
-                            try
-                            {
-                                manualRequestDataPage.StopSpinningOperation();
-                                TraceIt("MyPage_ActRequest", string.Format("Fail request GetMac"), cLogger.enLoggingType.Error);
-                                manualRequestDataPage.SetlblOpe(AppResources.COMMISSIONING_NO_SERVER, string.Empty);
-                                manualRequestDataPage.SetActionInError();
-                            }
-                            catch (Exception ex)
-                            {
-                                TraceIt("MyPage_ActRequest", string.Format("Commissioning FAILED"), cLogger.enLoggingType.Fatal, ex);
-                            }
-                        });
-                        return;
-                    }
                 });
+                this.lcStatusCommissioning = enStatusCommissioning.GetMac;
+                this.lcDeviceManagerThermostat.GetMACAddress();
+                this.lcTimeoutObject.WaitOne(lccTimeOutAnswer);
+                // A status still equal to the requested one after the wait is treated as no
+                // answer. A reply handled elsewhere is expected to move the status on.
+                if (this.lcStatusCommissioning == enStatusCommissioning.GetMac)
+                {
+                    this.lcStatusCommissioning = enStatusCommissioning.Unknown;
+                    this.lcConnectionDratarelStatus = false;
+                    this.lcDeviceManagerThermostat.Disconnect();
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        try
+                        {
+                            manualRequestDataPage.StopSpinningOperation();
+                            TraceIt("MyPage_ActRequest", string.Format("Fail request GetMac"), cLogger.enLoggingType.Error);
+                            manualRequestDataPage.SetlblOpe(AppResources.COMMISSIONING_NO_SERVER, string.Empty);
+                            manualRequestDataPage.SetActionInError();
+                        }
+                        catch (Exception ex)
+                        {
+                            TraceIt("MyPage_ActRequest", string.Format("Commissioning FAILED"), cLogger.enLoggingType.Fatal, ex);
+                        }
+                    });
+                    return;
+                }
             }
             catch (Exception ex)
             {
