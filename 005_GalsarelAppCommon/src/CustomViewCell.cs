@@ -77,7 +77,7 @@ namespace Galsarel.App.Common
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return _MAC == null ? 0 : _MAC.GetHashCode();
         }
     }
 }
