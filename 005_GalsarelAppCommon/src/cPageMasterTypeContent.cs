@@ -171,7 +171,7 @@ namespace Galsarel.App.Common
             lock (locker)
             {
                 // Pops every popup on the stack, not only the busy indicator. _isPoping stays set
-                // until the next DoShowSpinningOperation.
+                // until the next DoShowSpinningOperation or DoShowProgress.
                 if (PopupNavigation.Instance.PopupStack.Any())
                 {
                     _isPoping = true;
@@ -222,8 +222,10 @@ namespace Galsarel.App.Common
             {
                 // Reuses the open popup or pushes a new one, then puts it in determinate mode for
                 // UpdateProgress.
-                if (!PopupNavigation.Instance.PopupStack.Contains(_busyIndicatorPopupPage))
+                if (!PopupNavigation.Instance.PopupStack.Contains(_busyIndicatorPopupPage) || _isPoping)
                 {
+                    _isPoping = false;
+
                     _busyIndicatorPopupPage = new ProgressIndicatorPopupPage();
                     PopupNavigation.Instance.PushAsync(_busyIndicatorPopupPage);
                 }
