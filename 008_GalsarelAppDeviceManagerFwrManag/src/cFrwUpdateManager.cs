@@ -558,8 +558,8 @@ namespace Galsarel.App.DeviceManager.FwrManager.ChrthrWifi
                             }
                             break;
 
-                        // Entered after a poll reports "NOTHING". A reply always moves the state
-                        // to AnsReleaseNote, even when parsing the notes fails.
+                        // Entered after a poll reports "NOTHING". A reply moves the state to
+                        // AnsReleaseNote, or to Unknown with FrwDwnError when the notes fail to parse.
                         case enStatusUpdate.ReqReleaseNote:
                             GetGatewayFwReleaseNote();
 
@@ -619,13 +619,14 @@ namespace Galsarel.App.DeviceManager.FwrManager.ChrthrWifi
                         case enStatusUpdate.AnsPollingActUpgrade:
 
 
-                            // The 60 s limit runs from the flash ACK. The Ko event is raised but
-                            // the pass continues, so once the limit has passed it can be raised
-                            // again on every pass.
+                            // The 60 s limit runs from the flash ACK. Once it has passed, the Ko
+                            // event is raised and the polling stops.
                             if ((DateTime.Now - lcStartWaitingForDevDT).TotalSeconds > 60)
                             {
                                 // Timeout waiting for the device to send FW upgrade success result!!!!!
+                                lcStatusUpdate = enStatusUpdate.Unknown;
                                 OnNewState(enNewStateProcess.FrwUpgradeEndKo, Params);
+                                break;
                             }
                             lcStatusUpdate = enStatusUpdate.ReqPollingActUpgrade;
                             // Cleared so that a connection from an earlier step cannot make the
@@ -963,6 +964,15 @@ namespace Galsarel.App.DeviceManager.FwrManager.ChrthrWifi
                             lcDeviceManagerCrono.Disconnect();
 
                             OnNewState(enNewStateProcess.FrwDownloaded, Params);
+                        }
+                        else
+                        {
+                            lcStatusUpdate = enStatusUpdate.Unknown;
+                            terminatelcDeviceManagerCrono();
+                            lcDeviceManagerCrono.Disconnect();
+                            Params = new Dictionary<string, object>();
+                            Params.Add(KEY_DEVICE_IP, this.lcRemoteIP);
+                            OnNewState(enNewStateProcess.FrwDwnError, Params);
                         }
                         lcTimeoutAnswer.Set();
                         break;
