@@ -295,7 +295,7 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
                 // entries.
                 while (dayAfterTomorrow.Date <= ThermostatTime.Instance.Now.AddDays(9).Date)
                 {
-                    ret.Add(dayAfterTomorrow.ToString("dd/MM/yyyy"));
+                    ret.Add(dayAfterTomorrow.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
                     dayAfterTomorrow = dayAfterTomorrow.AddDays(1);
                 }
 
@@ -420,7 +420,7 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
                 var minutes = GetClosestMinuteStep(now);
                 SelectedTime = minutes.TimeOfDay;
             }
-            SelectedDay = first.Now.Hour < 23 ? AppResources.THERMOSTAT_TODAY : AppResources.THERMOSTAT_TOMORROW;
+            SelectedDay = first.Now.Hour < 23 && GetClosestMinuteStep(first.Now.AddHours(1)).Date == first.Now.Date ? AppResources.THERMOSTAT_TODAY : AppResources.THERMOSTAT_TOMORROW;
         }
 
         internal void SetData(DateTime selectedDateValue, TimelineItemsDataProvider provider)
@@ -472,7 +472,7 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
                 return;
             }
 
-            SelectedDay = date.Date.ToString("dd/MM/yyyy");
+            SelectedDay = date.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
         }
 
         #endregion
