@@ -220,7 +220,7 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
                 // when its midnight is not after now plus nine days; that always holds.
                 while (dt.Date <= ThermostatTime.Instance.Now.AddDays(9))
                 {
-                    collection.Add(dt.ToString("dd/MM/yyyy"));
+                    collection.Add(dt.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
                     dt = dt.AddDays(1);
                 }
                 collection.Add(AppResources.THERMOSTAT_FOREVER);
@@ -318,6 +318,7 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
         private void SetDataDefault()
         {
             var currentTime = ThermostatTime.Instance.GetFirstThermostatTime().Now;
+            SelectedDay = GetClosestMinuteStep(currentTime.AddHours(1)).Date == currentTime.Date ? AppResources.THERMOSTAT_TODAY : AppResources.THERMOSTAT_TOMORROW;
             // Between 23:01 and 23:07 the one-hour-ahead step would land past midnight, so the
             // time becomes 00:00:01 and the day becomes tomorrow.
             if (currentTime.TimeOfDay.Hours == 23 &&
@@ -330,7 +331,6 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
                 // Example: 14:38 plus one hour is 15:38, which rounds to 15:45.
                 SelectedTime = GetClosestMinuteStep(currentTime.AddHours(1)).TimeOfDay;
             }
-            SelectedDay = currentTime.Hour < 23 ? AppResources.THERMOSTAT_TODAY : AppResources.THERMOSTAT_TOMORROW;
             
         }
 
@@ -340,6 +340,8 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
         /// </summary>
         internal void SetData(DateTime selectedDateValue)
         {
+            SetSelectedDay(selectedDateValue);
+
             if (selectedDateValue == DateTime.MaxValue)
             {
                 SelectedTime = new TimeSpan();
@@ -348,8 +350,6 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
             {
                 SelectedTime = selectedDateValue - selectedDateValue.Date;
             }
-
-            SetSelectedDay(selectedDateValue);
         }
 
         internal void SetSelectedDay(DateTime date)
@@ -368,7 +368,7 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
                 SelectedDay = AppResources.THERMOSTAT_FOREVER;
             else
             {
-                SelectedDay = date.Date.ToString("dd/MM/yyyy");
+                SelectedDay = date.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             }
         }
 
