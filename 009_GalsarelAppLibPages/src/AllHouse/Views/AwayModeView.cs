@@ -347,7 +347,10 @@ namespace Galsarel.App.LibPages.AllHouse.Views
                         // minutes are forced to 0, so 24:30 becomes 24:00.
                         _vm.Midnight = hour == 24;
                         _vm.SelectedTime = new TimeSpan(hour, _vm.Midnight ? 0 : min, 0);
-                        _timePicker.IsOpen = false;
+                        if (_timePicker != null)
+                        {
+                            _timePicker.IsOpen = false;
+                        }
                 }
 
                 return false;
