@@ -411,7 +411,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
                     if (AddItemClicked!=null)
                         AddItemClicked(this, null);
                 }
-                else
+                else if (grid.AutomationId != "selectGrid_" + this.GetHashCode().ToString())
                 {
                     // Item rows carry their item as BindingContext.
                     SelectedItem = grid.BindingContext;
