@@ -196,10 +196,31 @@ namespace Galsarel.App.LibPages.Commons.Controls
                     }
 
                     break;
+                case NotifyCollectionChangedAction.Replace:
+                    if (e.OldItems != null)
+                    {
+                        foreach (var oldItem in e.OldItems)
+                        {
+                            this.orderedItems.Remove((TimelineItem)oldItem);
+                        }
+                    }
+
+                    if (e.NewItems != null)
+                    {
+                        foreach (var newItem in e.NewItems)
+                        {
+                            this.orderedItems.Add((TimelineItem)newItem);
+                        }
+                    }
+
+                    break;
+                case NotifyCollectionChangedAction.Reset:
+                    this.orderedItems = (sender as ObservableCollection<TimelineItem>)?.ToList() ?? new List<TimelineItem>();
+                    break;
             }
 
             // Added items are appended unsorted, and AddTimelineItems re-sorts them and rebuilds
-            // every column; Replace, Move and Reset only trigger the rebuild.
+            // every column; Move only triggers the rebuild.
             this.AddTimelineItems(this.orderedItems);
         }
 
@@ -240,8 +261,14 @@ namespace Galsarel.App.LibPages.Commons.Controls
 
         private void SetTimelineItems()
         {
-            // Min and Max throw on an empty list, so an empty ItemsSource ends here with an
-            // exception on the main thread.
+            // Min and Max throw on an empty list, so an empty ItemsSource only clears the grid.
+            if (this.orderedItems.Count == 0)
+            {
+                this.timelineGrid.Children.Clear();
+                this.timelineGrid.ColumnDefinitions.Clear();
+                return;
+            }
+
             DateTime timelineStart = this.orderedItems.Min(p => p.Date);
             DateTime timelineEnd = this.orderedItems.Max(p => p.Date);
 
@@ -331,7 +358,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
                     break;
             }
 
-            if (this.orderedItems != null)
+            if (this.orderedItems != null && this.orderedItems.Count > 0)
             {
                 DateTime timelineStart = this.orderedItems.Min(p => p.Date);
                 this.ScrollTo(position * this.oneMinuteWidth);
@@ -344,7 +371,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
         /// </summary>
         private void Sv_Scrolled(object sender, ScrolledEventArgs e)
         {
-            if (this.TimelineViewMode == TimelineViewMode.View)
+            if (this.TimelineViewMode == TimelineViewMode.View && this.orderedItems != null && this.orderedItems.Count > 0)
             {
                 var scrollX = e.ScrollX;
                 DateTime timelineStart = this.orderedItems.Min(p => p.Date);
