@@ -33,6 +33,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
         private const int REFRESH_RATE_IN_SECONDS = 30;
         private bool _timerStarted = false;
         private int _countTimer = 0;
+        private bool _datesShifted = false;
 
         public bool Working
         {
@@ -210,6 +211,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
             }
             // Working must be true before the first draw, because SetTimelineItems returns at once
             // when it is false.
+            _datesShifted = false;
             Working = true;
             SetTimelineItems(isAllHouse);
 
@@ -224,9 +226,9 @@ namespace Galsarel.App.LibPages.Commons.Controls
                     if (!_timerStarted)
                     {
                         _countTimer = 0;
-                        // Only one timer is started per instance, guarded by _timerStarted.
-                        // Calling this again replaces the items but reuses the running timer.
-                        Device.StartTimer(TimeSpan.FromSeconds(1), () => TimerSetTimelineItems(isAllHouse));
+                        // One timer runs at a time; it clears _timerStarted when it stops.
+                        // Calling this again replaces the items and reuses a running timer.
+                        Device.StartTimer(TimeSpan.FromSeconds(1), () => _timerStarted = TimerSetTimelineItems(isAllHouse));
                         _timerStarted = true;
                     }
                 }
@@ -238,7 +240,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
                     if (!_timerStarted)
                     {
                         _countTimer = 0;
-                        Device.StartTimer(TimeSpan.FromSeconds(1), () => TimerSetTimelineItems(isAllHouse));
+                        Device.StartTimer(TimeSpan.FromSeconds(1), () => _timerStarted = TimerSetTimelineItems(isAllHouse));
                         _timerStarted = true;
                     }
                 }
@@ -313,6 +315,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
                 // DataProvider on every refresh. This is how a new day's schedule gets picked up
                 // after midnight.
                 _orderedItems = new List<TimelineItem>();
+                _datesShifted = false;
                 if (DataProvider != null && DataProvider.Items != null)
                 {
                     var programItems = DataProvider.ItemsForDay(WeekDaysUtils.Today);
@@ -322,6 +325,9 @@ namespace Galsarel.App.LibPages.Commons.Controls
                     }
                 }
             }
+
+            if (_orderedItems.Count == 0)
+                return false;
 
             // _start and _end are the earliest and latest item dates. Every column width is a
             // share of the minutes between them.
@@ -401,7 +407,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
 
                 for (var i = 0; i < _orderedItems.Count(); i++)
                 {
-                    if (nowItem != null && !_orderedItems[i].IsNowBar && i != 0 && i != _orderedItems.Count - 1)
+                    if (!_datesShifted && nowItem != null && !_orderedItems[i].IsNowBar && i != 0 && i != _orderedItems.Count - 1)
                     {
                         _orderedItems[i].Date = _orderedItems[i].Date.AddSeconds(-30);
                     }
@@ -438,6 +444,9 @@ namespace Galsarel.App.LibPages.Commons.Controls
                         AddTimelineItem(_orderedItems[i], gridWidth, LabelAlignment.None);
                     }
                 }
+
+                if (nowItem != null)
+                    _datesShifted = true;
 
                 if (ShowNowLabel && Mode == ThermostatViewMode.Program)
                 {
