@@ -19,7 +19,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
     {
         public static readonly BindableProperty SelectItemCommandProperty = BindableProperty.Create("SelectSlotCommand", typeof(ICommand), typeof(BelsavoTimelineListView), null, BindingMode.OneWay);
         public static readonly BindableProperty TimelineHeightProperty = BindableProperty.Create("TimelineHeight", typeof(double), typeof(BelsavoTimelineListView), 80.0, BindingMode.OneWay);
-        public static readonly BindableProperty TimelineViewModeProperty = BindableProperty.Create("TimelineViewMode", typeof(TimelineViewMode), typeof(BelsavoTimelineListView), TimelineViewMode.View, BindingMode.TwoWay);
+        public static readonly BindableProperty TimelineViewModeProperty = BindableProperty.Create("TimelineViewMode", typeof(TimelineViewMode), typeof(BelsavoTimelineListView), TimelineViewMode.View, BindingMode.TwoWay, null, OnTimelineModeChanged);
         public static readonly BindableProperty CurrentDayProperty = BindableProperty.Create("CurrentDay", typeof(WeekDays), typeof(BelsavoTimelineListView), WeekDays.Monday, BindingMode.TwoWay, null, OnCurrentDayChanged);
         public static readonly BindableProperty CurrentSlotProperty = BindableProperty.Create("CurrentSlot", typeof(TimelineItem), typeof(BelsavoTimelineListView), null, BindingMode.TwoWay, null, OnCurrentSlotChanged);
         public static readonly BindableProperty DayChangedCommandProperty = BindableProperty.Create("DayChangedCommand", typeof(ICommand), typeof(BelsavoTimelineListView), null, BindingMode.OneWay);
