@@ -276,6 +276,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
             };
 
             grid.Children.Add(_textLabel, 0, 0);
+            grid.Children.Add(image, 1, 0);
 
             grid.SetBinding(Grid.HeightRequestProperty, new Binding("RowHeight", source: this));
             grid.GestureRecognizers.Add(_tapGestureRecognizer);
