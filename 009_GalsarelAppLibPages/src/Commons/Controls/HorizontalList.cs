@@ -80,8 +80,8 @@ namespace Galsarel.App.LibPages.Commons.Controls
         }
 
         /// <summary>
-        /// Both old and new sources must be ObservableCollection&lt;TimelineItem&gt;. For any other
-        /// type the as-cast yields null, and the event line throws NullReferenceException.
+        /// Sources that implement INotifyCollectionChanged are tracked for changes. Other sources
+        /// are shown as they are when set.
         /// </summary>
         private static void ItemsSourceChanged(BindableObject bindable, IEnumerable oldValue, IEnumerable newValue)
         {
@@ -89,16 +89,18 @@ namespace Galsarel.App.LibPages.Commons.Controls
 
             if (oldValue != null)
             {
-                var oc = oldValue as ObservableCollection<TimelineItem>;
-                oc.CollectionChanged -= ctrl.OnItemsSourceCollectionChanged;
+                var oc = oldValue as INotifyCollectionChanged;
+                if (oc != null)
+                    oc.CollectionChanged -= ctrl.OnItemsSourceCollectionChanged;
             }
 
             if (newValue != null)
             {
-                var oc = newValue as ObservableCollection<TimelineItem>;
-                oc.CollectionChanged += ctrl.OnItemsSourceCollectionChanged;
-                // Builds the full set of views once. After that, Add and Remove notifications
-                // update the views one at a time.
+                var oc = newValue as INotifyCollectionChanged;
+                if (oc != null)
+                    oc.CollectionChanged += ctrl.OnItemsSourceCollectionChanged;
+                // Builds the full set of views once. After that, Add notifications queue a
+                // rebuild and Remove notifications update the views one at a time.
                 ctrl.SetItems();
             }
         }
@@ -114,13 +116,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
                 case NotifyCollectionChangedAction.Add:
                     if (e.NewItems != null)
                     {
-                        foreach (object item in e.NewItems)
-                        {
-                            var itemView = GetItemView(item);
-                            int index = e.NewStartingIndex;
-
-                            ItemsStackLayout.Children.Insert(index, itemView);
-                        }
+                        SetItems();
                     }
 
                     break;
