@@ -354,13 +354,13 @@ namespace Galsarel.App.LibPages.Commons.Controls
             }
             else
             {
-                // _tempItems is null until the first accepted selection, and Items must be
-                // non-null; this branch assumes both.
+                // _tempItems is null until the first accepted selection, and then nothing is
+                // restored; Items must be non-null, which this branch assumes.
                 foreach (var item in Items)
                 {
                     if (item != null)
                     {
-                        var selected = _tempItems.FirstOrDefault(p => p.ProfileIndex == item.ProfileIndex);
+                        var selected = _tempItems?.FirstOrDefault(p => p.ProfileIndex == item.ProfileIndex);
 
                         if (selected != null)
                         {
