@@ -183,6 +183,8 @@ namespace Galsarel.App.LibPages.Commons.Controls
 				new ColumnDefinition { Width = GridLength.Auto }, 
 				new ColumnDefinition { Width = new GridLength (1, GridUnitType.Star) }, 
 			};
+
+			OnNewTimeChanged (this, null, Time);
 		}
 
 		/// <summary>
@@ -236,9 +238,9 @@ namespace Galsarel.App.LibPages.Commons.Controls
 		}
 
 		/// <summary>
-		/// Returns null when the labels do not parse. This is the case before Time first changes,
-		/// because the labels are still empty and the buttons then do nothing. In 12-hour form the
-		/// fixed "AM"/"PM" text is parsed with the current culture.
+		/// Returns null when the labels do not parse. The labels are filled from Time when the
+		/// control is built, so they are never empty. In 12-hour form the
+		/// fixed "AM"/"PM" text is parsed with the invariant culture.
 		/// </summary>
 		private DateTime? GetTimeFromLabels()
 		{
@@ -254,7 +256,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
 			DateTime newTime;
 			if (!String.IsNullOrEmpty (TimeString)) 
 			{
-				if (DateTime.TryParse (TimeString, out newTime)) {
+				if (DateTime.TryParse (TimeString, CultureInfo.InvariantCulture, DateTimeStyles.None, out newTime)) {
 					time = newTime;
 				}
 			}
@@ -273,7 +275,7 @@ namespace Galsarel.App.LibPages.Commons.Controls
 		private static void OnNewTimeChanged(BindableObject bindable, object oldValue, object newValue)
 		{
 			var picker = bindable as SimplePicker;
-			if (picker != null && !oldValue.Equals (newValue)) 
+			if (picker != null && !Equals (oldValue, newValue)) 
 			{
 				string Hours="", Minutes="", AM = "";
 
