@@ -140,7 +140,7 @@ namespace Galsarel.App.LibPages.Federation.ViewModels
         /// <param name="view">cPageMasterTypeContent</param>
         public async Task ManageFederationWithConsent(AuthenticationResult authenticationResult, cPageMasterTypeContent view)
         {
-            // This spinner is stopped in GetFederation or in its callbacks.
+            // This spinner is stopped on the error paths below, otherwise in GetFederation or its callbacks.
             view.ShowSpinningOperation(AppResources.OPERATION_IN_PROGRESS);
             var applicationToken = await GetApplicativeToken();
             if (applicationToken != null)
@@ -156,6 +156,7 @@ namespace Galsarel.App.LibPages.Federation.ViewModels
                         Constants.PrivacyPolicyConsent);
                     if (!postConsent)
                     {
+                        view?.StopSpinningOperation();
                         view?.ShowError($"{AppResources.OPERATION_FAILED}{Environment.NewLine}{AppResources.TRY_LATER}");
                         return;
                     }
@@ -180,12 +181,14 @@ namespace Galsarel.App.LibPages.Federation.ViewModels
                     }
                     else
                     {
+                        view.StopSpinningOperation();
                         view.ShowError(AppResources.OPERATION_FAILED);
                     }
                 }
             }
             else
             {
+                view.StopSpinningOperation();
                 view.ShowError(AppResources.OPERATION_FAILED);
             }
         }
