@@ -117,7 +117,7 @@ namespace Galsarel.App.LibPages.Federation.Views
             grid.Children.Add(lblConnectedApps, 0, 2);
             grid.Children.Add(labelTermCond, 0, 3);
 
-            // Middle row is a fixed 3 units high while the text grid inside it is Auto; the star
+            // Middle row is Auto so it fits the text grid inside it; the star
             // rows on either side share what is left.
             var grid2 = new Grid()
             {
@@ -125,7 +125,7 @@ namespace Galsarel.App.LibPages.Federation.Views
                 RowDefinitions = new RowDefinitionCollection()
                 {
                     new RowDefinition { Height = GridLength.Star },
-                    new RowDefinition { Height = 3, },
+                    new RowDefinition { Height = GridLength.Auto },
                     new RowDefinition { Height = GridLength.Star },
                 },
 
