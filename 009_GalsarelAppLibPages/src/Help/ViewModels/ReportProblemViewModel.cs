@@ -156,9 +156,10 @@ namespace Galsarel.App.LibPages.Help.ViewModels
 						// request still sends what the user typed.
 						var message = Issue;
 
-                        // Not awaited: the success toast appears as soon as the request is queued,
-                        // and exceptions thrown inside the task never reach the catch below.
-                        Task.Run(() =>
+                        // Awaited: the success toast appears only after the handler has saved the
+                        // log. The handler catches its own errors, so a failed save still ends in
+                        // the success toast.
+                        await Task.Run(() =>
                         {
                             view.OnActRequest(enPagesType.ContactLocalTechnician, enPageRequestType.SendEmail, new Dictionary<string, object>() { ["StringMessage"] = message });
                         });
