@@ -179,13 +179,16 @@ namespace Galsarel.App.LibPages.Invitation
                 IsOperationRunning = true;
 
                 bool isConnected = await CheckInternetConnection();
-                // The guard is released on a 1000 ms delay right after the connectivity check, so
-                // the plant fetch that follows is no longer covered by it.
-                SetToFalseIsOperationRunning(1000);
+                // The guard is released on a 1000 ms delay once the connectivity check fails or the
+                // plant fetch completes, so the fetch stays covered by it.
                 if (!isConnected)
+                {
+                    SetToFalseIsOperationRunning(1000);
                     return;
+                }
 
                 List<cUserPlant> plants = await GetPlantsAsync();
+                SetToFalseIsOperationRunning(1000);
                 // Null means the plant fetch failed; an empty list is a valid result and lets the
                 // invitation be accepted.
                 if (plants != null)
