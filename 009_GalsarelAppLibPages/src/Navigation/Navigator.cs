@@ -96,7 +96,8 @@ namespace Galsarel.App.LibPages.Navigation
 		}
 		public async Task<IViewModel> PopModalAsync<TViewModel>(Action<TViewModel> setStateAction = null) where TViewModel : class, IViewModel
 		{
-			var previewViewModel = Navigation.NavigationStack.ElementAt(Navigation.NavigationStack.Count - 2).BindingContext as TViewModel;
+			var previousPage = Navigation.ModalStack.Count > 1 ? Navigation.ModalStack.ElementAt(Navigation.ModalStack.Count - 2) : Navigation.NavigationStack.LastOrDefault();
+			var previewViewModel = previousPage?.BindingContext as TViewModel;
 			if (setStateAction != null)
 				previewViewModel.SetState(setStateAction);
 			Page page = await Navigation.PopModalAsync();
