@@ -574,10 +574,12 @@ namespace Galsarel.App.LibPages.Settings.ViewModels
             {
                 confMsgValues.Add(cGlobalConst.lccHeatingTemperatureSet, HeatingProtection);
                 confMsgValues.Add(cGlobalConst.lccCoolingTemperatureSet, CoolingProtection);
-                // Unlike the Fahrenheit branch, there is no parse guard here, so a null selected
-                // mode throws.
-                confMsgValues.Add(cGlobalConst.lccHeatingSystemTemperature, (SelectedHeatingSystemMode.Replace(',', '.') + "00000"));
-                confMsgValues.Add(cGlobalConst.lccCoolingSystemTemperature, (SelectedCoolingSystemMode.Replace(',', '.') + "00000"));
+                // A null selected mode is left out of the message, as a failed parse is in the
+                // Fahrenheit branch.
+                if (SelectedHeatingSystemMode != null)
+                    confMsgValues.Add(cGlobalConst.lccHeatingSystemTemperature, (SelectedHeatingSystemMode.Replace(',', '.') + "00000"));
+                if (SelectedCoolingSystemMode != null)
+                    confMsgValues.Add(cGlobalConst.lccCoolingSystemTemperature, (SelectedCoolingSystemMode.Replace(',', '.') + "00000"));
             }
 
             confMsgValues.Add(cGlobalConst.lccTemperatureFormatSet, SelectedTemperatureFormat == AppResources.CELSIUS ? Celsius : Fahrenheit);
@@ -586,8 +588,10 @@ namespace Galsarel.App.LibPages.Settings.ViewModels
 
             // These lookups use literal keys and assume the cGlobalConst key values match them. A
             // missing key throws KeyNotFoundException.
-            DependencyService.Get<ICustomApp>().FirebaseLogEvent(enFirebaseEvents.HeatingSystemTemperature, confMsgValues["heatingSystemTemperature"].ToString(), "");
-            DependencyService.Get<ICustomApp>().FirebaseLogEvent(enFirebaseEvents.CoolingSystemTemperature, confMsgValues["coolingSystemTemperature"].ToString(), "");
+            if (confMsgValues.ContainsKey("heatingSystemTemperature"))
+                DependencyService.Get<ICustomApp>().FirebaseLogEvent(enFirebaseEvents.HeatingSystemTemperature, confMsgValues["heatingSystemTemperature"].ToString(), "");
+            if (confMsgValues.ContainsKey("coolingSystemTemperature"))
+                DependencyService.Get<ICustomApp>().FirebaseLogEvent(enFirebaseEvents.CoolingSystemTemperature, confMsgValues["coolingSystemTemperature"].ToString(), "");
             DependencyService.Get<ICustomApp>().FirebaseLogEvent(enFirebaseEvents.HeatingTemperatureSet, confMsgValues["heatingTemperatureSet"].ToString(), "");
             DependencyService.Get<ICustomApp>().FirebaseLogEvent(enFirebaseEvents.CoolingTemperatureSet, confMsgValues["coolingTemperatureSet"].ToString(), "");
 
@@ -843,12 +847,12 @@ namespace Galsarel.App.LibPages.Settings.ViewModels
                     {
                         // The picker bounds are rebuilt as text from the first and last integer
                         // entries plus the first and last decimal entries, joined with the current
-                        // UI culture's decimal separator, because decimal.TryParse without a
+                        // culture's decimal separator, because decimal.TryParse without a
                         // culture argument parses with the current culture. The list is expected
                         // to hold integers at index 0 and decimals at index 2; index 1 is not read
                         // here.
-                        var minVal = decimal.TryParse(intTemperatures.FirstOrDefault()?.ToString() + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator + minDecPart.ToString(), out var minTemp);
-                        var maxVal = decimal.TryParse(intTemperatures.LastOrDefault()?.ToString() + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator + maxDecPart.ToString(), out var maxTemp);
+                        var minVal = decimal.TryParse(intTemperatures.FirstOrDefault()?.ToString() + CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + minDecPart.ToString(), out var minTemp);
+                        var maxVal = decimal.TryParse(intTemperatures.LastOrDefault()?.ToString() + CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + maxDecPart.ToString(), out var maxTemp);
 
                         if (minVal)
                         {
