@@ -872,9 +872,8 @@ namespace Galsarel.App.LibPages.Settings.Views
                     string integerTempValue = e.NewValue?[0]?.ToString();
                     string decimalTempValue = e.NewValue?[2]?.ToString();
 
-                    // For example, "21" and "5" become "21,5" under a culture that uses a comma. A
-                    // plain decimal.TryParse reads that as 21.5 when the current culture's
-                    // separator matches the UI culture's one.
+                    // For example, "21" and "5" become "21,5" under a culture that uses a comma.
+                    // Parsing with the UI culture reads that as 21.5.
                     string fullTemp =
                         $"{integerTempValue}{CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator}{decimalTempValue}";
 
@@ -884,22 +883,24 @@ namespace Galsarel.App.LibPages.Settings.Views
                             // If parsing fails, for instance because a column was null and the
                             // string reduced to just the separator, the view model value stays as
                             // it was. The dialog still closes.
-                            if (decimal.TryParse(fullTemp, out var heatingProtInDecimal))
+                            if (decimal.TryParse(fullTemp, NumberStyles.Number, CultureInfo.CurrentUICulture, out var heatingProtInDecimal))
                             {
                                 _vm.HeatingProtection = heatingProtInDecimal;
                             }
 
                             break;
                         case PickerType.CoolingProtection:
-                            if (decimal.TryParse(fullTemp, out var coolingProtInDecimal))
+                            if (decimal.TryParse(fullTemp, NumberStyles.Number, CultureInfo.CurrentUICulture, out var coolingProtInDecimal))
                             {
                                 _vm.CoolingProtection = coolingProtInDecimal;
                             }
                             break;
                         case PickerType.Calibration:
-                            if (decimal.TryParse(fullTemp, out var calibrationInDecimal))
+                            // The columns hold Math.Floor of the value and its positive tenth (-0.5 is
+                            // "-1" and "5"), so they are added, not joined as text.
+                            if (decimal.TryParse(integerTempValue, out var calibrationInt) && int.TryParse(decimalTempValue, out var calibrationTenth))
                             {
-                                _vm.SelectedCalibrationValue = calibrationInDecimal;
+                                _vm.SelectedCalibrationValue = calibrationInt + calibrationTenth / 10m;
                             }
                             break;
                     }
