@@ -373,12 +373,12 @@ namespace Galsarel.App.LibPages
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            // On Android the slider is forced to its maximum of 100 on every appearance, and
-            // Changed is then cleared so that this reset does not show the save button as if the
-            // user had edited the distance.
+            // On Android the slider is set again to the view model distance on every appearance,
+            // and Changed is then cleared so that this reset does not show the save button as if
+            // the user had edited the distance.
             if (OSVersionHelper.AndroidOSVersion != 0)
             {
-                _sliderDistance.Value = 100;
+                _sliderDistance.Value = ViewModel.DistanceSliderValue;
                 ViewModel.Changed = false;
             }
 
