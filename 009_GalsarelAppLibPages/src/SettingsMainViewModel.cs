@@ -69,7 +69,7 @@ namespace Galsarel.App.LibPages
             _connectionService = DependencyService.Get<IConnectionService>();
         }
 
-        protected override void OnShowEvent()
+        protected override async void OnShowEvent()
         {
             try
             {
@@ -81,10 +81,10 @@ namespace Galsarel.App.LibPages
                 {
                     do
                     {
-                        // This blocks the calling thread in two-second steps until the plant
-                        // retrieval flag clears, so the screen cannot show stale plant data; while
-                        // it waits, nothing on this thread runs.
-                        Task.Delay(2000).Wait();
+                        // This waits asynchronously in two-second steps until the plant
+                        // retrieval flag clears, so the screen cannot show stale plant data; the
+                        // calling thread stays free while it waits.
+                        await Task.Delay(2000);
                     } while (Constants.RetrievingPlants);
                 }
                 HouseName = cAppData.Instance.House_Name;
@@ -107,7 +107,10 @@ namespace Galsarel.App.LibPages
             // Handlers are attached on every show and detached on every disappear, so the pairing
             // must stay balanced or each reappearance would add a duplicate subscription and flag
             // updates more than once.
+            // Unhooked first: after the wait above, the page may have been left and shown again.
+            _connectionService.FirmwareIsAvailable -= OnFirmwareIsAvailable;
             _connectionService.FirmwareIsAvailable += OnFirmwareIsAvailable;
+            _connectionService.FirmwareIsNotAvailable -= OnFirmwareIsNotAvailable;
             _connectionService.FirmwareIsNotAvailable += OnFirmwareIsNotAvailable;
         }
 
