@@ -308,8 +308,8 @@ namespace Galsarel.App.LibPages
             await view.ShowSpinningOperationAsync(AppResources.OPERATION_IN_PROGRESS);
 
             // The status is cloned so the gateway's stored status stays unchanged until the device
-            // confirms. If the gateway or its status is null, nothing is sent and only the busy
-            // flag is reset.
+            // confirms. If the gateway or its status is null, nothing is sent, the spinner is
+            // stopped and the busy flag is reset.
             var status = _gateway?.Status?.Clone();
             if (status != null)
             {
@@ -362,6 +362,10 @@ namespace Galsarel.App.LibPages
                         });
                     });
             }
+            else
+            {
+                await view.StopSpinningOperationAsync();
+            }
 
             SetToFalseIsOperationRunning(OperationDelay);
         }
@@ -406,6 +410,12 @@ namespace Galsarel.App.LibPages
 
             // The gateway is dropped from the connection service and the app leaves the page only
             // after the web service returns RESTOK_200. On any other result the user stays here.
+            if (_gateway == null)
+            {
+                view.ShowError(AppResources.ResourceManager.GetString("ERROR_ON_DELETING_DEVICE"), 2000);
+                SetToFalseIsOperationRunning(1000);
+                return;
+            }
             await DeletePlant_GTW(_gateway.PlantID, _gateway.ID);
 
             if (_myDeleteGateway == cClientREST.enDeleteGateway.RESTOK_200)
@@ -521,7 +531,7 @@ namespace Galsarel.App.LibPages
                     var param = new System.Collections.Generic.Dictionary<string, Object>
                     {
                         {cGlobalConst.lccDeviceName, ThermostatName},
-                        {"GatewayId", _gateway.ID}
+                        {"GatewayId", _gatewayId}
                     };
                     // The rename is passed to the view as a request. This class does not apply it
                     // to the gateway itself.
