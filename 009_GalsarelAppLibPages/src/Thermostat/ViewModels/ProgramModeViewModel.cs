@@ -197,7 +197,7 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
             var offModeVm = Bootstrapper.InstanceOf<OffModeViewModel>();
             // Without a next program change from the current thermostat time, the off screen gets
             // its default data instead of an end time.
-            var nextTemp = DataProvider.GetNextTemperatureChange(ThermostatTime.Instance.Now);
+            var nextTemp = DataProvider?.GetNextTemperatureChange(ThermostatTime.Instance.Now);
             if (nextTemp != null)
             {
                 offModeVm.SetData((DateTime)nextTemp);
@@ -217,7 +217,7 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
         {
             ProceedToCommandScreen(enPageFunctionResult.GotoThermostatManualScreen);
             var manualModeVm = Bootstrapper.InstanceOf<ManualModeViewModel>();
-            var nextTemp = DataProvider.GetNextTemperatureChange(ThermostatTime.Instance.Now);
+            var nextTemp = DataProvider?.GetNextTemperatureChange(ThermostatTime.Instance.Now);
             // The manual screen gets the current set point and the next program change as its end;
             // otherwise it falls back to defaults.
             if (nextTemp != null && DataProvider != null)
@@ -391,11 +391,11 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
                     // When not forever, the label is the remaining time as hours and minutes, for
                     // example 1:30 remaining gives "01:30 " followed by the day text, which is
                     // empty from SwitchMode.
-                    string selectedDay = TimelineUtils.Forever ? newMode.SelectedDay : String.Format("{0:hh\\:mm} {1}", newMode.SelectedTime, newMode.SelectedDay);
+                    string selectedDay = TimelineUtils.Forever ? newMode.SelectedDay : String.Format("{0:00}:{1:mm} {2}", (int)newMode.SelectedTime.TotalHours, newMode.SelectedTime, newMode.SelectedDay);
                     GenerateManualEvents(newMode.Start, newMode.End, selectedDay);
                     break;
                 case ThermostatViewMode.ThermostatOff:
-                    string day = TimelineUtils.Forever ? newMode.SelectedDay : String.Format("{0:hh\\:mm} {1}", newMode.SelectedTime, newMode.SelectedDay);
+                    string day = TimelineUtils.Forever ? newMode.SelectedDay : String.Format("{0:00}:{1:mm} {2}", (int)newMode.SelectedTime.TotalHours, newMode.SelectedTime, newMode.SelectedDay);
                     GenerateOffEvents(newMode.Start, newMode.End, day);
                     break;
                 case ThermostatViewMode.BoostMode:
