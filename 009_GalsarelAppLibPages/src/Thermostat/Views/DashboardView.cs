@@ -120,9 +120,9 @@ namespace Galsarel.App.LibPages.Thermostat.Views
                 }
             };
 
-            // The mode is captured here so that the first refresh rebuilds only if the mode has
-            // changed since construction. The initial bottom grid is always the button grid.
-            _previousAllHouseMode = _viewModel.AllHouseMode;
+            // The initial bottom grid is always the button grid, so that mode is recorded here and
+            // the first refresh rebuilds for any other mode.
+            _previousAllHouseMode = ThermostatViewMode.AllButton;
 
             // The refresh can arrive from any thread, so it is routed through the main-thread
             // check before any view is touched.
