@@ -374,7 +374,7 @@ namespace Galsarel.App.LibPages.Thermostat.Views
                     // The integer and decimal columns are joined with the current UI culture's
                     // separator, matching how the button preselected them. If parsing fails, the
                     // old temperature is kept, but the dialog still closes.
-                    if (decimal.TryParse(collection[0]?.ToString() + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator + collection[2]?.ToString(), out selectedTemperature))
+                    if (decimal.TryParse(collection[0]?.ToString() + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator + collection[2]?.ToString(), NumberStyles.Number, CultureInfo.CurrentUICulture, out selectedTemperature))
                     {
                         _vm.SelectedTemperature = selectedTemperature;
                     }
