@@ -112,7 +112,7 @@ namespace Galsarel.App.LibPages
                                 catch (Exception ex)
                                 {
                                     cLogger.TraceIt("ThermostatTime", "Exception while retrieving Universal Time", cLogger.enLoggingType.Error, Utils.GetCurrentTime(), ex);
-                                    internetTime = System.DateTime.Now;
+                                    internetTime = System.DateTime.UtcNow;
                                 }
                                 return internetTime;
                             })
