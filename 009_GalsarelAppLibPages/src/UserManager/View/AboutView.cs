@@ -172,9 +172,9 @@ namespace Galsarel.App.LibPages.UserManager.View
                     }
                 }
             };
-            // Read once during construction, before any binding context change, so the check uses
-            // the button's visibility at that moment.
-            if(btnPortole.IsVisible)
+            // Read once during construction from the view model, so the check uses the same
+            // value the button's visibility is bound to.
+            if(_vm.IsDebugEnviroment)
             {
                 // Sets the disabled-user timestamp one minute in the past and clears the
                 // disabled-user mail.
