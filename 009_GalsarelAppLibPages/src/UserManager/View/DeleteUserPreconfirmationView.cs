@@ -194,7 +194,7 @@ namespace Galsarel.App.LibPages.UserManager.View
                     if (_sizeValue != 0)
                     {
                         var increment = _sizeValue - view.Height;
-                        buttonsGrid.Margin = increment < 0 ? new Thickness(0, 0, 0, (-increment) + 10) : new Thickness(0, 0, 0, 10);
+                        buttonsGrid.Margin = increment > 0 ? new Thickness(0, 0, 0, increment + 10) : new Thickness(0, 0, 0, 10);
                         _sizeValue = view.Height;
                     }
                     else
