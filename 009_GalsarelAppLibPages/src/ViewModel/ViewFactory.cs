@@ -37,9 +37,8 @@ namespace Galsarel.App.LibPages.ViewModel
             viewModel = ComponentContext.Resolve<TViewModel>();
             var viewType = Map[typeof(TViewModel)];
 
-            // Only Page-derived views work with this overload. Any other VisualElement casts to
-            // null here, and setting BindingContext then throws.
-            VisualElement view = ComponentContext.Resolve(viewType) as Page;
+            // Any VisualElement is accepted here.
+            VisualElement view = ComponentContext.Resolve(viewType) as VisualElement;
 
             // State is applied before BindingContext is set, so the bindings' first read already
             // sees the updated values.
