@@ -150,7 +150,7 @@ namespace Galsarel.App.LibPages.Wizard.ViewModels
         {
             // Monday's timeline is used as the preview of each profile.
             ObservableCollection<ProfileProgramTimeline> programs = this.profileManager.ProfileProgramsForDay(WeekDays.Monday, this.WizardSharedData.TemperatureProgramType == TemperatureProgramType.Heating);
-            this.MaxProfilesReached = this.profileManager.CanAddProfile();
+            this.MaxProfilesReached = !this.profileManager.CanAddProfile();
             foreach (ProfileProgramTimeline item in programs)
             {
                 foreach (TimelineItem i in item.Items)
