@@ -189,6 +189,8 @@ namespace Galsarel.App.LibPages.Wizard.ViewModels
 				{
 					currentView.ShowError(AppResources.WIZARD_ADD_PROGRAMS_COUNT_ERROR, 3000);
 
+					CreatedNewProgram = false;
+
 					return;
 				}
 			}
