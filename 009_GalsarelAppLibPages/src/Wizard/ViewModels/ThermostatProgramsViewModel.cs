@@ -75,10 +75,12 @@ namespace Galsarel.App.LibPages.Wizard.ViewModels
 			await Task.Run(() => GetThermostats());
 
 			var deselectThermostatMessage = CommunicationMessage.DeselectThermostat.ToString();
-			// The subscriptions are added on every show and are never removed in OnDissapearing.
+			// The subscriptions are replaced on every show, so only one of each is active.
+			MessagingCenter.Unsubscribe<string>(this, deselectThermostatMessage);
 			MessagingCenter.Subscribe<string>(this, deselectThermostatMessage, (str) => DeselectThermostatProfile());
 
 			var newProfilesCreated = CommunicationMessage.ProfilesUpdated.ToString();
+			MessagingCenter.Unsubscribe<string>(this, newProfilesCreated);
 			MessagingCenter.Subscribe<string>(this, newProfilesCreated, (str) =>
 			{
 				// Profiles are refreshed over the remote connection when it is available and
@@ -378,21 +380,21 @@ namespace Galsarel.App.LibPages.Wizard.ViewModels
 		void PresentProfiles(GWsInfo gateway)
 		{
 			var view = Navigator.View<ThermostatProgramsViewModel>(this);
-			if (gateway != null)
+			if (gateway != null && gateway.Status != null)
 			{
-				// The Status null check covers only the profile load. The lines after it read
-				// gateway.Status without a check, so a null Status throws there.
+				// Nothing is presented until the gateway Status is known. The program type is set
+				// before the profile load so the load uses this gateway's function.
+				WizardSharedData.TemperatureProgramType =
+					(gateway.Status.Function == enFunction.Heating
+						 ? TemperatureProgramType.Heating
+						 : TemperatureProgramType.Cooling);
+
 				if (gateway.Status != null)
 				{
 					_profileManager.SelectedUserProfileId = gateway.Status.Program_number;
 					_profileManager.SelectedUserProfileProvider.LoadDataFromFiles(
 						WizardSharedData.TemperatureProgramType == TemperatureProgramType.Heating);
 				}
-
-				WizardSharedData.TemperatureProgramType =
-					(gateway.Status.Function == enFunction.Heating
-						 ? TemperatureProgramType.Heating
-						 : TemperatureProgramType.Cooling);
 
 				var transformedList =
 					_profileManager.ProfileProgramsForDay(WeekDays.Monday, gateway.Status
