@@ -192,10 +192,9 @@ namespace Galsarel.App.LibPages.Wizard.Views
                 }
                 else
                 {
-                    // The resource text and Message are joined and the result is used as a format
-                    // string. Braces in either part are parsed as placeholders and can throw
-                    // FormatException.
-                    _lblOpe.Text = string.Format(AppResources.ResourceManager.GetString(KeyString) + Message);
+                    // The resource text and Message are joined as plain text. Braces in either part
+                    // are shown as they are.
+                    _lblOpe.Text = string.Format("{0}{1}", AppResources.ResourceManager.GetString(KeyString), Message);
                     _lblOpe.IsVisible = true;
                 }
             });
