@@ -233,9 +233,9 @@ namespace Galsarel.App.LibPages.Wizard.Views
                 }
                 else
                 {
-                    // The concatenated text is treated as a format string, so any braces in the
-                    // resource text or in Message are parsed as placeholders and may throw.
-                    _lblOpe.Text = string.Format(AppResources.ResourceManager.GetString(KeyString) + Message);
+                    // The resource text and Message are passed as format arguments, so any braces
+                    // in them are shown as written.
+                    _lblOpe.Text = string.Format("{0}{1}", AppResources.ResourceManager.GetString(KeyString), Message);
                     _lblOpe.IsVisible = true;
                 }
             });
