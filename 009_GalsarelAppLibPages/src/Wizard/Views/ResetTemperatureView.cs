@@ -334,21 +334,21 @@ namespace Galsarel.App.LibPages.Wizard.Views
                         case PickerType.Out:
                             // When the text does not parse, the view model keeps its old value.
                             // The picker still closes below.
-                            if (decimal.TryParse(newValue, out decimal out_newValue))
+                            if (decimal.TryParse(newValue, NumberStyles.Number, CultureInfo.CurrentUICulture, out decimal out_newValue))
                             {
                                 _vm.SelectedAwayTemperature = out_newValue;
                             }
                             break;
 
                         case PickerType.In:
-                            if (decimal.TryParse(newValue, out decimal in_newValue))
+                            if (decimal.TryParse(newValue, NumberStyles.Number, CultureInfo.CurrentUICulture, out decimal in_newValue))
                             {
                                 _vm.SelectedHomeTemperature = in_newValue;
                             }
                             break;
 
                         case PickerType.Night:
-                            if (decimal.TryParse(newValue, out decimal night_newValue))
+                            if (decimal.TryParse(newValue, NumberStyles.Number, CultureInfo.CurrentUICulture, out decimal night_newValue))
                             {
                                 _vm.SelectedNightTemperature = night_newValue;
                             }
