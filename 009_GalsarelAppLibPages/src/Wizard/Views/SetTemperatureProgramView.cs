@@ -540,10 +540,10 @@ namespace Galsarel.App.LibPages.Wizard.Views
                 {
                     var arg1 = e.NewValue;
                     // The picker columns are integer part, separator, fractional part, so indexes
-                    // 0 and 2 are joined with the current UI culture's separator; for example 21,
+                    // 0 and 2 are joined with the current culture's separator; for example 21,
                     // ",", 5 gives "21,5". decimal.TryParse reads with the current culture, so
                     // both must agree or parsing fails and the value is left unchanged.
-                    var value = arg1?[0]?.ToString() + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator + arg1?[2]?.ToString();
+                    var value = arg1?[0]?.ToString() + CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + arg1?[2]?.ToString();
                     switch (picker.PickerType)
                     {
                         case PickerType.HeatingOut:
