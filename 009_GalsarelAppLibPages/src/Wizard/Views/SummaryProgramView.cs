@@ -214,9 +214,9 @@ namespace Galsarel.App.LibPages.Wizard.Views
             else
             {
                 // The localized text for the key is prefixed to the message, so "ERR_X" resolving
-                // to "Failed: " with "timeout" shows "Failed: timeout". The concatenated string is
-                // passed as a format string, so braces inside it would make Format throw.
-                _lblOpe.Text = string.Format(AppResources.ResourceManager.GetString(key) + message);
+                // to "Failed: " with "timeout" shows "Failed: timeout". Both parts are passed as
+                // format arguments, so braces inside them are shown as written.
+                _lblOpe.Text = string.Format("{0}{1}", AppResources.ResourceManager.GetString(key), message);
                 _lblOpe.IsVisible = true;
             }
         }
