@@ -243,8 +243,8 @@ namespace Galsarel.App.LibPages
         {
             this.ShowSpinningOperation("Retrieving current position...");
 
-            // The position is fetched off the UI thread. The text field is set on the main thread,
-            // where the reverse-geocode call is waited on with .Result.
+            // The position and the reverse-geocoded address are fetched off the UI thread. Only the
+            // text field is set on the main thread.
             Task.Factory.StartNew(() =>
             {
                 GpsUtils gpsUtils = new GpsUtils();
@@ -254,14 +254,16 @@ namespace Galsarel.App.LibPages
                 {
                     try
                     {
-                        // The try block wraps only the act of queuing the work. An exception
-                        // thrown inside the queued lambda is not caught here.
+                        // The address is looked up here, off the UI thread; a failed lookup
+                        // gives an empty text.
+                        // Line breaks in the returned address are replaced with ", " so it
+                        // fits on one line, for example "Street 1\nCity" becomes "Street 1,
+                        // City".
+                        string address = cUtils.GetAddressForPositionHttp(location.Latitude, location.Longitude, cAppData.Instance.CurrentCulture).Result.Replace("\n", ", ");
+
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            // Line breaks in the returned address are replaced with ", " so it
-                            // fits on one line, for example "Street 1\nCity" becomes "Street 1,
-                            // City".
-                            _txtHomeLocation.Text =  cUtils.GetAddressForPositionHttp(location.Latitude, location.Longitude, cAppData.Instance.CurrentCulture).Result.Replace("\n", ", ");
+                            _txtHomeLocation.Text = address;
 
                             Dictionary<string, object> param = new Dictionary<string, object>
                             {
