@@ -306,7 +306,7 @@ namespace Galsarel.App.LibPages
         /// </summary>
         public void SetlblOpe(string KeyString, string Message)
         {
-            _lblOpe.Text = string.Format(AppResources.ResourceManager.GetString(KeyString) + Message);
+            _lblOpe.Text = AppResources.ResourceManager.GetString(KeyString) + Message;
         }
 
         async void OnNextButtonClick(object sender, EventArgs e)
