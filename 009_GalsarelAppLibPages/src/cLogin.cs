@@ -386,8 +386,8 @@ namespace Galsarel.App.LibPages
             {
                 // A message containing "434" is treated as comma-separated, and its second field
                 // fills the resource format. Example: "434,5" formats the resource with "5". A
-                // "434" message with no comma throws IndexOutOfRange.
-                message = message != null && message.Contains("434") ? string.Format(Localization.AppResources.ResourceManager.GetString(keyString), message.Split(',')[1]) : string.Format(Localization.AppResources.ResourceManager.GetString(keyString));
+                // "434" message with no comma fills it with an empty string.
+                message = message != null && message.Contains("434") ? string.Format(Localization.AppResources.ResourceManager.GetString(keyString), message.Split(',').Length > 1 ? message.Split(',')[1] : string.Empty) : string.Format(Localization.AppResources.ResourceManager.GetString(keyString));
 
                 EnableLoginButton();
                 _btnLogin.Opacity = 1;
