@@ -191,10 +191,14 @@ namespace Galsarel.App.LibPages
         /// </summary>
         protected override async void OnAppearing()
         {
-           // On Android, SetData calls this directly, so an open network may start Proceed twice
-           // when the page also appears.
-           if(_isOpenWifi)
+           // On Android, SetData calls this directly as well, so the operation flag keeps the two
+           // calls from running Proceed together.
+           if(_isOpenWifi && !IsOperationRunning)
+           {
+                IsOperationRunning = true;
                 await Proceed();
+                SetToFalseIsOperationRunning(OperationDelay);
+           }
         }
         /* Event ==========================================================
         '== cmdNext_Clicked Next button management.
@@ -252,12 +256,12 @@ namespace Galsarel.App.LibPages
                     ShowSpinningOperation(Localization.AppResources.CONNECTING_TO_NETWORK + "\n" + Localization.AppResources.OPERATION_WAIT);
                 });
 
-                // StartNew with an async lambda returns a Task<Task>, so this await ends at the
-                // inner lambda's first await, not when the hotspot wait and the alerts are done.
-                await Task.Factory.StartNew(async () =>
+                // Task.Run unwraps the async lambda, so this await ends only when the hotspot wait
+                // and the alerts are done.
+                await Task.Run(async () =>
                 {
                     // The password check runs off the UI thread, so every UI change below goes
-                    // through BeginInvokeOnMainThread.
+                    // through BeginInvokeOnMainThread or InvokeOnMainThreadAsync.
                     bool isValidPwd = DependencyService.Get<IWifiMan>().CheckNetworkSsidPwd(_lcWiFiData.SSID, _txtPwd.Text);
                     if (isValidPwd)
                     {
@@ -271,7 +275,7 @@ namespace Galsarel.App.LibPages
                     // bad password only after the phone has tried to join the hotspot.
                     await WaitForSoftAp();
 
-                    Device.BeginInvokeOnMainThread(async () =>
+                    await Device.InvokeOnMainThreadAsync(async () =>
                     {
                         // Open networks skip the bad password prompt, because the check cannot
                         // pass with an empty password.
