@@ -114,7 +114,7 @@ namespace Galsarel.App.LibPages
         {
             // The resource text for keyString and the message are concatenated; a key with no
             // resource text yields just the message.
-            _lblOpe.Text = string.Format(AppResources.ResourceManager.GetString(keyString) + message);
+            _lblOpe.Text = string.Format("{0}{1}", AppResources.ResourceManager.GetString(keyString), message);
         }
 
         private async void OnStartButtonClicked(object sender, EventArgs e)
