@@ -569,6 +569,7 @@ namespace Galsarel.App.LibPages
                 _txtCity.BindingContext = _lcUser;
                 _txtEmail.BindingContext = _lcUser;
                 _pickerCountry.SelectedItem = _countries.GetCountryFromCode(_lcUser.Country);
+                _pickerButton.Text = _countries.GetCountryFromCode(_lcUser.Country);
             }
             catch
             {
