@@ -108,8 +108,12 @@ namespace Galsarel.App.Status
             if (cAppData.Instance.IsLoggedState)
             {
                 // Foreground restart reconnects the gateways of the plant in PlantID; if that
-                // plant is not in the list, FirstOrDefault returns null and the access throws.
-                _connectionService.StartConnection(LcAppData.PlantGatewaysInfo.FirstOrDefault(plant => plant.ID == LcAppData.PlantID).Gateways, true);
+                // plant is not in the list, nothing is reconnected.
+                var currentPlant = LcAppData.PlantGatewaysInfo.FirstOrDefault(plant => plant.ID == LcAppData.PlantID);
+                if (currentPlant != null)
+                {
+                    _connectionService.StartConnection(currentPlant.Gateways, true);
+                }
             }
         }
 
@@ -449,7 +453,7 @@ namespace Galsarel.App.Status
 							    {
 							        TraceIt("GetPage", $"Try to find new cohordinates for address: {currentPlant.Address}", enLoggingType.Debug);
 							        _customApp.FirebaseLogEvent(enFirebaseEvents.FetchGeoPoints, "", "");
-							        geoposRes = cUtils.GetPositionsForAddressHttp(currentPlant.Address, cAppData.Instance.CurrentCulture).Result;
+							        geoposRes = Task.Run(() => cUtils.GetPositionsForAddressHttp(currentPlant.Address, cAppData.Instance.CurrentCulture)).Result;
 							    }
                                
 							    if (geoposRes.Count == 0)
@@ -484,7 +488,7 @@ namespace Galsarel.App.Status
 							            var result = client.PushPlantData(cAppData.Instance.PlantID, plant).Result;
 							            if (result != cClientREST.enPushPlantResult.OK)
 							            {
-							                MessagingCenter.Send("cStatus",CommunicationMessage.InvalidCohordinates.ToString(),true);
+							                Device.BeginInvokeOnMainThread(() => MessagingCenter.Send("cStatus",CommunicationMessage.InvalidCohordinates.ToString(),true));
 							                return;
 							            }
 							            var weather = Core.GetWeather("22036,it",currentPlant.Lat.ToString(),currentPlant.Lng.ToString()).Result;
@@ -895,8 +899,8 @@ namespace Galsarel.App.Status
             var errors = new List<string>();
             try
             {
-                // Nack codes are turned into localized texts; an exception is only logged, so the
-                // caller sees an empty list and treats the send as a success.
+                // Nack codes are turned into localized texts; an exception is logged and its
+                // message added, so the caller treats the send as failed.
                 await _connectionService.SendMessageToGateway(gateway.ID, false,
                     "device_state/set", enCommandContent.DevStateSet, GatewayInteractionStatus.NoStatus, param, -1,
                     null,
@@ -908,6 +912,7 @@ namespace Galsarel.App.Status
             catch (Exception e)
             {
                 TraceIt("SendSetManualTempDataFor", e.Message, enLoggingType.Error,e);
+                errors.Add(e.Message);
             }
             return errors;
         }
@@ -1057,7 +1062,7 @@ namespace Galsarel.App.Status
                 parameters[ProgramNumber] = cAppData.Instance.PlantGatewaysInfo?.
                     Find(plant => plant.ID == cAppData.Instance.PlantID)?.
                         Gateways?.
-                            Find(gw => gw.ID == gatewayID).Status?.Program_number.ToString();
+                            Find(gw => gw.ID == gatewayID)?.Status?.Program_number.ToString();
 
                 if (string.IsNullOrEmpty((string) parameters[ProgramNumber]))
                 {
