@@ -402,10 +402,10 @@ namespace Galsarel.App.Thermostat
                         var locator = CrossGeolocator.Current;
                         locator.DesiredAccuracy = 50;
                         try {
-                            var position = locator.GetPositionAsync();
-                            lcAppManagerThermostat.AppData.ThermostatGeoLocator.Latitude = position.Result.Latitude;
-                            lcAppManagerThermostat.AppData.ThermostatGeoLocator.Longitude = position.Result.Longitude;
-                            lcAppManagerThermostat.AppData.ThermostatGeoLocator.TimeStamp = position.Result.Timestamp;
+                            var position = await locator.GetPositionAsync();
+                            lcAppManagerThermostat.AppData.ThermostatGeoLocator.Latitude = position.Latitude;
+                            lcAppManagerThermostat.AppData.ThermostatGeoLocator.Longitude = position.Longitude;
+                            lcAppManagerThermostat.AppData.ThermostatGeoLocator.TimeStamp = position.Timestamp;
                         } catch {
                             // We skip GPS
                         }
