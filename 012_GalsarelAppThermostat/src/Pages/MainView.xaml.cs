@@ -97,14 +97,14 @@ namespace Galsarel.App.Thermostat.Pages
                     {
                         if (Detail is NavigationPage)
                         {
-                            if (_lastHomePressTime > DateTime.Now.TimeOfDay.TotalMilliseconds - ThresholdForSpamming)
+                            if (_lastHomePressTime > (DateTime.UtcNow - DateTime.MinValue).TotalMilliseconds - ThresholdForSpamming)
                             {
                                 return;
                             }
                         }
                     }
                 }
-                _lastHomePressTime = DateTime.Now.TimeOfDay.TotalMilliseconds;
+                _lastHomePressTime = (DateTime.UtcNow - DateTime.MinValue).TotalMilliseconds;
             }
 
             NavigateTo(menu.PageType, menu);
