@@ -185,7 +185,7 @@ namespace Galsarel.App.Thermostat.Pages.ViewModels
             {
                 // Assigning the same home again does nothing, so the connection is not stopped and
                 // restarted without need.
-                if (_selectedHome != value)
+                if (_selectedHome != value && value != null)
                 {
                     // The picker stays disabled until the TryOpenThermostat message or the menu
                     // timer turns it back on. This prevents a second switch while the first is
