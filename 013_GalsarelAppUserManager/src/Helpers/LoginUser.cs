@@ -78,7 +78,7 @@ public class LoginUser : ILoginUser
                 ex.Message);
 
             // Any exception is reported as a connectivity error with an empty token.
-            return new cLoginResult { ResultCode = enResultCode.ConnectivityError, Token = string.Empty };
+            return _loginResult = new cLoginResult { ResultCode = enResultCode.ConnectivityError, Token = string.Empty };
         }
         finally
         {
