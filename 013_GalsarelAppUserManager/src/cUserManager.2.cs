@@ -167,6 +167,8 @@ namespace Galsarel.App.UserManager
                         switch (await TryLogin(cAppDataLogin.Instance.LastValidUser, cAppDataLogin.Instance.LastValidPassword, true))
                         {
                             case cLoginResult.enResultCode.success:
+                                CleanUpClientRest(ref myClientRest);
+                                myClientRest = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
                                 logoutRes = await myClientRest.LogoutUser();
                                 return logoutRes == cClientREST.enLogoutUserResult.success;
                             case cLoginResult.enResultCode.uservalidationfailed:
@@ -225,12 +227,16 @@ namespace Galsarel.App.UserManager
                             case cClientREST.enDeletePushNotifyResult.unauthorized:
                                 if (await TryLogin(cAppDataLogin.Instance.LastValidUser, cAppDataLogin.Instance.LastValidPassword, true) == cLoginResult.enResultCode.success)
                                 {
+                                    CleanUpClientRest(ref clientRest);
+                                    clientRest = InitClientRest(cAppData.Instance.ProjectKey, cAppData.Instance.Token, cAppData.Instance.CurrentCulture);
                                     unsubscribeStatus = await clientRest.DeletePushNotify(plant.ID, plant.PushNotifyId);
                                     if (unsubscribeStatus == cClientREST.enDeletePushNotifyResult.success)
                                         plant.PushNotifyId = -1;
                                     else
                                         result = false;
                                 }
+                                else
+                                    result = false;
                                 break;
                             default:
                                 TraceIt("UnsubscribeDeviceFromPush", $"Unable to unsubscribe PlantID:{plant.ID}  with ResourceID:{plant.PushNotifyId} from push notifications for DeviceName:{deviceName} with RegistrationID:{cAppData.Instance.StorePushToken}!", enLoggingType.Error);
