@@ -741,8 +741,9 @@ namespace Galsarel.App.UserManager
                                     {
                                         ((cBrowserPage)myPage).IsFirstUrl = true;
                                         Detail.Navigation.PushAsync(myPage);
-                                        Detail.Navigation.InsertPageBefore(((NavigationPage)Detail).RootPage,
-                                            ((NavigationPage)Detail)?.CurrentPage);
+                                        if (!Detail.Navigation.NavigationStack.Contains(((NavigationPage)Detail).RootPage))
+                                            Detail.Navigation.InsertPageBefore(((NavigationPage)Detail).RootPage,
+                                                ((NavigationPage)Detail)?.CurrentPage);
                                     }
                                 });
                             }
