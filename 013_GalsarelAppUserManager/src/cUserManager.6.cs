@@ -192,6 +192,12 @@ namespace Galsarel.App.UserManager
                         return;
 
                     //
+                    // Plants and gateways received, go on with the devices
+                    //
+                    case cLoginResult.enResultCode.sucess:
+                        break;
+
+                    //
                     // No information retrieved from RESTsrv... abort!!
                     //
                     default:
