@@ -139,7 +139,7 @@ namespace Galsarel.App.UserManager
                                         MACAddress = gwInfoNew?.MacAddress,
                                         PwOPEN = gwInfoNew?.PswOpen,
                                         Token = "",
-                                        Name = gwInfoNew.Description
+                                        Name = gwInfoNew?.Description
                                     };
 
                                     // A failed lookup only loses the cached readings. The gateway
@@ -260,7 +260,7 @@ namespace Galsarel.App.UserManager
                                     {
                                         DeviceName = NotManagedFields.DeviceName,
                                         DeviceDescription = NotManagedFields.DeviceDescri,
-                                        RegistrationId = plantInfoLocal.PushNotifyId.ToString(),
+                                        RegistrationId = cAppData.Instance.CurrentPushToken,
                                         Enable = "0",
                                         InOut = "0",
                                         Provider = geoDevProvider.ToString()
