@@ -432,10 +432,12 @@ namespace Galsarel.App.UserManager
                                                     cAppData.SaveAppData(cAppData.Instance);
 
                                                     ClientRestUpdatePwd = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
-                                                    switch (await ClientRestUpdatePwd.ChangePwd(newpwd))
+                                                    enRes = await ClientRestUpdatePwd.ChangePwd(newpwd);
+                                                    switch (enRes)
                                                     {
                                                         case enUpdateDataUserResult.OK:
                                                             cAppDataLogin.Instance.Password = newpwd;
+                                                            cAppDataLogin.Instance.LastValidPassword = newpwd;
                                                             break;
                                                         case enUpdateDataUserResult.InvalidPassword:
                                                             mypage.ShowError(AppResources.PASSWORD_NOT_VALID, 2000);
@@ -510,7 +512,7 @@ namespace Galsarel.App.UserManager
                                     try
                                     {
                                         ClientRestUpdatePwd = InitClientRest("CRO", string.Empty, _lcAppData.CurrentCulture);
-                                        resLoginAfterUpdate = _loginUserHelper.TryLoginUser(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password, ClientRestUpdatePwd).Result;
+                                        resLoginAfterUpdate = await _loginUserHelper.TryLoginUser(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password, ClientRestUpdatePwd);
                                         TraceIt("MyPage_ActRequest", "Login after user update returned: " + (int)resLoginAfterUpdate.ResultCode, cLogger.enLoggingType.Warning);
                                         var argsAfterUpdate = new Dictionary<string, object>();
                                         switch (resLoginAfterUpdate.ResultCode)
@@ -674,7 +676,7 @@ namespace Galsarel.App.UserManager
                                 {
                                     ClientRestDeleteUserStep2 = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
                                     enRes = await ClientRestDeleteUserStep2.DeleteUser();
-                                    if (usrMail == cAppDataLogin.Instance.LastValidUser)
+                                    if (enRes == enDeleteUserResult.OK && usrMail == cAppDataLogin.Instance.LastValidUser)
                                     {
                                         cAppData.Instance.CleanData();
                                         cAppDataLogin.Instance.CleanData();
@@ -1138,6 +1140,12 @@ namespace Galsarel.App.UserManager
                                                     else if (res.ResultCode == cLoginResult.enResultCode.OK ||
                                                         res.ResultCode == cLoginResult.enResultCode.CONTRACT_EXPIRED)
                                                     {
+                                                        _lcAppData.Token = res.Token;
+                                                        cAppData.SaveAppData(cAppData.Instance);
+                                                        ClientRestModifyUser.SetHeaderParam(new Dictionary<string, object>{
+                                                            {"prj_name", "CRO"},
+                                                            {"auth_token", _lcAppData.Token},
+                                                            {"Accept-Language", _lcAppData.CurrentCulture}});
                                                         ModifyResult = await ClientRestModifyUser.UpdateUserContract(_user);
                                                         if (ModifyResult == enUpdateDataUserResult.OK)
                                                         {
@@ -1235,14 +1243,14 @@ namespace Galsarel.App.UserManager
                                 try
                                 {
                                     accountpage = cUserManager._lcCurrentPage as AccountView;
-                                    await accountpage?.ShowSpinningOperationAsync(AppResources.SCAN_USER_INFO);
+                                    await (accountpage?.ShowSpinningOperationAsync(AppResources.SCAN_USER_INFO) ?? Task.CompletedTask);
 
                                     ClientRestGetUserInfo = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
                                     ResLogin = await _loginUserHelper.TryLoginUser(cAppDataLogin.Instance.User, cAppDataLogin.Instance.Password, ClientRestGetUserInfo, true,
                                     OnUnauthorizedUserInfoLogin(accountpage));
 
                                     if (ResLogin.ResultCode != cLoginResult.enResultCode.OK)
-                                        await accountpage?.StopSpinningOperationAsync();
+                                        await (accountpage?.StopSpinningOperationAsync() ?? Task.CompletedTask);
 
                                     switch (ResLogin.ResultCode)
                                     {
@@ -1343,7 +1351,7 @@ namespace Galsarel.App.UserManager
                                     finally
                                     {
                                         accountpage = cUserManager._lcCurrentPage as AccountView;
-                                        await accountpage?.StopSpinningOperationAsync();
+                                        await (accountpage?.StopSpinningOperationAsync() ?? Task.CompletedTask);
                                         CleanUpClientRest(ref ClientRestGetUserInfo);
                                     }
                                 }
