@@ -368,14 +368,15 @@ namespace Galsarel.App.UserManager
                         _myInvitationReceived.PageAppearing += MyPage_PageAppearing;
                         break;
                     case enPagesType.AccountNotFederated:
-                        // The federation branches leave _lcCurrentPage as it was, so the
-                        // back-button title set below goes to the previously built page.
+                        // The federation branches also set _lcCurrentPage, so the
+                        // back-button title set below goes to the page just built.
                         pageOut = PageFactory.GetPage<LibPages.Federation.ViewModels.UserNotFederatedViewModel>(
                             pagesType,
                             MyPage_FunctionResult,
                             MyPage_ActRequest,
                             MyPage_PageAppearing,
                             null);
+                        _lcCurrentPage = pageOut;
                         break;
                     
                     case enPagesType.AccountFederated:
@@ -386,6 +387,7 @@ namespace Galsarel.App.UserManager
                             MyPage_PageAppearing,
                             null);
                         ((LibPages.Federation.Views.BsUserFederatedView)pageOut).Params = Parameters;
+                        _lcCurrentPage = pageOut;
                         break;
                     case enPagesType.TermsAndCond:
                         pageOut = PageFactory.GetPage<LibPages.Federation.ViewModels.TermsAndCondViewModel>(
@@ -395,6 +397,7 @@ namespace Galsarel.App.UserManager
                             MyPage_PageAppearing,
                             null);
                         ((LibPages.Federation.Views.TermsAndCondView)pageOut).Params = Parameters;
+                        _lcCurrentPage = pageOut;
                         break;
                     case enPagesType.FederationSuccess:
                         pageOut = PageFactory.GetPage<LibPages.Federation.ViewModels.FederationSuccessViewModel>(
@@ -404,6 +407,7 @@ namespace Galsarel.App.UserManager
                             MyPage_PageAppearing,
                             null);
                         ((LibPages.Federation.Views.FederationSuccessView)pageOut).Params = Parameters;
+                        _lcCurrentPage = pageOut;
                         break;
                     case enPagesType.AcceptTermsAndCond:
                         pageOut = PageFactory.GetPage<LibPages.Federation.ViewModels.AcceptTermsAndCondViewModel>(
@@ -413,6 +417,7 @@ namespace Galsarel.App.UserManager
                             MyPage_PageAppearing,
                             null);
                         ((LibPages.Federation.Views.AcceptTermsAndCondView)pageOut).Params = Parameters;
+                        _lcCurrentPage = pageOut;
                         break;
 
                     default:
