@@ -271,14 +271,17 @@ namespace OWN.Dratarel
         /// <summary>
         /// Adds the command to the queue. If the background loop is not running, this call starts
         /// it, which also opens a new connection; otherwise it only wakes the loop. Returns true
-        /// when the command was queued, not when it was sent. Add is done without the lock that
+        /// when the command was queued, not when it was sent. Add is done under the same lock that
         /// QueueManager takes.
         /// </summary>
         public bool Send2Queue(string XOpenCommand)
         {
             try
             {
-                _BufferQueue.Add(XOpenCommand);
+                lock (_BufferQueue)
+                {
+                    _BufferQueue.Add(XOpenCommand);
+                }
 
                 if (IsThreadManagerQueueStarted == false)
                 {
@@ -496,10 +499,11 @@ namespace OWN.Dratarel
         /// </summary>
         private void TaskManagerQueue(bool RequestMAC = false)
         {
+            IsThreadManagerQueueStarted = true;
             Task.Run(() =>
             {
-                // The flag is set inside the task, so two quick calls to Open or Send2Queue before
-                // the task starts can both see false.
+                // The flag is already set before the task starts, so a second quick call to Open
+                // or Send2Queue sees true.
                 IsThreadManagerQueueStarted = true;
                 try
                 {
@@ -621,6 +625,7 @@ namespace OWN.Dratarel
                                 lcIsConnect = enConnectionState.Disconnected;
                                 _BufferQueue = new List<string>();
                                 EndLoop = true;
+                                continue;
                             }
 
                             // Reset comes before the wait, so a Set from an earlier wake does not
@@ -758,7 +763,7 @@ namespace OWN.Dratarel
                                 int idx = BufferRX.IndexOf("<?");
                                 int ixdEnd = BufferRX.IndexOf("</OWNxml>");
 
-                                if (idx >= 0)
+                                if (idx >= 0 && ixdEnd >= 0)
                                 {
                                     // "</OWNxml>" is 9 characters long, so the length covers the
                                     // closing tag. For example, idx 0 and ixdEnd 100 give a
@@ -919,7 +924,7 @@ namespace OWN.Dratarel
                                     Myxml = "";
                                     int idx = BufferRX.IndexOf("<?");
                                     int ixdEnd = BufferRX.IndexOf("</OWNxml>");
-                                    if (idx >= 0)
+                                    if (idx >= 0 && ixdEnd >= 0)
                                     {
                                         Myxml = BufferRX.Substring(idx, (ixdEnd + 9) - idx);
                                         cCommon.enXopenMessageType MessageType = cCommon.enXopenMessageType.UNKNOWN;
@@ -1098,7 +1103,7 @@ namespace OWN.Dratarel
                                     Myxml = "";
                                     int idx = BufferRX.IndexOf("<OWNMsg");
                                     int ixdEnd = BufferRX.IndexOf("</OWNMsg>");
-                                    if (idx >= 0)
+                                    if (idx >= 0 && ixdEnd >= 0)
                                     {
                                         // "</OWNMsg>" is also 9 characters long, so the same
                                         // ixdEnd + 9 arithmetic covers the closing tag.
