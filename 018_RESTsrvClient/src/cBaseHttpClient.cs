@@ -18,6 +18,11 @@ namespace RESTsrv.Client
 		protected cBaseHttpClient(bool allowAutoRedirect)
         {
 			var clientHandler = DependencyService.Get<CheckConnectivity.cCheckConnectivity>().SetClientHandler();
+			var redirectHandler = ((HttpMessageHandler)clientHandler) as HttpClientHandler;
+			if (redirectHandler != null)
+			{
+				redirectHandler.AllowAutoRedirect = allowAutoRedirect;
+			}
 
             // Every request through this client times out after 30 seconds.
             HttpClient = new HttpClient((HttpMessageHandler)clientHandler) { Timeout = new TimeSpan(0, 0, 30) };
