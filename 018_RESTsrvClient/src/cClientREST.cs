@@ -591,10 +591,9 @@ namespace RESTsrv.Client
                     string url = string.Format(UrlConstants.URL_SetDeviceGeolocated, PlantId.ToString());
                     Task<HttpResponseMessage> t1 = PutAsync<Dictionary<string, string>, System.Net.Http.HttpResponseMessage>
                                                         (url, keysAndValues);
-                    // Blocks on the PUT instead of awaiting it. A failure surfaces as
-                    // AggregateException, which the OperationCanceledException handler does not
-                    // catch.
-                    httpMessage = t1.Result;
+                    // Awaits the PUT. A failure other than OperationCanceledException is not
+                    // caught by the handler below.
+                    httpMessage = await t1;
                 }
                 else
                 {
@@ -1420,7 +1419,7 @@ namespace RESTsrv.Client
                 enProvider provider = Device.OnPlatform<enProvider>(enProvider.IOS, enProvider.Android, enProvider.Android);
 
                 cSaveUserGeolocalizedResult myRestResult =
-                    SaveUserGeolocalizedRest(PlantId, DeviceName, DeviceDescription, DevRegistrationId, isOutStatus ? "1" : "0", devEnabled,provider,isPut).Result;
+                    await SaveUserGeolocalizedRest(PlantId, DeviceName, DeviceDescription, DevRegistrationId, isOutStatus ? "1" : "0", devEnabled,provider,isPut);
                 if (myRestResult.ResultCode == cSaveUserGeolocalizedResult.enResultCode.Ok)
                 {
                     return true;
