@@ -177,8 +177,8 @@ namespace RESTsrv.Client
         #endregion Tabella PLantsGeolocations
 
         /// <summary>
-        /// Field map for this installation. Unlike cPlantCreationData, Lat and Lng use plain
-        /// culture-dependent ToString, so a comma decimal separator is kept, e.g. "45,5".
+        /// Field map for this installation. Lat and Lng are written with the invariant culture,
+        /// so the decimal separator is always a point, e.g. "45.5".
         /// </summary>
         internal Dictionary<string, String> toJSonString()
         {
@@ -191,8 +191,8 @@ namespace RESTsrv.Client
                 {TAG_CAP, CAP},
                 {TAG_Country, Country},
                 {TAG_GatewayId, GatewayId.ToString()},
-                {TAG_Lat, Lat.ToString()},
-                {TAG_Lng, Lng.ToString()},
+                {TAG_Lat, Lat.ToString(System.Globalization.CultureInfo.InvariantCulture)},
+                {TAG_Lng, Lng.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                 {TAG_Enabled, Enabled.ToString()}
             };
         }
