@@ -188,8 +188,8 @@ namespace RESTsrv.Client
             var res = await SafeCall(async () => {
                 
                 cLogger.LogInfo("GetAsync", string.Format("GET header:{0}", GetHeaderNames()));
-                // The internal call returns null on empty or failed reads and an Exception object
-                // on request failure, so this cast can throw InvalidCastException.
+                // The internal call returns null on empty or failed reads and throws on request
+                // failure.
                 return (TReceive)await GetInternalAsync(address, cancelToken.Value, timeoutForHeaders.Value, typeof(TReceive));
                 
             }, cancelToken.Value).ConfigureAwait(false);
@@ -445,9 +445,8 @@ namespace RESTsrv.Client
             }
             catch (Exception ex){
                 cLogger.LogError("DoWithContentStreamInternalAsync", ex.Message, ex);
-                // Returns the exception instead of throwing, so callers receive it as the result
-                // object.
-                return ex;
+                // Logs the exception and rethrows it to the caller.
+                throw;
             }
         }
 
