@@ -136,9 +136,9 @@ namespace BrutalForceFinder.Droid
 				TakeIo.NetworkAddress.IPNetworkAddress ipnetwork = new TakeIo.NetworkAddress.IPNetworkAddress(parsedIPaddress, parsedNetMask);
 				var range = ipnetwork.ToAddressRange();
 
-				//get ip segments:
+				//get ip segments (on a net wider than /24, the last quad of the phone's own /24):
 				int minIPv4Quad = int.Parse(range.MinAddress.ToString().Split('.')[3]);//last quad i.e.1.2.3.(100 - 20)
-				string[] arr = range.MinAddress.ToString().Split('.');
+				string[] arr = ipaddress.Split('.');
 				string ip = arr[0] + "." + arr[1] + "." + arr[2] + ".";
 
 				int maxIPv4Quad = int.Parse(range.MaxAddress.ToString().Split('.')[3]);
