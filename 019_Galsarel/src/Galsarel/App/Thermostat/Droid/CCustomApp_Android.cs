@@ -515,7 +515,8 @@ namespace Galsarel.App.Thermostat.Droid
             {
                 if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
                 {
-                    if (ContextCompat.CheckSelfPermission(Android.App.Application.Context, Android.Manifest.Permission.RequestIgnoreBatteryOptimizations) != Android.Content.PM.Permission.Granted)
+                    var powerManager = (Android.OS.PowerManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.PowerService);
+                    if (powerManager == null || !powerManager.IsIgnoringBatteryOptimizations(Android.App.Application.Context.PackageName))
                         {
                     
                             return false;
