@@ -113,6 +113,10 @@ namespace Android.Views
 
         public override T FindViewById<T>(int id) => base.FindViewById<T>(id) ?? children.Select(c => c.FindViewById<T>(id)).FirstOrDefault(v => v != null);
 
+        public int ChildCount => children.Count;
+
+        public View GetChildAt(int index) => children[index];
+
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
 
         public void RequestDisallowInterceptTouchEvent(bool disallowIntercept)

@@ -98,9 +98,9 @@ namespace Galsarel.App.Thermostat.Droid
         private void SetBackgroundImage()
         {
 
-            // Looks the pager up by a fixed resource id. If no view matches, pager is null and the
+            // Looks the pager up among the child views. If no view matches, pager is null and the
             // background is left unchanged.
-            var pager = FindViewById<ViewPager>(2131231121);
+            var pager = FindPager(this);
             var customCarouselView = Element as Galsarel.App.Common.CustomCarouselView;
             var bgImg = customCarouselView.BackgroundImage as FileImageSource;
             if (pager != null && bgImg?.File != null)
@@ -108,6 +108,23 @@ namespace Galsarel.App.Thermostat.Droid
                 pager.SetBackgroundColor(customCarouselView.BackgroundColor.ToAndroid());
                 pager.SetBackground(GetDrawableImage(customCarouselView.BackgroundImage.GetValue(FileImageSource.FileProperty).ToString()));
             }
+        }
+
+        private static ViewPager FindPager(ViewGroup group)
+        {
+            for (int i = 0; i < group.ChildCount; i++)
+            {
+                var child = group.GetChildAt(i);
+                if (child is ViewPager pager)
+                    return pager;
+                if (child is ViewGroup childGroup)
+                {
+                    var found = FindPager(childGroup);
+                    if (found != null)
+                        return found;
+                }
+            }
+            return null;
         }
 
         private Drawable GetDrawableImage(string file)
