@@ -24,9 +24,8 @@ namespace Galsarel.App.Thermostat.Droid
                     else
                         Control.SetTextSize(Android.Util.ComplexUnitType.Sp, 13f);
 
-                        // Colour components are passed as raw ints, so Forms values between 0 and
-                        // 1 become 0 or 1 out of 255 rather than being scaled.
-                        Control.SetBackgroundColor(Android.Graphics.Color.Argb((int)element.BackgroundColor.A, (int)element.BackgroundColor.R, (int)element.BackgroundColor.G, (int)element.BackgroundColor.B));
+                        // Colour components are converted to the Android colour scale.
+                        Control.SetBackgroundColor(element.BackgroundColor.ToAndroid());
                     Control.SetSingleLine();
                 }
 
