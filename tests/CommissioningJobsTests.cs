@@ -197,6 +197,8 @@ namespace Galsarel.Tests
                 WaitFor(() => Popups.OfType<Label>().Any(l => l.Text == AppResources.CHECK_SOFTAP + " " + AppResources.MANUAL_CONNECTION_PAGE2_INFO1));
                 Answer(AppResources.OK.ToUpper());
                 Join("WiFi thermostat 12-b0-f6");
+                // The page takes a tap again half a second after the first (its operation flag), as a user's tap comes.
+                WaitFor(() => Ui(() => !(bool)typeof(cPageMasterTypeContent).GetProperty("IsOperationRunning", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Current)));
                 Tap(One<DefaultButton>(b => b.Text == AppResources.COMMISSIONING_WIFI_SIGN_WHITE));
             });
             Next();

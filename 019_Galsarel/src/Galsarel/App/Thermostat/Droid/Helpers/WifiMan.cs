@@ -861,6 +861,7 @@ namespace Galsarel.App.Thermostat.Droid.Helpers
 
                     //Stop receiving updates
                     Android.App.Application.Context.UnregisterReceiver(wifiReceiver);
+                    autoEvent.Set();
                 }
                 catch (Exception e)
                 {
