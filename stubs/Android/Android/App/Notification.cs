@@ -45,6 +45,7 @@ namespace Android.App
         {
             string title;
             string text;
+            string channelId;
             Style style;
 
             public Builder(Context context)
@@ -69,12 +70,18 @@ namespace Android.App
                 return this;
             }
 
+            public Builder SetChannelId(string channelId)
+            {
+                this.channelId = channelId;
+                return this;
+            }
+
             // Icon and auto-cancel change how a notification looks and goes, not what it says.
             public Builder SetSmallIcon(int icon) => this;
 
             public Builder SetAutoCancel(bool autoCancel) => this;
 
-            public Notification Build() => new Notification(null, title, style?.Text ?? text);
+            public Notification Build() => new Notification(channelId, title, style?.Text ?? text);
         }
     }
 
@@ -109,8 +116,13 @@ namespace Android.App
             }
         }
 
+        // From Android 8, a notification with no channel is not shown.
         public void Notify(int id, Notification notification)
         {
+            if (notification.ChannelId == null && OS.Build.VERSION.SdkInt >= OS.BuildVersionCodes.O)
+            {
+                return;
+            }
             lock (Notifications)
             {
                 Notifications[id] = notification;

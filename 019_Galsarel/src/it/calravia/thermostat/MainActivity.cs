@@ -295,6 +295,10 @@ namespace it.calravia.thermostat
                         .SetSmallIcon(Resource.Drawable.logo_calravia);
                 }
 
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
+                {
+                    builder.SetChannelId(CHANNEL_ID);
+                }
                 Notification notification = builder.Build();
                 if (Android.App.Application.Context.GetSystemService("notification") is NotificationManager notificationManager)
                 {
