@@ -133,8 +133,13 @@ namespace Android.Locations
 
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
+            RequestLocationUpdates(provider, minTime, minDistance, listener, Looper.Current ?? throw new Java.Lang.Exception("java.lang.RuntimeException: Can't create handler inside thread that has not called Looper.prepare()"));
+        }
+
+        // The listener's calls come to the looper's thread.
+        public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener, Looper looper)
+        {
             CheckProvider(provider);
-            var looper = Looper.Current ?? throw new Java.Lang.Exception("java.lang.RuntimeException: Can't create handler inside thread that has not called Looper.prepare()");
             lock (listeners)
             {
                 listeners.Add(listener);

@@ -73,6 +73,8 @@ namespace it.calravia.thermostat
 
         protected static LocationManager LocMgr;
 
+        private static HandlerThread _locThread;
+
         public locationService()
         {
             
@@ -176,13 +178,15 @@ namespace it.calravia.thermostat
 
                 SaveLogFileInDocuments();
 
-                Looper.Prepare();
+                HandlerThread previousThread = _locThread;
+                _locThread = new HandlerThread("locationService");
+                _locThread.Start();
 
                 //600000 ms = 10 minutes, 500 m
-                LocMgr.RequestLocationUpdates(provider, 600000, 500, this);
+                LocMgr.RequestLocationUpdates(provider, 600000, 500, this, _locThread.Looper);
 
                 //event START
-                Looper.Loop();
+                previousThread?.QuitSafely();
 
                 JobFinished(mParams, false);
 
@@ -1062,7 +1066,7 @@ namespace it.calravia.thermostat
                 }
             });
 
-            return false;
+            return true;
         }
 
         public override bool OnStopJob(JobParameters @params)
