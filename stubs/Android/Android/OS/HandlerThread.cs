@@ -41,5 +41,8 @@ namespace Android.OS
             Looper.Quit();
             return true;
         }
+
+        // Android drops what is queued; here it runs, as a quit looper takes nothing new.
+        public bool Quit() => QuitSafely();
     }
 }

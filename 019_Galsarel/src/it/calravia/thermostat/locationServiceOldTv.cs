@@ -49,6 +49,8 @@ namespace it.calravia.thermostat
 
         protected static LocationManager LocMgr;
 
+        private static HandlerThread _locThread;
+
         // An event that clients can use to be notified whenever the provider is disabled.
         public event EventHandler<ProviderDisabledEventArgs> ProviderDisabled = delegate { };
 
@@ -251,9 +253,11 @@ namespace it.calravia.thermostat
                 string provider = LocMgr.GetBestProvider(criteria, true);
                 TraceIt("StartLocationUpdates", string.Format("Ask for location updates with {0} forced accuracy and {1} provider", forceAccuracy, provider), cLogger.enLoggingType.INFORMATION);
                 SaveLogFileInDocuments();
-                Looper.Prepare();
-                LocMgr.RequestLocationUpdates(provider, 10 * 60000, 500, this);
-                Looper.Loop();
+                HandlerThread previousThread = _locThread;
+                _locThread = new HandlerThread("locationServiceOldTv");
+                _locThread.Start();
+                LocMgr.RequestLocationUpdates(provider, 10 * 60000, 500, this, _locThread.Looper);
+                previousThread?.Quit();
                 JobFinished(mParams, false);// Signal that the job has completed.
             }
             catch (Exception ex)
