@@ -190,7 +190,7 @@ namespace Galsarel.App.Status
 
                             if (NetConnection)
                             {
-                                var weather = Core.GetWeather("22036,it", currentPlant.Lat.ToString(), currentPlant.Lng.ToString()).Result;
+                                var weather = Core.GetWeather("22036,it", currentPlant.Lat.ToString(CultureInfo.InvariantCulture), currentPlant.Lng.ToString(CultureInfo.InvariantCulture)).Result;
                                 SetWeather(weather, ref StartStatus);
 
                             }
@@ -491,7 +491,7 @@ namespace Galsarel.App.Status
 							                Device.BeginInvokeOnMainThread(() => MessagingCenter.Send("cStatus",CommunicationMessage.InvalidCohordinates.ToString(),true));
 							                return;
 							            }
-							            var weather = Core.GetWeather("22036,it",currentPlant.Lat.ToString(),currentPlant.Lng.ToString()).Result;
+							            var weather = Core.GetWeather("22036,it",currentPlant.Lat.ToString(CultureInfo.InvariantCulture),currentPlant.Lng.ToString(CultureInfo.InvariantCulture)).Result;
 							            SetWeather(weather, ref StartStatus);
 							        });
 							    }

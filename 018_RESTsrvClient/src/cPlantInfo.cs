@@ -255,8 +255,8 @@ namespace RESTsrv.Client
                 {TAG_Province , Province.ToString()},
                 {TAG_Country , Country.ToString()},
                 {TAG_DataRegistrazione , DataRegistrazione.ToString()},
-                {TAG_Lat , Lat.ToString()},
-                {TAG_Lng , Lng.ToString()},
+                {TAG_Lat , Lat.ToString(System.Globalization.CultureInfo.InvariantCulture)},
+                {TAG_Lng , Lng.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                 {TAG_Threshold, Threshold.ToString()},
                 {TAG_GeolocEnable, GeolocEnable.ToString()},
                 {TAG_gatewayList, gatewayList.ToString()}
