@@ -404,6 +404,7 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
         {
             ThermostatTimeItem first = ThermostatTime.Instance.GetFirstThermostatTime();
             var now = first.Now;
+            SelectedDay = first.Now.Hour < 23 && GetClosestMinuteStep(first.Now.AddHours(1)).Date == first.Now.Date ? AppResources.THERMOSTAT_TODAY : AppResources.THERMOSTAT_TOMORROW;
 
             // Between 23:01 and 23:07, now plus one hour rounded to a 15-minute step would land at
             // or just past midnight; 00:00:01 is used instead, and SelectedDay becomes tomorrow
@@ -420,15 +421,15 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
                 var minutes = GetClosestMinuteStep(now);
                 SelectedTime = minutes.TimeOfDay;
             }
-            SelectedDay = first.Now.Hour < 23 && GetClosestMinuteStep(first.Now.AddHours(1)).Date == first.Now.Date ? AppResources.THERMOSTAT_TODAY : AppResources.THERMOSTAT_TOMORROW;
         }
 
         internal void SetData(DateTime selectedDateValue, TimelineItemsDataProvider provider)
         {
             _itemsProvider = provider;
+            SetSelectedDay(selectedDateValue);
 
-            // DateTime.MaxValue marks forever; its time is left as zero so that SetSelectedDay can
-            // pick the forever entry.
+            // The day is set first: its setter may move the time, and the loaded time then wins.
+            // DateTime.MaxValue marks forever; its time is left as zero.
             if (selectedDateValue == DateTime.MaxValue)
             {
                 SelectedTime = new TimeSpan();
@@ -437,8 +438,6 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
             {
                 SelectedTime = selectedDateValue - selectedDateValue.Date;
             }
-
-            SetSelectedDay(selectedDateValue);
         }
 
         internal void SetSelectedDay(DateTime date)
