@@ -108,6 +108,19 @@ namespace Galsarel.Tests
             Assert.Equal(23.5m, program.SetPointTemperature);
         }
 
+        // On a phone in Dutch (dates with dashes), manual mode until a day picked by its date.
+        [Fact]
+        public void OnADutchPhoneManualModeUntilADateReachesTheThermostat()
+        {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("nl-NL");
+            Start();
+            Press(program.SwitchToManualModeClick);
+            var manual = Top<ManualModeViewModel>();
+            Choose(manual.SelectedDay, manual.DayItems[4]);
+
+            Ok(manual.OkClick, "MANUAL", ThermostatViewMode.Manual);
+        }
+
         [Fact]
         public void ABoostReachesTheThermostat()
         {

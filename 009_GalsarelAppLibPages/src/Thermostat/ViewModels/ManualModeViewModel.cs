@@ -108,7 +108,7 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
             {
                 var days = new ObservableCollection<string> { AppResources.THERMOSTAT_TODAY, AppResources.THERMOSTAT_TOMORROW };
                 for (DateTime day = ThermostatTime.Instance.Now.AddDays(2); day.Date <= ThermostatTime.Instance.Now.AddDays(9); day = day.AddDays(1))
-                    days.Add(day.ToString("dd/MM/yyyy"));
+                    days.Add(day.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture));
                 days.Add(AppResources.THERMOSTAT_FOREVER);
                 return days;
             }
@@ -155,7 +155,7 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
             SelectedDay = end == DateTime.MaxValue ? AppResources.THERMOSTAT_FOREVER
                 : end.Date == today ? AppResources.THERMOSTAT_TODAY
                 : end.Date == today.AddDays(1) ? AppResources.THERMOSTAT_TOMORROW
-                : end.ToString("dd/MM/yyyy");
+                : end.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
         }
 
         public void SetDataDefault()

@@ -293,7 +293,7 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
                 // the indefinite choice. That makes ten entries, with end times reaching no
                 // further than day +9.
                 for (DateTime i = ThermostatTime.Instance.Now.AddDays(2); i.Date <= ThermostatTime.Instance.Now.AddDays(9); i = i.AddDays(1))
-                    days.Add(i.ToString("dd/MM/yyyy"));
+                    days.Add(i.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture));
 
                 days.Add(AppResources.THERMOSTAT_FOREVER);
 
@@ -415,7 +415,7 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
                 return;
             }
 
-            SelectedDay = date.Date.ToString("dd/MM/yyyy");
+            SelectedDay = date.Date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         internal void SetData(DateTime selectedDateValue)
