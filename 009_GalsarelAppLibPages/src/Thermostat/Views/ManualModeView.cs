@@ -379,7 +379,10 @@ namespace Galsarel.App.LibPages.Thermostat.Views
                         _vm.SelectedTemperature = selectedTemperature;
                     }
 
-                    _temperaturePicker.IsOpen = false;
+                    if (_temperaturePicker != null)
+                    {
+                        _temperaturePicker.IsOpen = false;
+                    }
                 }
 
                 return false;
@@ -401,7 +404,10 @@ namespace Galsarel.App.LibPages.Thermostat.Views
                     _vm.Midnight = selectedHour == 24;
                     _vm.SelectedTime = new TimeSpan(selectedHour, _vm.Midnight ? 0 : selectedMinute, 0);
 
-                    _timePicker.IsOpen = false;
+                    if (_timePicker != null)
+                    {
+                        _timePicker.IsOpen = false;
+                    }
                 }
 
                 return false;

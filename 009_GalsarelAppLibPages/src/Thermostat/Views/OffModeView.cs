@@ -347,7 +347,10 @@ namespace Galsarel.App.LibPages.Thermostat.Views
                     _vm.Midnight = selectedHour == 24;
             
                     _vm.SelectedTime = new TimeSpan(selectedHour, _vm.Midnight ? 0 : selectedMinute, 0);
-                    _timePicker.IsOpen = false;
+                    if (_timePicker != null)
+                    {
+                        _timePicker.IsOpen = false;
+                    }
                 }
 
                 return false;
