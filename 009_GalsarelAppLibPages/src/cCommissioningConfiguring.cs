@@ -187,16 +187,14 @@ namespace Galsarel.App.LibPages
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    // The text is passed through string.Format with no arguments, so a literal
-                    // brace in a resource or message will throw a FormatException.
-                    _lblOpe.Text = string.Format(AppResources.ResourceManager.GetString(keyString) + ". " + message + ". " + (_isWifi ? AppResources.ResourceManager.GetString("WIFI_COMMISSIONING_ERROR") : AppResources.ResourceManager.GetString("COMMISSIONING_FINAL_ERROR")), new object[0]);
+                    _lblOpe.Text = AppResources.ResourceManager.GetString(keyString) + ". " + message + ". " + (_isWifi ? AppResources.ResourceManager.GetString("WIFI_COMMISSIONING_ERROR") : AppResources.ResourceManager.GetString("COMMISSIONING_FINAL_ERROR"));
                 });
             }
             else
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    _lblOpe.Text = string.Format(AppResources.ResourceManager.GetString(keyString) + message, new object[0]);
+                    _lblOpe.Text = AppResources.ResourceManager.GetString(keyString) + message;
                 });
             }
 		}
