@@ -34,8 +34,7 @@ namespace Galsarel.App.LibPages
         private StackLayout slShowPwd;
         private LabelLinkLibPages _cmdForgot;
         /// <summary>
-        /// Milliseconds since midnight, from DateTime.Now.TimeOfDay. Comparisons across midnight
-        /// therefore see a wrapped value.
+        /// Milliseconds since DateTime.MinValue (UTC), so comparisons across midnight hold.
         /// </summary>
         private double _lastBackPressTime;
         private readonly Helpers.IAlert _alert;
@@ -561,10 +560,10 @@ namespace Galsarel.App.LibPages
         {
             // The first press, or one more than 4000 ms after the last, only shows a hint and
             // consumes the event. A second press within 4 s exits.
-            if (_lastBackPressTime < DateTime.Now.TimeOfDay.TotalMilliseconds - 4000)
+            if (_lastBackPressTime < (DateTime.UtcNow - DateTime.MinValue).TotalMilliseconds - 4000)
             {
                 _alert.LongAlert(AppResources.BACK_BUTTON_MESSAGE);
-                _lastBackPressTime = DateTime.Now.TimeOfDay.TotalMilliseconds;
+                _lastBackPressTime = (DateTime.UtcNow - DateTime.MinValue).TotalMilliseconds;
                 return true;
             }
 

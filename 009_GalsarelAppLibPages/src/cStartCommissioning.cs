@@ -155,11 +155,10 @@ namespace Galsarel.App.LibPages
 
             // A first press, or one more than 4000 ms after the last hint, only shows the hint; a
             // second press inside 4 s exits. Example: hint at 10,000 ms, press at 12,500 ms exits.
-            // Times reset at midnight, so a press just after midnight shows the hint again.
-            if (_lastBackPressTime < DateTime.Now.TimeOfDay.TotalMilliseconds - 4000)
+            if (_lastBackPressTime < (DateTime.UtcNow - DateTime.MinValue).TotalMilliseconds - 4000)
             {
                 _alert.LongAlert(AppResources.BACK_BUTTON_MESSAGE);
-                _lastBackPressTime = DateTime.Now.TimeOfDay.TotalMilliseconds;
+                _lastBackPressTime = (DateTime.UtcNow - DateTime.MinValue).TotalMilliseconds;
             }
             else
             {

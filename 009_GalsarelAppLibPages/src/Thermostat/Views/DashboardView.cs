@@ -674,13 +674,13 @@ namespace Galsarel.App.LibPages.Thermostat.Views
         {
             // The page is left only when the previous press was at most 4000 ms ago; otherwise the
             // hint is shown, the time is stored and the press is consumed. Times are milliseconds
-            // since local midnight. With a last press at 10,000 and now 13,000, 10,000 < 9,000 is
+            // since DateTime.MinValue (UTC). With a last press at 10,000 and now 13,000, 10,000 < 9,000 is
             // false and the page closes; at 15,000, 10,000 < 11,000 is true and the hint shows
             // again.
-            if (_lastBackPressTime < DateTime.Now.TimeOfDay.TotalMilliseconds - 4000)
+            if (_lastBackPressTime < (DateTime.UtcNow - DateTime.MinValue).TotalMilliseconds - 4000)
             {
                 _alert.LongAlert(AppResources.BACK_BUTTON_MESSAGE);
-                _lastBackPressTime = DateTime.Now.TimeOfDay.TotalMilliseconds;
+                _lastBackPressTime = (DateTime.UtcNow - DateTime.MinValue).TotalMilliseconds;
                 return true;
             }
            

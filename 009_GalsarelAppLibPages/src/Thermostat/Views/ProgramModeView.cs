@@ -51,7 +51,7 @@ namespace Galsarel.App.LibPages.Thermostat.Views
         private BelsavoTimelineGrid _programModeTimeline;
         private ThermostatViewMode _previousMode;
         /// <summary>
-        /// This holds milliseconds since midnight of the last back press that showed the warning.
+        /// This holds milliseconds since DateTime.MinValue (UTC) of the last back press that showed the warning.
         /// It starts at 0.
         /// </summary>
         private double _lastBackPressTime;
@@ -809,11 +809,11 @@ namespace Galsarel.App.LibPages.Thermostat.Views
                 // A press more than 4000 ms after the last warning shows the warning again and
                 // consumes the event. A second press within 4000 ms lets the app go to the
                 // background.
-                if (_lastBackPressTime < DateTime.Now.TimeOfDay.TotalMilliseconds - 4000)
+                if (_lastBackPressTime < (DateTime.UtcNow - DateTime.MinValue).TotalMilliseconds - 4000)
                 {
                     // Show some message to the customer.
                     _alert.LongAlert(AppResources.BACK_BUTTON_MESSAGE);
-                    _lastBackPressTime = DateTime.Now.TimeOfDay.TotalMilliseconds;
+                    _lastBackPressTime = (DateTime.UtcNow - DateTime.MinValue).TotalMilliseconds;
                     result = true;
                 }
                 else
