@@ -540,10 +540,9 @@ namespace Galsarel.App.LibPages.Wizard.ViewModels
                 if (temperatureItems.Count > 0)
                 {
                     var collection = temperatureItems.FirstOrDefault() as ObservableCollection<object>;
-                    // The fallback is joined with the current UI culture's decimal separator, so
-                    // Convert.ToDecimal, which also parses with the current culture, reads it back
-                    // correctly. For example, "16" and "5" become 16.5.
-                    temp = Convert.ToDecimal(collection?[0] + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator + collection?[2]);
+                    // The fallback is joined with the current UI culture's decimal separator and
+                    // parsed with that culture. For example, "16" and "5" become 16.5.
+                    temp = Convert.ToDecimal(collection?[0] + CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator + collection?[2], CultureInfo.CurrentUICulture);
                 }
             }
 
