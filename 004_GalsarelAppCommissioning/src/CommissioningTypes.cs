@@ -12,7 +12,7 @@ using RESTsrv.Client;
 namespace Galsarel.App.Commissioning
 {
     /// <summary>
-    /// The pages of the frame-driven flow (cCommissioning.7), as the page types GetPage builds.
+    /// The pages of the frame-driven flow (cCommissioning.WizardSteps), as the page types GetPage builds.
     /// </summary>
     public enum enPageList
     {

@@ -187,7 +187,7 @@ namespace Galsarel.App.Commissioning
         }
 
         /// <summary>
-        /// Shows the page of a step of the frame-driven flow (cCommissioning.7).
+        /// Shows the page of a step of the frame-driven flow (cCommissioning.WizardSteps).
         /// </summary>
         private void GotoPage(enPageList page, Dictionary<string, object> eventParams)
         {
