@@ -346,7 +346,7 @@ namespace it.calravia.thermostat
         {
             if (NotManagedFields.portal != Constants.enPortal.Production)
             {
-                return true;
+                return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
             }
             if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
             {

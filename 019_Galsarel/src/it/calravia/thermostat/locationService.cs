@@ -895,7 +895,7 @@ namespace it.calravia.thermostat
         {
             if (NotManagedFields.portal != Constants.enPortal.Production || sslPolicyErrors == System.Net.Security.SslPolicyErrors.None)
             {
-                return true;
+                return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
             }
 
             if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch && certificate.Subject == "CN=www.portal.example, OU=DSI, O=Sample Company, L=Sampletown, S=Sampletown, C=IT")
