@@ -2437,7 +2437,7 @@ namespace Galsarel.App.AppManager.Thermostat
                                 string MyReleaseNoteVersion = "";
 
 
-                                if (Params.ContainsKey("DevFwVersion"))
+                                if (Params.ContainsKey("SpFwVersion"))
                                 {
                                     MyReleaseNoteVersion = Params["SpFwVersion"].ToString();
                                 }
