@@ -51,7 +51,7 @@ namespace Galsarel.App.Commissioning
 
                     if (BF_test_mode != 0)
                     {
-                        lcTickBFUdp = 8;
+                        lcTickBFUdp = Math.Max(lcTickBFUdp, 8);
                     }
                     else
                     {
@@ -59,7 +59,7 @@ namespace Galsarel.App.Commissioning
                         Params.TryGetValue(Galsarel.App.LibPages.cCommissioningStart.PagePropUdpTestUri, out test_uri);
                         if (test_uri != null)
                         {
-                            lcTickBFUdp = 8;
+                            lcTickBFUdp = Math.Max(lcTickBFUdp, 8);
                             try
                             {
                                 lcDeviceManagerThermostat.SetBfTest((cUri)test_uri);
@@ -76,7 +76,7 @@ namespace Galsarel.App.Commissioning
 
                     // The loop runs about once a second, so after roughly 30 ticks the scan is
                     // cancelled and the page navigates back. In test mode or with a test URI the
-                    // counter is forced to 8, which leaves about 22 ticks.
+                    // counter starts at 8 at least, which leaves about 22 ticks.
                     if (++lcTickBFUdp > 30)
                     {
                         TraceIt("StartDiscovery", "Discovery Canceled after step", cLogger.enLoggingType.Info, null);
