@@ -150,6 +150,9 @@ namespace Galsarel.Tests
         {
             Home();
             var backlight = Open<SettingsBacklightViewModel>(Thermostat().ThermostatDisplayCommand);
+            // Its picker lists the four modes, each once.
+            Assert.Equal(4, Ui(() => Tree(Shown).OfType<SfPicker>().Select(p => p.ItemsSource).OfType<ICollection<string>>()
+                .Single(modes => modes.Contains(AppResources.BACKLIGHT_LEVEL_CUSTOM)).Count));
             Pick(Showing(backlight.SelectedBacklightMode), AppResources.BACKLIGHT_LEVEL_OFF);
             WaitFor(() => backlight.LockTouchIsEnabled);
             Tap(Tree(Shown).OfType<Button>().First(b => b.Parent is Grid g && g.Children.OfType<SyncFSwitch>().Any()));

@@ -113,13 +113,9 @@ namespace Galsarel.App.LibPages
             get
             {
                 // A new collection is built on every get, so a binding that reads this twice gets
-                // two separate instances. Each mode appears twice in the list.
+                // two separate instances.
                 return new System.Collections.ObjectModel.ObservableCollection<string>
                 {
-                    AppResources.BACKLIGHT_LEVEL_OFF,
-                    AppResources.BACKLIGHT_LEVEL_AUTOMATIC_WITH_OFF,
-                    AppResources.BACKLIGHT_LEVEL_AUTOMATIC_WITHOUT_OFF,
-                    AppResources.BACKLIGHT_LEVEL_CUSTOM,
                     AppResources.BACKLIGHT_LEVEL_OFF,
                     AppResources.BACKLIGHT_LEVEL_AUTOMATIC_WITH_OFF,
                     AppResources.BACKLIGHT_LEVEL_AUTOMATIC_WITHOUT_OFF,
