@@ -269,17 +269,17 @@ namespace Galsarel.App.LibPages
                     ShowSpinningOperation(AppResources.APPLYING_NEW_PASSWORD);
 
                     // The update request runs on a background task, so OnActRequest must not
-                    // depend on being on the main thread. Opacity is set around it without
-                    // marshalling.
+                    // depend on being on the main thread. The button and the entry are used on the
+                    // main thread, around it.
+                    _cmdChangePwd.Opacity = 0.5;
+                    var lPageargs = new Dictionary<string, Object> { { "NewPassword", _txtPwd.Text } };
                     await Task.Run(() =>
                     {
 
                         // Change Password
-                        _cmdChangePwd.Opacity = 0.5;
-                        var lPageargs = new Dictionary<string, Object> { { "NewPassword", _txtPwd.Text } };
                         this.OnActRequest(lcPagesType, enPageRequestType.UpdateProfile, lPageargs);
-                        _cmdChangePwd.Opacity = 1;
                     });
+                    _cmdChangePwd.Opacity = 1;
                 }
 
                 // The guard flag is reset after OperationDelay on every path, including the
