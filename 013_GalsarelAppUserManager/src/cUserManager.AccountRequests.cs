@@ -266,7 +266,7 @@ namespace Galsarel.App.UserManager
         /// <summary>
         /// Profile update in two steps held in _enUpdateUserSequenceStep. Step1 shows the settings
         /// form, and a cancel leaves the step at Step1 so nothing is sent. Step2 sends the edited
-        /// values and ends at Step1 in both the success and the error branch.
+        /// values and ends at Step1 in the success and the error branch, and after an exception.
         /// </summary>
         public async void UpdateUser(enPagesType pagesType, enPageRequestType requestType, Dictionary<string, object> Params)
         {
@@ -309,12 +309,15 @@ namespace Galsarel.App.UserManager
                     localClientRest = InitClientRest("CRO", _lcAppData.Token, _lcAppData.CurrentCulture);
                     localUpdateDataUserResult = await localClientRest.ModifyUser(localUser);
 
-                    // The local user is replaced only after the server accepts it. Both settings
-                    // files are then written before navigating, so the stored data matches the
-                    // server.
+                    // The local user takes the edited values only after the server accepts them.
+                    // Both settings files are then written before navigating, so the stored data
+                    // matches the server.
                     if (localUpdateDataUserResult == cClientREST.enUpdateDataUserResult.Success200)
                     {
-                        _lcAppData.Connection.User = localUser;
+                        _lcAppData.Connection.User.UserName = localUser.UserName;
+                        _lcAppData.Connection.User.PhoneNumber = localUser.PhoneNumber;
+                        _lcAppData.Connection.User.CountryId = localUser.CountryId;
+                        _lcAppData.Connection.User.IdCulture = localUser.IdCulture;
 
                         // Serialize data to device files
                         cAppData.SaveAppData(_lcAppData);
@@ -337,6 +340,7 @@ namespace Galsarel.App.UserManager
             catch (Exception e)
             {
                 TraceIt("Settings_Button_OnClick", e.Message, cLogger.enLoggingType.Error, e);
+                _enUpdateUserSequenceStep = enUpdateUserSequenceStep.Step1;
             }
             finally
             {
