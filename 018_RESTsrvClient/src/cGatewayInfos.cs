@@ -56,8 +56,8 @@ namespace RESTsrv.Client
 
 
         /// <summary>
-        /// Field map for this gateway. GatewayID and PswOpen throw if set to null. GatewayInfo also
-        /// throws when still null; otherwise it yields the array's type name, not its contents.
+        /// Field map for this gateway. GatewayID and PswOpen throw if set to null. GatewayInfo goes
+        /// in as its JSON ("null" while unassigned).
         /// </summary>
         internal Dictionary<string, String> toJSonString()
         {
@@ -65,7 +65,7 @@ namespace RESTsrv.Client
             {
                 {TAG_GatewayID, GatewayID.ToString()},
                 {TAG_PswOpen, PswOpen.ToString()},
-                {TAG_GatewayInfo, GatewayInfo.ToString()}
+                {TAG_GatewayInfo, Newtonsoft.Json.JsonConvert.SerializeObject(GatewayInfo)}
             };
         }
     }

@@ -80,8 +80,8 @@ namespace RESTsrv.Client
         }
 
         /// <summary>
-        /// Field map for this entry. PlantName passes through even when null. PlantInfo throws when
-        /// null; otherwise it yields the array's type name, not its entries.
+        /// Field map for this entry. PlantName passes through even when null. PlantInfo goes in as
+        /// its JSON ("null" while unset).
         /// </summary>
         internal Dictionary<string, String> toJSonString()
         {
@@ -91,7 +91,7 @@ namespace RESTsrv.Client
                 {TAG_PlantName, PlantName},
                 {TAG_Enabled, Enabled.ToString()},
                 {TAG_NumUsers, NumUsers.ToString()},
-                {TAG_PlantInfo, PlantInfo.ToString()}
+                {TAG_PlantInfo, Newtonsoft.Json.JsonConvert.SerializeObject(PlantInfo)}
             };
         }
     }

@@ -238,8 +238,7 @@ namespace RESTsrv.Client
 
         /// <summary>
         /// Field map for this summary. Any null string field makes this throw, because each one
-        /// goes through ToString. A null gatewayList also throws; otherwise it yields the array's
-        /// type name, not the gateways.
+        /// goes through ToString. gatewayList goes in as its JSON ("null" while unset).
         /// </summary>
         internal Dictionary<string, String> toJSonString()
         {
@@ -259,7 +258,7 @@ namespace RESTsrv.Client
                 {TAG_Lng , Lng.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                 {TAG_Threshold, Threshold.ToString()},
                 {TAG_GeolocEnable, GeolocEnable.ToString()},
-                {TAG_gatewayList, gatewayList.ToString()}
+                {TAG_gatewayList, Newtonsoft.Json.JsonConvert.SerializeObject(gatewayList)}
             };
         }
     }
