@@ -258,6 +258,10 @@ namespace Galsarel.App.Commissioning
                                             plantSetting = plantSetting.DeserializeJSONFromString<PlantSetting>(lcConfigFind);
                                             TraceIt("LcDeviceManagerThermostat_ReceivedData", string.Format("File contant — 5"), cLogger.enLoggingType.Trace);
                                         }
+
+                                        // The parsed setting is stored and sent to the cloud as a converted one is below.
+                                        File.WriteAllText(cMacroDevice.getInstance().GetDocumentPath() + "PlantSetting.json", System.Text.Json.JsonSerializer.Serialize(plantSetting));
+                                        TranferToCloud(lcSelectedPlantId);
                                     }
                                     catch(Exception ex)
                                     {
