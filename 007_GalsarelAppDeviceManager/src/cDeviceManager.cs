@@ -776,10 +776,6 @@ namespace Galsarel.App.DeviceManager
                                         ipAddress = address;
                                         DisconnectPunctual(dratarelClient);
                                         _cts?.Cancel();
-                                        // The field is cleared so that later checks in the other
-                                        // workers see null, and the finally block does not dispose
-                                        // it a second time.
-                                        _cts = null;
                                         break;
                                     }
                                     else
