@@ -135,13 +135,13 @@ namespace Galsarel.App.LibPages
             base.OnDissapearing();
         }
 
-        public void SetThermostatFields()
+        public async Task SetThermostatFields()
         {
-            // This blocks the calling thread, polling every 2 s, until plant retrieval ends. The
-            // IsConnected setter calls this method, so any assignment to IsConnected waits here
-            // too.
+            // This polls every 2 s, without blocking the calling thread, until plant retrieval
+            // ends. The IsConnected setter calls this method, so any assignment to IsConnected
+            // fills the fields after that too.
             while (Constants.RetrievingPlants)
-                Task.Delay(2000).Wait();
+                await Task.Delay(2000);
 
 
             // The fields are filled only when connected and a gateway has been set through
