@@ -111,15 +111,15 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
                     DateTime dateNow;
                     DateTime dateFinish;
 
-                    // When boost is already the selected mode, "edit" is sent as "False"; from any
-                    // other mode it is sent as "True".
+                    // When boost is already the selected mode, "edit" is sent as "True"; from any
+                    // other mode it is sent as "False".
                     if (cAppData.Instance.GetSelectedThermostatMode() == Constants.enMode.BOOST)
                     {
-                        parameters.Add("edit", "False");
+                        parameters.Add("edit", "True");
                     }
                     else
                     {
-                        parameters.Add("edit", "True");
+                        parameters.Add("edit", "False");
                     }
 
                     // Start and end are both based on the thermostat clock rather than the phone

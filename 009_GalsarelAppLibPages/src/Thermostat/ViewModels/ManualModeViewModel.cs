@@ -254,7 +254,7 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
                         { "end_date_and_time_validity", forever ? string.Empty : end.ToString("s") },
                         { "init_date_and_time_validity", forever ? string.Empty : now.ToString("s") },
                         { "GatewayId", GatewayID.ToString() },
-                        { "edit", (cAppData.Instance.GetSelectedThermostatMode() != Common.Thermostat.Constants.enMode.MANUAL).ToString() }
+                        { "edit", (cAppData.Instance.GetSelectedThermostatMode() == Common.Thermostat.Constants.enMode.MANUAL).ToString() }
                     };
                     view.OnActRequest(view.lcPagesType, enPageRequestType.ChangedMode, parameters);
                 }

@@ -566,14 +566,14 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
                         msg.Add("init_date_and_time_validity", "");
                     }
 
-                    // "edit" is "False" only when the thermostat is already in Modality mode.
+                    // "edit" is "True" only when the thermostat is already in Modality mode.
                     if (cAppData.Instance.GetSelectedThermostatMode() == Constants.enMode.Modality)
                     {
-                        msg.Add("edit", "False");
+                        msg.Add("edit", "True");
                     }
                     else
                     {
-                        msg.Add("edit", "True");
+                        msg.Add("edit", "False");
                     }
 
                     pages?.OnActRequest(pages.lcPagesType, enPageRequestType.termostatSetUsingSchedule, msg);
