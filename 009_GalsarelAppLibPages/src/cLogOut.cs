@@ -74,15 +74,15 @@ namespace Galsarel.App.LibPages
 
         public void SetlblOpe(string KeyString, string Message)
         {
-            // KeyString is compared against the resource's localized text, and then used again as
-            // a lookup key. Any other key leaves the label unchanged.
-            if (KeyString == Localization.AppResources.LOGOUTOK)
+            // KeyString is the resource's name, and is used again as the lookup key. Any other key
+            // leaves the label unchanged.
+            if (KeyString == nameof(Localization.AppResources.LOGOUTOK))
             {
                 lblOpe.Text = string.Format(Localization.AppResources.ResourceManager.GetString(KeyString) + Message);
             }
             else
             {
-                if (KeyString == Localization.AppResources.LOGOUTKO)
+                if (KeyString == nameof(Localization.AppResources.LOGOUTKO))
                 {
                     lblOpe.Text = string.Format(Localization.AppResources.ResourceManager.GetString(KeyString) + Message);
                 }
