@@ -294,7 +294,7 @@ namespace Galsarel.App.ProfilesWizard
                                         cGetDevices[] geoDev = (cGetDevices[])Params["GeolocalizedDevices"];
 
                                         ObservableCollection<DeviceListViewItem> tempDevices = new ObservableCollection<DeviceListViewItem>();
-                                        foreach (cGetDevices oneDev in geoDev)
+                                        foreach (cGetDevices oneDev in geoDev ?? new cGetDevices[0])
                                         {
                                             DeviceListViewItem tempDev = new DeviceListViewItem();
                                             tempDev.Name = oneDev.DeviceDescription;
@@ -781,7 +781,7 @@ namespace Galsarel.App.ProfilesWizard
                                                 geoParam.Add("PlantData", plantData.PlantData);
                                                 cGetDevicesGeolcalizedDataResult devicesData = await client.GetDevicesGeolocalizedData(cAppData.Instance.PlantID);
                                                 // Devices may be null when that call fails. The
-                                                // settings page then gets a null device list.
+                                                // settings page then opens with no devices.
                                                 geoParam.Add("GeolocalizedDevices", devicesData?.DevicesData);
                                                 Device.BeginInvokeOnMainThread(() =>
                                                 {
@@ -1647,6 +1647,11 @@ namespace Galsarel.App.ProfilesWizard
                          HandleUserNotifications(errorMsg, enSpinningWheel.Error);
                          TraceIt("ProfileWizardManager.ConnectAndSetActiveProfileToGW", "Unable to set profile " + profileID + ". Error = " + errorCode, cLogger.enLoggingType.Error);
                      });
+                }
+                else
+                {
+                    HandleUserNotifications(string.Empty, enSpinningWheel.Stop);
+                    HandleUserNotifications(AppResources.NO_DEVICE_CONNECTION, enSpinningWheel.Error);
                 }
             }
             else
