@@ -108,7 +108,7 @@ namespace Galsarel.Tests
             Assert.Equal(23.5m, program.SetPointTemperature);
         }
 
-        // On a phone in Dutch (dates with dashes), manual mode until a day picked by its date.
+        // On a phone in Dutch (dates with dashes, decimal commas), manual mode until a day picked by its date: the setpoint goes with a decimal point.
         [Fact]
         public void OnADutchPhoneManualModeUntilADateReachesTheThermostat()
         {
@@ -119,6 +119,7 @@ namespace Galsarel.Tests
             Choose(manual.SelectedDay, manual.DayItems[4]);
 
             Ok(manual.OkClick, "MANUAL", ThermostatViewMode.Manual);
+            Assert.Equal("20.0", device.Values("device_state")["setpoint"]);
         }
 
         [Fact]

@@ -406,9 +406,8 @@ namespace Galsarel.App.DeviceManager.Thermostat
                 Param.Add("use_date_and_time_validity", status.Use_date_and_time_validity.ToString());
                 Param.Add("end_date_and_time_validity", status.TSTimedOff);
                 Param.Add("init_date_and_time_validity", status.TSTimedOn);
-                // Setpoint uses the current culture's ToString, so a comma culture produces
-                // "20,5".
-                Param.Add("setpoint", status.TempSetpoint.ToString());
+                // The device reads the setpoint with a decimal point ("20.5"), whatever the culture.
+                Param.Add("setpoint", status.TempSetpoint.ToString(NumberFormatInfo.InvariantInfo));
                 Param.Add("program_number", status.Program_number.ToString());
                 return Param;
             }
@@ -452,7 +451,7 @@ namespace Galsarel.App.DeviceManager.Thermostat
                 Param.Add("use_date_and_time_validity", status.Use_date_and_time_validity.ToString());
                 Param.Add("end_date_and_time_validity", status.TSTimedOff);
                 Param.Add("init_date_and_time_validity", status.TSTimedOn);
-                Param.Add("setpoint", status.TempSetpoint.ToString());
+                Param.Add("setpoint", status.TempSetpoint.ToString(NumberFormatInfo.InvariantInfo));
                 Param.Add("program_number", status.Program_number.ToString());
                 SetModality(Param);
             }

@@ -253,8 +253,7 @@ namespace Thermostat
                         Dictionary<string, string> state = _state["device_state"];
                         foreach (KeyValuePair<string, string> value in request.Params.Where(p => SettableState.Contains(p.Key)))
                         {
-                            // The app writes the setpoint in its culture ("20,5").
-                            state[value.Key] = value.Key == "setpoint" ? value.Value.Replace(',', '.') : value.Value;
+                            state[value.Key] = value.Value;
                         }
                         events.Add(OWNMessage.Build("EVT", request.SID, next, request.ActionID, DeviceState()));
                         break;

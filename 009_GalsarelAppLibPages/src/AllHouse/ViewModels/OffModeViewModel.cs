@@ -432,7 +432,7 @@ namespace Galsarel.App.LibPages.AllHouse.ViewModels
                         { "temperature_format", "CELSIUS" },
                         { "mode", "PROTECTION" },
                         { "use_date_and_time_validity", (!isForever).ToString().ToUpper() },
-                        { "setpoint", 7.0m.ToString() },
+                        { "setpoint", 7.0m.ToString(CultureInfo.InvariantCulture) },
                         { "end_date_and_time_validity", isForever ? String.Empty: dateString },
                         { "init_date_and_time_validity", String.Empty },
                         { "command_number", "" },

@@ -250,7 +250,7 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
                         { "function", function.ToString() },
                         { "mode", "MANUAL" },
                         { "use_date_and_time_validity", (!forever).ToString().ToUpper() },
-                        { "setpoint", setpoint.ToString() },
+                        { "setpoint", setpoint.ToString(CultureInfo.InvariantCulture) },
                         { "end_date_and_time_validity", forever ? string.Empty : end.ToString("s") },
                         { "init_date_and_time_validity", forever ? string.Empty : now.ToString("s") },
                         { "GatewayId", GatewayID.ToString() },

@@ -543,8 +543,8 @@ namespace Galsarel.App.LibPages.Thermostat.ViewModels
                     message.Add("use_date_and_time_validity", (!forever).ToString().ToUpper());
 
                     // This decimal has the value 70 with scale 1, which is 7.0, sent as text
-                    // formatted with the current culture.
-                    message.Add("setpoint", new decimal(70, 0, 0, false, 1).ToString());
+                    // with a decimal point, as the device reads it.
+                    message.Add("setpoint", new decimal(70, 0, 0, false, 1).ToString(System.Globalization.CultureInfo.InvariantCulture));
                     message.Add("GatewayId", cAppData.Instance.GatewayID.ToString());
 
                     var msg = message;
