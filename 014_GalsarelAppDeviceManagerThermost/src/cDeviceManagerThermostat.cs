@@ -2281,8 +2281,7 @@ namespace Galsarel.App.DeviceManager.Thermostat
                                                         case "program_9_present":
                                                         case "program_10_present":
                                                             Int32.TryParse(item.Key.Split(new char[] { '_' })?[1], out programIndex);
-                                                            if (programList[programIndex] != null)
-                                                                programList[programIndex][0] = item.Value as string;
+                                                            programList[programIndex] = new string[] { item.Value as string, null };
                                                             TraceIt("lcXopenClient_XOpenReceive", "Program " + programIndex.ToString() + " presence received correctly from device: " + item.Value?.ToString(), enLoggingType.Debug, null, true);
                                                             break;
                                                         case "timestamp":
