@@ -743,12 +743,13 @@ namespace Galsarel.App.DeviceManager
                                     Task.Delay(100).Wait();
                                 }
 
-                                // The flag is reset before each attempt, so a result from an
-                                // earlier attempt cannot count as a match.
+                                // The flag and the event are reset before each attempt, so a
+                                // result from an earlier attempt cannot count as a match.
                                 lock (_lock)
                                 {
                                     statusConnection = false;
                                 }
+                                manualResetEvent.Reset();
 
                                 if (_cts != null && _cts.IsCancellationRequested)
                                     return;
