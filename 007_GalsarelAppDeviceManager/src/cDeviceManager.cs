@@ -1069,9 +1069,9 @@ namespace Galsarel.App.DeviceManager
                 PSK = "";
 
                 byte[] ssid = Encoding.UTF8.GetBytes(SSID);
-                // PBKDF2 with the SSID bytes as salt, 4096 iterations and SHA-256 gives a 32-byte
-                // key. ToHexTextVersion turns it into 64 lowercase hex characters.
-                byte[] psk = PCLCrypto.NetFxCrypto.DeriveBytes.GetBytes(PasswordWiFI, ssid, 4096, 32, System.Security.Cryptography.HashAlgorithmName.SHA256);
+                // PBKDF2 with the SSID bytes as salt, 4096 iterations and HMAC-SHA1 gives the
+                // 32-byte WPA2 key. ToHexTextVersion turns it into 64 lowercase hex characters.
+                byte[] psk = PCLCrypto.NetFxCrypto.DeriveBytes.GetBytes(PasswordWiFI, ssid, 4096, 32, System.Security.Cryptography.HashAlgorithmName.SHA1);
                 PSK = ToHexTextVersion(psk);
                 return true;
             }
