@@ -164,12 +164,15 @@ namespace Galsarel.App.Commissioning
                     // case falls through to forcing the selected SSID.
                     if (isSameSsid && _checkConnectivity.Is24GHzNetwork())
                     {
+                        // The lookup runs off the main thread, where the timer ticks.
+                        Task.Run(async () =>
+                        {
                         try
                         {
                             Task.Run(() => DependencyService.Get<cBrutalForceDriver>().FindMDNSAsync());
-                            // Blocks this timer tick for 5 s so the background mDNS scan can fill
-                            // its table before GetMDNS is read.
-                            Task.Delay(5000).Wait();
+                            // Waits 5 s so the background mDNS scan can fill its table before
+                            // GetMDNS is read.
+                            await Task.Delay(5000);
                             Dictionary<string, string> mdnsDevices = DependencyService.Get<cBrutalForceDriver>().GetMDNS();
                             // Devices are keyed by upper-case MAC, so the lookup must upper-case
                             // lcMAC2Find as well.
@@ -179,7 +182,7 @@ namespace Galsarel.App.Commissioning
                                 mdnsDevices.TryGetValue(lcMAC2Find.ToUpper(), out ipFound);
                                 TraceIt("cCommissioning.StartDiscovery", "MAC found via MDNS: " + ipFound, cLogger.enLoggingType.Info, null);
                                 lcDeviceManagerThermostat.OnBrutalForceEnd(true, ipFound, lcMAC2Find.ToUpper());
-                                return false;
+                                return;
                             }
 
                             skipProgressNotifications = false;
@@ -195,7 +198,8 @@ namespace Galsarel.App.Commissioning
                         {
                             TraceIt("StartFindingDevice", e.Message, cLogger.enLoggingType.Warn, e);
                         }
-                        // Returns false whether the lookup succeeded, fell back or threw, so the
+                        });
+                        // Returns false whether the lookup succeeds, falls back or throws, so the
                         // timer always stops after one mDNS attempt.
                         return false;
                     }
