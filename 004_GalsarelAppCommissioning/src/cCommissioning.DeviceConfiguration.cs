@@ -546,7 +546,7 @@ namespace Galsarel.App.Commissioning
 
                                 cClientREST client2 = InitClientRest(cAppData.Instance.ProjectKey, cAppData.Instance.Token, cAppData.Instance.CurrentCulture);
                                 // Params must contain "DeviceName"; otherwise the
-                                // KeyNotFoundException is caught and logged below.
+                                // KeyNotFoundException is caught below and shown as an error.
                                 var updateResult = await client2.ModifyGatewayName(new cGatewayNameUpd() { Description = (string)Params["DeviceName"] }, cAppData.Instance.PlantID.ToString(), cAppData.Instance.GatewayID.ToString());
                                 if (!updateResult.Equals(cClientREST.enUpdateDataUserResult.Ok))
                                 {
@@ -687,6 +687,9 @@ namespace Galsarel.App.Commissioning
                             catch (Exception e)
                             {
                                 TraceIt("MyPage_ActRequest", $"{e.Message}");
+                                commissioningEndPage.StopSpinningOperation();
+                                commissioningEndPage.SetActionInError();
+                                return false;
                             }
                         }
                     }
