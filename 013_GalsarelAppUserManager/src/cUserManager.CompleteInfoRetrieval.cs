@@ -228,9 +228,10 @@ namespace Galsarel.App.UserManager
                 TraceIt("cUserManager.RetrieveCompleteInfo", "Plants counter = " + plantsGWs.Count);
                 foreach (var item in plantsGWs)
                 {
-                    // Reset for each plant, so a plant whose device query fails leaves
-                    // errorWithException here unless a later plant succeeds.
-                    result = cClientREST.enResultCode.errorWithException;
+                    // Success from the first plant on; a plant whose device query or refresh
+                    // fails leaves its failure as the result, whatever the later plants give.
+                    if (item == plantsGWs[0])
+                        result = cClientREST.enResultCode.sucess;
 
                     TraceIt("cUserManager.RetrieveCompleteInfo", "Retrieving info from " + item.PlantId + "...");
                     cGetDevicesGeolcalizedDataResult data = await cro.GetDevicesGeolocalizedData(item.PlantId);
@@ -251,6 +252,7 @@ namespace Galsarel.App.UserManager
                             TraceIt("cUserManager.RetrieveCompleteInfo", "Could not retrieve gw devices! Result = " + data.Result + " - " + cJsonMessage.GetMessageText(data));
                             // Skips this plant's device conversion and refresh. The plant keeps
                             // its entry in plantsGWs with no devices added.
+                            result = cClientREST.enResultCode.errorWithException;
                             continue;
 
                     }
@@ -376,9 +378,9 @@ namespace Galsarel.App.UserManager
                                     break;
                             }
                         });
-                    // This overwrites the value from the previous plant, so the final result
-                    // reflects only the last plant that reached this point.
-                    result = refreshResult;
+                    // A failure of an earlier plant stays the result.
+                    if (result == cClientREST.enResultCode.sucess)
+                        result = refreshResult;
 
                     //
                     // A complete mess! A big bad error!
