@@ -708,16 +708,16 @@ namespace Galsarel.App.ProfilesWizard
                             case enPageRequestType.Refresh:
                                 HandleUserNotifications(AppResources.OPERATION_IN_PROGRESS, enSpinningWheel.Start);
 
-                                // This blocks the calling thread, checking every 2 s until plant
-                                // retrieval finishes, before any server call is made.
-                                while (Constants.RetrievingPlants)
-                                {
-                                    Task.Delay(2000).Wait();
-                                }
-
-                                HandleUserNotifications(string.Empty, enSpinningWheel.Stop);
                                 Task.Factory.StartNew(async () =>
                                 {
+                                    // The task checks every 2 s until plant retrieval finishes,
+                                    // before any server call is made.
+                                    while (Constants.RetrievingPlants)
+                                    {
+                                        await Task.Delay(2000);
+                                    }
+
+                                    HandleUserNotifications(string.Empty, enSpinningWheel.Stop);
                                     try
                                     {
                                         if (string.IsNullOrEmpty(cAppData.Instance.Token))
