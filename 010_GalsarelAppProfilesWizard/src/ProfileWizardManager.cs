@@ -1189,7 +1189,8 @@ namespace Galsarel.App.ProfilesWizard
                                     await ConnectAndSendConfigurationToGWMain(lcConfData, cAppData.Instance.GatewayID, () =>
                                     {
                                         HandleUserNotifications(string.Empty, enSpinningWheel.Stop);
-                                        view.OnFunctionResult(view.lcPagesType, enPageFunctionResult.ResumeRequested, null);
+                                        // The page is popped on the main thread.
+                                        Device.BeginInvokeOnMainThread(() => view.OnFunctionResult(view.lcPagesType, enPageFunctionResult.ResumeRequested, null));
                                     },
                                     (errorCode) =>
                                     {
