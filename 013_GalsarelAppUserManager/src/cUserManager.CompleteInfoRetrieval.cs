@@ -223,16 +223,13 @@ namespace Galsarel.App.UserManager
                 //
                 DateTime dtStart = DateTime.Now;
                 // With zero plants the loop never runs, result stays errorWithException, and
-                // PlantsInfo is left unchanged.
-                cClientREST.enResultCode result = cClientREST.enResultCode.errorWithException;
+                // PlantsInfo is left unchanged. Otherwise it is success until a plant's device
+                // query or refresh fails; that failure stays the result, whatever the later plants
+                // give.
+                cClientREST.enResultCode result = plantsGWs.Count > 0 ? cClientREST.enResultCode.sucess : cClientREST.enResultCode.errorWithException;
                 TraceIt("cUserManager.RetrieveCompleteInfo", "Plants counter = " + plantsGWs.Count);
                 foreach (var item in plantsGWs)
                 {
-                    // Success from the first plant on; a plant whose device query or refresh
-                    // fails leaves its failure as the result, whatever the later plants give.
-                    if (item == plantsGWs[0])
-                        result = cClientREST.enResultCode.sucess;
-
                     TraceIt("cUserManager.RetrieveCompleteInfo", "Retrieving info from " + item.PlantId + "...");
                     cGetDevicesGeolcalizedDataResult data = await cro.GetDevicesGeolocalizedData(item.PlantId);
                     switch (data.Result)
